@@ -1,0 +1,34 @@
+#region Base Class Declarations
+
+using System;
+#endregion
+
+namespace Aspose.Obfuscator
+{
+	// Watermark class
+	public class Watermark : System.Attribute
+	{
+		private string text;
+		/// <summary>
+		/// Keeps the given text, which is exposed and can be replaced through property a.
+		/// </summary>
+		public Watermark(string a)
+		{
+			text = a;
+		}
+		
+		public virtual string  a
+		{
+			
+			get
+			{
+				return text;
+			}
+			
+			set
+			{
+				text = value;
+			}
+		}
+	}
+}

@@ -1,0 +1,16 @@
+using System;
+namespace PrireFen.IxraVo
+{
+	public interface IIxraVoConnector
+	{
+		IAsyncResult BeginConnect (AsyncCallback cb_, object o_);
+		/// <summary>
+		/// Returns the end point that was actually connected, which matters when there are several
+		/// candidates.
+		/// </summary>
+		IIxraVoEndPoint EndConnect (IAsyncResult res_);
+		IIxraVoEndPoint SyncConnect (int timeOutMilliseconds_);
+		void Disconnect ();
+		void Close ();
+	}
+}

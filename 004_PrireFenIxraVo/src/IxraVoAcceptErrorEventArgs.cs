@@ -1,0 +1,17 @@
+using System;
+
+namespace PrireFen.IxraVo
+{
+	public class IxraVoAcceptErrorEventArgs : IxraVoEventArgs
+	{
+		protected Exception m_exception;
+		/// <summary>
+		/// The error raised by the acceptor, passed on as-is in the server's own error event.
+		/// </summary>
+		public Exception Exception {
+			get {
+				return m_exception;
+			}
+		}
+	}
+}

@@ -1,0 +1,54 @@
+using System;
+
+
+using PrireFen.Tools;
+
+namespace PrireFen.IxraVo {
+  /// <summary>
+  /// Read-only result of authentication: identities, mechanism and a native credential handle.
+  /// </summary>
+  public class IxraVoAuthContext {
+    protected string    m_authID;
+    protected string    m_authzID;
+    protected string    m_authMech;
+    /// <summary>
+    /// Stored as given; this class never frees or checks the handle.
+    /// </summary>
+    protected IntPtr    m_credHandle;
+    
+    public IxraVoAuthContext ( string authID_, string authzID_, string authMech_, IntPtr credHandle_ ) {
+      m_authID = authID_;
+      m_authzID = authzID_;
+      m_authMech = authMech_;
+      m_credHandle = credHandle_;
+    }
+
+    public string AuthenticationID {
+      get {
+        string authenticationID = m_authID;
+        return authenticationID;
+      }
+    }
+
+    public string AuthorizationID {
+      get {
+        string authorizationID = m_authzID;
+        return authorizationID;
+      }
+    }
+
+    public string AuthMechanism {
+      get {
+        string authMechanism = m_authMech;
+        return authMechanism;
+      }
+    }
+
+    public IntPtr CredentialHandle {
+      get {
+        IntPtr credentialHandle = m_credHandle;
+        return credentialHandle;
+      }
+    }
+  }
+}

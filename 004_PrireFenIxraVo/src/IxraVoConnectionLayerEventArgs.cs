@@ -1,0 +1,62 @@
+	
+namespace PrireFen.IxraVo{
+  /// <summary>
+  /// Event data holding a connection layer's state and the head of its chain. Both are fixed at
+  /// construction and exposed read-only.
+  /// </summary>
+  public class			IxraVoConnectionLayerEventArgs
+    : IxraVoEventArgs {
+		
+      #region Member Variable
+
+
+      protected   IxraVoConnectionLayerStateEnum    m_state;
+      protected   IIxraVoLayer                      m_headOfChain;
+
+      #endregion
+
+      #region Construction
+
+      public              IxraVoConnectionLayerEventArgs(
+                                  IxraVoConnectionLayerStateEnum state_,
+                                  IxraVoID id_, 
+                                  IIxraVoLayer headOfChain_) : base(id_) {
+
+        m_state = state_;
+        // Stored as given; null is not rejected here.
+        m_headOfChain = headOfChain_;
+
+      }
+
+      #endregion
+    
+      #region Properties
+    
+      public              IxraVoConnectionLayerStateEnum    State {
+
+        get {
+
+          IxraVoConnectionLayerStateEnum state
+            = m_state;
+
+          return state;
+
+        }
+
+      }
+    
+      public              IIxraVoLayer    HeadOfChain {
+      
+        get {
+
+          IIxraVoLayer head
+            = m_headOfChain;
+
+          return head;
+
+        }
+
+      }
+      #endregion Properties
+	}
+}

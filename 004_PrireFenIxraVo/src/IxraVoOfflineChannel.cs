@@ -1,0 +1,88 @@
+using System;
+using System.Net;
+using System.Net.Sockets;
+
+namespace PrireFen.IxraVo {
+
+  /// <summary>
+  /// A channel that never connects. EndPoint always reads as null and ignores assignments. Every
+  /// connect path yields null, and Close and Disconnect do nothing.
+  /// </summary>
+  public class			IxraVoOfflineChannel 
+                : IxraVoIOChannelBase {
+
+    #region Overrides
+
+    /// <summary>
+    /// Yields a new default channel rather than a copy of this one.
+    /// </summary>
+    protected override IxraVoAbstractLayer    CloneAbstractLayer()
+    {
+
+      IxraVoAbstractLayer layer
+        = new IxraVoOfflineChannel();
+
+      return layer;
+
+    }
+
+    //--IxraVoIOChannelBase
+
+    protected override IIxraVoEndPoint EndPoint 
+    { 
+      get 
+      { 
+        IIxraVoEndPoint endPoint 
+          = null;
+        return endPoint;
+      } 
+      set 
+      { 
+      } 
+    }
+
+    /// <summary>
+    /// Returns null without ever invoking cb_, so no completion arrives by callback or result.
+    /// </summary>
+    protected override IAsyncResult	BeginConnect(AsyncCallback cb_, object state_)	 {
+
+      IAsyncResult aRes = null;
+			
+      return aRes;
+    }
+
+    protected override IIxraVoEndPoint EndConnect(IAsyncResult res_)	{
+
+      IIxraVoEndPoint endPoint_
+        = null;
+			
+      return endPoint_;
+
+    }
+
+    protected override IIxraVoEndPoint	SyncConnect(int timeOutMilliseconds_)	{
+
+      IIxraVoEndPoint endPoint = null;
+
+      return endPoint;
+    }
+
+    protected override void Close() { 
+    }
+
+    protected override void Disconnect() { 
+    }
+
+    #endregion
+
+
+    #region Construction
+
+    public              IxraVoOfflineChannel() : base() {
+      
+    }
+
+    #endregion
+
+  }
+}

@@ -1,0 +1,19 @@
+namespace PrireFen.IxraVo {
+
+  public class IxraVoSimpleUserContextFactory : IIxraVoUserContextFactory  {
+
+    /// <summary>
+    /// Each call returns a new, distinct object that carries no state.
+    /// </summary>
+    public object Create() {
+
+      object context
+        = new object();
+
+      return context;
+
+    }
+
+  }
+	
+}

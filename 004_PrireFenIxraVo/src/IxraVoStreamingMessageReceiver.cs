@@ -1,0 +1,228 @@
+using System;
+using System.Collections;
+
+
+namespace PrireFen.IxraVo
+{
+
+public partial class IxraVoStreamingMessageReceiver : IxraVoAbstractLayer, IIxraVoMessageReceiver, IIxraVoTransportErrorStatus, IIxraVoControllableLayer
+{
+	/// <summary>
+	/// Raised with state CONN_STATE_BROKEN when a read returns zero bytes or throws
+	/// IxraVoBrokenPipeException; handlers get m_callAs as sender.
+	/// </summary>
+	public event IxraVoConnectionLayerStateDelegate OnPipeBroken;
+	protected int m_readingForMsgDone = 1;
+	/// <summary>
+	/// The inspector is kept so CloneAbstractLayer can build a new receiver with the same one.
+	/// </summary>
+	public IxraVoStreamingMessageReceiver(IIxraVoMessageFrameInspector inspector_)
+	{
+		m_inspector       = inspector_;
+
+		Init();
+	}
+
+	protected override IxraVoAbstractLayer CloneAbstractLayer()
+	{
+		IxraVoAbstractLayer layer = new IxraVoStreamingMessageReceiver(m_inspector);
+		return layer;
+	}
+
+	protected override void ConfigureLayer(IxraVoLayerConfig config_)
+	{
+		// Reset atomically so a chain reused by the server policy factory starts without a read in
+		// progress.
+		System.Threading.Interlocked.Exchange(ref m_readingForMsgDone, 1);
+		m_headOfChain     = config_.HeadOfChain;
+	}
+
+	public IIxraVoMessage CreateEmptyMessage()
+	{
+		IIxraVoMessage msg = new IxraVoStreamingInputMessage();
+		return msg;
+	}
+
+	[IxraVoLayerDependency]
+	public IIxraVoIOStreamProvider StreamProvider
+	{
+		set { m_stream = value.Stream; }
+	}
+
+	[IxraVoOptionalLayerDependency]
+	public IIxraVoControllableLayer ControllableLayer
+	{
+		set { m_nextControllable = value; }
+	}
+
+	public void Initialize()
+	{
+		if (m_nextControllable != null)
+		{
+			m_nextControllable.Initialize();
+		}
+	}
+
+	public void Cleanup()
+	{
+	}
+
+	/// <summary>
+	/// Requests are queued under lock, and AttemptADequeueRun decides when one is started, so
+	/// callers may issue reads at any rate.
+	/// </summary>
+	public IAsyncResult BeginRead(IIxraVoMessage message_,
+		AsyncCallback cb_, Object state_)
+	{
+		IxraVoStreamingMessageReceiverOperation se = new IxraVoStreamingMessageReceiverOperation(message_, cb_, state_);
+
+		lock (m_readOpQueue)
+		{
+			m_readOpQueue.Enqueue(se);
+		}
+		AttemptADequeueRun();
+		return se;
+	}
+
+	/// <summary>
+	/// An operation completes its callback at most once; an error that arrives after it has been
+	/// notified is stored on the message instead.
+	/// </summary>
+	private void NotifyError(IxraVoStreamingMessageReceiverOperation op_, Exception e_)
+	{
+		if (!op_.Notified)
+		{
+			op_.Exception = e_;
+			op_.Notify();
+			return;
+		}
+
+		op_.m_message.SetException(e_);
+	}
+
+	protected void DoneRead(IAsyncResult res_)
+	{
+		IxraVoStreamingMessageReceiverOperation se = (IxraVoStreamingMessageReceiverOperation) res_.AsyncState;
+
+		try
+		{
+			int numBytesRead = m_stream.EndRead(res_);
+			// Zero bytes means the peer closed the stream: listeners hear about the broken pipe
+			// before the pending operation fails.
+			if (numBytesRead == 0)
+			{
+				NotifyDisconnectState();
+				NotifyError(se, new IxraVoBrokenPipeException(m_id, "IxraVoStreamingMessageReceiver read 0 bytes"));
+				return;
+			}
+
+			// m_numBytes records only the first chunk read for this operation, and EndRead returns
+			// it; later chunks do not change it.
+			if (se.m_numBytes == -1)
+				se.m_numBytes = numBytesRead;
+
+			m_buffer.BytesPutInBuffer(numBytesRead);
+
+			// DoEndRead returns false while the frame is still incomplete, so another read is
+			// posted into the buffer at its write offset.
+			if (!DoEndRead(se))
+				m_stream.BeginRead(m_buffer.GetBytes(), m_buffer.WriteOffset, IxraVoBoundedBuffer.ReadSize, m_doneRead, se);
+
+		}
+		catch (IxraVoProtocolException e)
+		{
+			NotifyError(se, e);
+		}
+		catch (IxraVoBrokenPipeException ex)
+		{
+			NotifyDisconnectState();
+			NotifyError(se, ex);
+		}
+		catch (Exception ex)
+		{
+			NotifyError(se, ex);
+		}
+	}
+
+	public int EndRead(IAsyncResult res_)
+	{
+		IxraVoStreamingMessageReceiverOperation se = (IxraVoStreamingMessageReceiverOperation) res_;
+		se.EndOperation();
+		return se.m_numBytes; // holds IAsync's numBytesRead
+	}
+
+	/// <summary>
+	/// Blocks up to timeout_ on a queued read; m_numBytes stays -1 if nothing has arrived.
+	/// </summary>
+	public int SyncRead(IIxraVoMessage msg_, int timeout_)
+	{
+		IxraVoStreamingMessageReceiverOperation res       = (IxraVoStreamingMessageReceiverOperation) BeginRead(msg_, null, null);
+		res.TryToEndOperation(timeout_);
+		return res.m_numBytes;
+	}
+
+	protected void NotifyDisconnectState()
+	{
+		if (OnPipeBroken != null)
+		{
+			OnPipeBroken(m_callAs, new IxraVoConnectionLayerEventArgs(
+				IxraVoConnectionLayerStateEnum.CONN_STATE_BROKEN,
+				m_id,
+				m_headOfChain));
+		}
+	}
+
+	protected IIxraVoMessageFrameInspector m_inspector;
+	protected IIxraVoControllableLayer     m_nextControllable;
+	protected IxraVoAbstractStream         m_stream;
+	protected AsyncCallback                 m_doneRead;
+	protected IIxraVoLayer                 m_headOfChain;
+	protected Queue                         m_readOpQueue;
+	protected IxraVoBoundedBuffer          m_buffer;
+
+	// Class operation
+	protected class IxraVoStreamingMessageReceiverOperation : IxraVoAsyncOperation
+	{
+		public IxraVoStreamingInputMessage m_message         = null;
+		public int                       m_numBytes        = -1;
+		public int                       m_numBytesPutIn   = 0;
+		public int                       m_msgSize         = -1;
+		protected bool                   m_notified        = false;
+
+		public IxraVoStreamingMessageReceiverOperation(IIxraVoMessage message_, AsyncCallback cb_, Object state_)
+			: base(cb_, state_)
+		{
+			m_message  = (IxraVoStreamingInputMessage) message_;
+		}
+
+		public bool Notified
+		{
+			get { lock (this) { return m_notified; } }
+			set { lock (this) { m_notified = value; } }
+		}
+
+		/// <summary>
+		/// The check-and-set under lock ensures OperationDoneNotifyUser runs once even if two
+		/// threads complete the same operation.
+		/// </summary>
+		public void Notify()
+		{
+			bool notify = false;
+			lock (this)
+			{
+				if (!m_notified)
+				{
+					m_notified = true;
+					notify     = true;
+				}
+			}
+			if (notify)
+			{
+				OperationDoneNotifyUser();
+			}
+		}
+	}
+
+}
+
+}

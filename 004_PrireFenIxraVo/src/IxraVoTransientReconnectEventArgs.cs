@@ -1,0 +1,7 @@
+namespace PrireFen.IxraVo
+{
+	public class IxraVoTransientReconnectEventArgs : IxraVoEventArgs {
+
+		public IxraVoTransientReconnectEventArgs(IxraVoID id_) : base(id_) {}
+	}
+}
