@@ -55,7 +55,7 @@ namespace PrireFen.DllSynchronizer
             }
             return runMethod_;
         }
-        protected static void SetupDllResolveEventHandler()
+        public static void SetupDllResolveEventHandler()
         {
             //Lock the current AppDomain so that only one thread can add our event handler
 			lock (AppDomain.CurrentDomain)
@@ -81,6 +81,23 @@ namespace PrireFen.DllSynchronizer
                 return full_file_url_;
             else
                 return full_file_url_;
+        }
+        /// <summary>
+        /// Calls the delegate with its arguments and returns its result.
+        /// </summary>
+        public static object DynamicInvoke(Delegate delegate_, object[] args_, System.Reflection.Assembly callingAssembly_)
+        {
+            return delegate_.DynamicInvoke(args_);
+        }
+        /// <summary>
+        /// Names of the assemblies the loader has resolved.
+        /// </summary>
+        public static ICollection GetAssemblies()
+        {
+            lock (location_dll_table.SyncRoot)
+            {
+                return new ArrayList(location_dll_table.Keys);
+            }
         }
         /// <summary>
         /// Runs the method with RunAttribute.
