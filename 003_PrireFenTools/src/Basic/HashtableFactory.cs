@@ -26,6 +26,7 @@ namespace PrireFen.Tools.Basic
 		private static Queue			_LargeObjects;
 		private static HashtableFactory	_Instance;
 		private static int				_CleanUpSafePeriod	= 0;
+		private static int				_CleanUpPasses		= 0;
 
 
 		private HashtableFactory()
@@ -145,10 +146,31 @@ namespace PrireFen.Tools.Basic
 			}
 		}
 
-
-
-
-
+		/// <summary>
+		/// One pass of the clean-up thread: once _CleanUpSafePeriod passes have gone by since the
+		/// last release, the pooled tables are dropped and a collection is asked for.
+		/// </summary>
+		private static void CleanUp(ref bool callGarbageCollect_)
+		{
+			if ( !_PoolEnabled )
+			{
+				return;
+			}
+			lock (_SmallObjects.SyncRoot)
+			{
+				if ( _CleanUpPasses++ < _CleanUpSafePeriod )
+				{
+					return;
+				}
+				_CleanUpPasses = 0;
+				if ( _SmallObjects.Count + _LargeObjects.Count > 0 )
+				{
+					_SmallObjects.Clear();
+					_LargeObjects.Clear();
+					callGarbageCollect_ = true;
+				}
+			}
+		}
 
 		/// <summary>
 		/// Thread to check if any objects in the pool have not been returned

@@ -1,6 +1,8 @@
 using System;
 using System.Collections;
 using System.Text;
+using PrireFen.Tools.General;
+using PrireFen.Tools.Log.Interfaces;
 
 namespace PrireFen.Tools.Basic
 {
@@ -203,6 +205,23 @@ namespace PrireFen.Tools.Basic
 			catch
 			{
 				Result = false;
+				return false;
+			}
+		}
+
+		/// <summary>
+		/// Takes a severity by its exact name, e.g. "Warning"; an unknown name leaves Result as it
+		/// was and returns false.
+		/// </summary>
+		public static bool ConvertToLogEntrySeverity(string Value, ref LogEntrySeverity Result)
+		{
+			try
+			{
+				Result = (LogEntrySeverity)EnumConverter.Convert(typeof(LogEntrySeverity), Value);
+				return true;
+			}
+			catch
+			{
 				return false;
 			}
 		}

@@ -3,33 +3,6 @@ using System.Threading;
 
 namespace PrireFen.Tools.General
 {
-	#region IBoundedPCQueue
-
-	/// <summary>
-	/// Interface implemented by BoundedPCQueue.
-	/// </summary>
-	public interface IBoundedPCQueue
-	{
-		int Capacity { get; set; }
-		int Count { get; }
-		void Enqueue(object obj_);
-		/// <summary>
-		/// Puts an item into the queue.
-		/// </summary>
-		/// <param name="obj_">Non-null object to be added to queue</param>
-		/// <param name="timeout_">Maximum amount of time to wait for slot to be available.</param>
-		/// <returns>True if item was successfully enqueued, false if timed wait was exceeded.</returns>
-		bool Enqueue(object obj_, TimeSpan timeout_);
-		object Dequeue();
-		/// <summary>
-		/// Gets an item from the queue, waiting if the specified time interval if there is not item available.
-		/// </summary>
-		/// <param name="timeout_">Maximum amount of time to wait for slot to be available.</param>
-		/// <returns>Next available object in queue or null if timed wait was exceeded.</returns>
-		object Dequeue(TimeSpan timeout_);
-	}
-	#endregion
-
 	/// <summary>
 	/// BoundedPCQueue is an implementation of a bounded PCQueue (producer-consumer Queue).
 	/// </summary>

@@ -29,6 +29,7 @@ namespace PrireFen.Tools.General
 		/// </summary>
 		/// <param name="obj_">Object to be inserted into queue</param>
 		/// <param name="timeout_">Maximum amount of time to wait for a success.</param>
+		/// <returns>True if item was successfully enqueued, false if timed wait was exceeded.</returns>
 		bool Enqueue(Object obj_, TimeSpan timeout_);
 		//*************************************
 		/// <summary>

@@ -27,7 +27,7 @@ namespace PrireFen.Tools.Log
         /// </summary>
         private static int maxHistoryItemCount = 501;
 
-        private static LogEntrySeverity s_minimumLevelToLog = LogEntrySeverity.Trace;
+        private static LogEntrySeverity s_minimumLevelToLog = LogEntrySeverity.Info;
 
         private static LogEntrySeverity s_minimumLevelToWrite = LogEntrySeverity.Trace;
 
@@ -37,6 +37,7 @@ namespace PrireFen.Tools.Log
         private static Hashtable		s_ItemCache							= null;
         private static LogEntryManager			defaultLogEntryManager				= null;
         private static EventHandler		s_NewLogEntry						= null;
+        private static int				s_lastID							= -1;
 
         /// <summary>
         /// Builds all shared state and starts the single background log thread the first time the
@@ -191,11 +192,25 @@ namespace PrireFen.Tools.Log
                 }
             }
 
-            // Entries below Info are dequeued and dropped without being written.
-            if (entry != null && entry.IsMinSeverity(LogEntrySeverity.Info))
+            // Entries below the level to log (Info until UpdateFromConfig) are dequeued and
+            // dropped; those kept are written when they reach the level to write.
+            if (entry != null && entry.IsMinSeverity(s_minimumLevelToLog))
             {
                 // write to log
-                entry.WriteToLog();
+                if (entry.IsMinSeverity(s_minimumLevelToWrite))
+                    entry.WriteToLog();
+
+                // keep it in the history, where the enumerator and the indexer find it
+                lock (defaultLogEntryManager.SyncRoot)
+                {
+                    entry.ID = ++s_lastID;
+                    m_loggedItems.Add(entry);
+                    s_ItemCache[entry.ID] = entry;
+                    TruncateHistory();
+                }
+                EventHandler newLogEntry = s_NewLogEntry;
+                if (newLogEntry != null)
+                    newLogEntry(defaultLogEntryManager, new LogEntryEventArgs(entry));
 
                 string strMessage = entry.ShortDescription;
 
@@ -262,7 +277,7 @@ namespace PrireFen.Tools.Log
         #endregion
         #region Admin Methods
 
-        internal static ILogEntry GetCollection(int Loc, bool Current)
+        internal static ILogEntry GetLogEntry(int Loc, bool Current)
         {
             if (Current)
             {
@@ -276,7 +291,7 @@ namespace PrireFen.Tools.Log
             }
         }
 
-        internal static int LogItemCount(bool Current)
+        internal static int GetDataSourceCount(bool Current)
         {
             if (Current)
             {
@@ -346,6 +361,14 @@ namespace PrireFen.Tools.Log
         public void AddLogEntry(ILogEntry entry)
         {
             Add (entry);
+        }
+
+        /// <summary>
+        /// Walks the history newest first, every severity included.
+        /// </summary>
+        public IEnumerator GetEnumerator()
+        {
+            return new LogEntryEnumerator();
         }
 
         #endregion

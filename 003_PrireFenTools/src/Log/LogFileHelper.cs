@@ -430,6 +430,17 @@ namespace PrireFen.Tools.Log {
 		}
 
 		/// <summary>
+		/// Flush every open log
+		/// </summary>
+		public static void FlushAll() {
+			lock ( LogFileHelperCollection) {
+				foreach ( LogFileHelperData LogFileHelperData in LogFileHelperCollection.Values) {
+					LogFileHelperData.Flush();
+				}
+			}
+		}
+
+		/// <summary>
 		/// Exception writer for specific log
 		/// </summary>
 		public static void WriteException(string FileKey, string PreMsg, Exception e) {

@@ -25,4 +25,13 @@ namespace PrireFen.Tools.Xml
 		/// <returns>Object that the XML represents</returns>
 		Object UnMarshal(XmlDocument doc_);
 	}
+
+	/// <summary>
+	/// Streaming converter. It reads from or writes to the caller's reader and writer directly.
+	/// </summary>
+	public interface ICustomStreamMarshaller
+	{
+		object UnMarshal(XmlReader input_);
+		void Marshal(object o_, XmlWriter output_);
+	}
 }
