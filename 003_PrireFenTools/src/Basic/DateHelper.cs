@@ -42,7 +42,7 @@ namespace PrireFen.Tools.Basic
 			long nDate = Int(1461 * (nYear + 4800 + Int((nMonth - 14) / 12 )) / 4) + Int(367 * (nMonth - 2 - 12 * ((nMonth - 14) / 12)) / 12) - Int(3 * Int((nYear + 4900 + Int((nMonth - 14) / 12)) / 100) / 4) + nDay - 2415019 - 32075;
 			// Dates before 1 Mar 1900 have no fictitious leap day before them, so the count drops
 			// by one.
-			if ( nDate < 60 )
+			if ( nDate <= 60 )
 			{
 				nDate--;
 			}

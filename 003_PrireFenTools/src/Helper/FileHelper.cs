@@ -61,8 +61,8 @@ namespace PrireFen.Tools.Helper {
 		public static string GetAndCreateTempDirectory() {
 			string dir = System.Environment.GetEnvironmentVariable(TEMP_ENV_DIR);
 			if (dir == null) {
-				//TEMP_ENV_DIR not found in environment variable list
-				dir = MS_DIR + TEMP_ENV_DIR;
+				//TEMP_ENV_DIR not found in environment variable list; off Windows there is no C:\
+				dir = Path.DirectorySeparatorChar == '\\' ? MS_DIR + TEMP_ENV_DIR : Path.GetTempPath();
 				if (!Directory.Exists(dir)) {
 					Directory.CreateDirectory(dir);
 				}

@@ -33,7 +33,6 @@ namespace PrireFen.Tools.Xml
 		{
 			XmlDocument doc;
 
-			// "hand_stream" is accepted only for unmarshalling; here it throws.
 			if (configMarshal.type.Equals(MarshalConstants.MARSHAL_AUTOMATICALLY)) 
 			{
 				doc = HandleObjectByAutoMarshal(obj_);
@@ -41,6 +40,10 @@ namespace PrireFen.Tools.Xml
 			else if (configMarshal.type.Equals(MarshalConstants.MARSHAL_BY_CLASS)) 
 			{
 				doc = HandleObjectByClassMarshal(obj_);
+			} 
+			else if (configMarshal.type.Equals(MarshalConstants.MARSHAL_BY_CLASS_FROM_STREAM)) 
+			{
+				doc = HandleObjectByStreamMarshal(obj_);
 			} 
 			else
 			{
@@ -111,6 +114,22 @@ namespace PrireFen.Tools.Xml
 				throw exc;
 			}
 			XmlDocument doc = obj.Marshal(obj_);
+			return doc;
+		}
+
+		/// <summary>
+		/// Lets the configured ICustomStreamMarshaller write the object straight into a new
+		/// XmlDocument.
+		/// </summary>
+		private XmlDocument HandleObjectByStreamMarshal(Object obj_) 
+		{
+			System.Reflection.Assembly asm = ReflectHelper.GetAssemblyByName(configMarshal.MarshalClass.Assembly);
+			ICustomStreamMarshaller obj = (ICustomStreamMarshaller) asm.CreateInstance(configMarshal.MarshalClass.Type);
+			XmlDocument doc = new XmlDocument();
+			using (XmlWriter writer = doc.CreateNavigator().AppendChild())
+			{
+				obj.Marshal(obj_, writer);
+			}
 			return doc;
 		}
 

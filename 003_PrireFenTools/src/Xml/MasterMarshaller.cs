@@ -204,7 +204,9 @@ namespace PrireFen.Tools.Xml
 					if (!version.Equals(config.Version))
 						input_ = UnMarshalExt(input_, config);
 				}
-				UnmarshalFactory uFact = new UnmarshalFactory(config.Marshal);
+				// Unmarshaller takes "hand" from a reader too, and "hand_stream" through
+				// ICustomStreamMarshaller.
+				Unmarshaller uFact = new Unmarshaller(config.Marshal);
 				return uFact.UnMarshal(input_);
 			} 
 			catch (XmlException exc) 

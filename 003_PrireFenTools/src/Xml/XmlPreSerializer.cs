@@ -195,6 +195,27 @@ namespace PrireFen.Tools.Xml
 		/// </summary>
 		static XmlPreSerializer()
 		{
+			CONFIG_SECTION = "XmlPreSerializer";
+			serializerWhiteList = new ArrayList();
+			typeToRW = new Hashtable();
+			// Without the section every type takes the XmlSerializer fallback.
+			typesToPreSerialize = (PreSerTypeRW[])ConfigurationManager.GetSection(CONFIG_SECTION);
+			if (typesToPreSerialize == null)
+			{
+				return;
+			}
+			foreach (PreSerTypeRW pst in typesToPreSerialize)
+			{
+				pst.Assembly = Assembly.Load(pst.AssemblyName);
+				pst.Type = pst.Assembly.GetType(pst.TypeName, true);
+				// The root element name the XmlSerializer would give the type.
+				pst.RootName = new XmlReflectionImporter().ImportTypeMapping(pst.Type).ElementName;
+				// A type whose assembly lacks its Read/Write methods keeps the fallback.
+				if (InitializePreSerializer(pst))
+				{
+					typeToRW[pst.Type] = pst;
+				}
+			}
 		}
 
 		/// <summary>
@@ -284,7 +305,7 @@ namespace PrireFen.Tools.Xml
 			/// </summary>
 			/// <param name="xmlReader_">The reader to verify us against</param>
 			/// <returns>True if this read method can deserialize, false otherwise</returns>
-			protected virtual bool CanDeserialize(XmlReader xmlReader_) 
+			public override bool CanDeserialize(XmlReader xmlReader_) 
 			{				
 				// True only when the reader is at a start element named exactly RootName.
 				bool b = xmlReader_.IsStartElement(pre.RootName);
@@ -295,7 +316,7 @@ namespace PrireFen.Tools.Xml
 			/// Override that returns an instance of the Xml reader class we're intercepting.
 			/// </summary>
 			/// <returns>Instance of the Xml reader class we're intercepting.</returns>
-			protected virtual XmlSerializationReader CreateReader() 
+			protected override XmlSerializationReader CreateReader() 
 			{
 				XmlSerializationReader reader = (XmlSerializationReader)System.Activator.CreateInstance(pre.RW.ReaderType);
 				return (XmlSerializationReader)reader;
@@ -305,7 +326,7 @@ namespace PrireFen.Tools.Xml
 			/// Override that returns an instance of the Xml writer class we're intercepting.
 			/// </summary>
 			/// <returns>Instance of the Xml writer class we're intercepting.</returns>
-			protected virtual XmlSerializationWriter CreateWriter() 
+			protected override XmlSerializationWriter CreateWriter() 
 			{
 				XmlSerializationWriter writer = (XmlSerializationWriter)System.Activator.CreateInstance(pre.RW.WriterType);
 				return writer;
@@ -316,7 +337,7 @@ namespace PrireFen.Tools.Xml
 			/// </summary>
 			/// <param name="reader_">The XmlSerializationLReader derived class.</param>
 			/// <returns>The deserialized object.</returns>
-			protected virtual object Deserialize(XmlSerializationReader reader_) 
+			protected override object Deserialize(XmlSerializationReader reader_) 
 			{
 				// Read methods take no arguments and return the root object.
 				object o = pre.RW.ReadMethod.Invoke(reader_, null);
@@ -334,7 +355,7 @@ namespace PrireFen.Tools.Xml
 			/// </summary>
 			/// <param name="objectToSerialize_">The object to serialize.</param>
 			/// <param name="writer_">The custom writer.</param>
-			protected virtual void Serialize(object objectToSerialize_, XmlSerializationWriter writer_) 
+			protected override void Serialize(object objectToSerialize_, XmlSerializationWriter writer_) 
 			{
 				ISerializationNotify notify = null;
 				if (objectToSerialize_ is ISerializationNotify)
