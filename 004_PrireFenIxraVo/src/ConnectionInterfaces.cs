@@ -4,57 +4,40 @@ using System.Net.Sockets;
 namespace PrireFen.IxraVo
 {
 	//------------------------------------------------------------------------------------------------------
-	public class IxraVoSendDoneEventArgs : EventArgs
-	{
-		/// <summary>
-		/// The fields are public and stay writable after construction, so a handler can change what
-		/// later handlers see.
-		/// </summary>
-		public IxraVoSendDoneEventArgs(IxraVoID id_, bool isSent_, object context_)
-		{
-			ID = id_;
-			// IsSent reports whether the send finished; Context carries back the state object
-			// passed to the send call.
-			IsSent = isSent_;
-			Context = context_;
-		}
-		public IxraVoID ID;
-		public bool IsSent;
-		public object Context;
-	}
-
-	//------------------------------------------------------------------------------------------------------
-	public class IxraVoReadEventArgs : EventArgs
-	{
-		public IxraVoReadEventArgs(IxraVoID id_, IIxraVoMessage message_)
-		{
-			ID = id_;
-			Message = message_;
-		}
-		public IxraVoID ID;
-		public IIxraVoMessage Message;
-	}
-
-	//------------------------------------------------------------------------------------------------------
-	public class IxraVoTapEventArgs : EventArgs
+	public class IxraVoTapLayerEventArgs : EventArgs
 	{
 		/// <summary>
 		/// Offset and Length mark the tapped slice of Bytes; a handler should read only that slice,
-		/// not the whole array.
+		/// not the whole array. RemoteAddress is the end point the bytes went to or came from.
 		/// </summary>
-		public IxraVoTapEventArgs(IxraVoID id_, IxraVoTapTypeEnum tapType_, byte[] bytes_, int offset_, int length_)
+		public IxraVoTapLayerEventArgs(IxraVoID id_, IIxraVoEndPoint remoteAddress_, byte[] bytes_, int offset_, int length_, IxraVoTapTypeEnum tapType_)
 		{
 			ID = id_;
+			RemoteAddress = remoteAddress_;
 			TapType = tapType_;
 			Bytes = bytes_;
 			Offset = offset_;
 			Length = length_;
 		}
 		public IxraVoID ID;
+		public IIxraVoEndPoint RemoteAddress;
 		public IxraVoTapTypeEnum TapType;
 		public byte[] Bytes;
 		public int Offset;
 		public int Length;
+
+		/// <summary>
+		/// A copy of the tapped slice only.
+		/// </summary>
+		public byte[] Data
+		{
+			get
+			{
+				byte[] data = new byte[Length];
+				Array.Copy(Bytes, Offset, data, 0, Length);
+				return data;
+			}
+		}
 	}
 
 	//------------------------------------------------------------------------------------------------------
@@ -114,6 +97,7 @@ namespace PrireFen.IxraVo
 	public interface IIxraVoConnectionStatus
 	{
 		event IxraVoConnectionLayerStateDelegate OnState;
+		IxraVoConnectionLayerStateEnum State { get; }
 	}
 
 	public interface IIxraVoTransportErrorStatus

@@ -1,5 +1,12 @@
 namespace PrireFen.IxraVo
 {
+	/// <summary>
+	/// A protocol that both reads messages out of bytes and frames messages for sending.
+	/// </summary>
+	public interface IIxraVoProtocol : IIxraVoInboundProtocol, IIxraVoOutboundProtocol
+	{
+	}
+
 	public interface IIxraVoInboundProtocol
 	{
 		/// <summary>

@@ -46,7 +46,7 @@ namespace PrireFen.IxraVo
 		protected DateTime m_connectTime;
 		
 		protected bool m_doRetry = true;
-		protected IxraVoFailBackEnum m_failBack = IxraVoFailBackEnum.DEFAULT;
+		protected IxraVoFailBackEnum m_failBack = IxraVoFailBackEnum.MAINTAIN_CONNECTION;
 		protected int m_maxRetries = 15;
 		protected int m_numRetries = 0;
 		protected int m_maxDisconnects = -1;
@@ -93,9 +93,9 @@ namespace PrireFen.IxraVo
 		{
 			lock ( m_stateLock )
 			{
-				// ACTIVE makes IsConnected true, but IsEstablished stays false until the state
+				// CONNECTED makes IsConnected true, but IsEstablished stays false until the state
 				// becomes ESTABLISHED.
-				m_state = IxraVoConnectionStateEnum.ACTIVE;
+				m_state = IxraVoConnectionStateEnum.CONNECTED;
 			}
 			// Listeners are notified after the lock is released, so OnState handlers never run
 			// while m_stateLock is held.
@@ -302,9 +302,9 @@ namespace PrireFen.IxraVo
 			get {
 				bool ret;
 				lock (m_stateLock) {
-					// A connection counts as connected in both the ACTIVE and the ESTABLISHED
+					// A connection counts as connected in both the CONNECTED and the ESTABLISHED
 					// states.
-					ret = (IxraVoConnectionStateEnum.ACTIVE == m_state) || (IxraVoConnectionStateEnum.ESTABLISHED == m_state);
+					ret = (IxraVoConnectionStateEnum.CONNECTED == m_state) || (IxraVoConnectionStateEnum.ESTABLISHED == m_state);
 				}
 				return ret;
 			}
@@ -332,7 +332,7 @@ namespace PrireFen.IxraVo
 				// Enabling failback is refused while a Proxy or Encryption is set. Other failback
 				// values are always accepted. The check runs only here, so it depends on Proxy and
 				// Encryption being set before FailBack.
-				if ( ( null != Proxy || null != Encryption ) && IxraVoFailBackEnum.ENABLE == value ) {
+				if ( ( null != Proxy || null != Encryption ) && IxraVoFailBackEnum.FAILBACK_TO_PRIMARY == value ) {
 					throw new IxraVoException ( Name , "Can't use failback with Proxy or Encryption" );
 				}
 				m_failBack = value;

@@ -295,6 +295,53 @@ namespace PrireFen.IxraVo
 		}
 
 		/// <summary>
+		/// Builds the layer chain on the first connect. Building configures the chain, which runs
+		/// each layer's dependency injection. The connector and the retry controller are then
+		/// taken from the chain, the settings made before it existed are handed on, and the
+		/// handlers that turn layer events into this connection's events are subscribed. Later
+		/// calls find the chain built and change nothing.
+		/// </summary>
+		protected virtual void SetupLayers()
+		{
+			lock( m_stateLock )
+			{
+				if( null != m_rootLayer )
+				{
+					return;
+				}
+
+				InitializeLayers();
+				m_rootLayer = BuildLayers();
+
+				m_connector = (IIxraVoConnector) m_rootLayer.FindFirstImplementation( typeof( IIxraVoConnector ) );
+				m_retry = (IIxraVoRetryController) m_rootLayer.FindFirstImplementation( typeof( IIxraVoRetryController ) );
+				IIxraVoConnectionStatus status = (IIxraVoConnectionStatus) m_rootLayer.FindFirstImplementation( typeof( IIxraVoConnectionStatus ) );
+
+				// Configuring the chain resets the transport's reading flag, so it is set again.
+				m_transport.ReadingEnabled = m_readingEnabled;
+				if( null != m_retry )
+				{
+					m_retry.MaxRetries = m_maxRetries;
+					m_retry.MaximumTimeOut = TimeSpan.FromMilliseconds( (double)m_maxRetryTime );
+					m_retry.Retrying = m_doRetry ? IxraVoRetryEnum.ENABLED : IxraVoRetryEnum.DISABLED;
+					m_retry.OnRetryState += new IxraVoRetryControllerDelegate( OnRetryStateChanged );
+				}
+				if( null != m_socket && m_keepAlive )
+				{
+					ConfigureKeepAlive( m_socket );
+				}
+
+				if( null != status )
+				{
+					status.OnState += new IxraVoConnectionLayerStateDelegate( OnConnectionStateChanged );
+				}
+				m_transport.OnRead += new IxraVoReadDelegate( OnReadDone );
+				m_transport.OnSendDone += new IxraVoSendDoneDelegate( AsyncSendDone );
+				m_transport.OnError += new IxraVoErrorDelegate( OnErrorInvoked );
+			}
+		}
+
+		/// <summary>
 		/// The type of this instance. 
 		/// </summary>
 		protected string InstanceType
@@ -397,7 +444,7 @@ namespace PrireFen.IxraVo
 			}
 			catch( Exception e )
 			{
-				ErrorNotify( IxraVoConnectionErrorEnum.CONNECT, e, res_.AsyncState );
+				ErrorNotify( IxraVoConnectionErrorEnum.CONNECT_FAILED, e, res_.AsyncState );
 			}
 		}
 		// end Connect Members
@@ -644,6 +691,39 @@ namespace PrireFen.IxraVo
 		}
 
 		/// <summary>
+		/// Send asynchronous with no application state; the send complete notification carries
+		/// null.
+		/// </summary>
+		/// <param name="buffer_">Buffer to send</param>
+		/// <param name="len_">Length of buffer to send</param>
+		public void AsyncSend( byte[] buffer_, int len_ )
+		{
+			AsyncSend( buffer_, len_, null );
+		}
+
+		/// <summary>
+		/// Begin an asynchronous send. The callback gets the operation to pass to EndSend, whose
+		/// result is the number of bytes sent.
+		/// </summary>
+		public IAsyncResult BeginSend( IIxraVoMessage msg_, AsyncCallback cb_, object state_ )
+		{
+			CheckConnected();
+			// The transport completes into DoneSend, which completes the operation handed out here.
+			IxraVoIntAsyncOperation asyncOp = new IxraVoIntAsyncOperation( m_loop, cb_, state_ );
+			m_transport.BeginSend( msg_, m_doneSend, asyncOp );
+			return asyncOp;
+		}
+
+		/// <summary>
+		/// Begin an asynchronous send of the first len_ bytes of buffer_.
+		/// </summary>
+		public IAsyncResult BeginSend( byte[] buffer_, int len_, AsyncCallback cb_, object state_ )
+		{
+			IAsyncResult ar = BeginSend( new IxraVoByteMessage( buffer_, 0, len_ ), cb_, state_ );
+			return ar;
+		}
+
+		/// <summary>
 		/// Checks if the layer is connected.
 		/// </summary>
 		protected void CheckConnected()
@@ -713,6 +793,19 @@ namespace PrireFen.IxraVo
 			CheckConnected();
 			int result = m_transport.SyncRead( msg_, timeout_ );
 			return result;
+		}
+
+		/// <summary>
+		/// Begin an asynchronous read of one message into msg_. Only allowed while reading is
+		/// disabled, since the background reader otherwise takes every message.
+		/// </summary>
+		public IAsyncResult BeginRead( IIxraVoMessage msg_, AsyncCallback cb_, object state_ )
+		{
+			CheckConnected();
+			// The transport completes into DoneRead, which completes the operation handed out here.
+			IxraVoIntAsyncOperation asyncOp = new IxraVoIntAsyncOperation( m_loop, cb_, state_ );
+			m_transport.BeginRead( msg_, m_doneRead, asyncOp );
+			return asyncOp;
 		}
 
 		/// <summary>
@@ -908,6 +1001,18 @@ namespace PrireFen.IxraVo
 					addr = null;
 				}
 				return addr;
+			}
+		}
+
+		/// <summary>
+		/// A line describing this connection: its type, name and state.
+		/// </summary>
+		public string InfoMessage
+		{
+			get
+			{
+				string info = InstanceType + " " + m_id + ": " + State;
+				return info;
 			}
 		}
 
@@ -1281,8 +1386,8 @@ namespace PrireFen.IxraVo
 		{
 			bool isRead = true;
 
-			// Only WRITE is reported as outgoing; every other tap type is reported as a read.
-			if( IxraVoTapType.WRITE == args_.TapType )
+			// Only SEND is reported as outgoing; every other tap type is reported as a read.
+			if( IxraVoTapTypeEnum.SEND == args_.TapType )
 			{
 				isRead = false;
 			}
@@ -1516,9 +1621,10 @@ namespace PrireFen.IxraVo
 				{
 					m_state = IxraVoConnectionStateEnum.ESTABLISHED;
 					m_connected = true;                
+					m_connectTime = DateTime.Now;
 					ConnectNotify( m_asyncConnectObj );
 				}
-				else if( args_.State == IxraVoConnectionLayerStateEnum.CONNECTING )
+				else if( args_.State == IxraVoConnectionLayerStateEnum.ESTABLISHING )
 				{
 					m_state = IxraVoConnectionStateEnum.CONNECTING;
 					// Clearing m_connected on CONNECTING means a DISCONNECTED that follows a

@@ -300,12 +300,12 @@ namespace PrireFen.IxraVo
             // Sequential cycling stops once the last connect has succeeded, so no further end
             // point is tried. Round-robin cycling goes on to the next end point even after a
             // success.
-            if (LastConnectSuccess && status_ == IxraVoCyclingStatusEnum.CYCLING_SEQUENTIAL)
+            if (LastConnectSuccess && status_ == IxraVoCyclingStatusEnum.CALLER_CANNOT_CYCLE)
             {
                 ret_ = false;
             }
             // NEXT endpointList has endPoint
-            else if (m_nextEndPointList.MoveToNextEndPoint(IxraVoCyclingStatusEnum.CYCLING_ROUND_ROBIN))
+            else if (m_nextEndPointList.MoveToNextEndPoint(IxraVoCyclingStatusEnum.CALLER_CAN_CYCLE))
             {
                 ret_ = true;
             }

@@ -5,10 +5,8 @@ using System.Text;
 
 
 using PrireFen.Tools;
-using PrireFen.Tools.Common;
 using PrireFen.Tools.Exceptions;
 using PrireFen.Tools.Xml;
-using PrireFen.Tools.Threading;
 using PrireFen.IxraVo;
 
 namespace PrireFen.IxraVo

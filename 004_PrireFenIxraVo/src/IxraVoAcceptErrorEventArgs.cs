@@ -5,6 +5,12 @@ namespace PrireFen.IxraVo
 	public class IxraVoAcceptErrorEventArgs : IxraVoEventArgs
 	{
 		protected Exception m_exception;
+
+		public IxraVoAcceptErrorEventArgs(IxraVoID id_, Exception exception_) : base(id_)
+		{
+			m_exception = exception_;
+		}
+
 		/// <summary>
 		/// The error raised by the acceptor, passed on as-is in the server's own error event.
 		/// </summary>

@@ -2,9 +2,13 @@ namespace PrireFen.IxraVo
 {
 	public class IxraVoAcceptEventArgs : IxraVoEventArgs
 	{
+		public IxraVoAcceptEventArgs(IxraVoID id_, IxraVoLayerConfig config_) : base(id_)
+		{
+			m_config = config_;
+		}
 		
 		/// <summary>
-		/// Only derived classes can assign this field; Config returns null until one does.
+		/// The config of the accepted connection, set by the constructor.
 		/// </summary>
 		protected IxraVoLayerConfig m_config;
 		public IxraVoLayerConfig Config

@@ -198,7 +198,7 @@ namespace PrireFen.IxraVo
             ep_ = null;
 
             //Existing endPointList has EndPoint
-            if (m_nextEndPointList.MoveToNextEndPoint(IxraVoCyclingStatusEnum.CYCLING_ROUND_ROBIN))
+            if (m_nextEndPointList.MoveToNextEndPoint(IxraVoCyclingStatusEnum.CALLER_CAN_CYCLE))
             {
                 // Move to the next EndPoint of the current entries
                 if ((m_endPoint = m_endPointItr.GetNextEndPoint()) == null)

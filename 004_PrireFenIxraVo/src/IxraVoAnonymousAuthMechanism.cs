@@ -42,6 +42,14 @@ namespace PrireFen.IxraVo
 			IxraVoAuthToken au = new IxraVoAuthToken(token_);
 			return au;
 		}
+
+		public IxraVoAbstractAuthSession CreateAuthSession()
+		{
+			// Each handshake gets its own session.
+			IxraVoAbstractAuthSession session = new IxraVoAnonymousAuthSession();
+			return session;
+		}
+
 		public IIxraVoAuthProperties AuthProperties
 		{
 			get

@@ -191,8 +191,8 @@ namespace PrireFen.IxraVo
 					throw new IxraVoEstablishException(errorMsg);
 				}
 
-				IxraVoAuthStatusEnum authStatus = IxraVoAuthStatusEnum.InProgress;
-				while(authStatus == IxraVoAuthStatusEnum.InProgress)
+				IxraVoAuthStatusEnum authStatus = IxraVoAuthStatusEnum.CONTINUE;
+				while(authStatus == IxraVoAuthStatusEnum.CONTINUE)
 				{
 					if(timeout_ != Timeout.Infinite)
 					{
@@ -204,7 +204,7 @@ namespace PrireFen.IxraVo
 					
 					if(message == IxraVoAuthConstants.SUCCESS_MSG)
 					{
-						authStatus = IxraVoAuthStatusEnum.Success;
+						authStatus = IxraVoAuthStatusEnum.SUCCESS;
 					}
 					else
 					{
@@ -253,7 +253,7 @@ namespace PrireFen.IxraVo
 			}
 
 			AuthAsyncOperation opContext = new AuthAsyncOperation(cb_, state_);
-			opContext.m_status = IxraVoAuthStatusEnum.InProgress;
+			opContext.m_status = IxraVoAuthStatusEnum.CONTINUE;
 			
 			m_connector.BeginConnect(connectConnectCallback, opContext);                        
 			
@@ -308,14 +308,14 @@ namespace PrireFen.IxraVo
 				else
 				{
 					opContext.Exception = new IxraVoEstablishException(errorMsg);
-					opContext.m_status = IxraVoAuthStatusEnum.Error;			
+					opContext.m_status = IxraVoAuthStatusEnum.FAILURE;			
 					opContext.OperationDoneNotifyUser();
 				}
 			}
 			catch(Exception e)
 			{
 				opContext.Exception = e;
-				opContext.m_status = IxraVoAuthStatusEnum.Error;			
+				opContext.m_status = IxraVoAuthStatusEnum.FAILURE;			
 				opContext.OperationDoneNotifyUser();
 			}
 		}
@@ -333,7 +333,7 @@ namespace PrireFen.IxraVo
 			catch(Exception e)
 			{
 				opContext.Exception = e;
-				opContext.m_status = IxraVoAuthStatusEnum.Error;			
+				opContext.m_status = IxraVoAuthStatusEnum.FAILURE;			
 				opContext.OperationDoneNotifyUser();
 			}
 		}
@@ -356,14 +356,14 @@ namespace PrireFen.IxraVo
 				else
 				{
 					opContext.Exception = new IxraVoEstablishException(errorMsg);
-					opContext.m_status = IxraVoAuthStatusEnum.Error;			
+					opContext.m_status = IxraVoAuthStatusEnum.FAILURE;			
 					opContext.OperationDoneNotifyUser();
 				}
 			}
 			catch(Exception e)
 			{
 				opContext.Exception = e;
-				opContext.m_status = IxraVoAuthStatusEnum.Error;			
+				opContext.m_status = IxraVoAuthStatusEnum.FAILURE;			
 				opContext.OperationDoneNotifyUser();
 			}
 		}
@@ -375,11 +375,11 @@ namespace PrireFen.IxraVo
 			try
 			{
 				m_stream.EndWrite(ar);
-				if(opContext.m_status == IxraVoAuthStatusEnum.Success)
+				if(opContext.m_status == IxraVoAuthStatusEnum.SUCCESS)
 				{
 					opContext.OperationDoneNotifyUser();
 				}
-				else if(opContext.m_status == IxraVoAuthStatusEnum.InProgress)
+				else if(opContext.m_status == IxraVoAuthStatusEnum.CONTINUE)
 				{
 					m_stream.BeginRead(m_initialReadBuffer.GetBytes(), m_initialReadBuffer.WriteOffset, 
 						IxraVoBuffer.MaxReadSize, writeReadCallback, opContext);
@@ -388,7 +388,7 @@ namespace PrireFen.IxraVo
 			catch(Exception e)
 			{
 				opContext.Exception = e;
-				opContext.m_status = IxraVoAuthStatusEnum.Error;			
+				opContext.m_status = IxraVoAuthStatusEnum.FAILURE;			
 				opContext.OperationDoneNotifyUser();
 			}
 		}
@@ -404,7 +404,7 @@ namespace PrireFen.IxraVo
 				
 				if(message == IxraVoAuthConstants.SUCCESS_MSG)
 				{
-					opContext.m_status = IxraVoAuthStatusEnum.Success;
+					opContext.m_status = IxraVoAuthStatusEnum.SUCCESS;
 					opContext.OperationDoneNotifyUser();
 					return;
 				}
@@ -418,14 +418,14 @@ namespace PrireFen.IxraVo
 				
 				if(errorMsg != null)
 				{
-					opContext.m_status = IxraVoAuthStatusEnum.Error;			
+					opContext.m_status = IxraVoAuthStatusEnum.FAILURE;			
 					opContext.Exception = new IxraVoEstablishException(errorMsg);
 				}
 			}
 			catch(Exception e)
 			{
 				opContext.Exception = e;
-				opContext.m_status = IxraVoAuthStatusEnum.Error;			
+				opContext.m_status = IxraVoAuthStatusEnum.FAILURE;			
 				opContext.OperationDoneNotifyUser();
 			}
 		}
@@ -493,7 +493,7 @@ namespace PrireFen.IxraVo
 		protected virtual byte[]  ProcessExchangeMessage(String msg_, ref String errorMsg_, ref IxraVoAuthStatusEnum status_)
 		{
 			byte[] msgOut = null;
-			status_ = IxraVoAuthStatusEnum.Error;
+			status_ = IxraVoAuthStatusEnum.FAILURE;
 				
 			String[] tokens = msg_.Split(IxraVoAuthConstants.SEPARATOR);
 			if(tokens[0] != IxraVoAuthConstants.MATE_TAG)
@@ -517,7 +517,7 @@ namespace PrireFen.IxraVo
 						if(ret == null)
 						{
 							encodedString = CreateSuccessMsg();
-							status_ = IxraVoAuthStatusEnum.Success;
+							status_ = IxraVoAuthStatusEnum.SUCCESS;
 						}
 						else // continuing with challenge or response
 						{
@@ -534,7 +534,7 @@ namespace PrireFen.IxraVo
 				}
 				else if(keyword == IxraVoAuthConstants.SUCCESS_TAG)
 				{
-					status_ = IxraVoAuthStatusEnum.Success;
+					status_ = IxraVoAuthStatusEnum.SUCCESS;
 				}
 				else
 				{

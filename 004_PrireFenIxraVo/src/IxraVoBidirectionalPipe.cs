@@ -51,7 +51,7 @@ namespace PrireFen.IxraVo
 			{
 				while(m_readOperations.Count > 0)
 				{
-					IxraVoNetworkOperation readOp = (IxraVoNetworkOperation)m_readOperations.Dequeue();
+					IxraVoBytesAsyncOperation readOp = (IxraVoBytesAsyncOperation)m_readOperations.Dequeue();
 					((IxraVoDummyAsyncOperation)readOp).Exception = e_;
 					readOp.InvokeCallbacks();
 				}
@@ -78,10 +78,10 @@ namespace PrireFen.IxraVo
 				if(m_buffer.Size == 0 && m_readOperations.Count > 0)
 				{
 					Byte[] remaining;
-					IxraVoNetworkOperation readOp;
+					IxraVoBytesAsyncOperation readOp;
 					do
 					{
-						readOp = (IxraVoNetworkOperation)m_readOperations.Dequeue();
+						readOp = (IxraVoBytesAsyncOperation)m_readOperations.Dequeue();
 						// The read is locked while its cancelled state is checked and its data is
 						// filled in.
 						using(readOp.AcquireLock())
@@ -144,7 +144,7 @@ namespace PrireFen.IxraVo
 		}
 		public override IAsyncResult BeginRead(Byte[] buffer_, int offset_, int count_, AsyncCallback cb_, Object state_)
 		{
-			IxraVoNetworkOperation operation = new IxraVoNetworkOperation(buffer_, offset_, count_, 
+			IxraVoBytesAsyncOperation operation = new IxraVoBytesAsyncOperation(buffer_, offset_, count_, 
 				IxraVoLoopPoolImpl.Instance(), cb_, state_);
 			lock(m_listLock)
 			{
@@ -186,7 +186,7 @@ namespace PrireFen.IxraVo
 		}
 		public override int EndRead(IAsyncResult res_)
 		{
-			IxraVoNetworkOperation operation = (IxraVoNetworkOperation)res_;
+			IxraVoBytesAsyncOperation operation = (IxraVoBytesAsyncOperation)res_;
 			operation.EndOperation();
 			return operation.Result;
 		}
@@ -197,7 +197,7 @@ namespace PrireFen.IxraVo
 		public override int Read(Byte[] buffer_, int offset_, int size_)
 		{
 			int num;
-			IxraVoNetworkOperation ar = (IxraVoNetworkOperation)BeginRead(buffer_, offset_, size_, null, null);
+			IxraVoBytesAsyncOperation ar = (IxraVoBytesAsyncOperation)BeginRead(buffer_, offset_, size_, null, null);
 			// Blocks up to TIMEOUT and throws if the read has not finished by then.
 			if(ar.TryToComplete(TIMEOUT))
 			{

@@ -1,8 +1,6 @@
 using System;
 using System.Net.Sockets;
 using PrireFen.Tools.Log;
-using PrireFen.Tools.Storage;
-using PrireFen.Tools.Combuf;
 
 namespace PrireFen.IxraVo {
 	public struct IxraVoBoundedBuffer {
@@ -20,7 +18,8 @@ namespace PrireFen.IxraVo {
 			m_Bytes = bytes_;
 			m_CurrentPtr = offset_;
 			m_ReadPtr = offset_;
-			m_PutSize = length_;
+			// The write position is absolute, like the read position: length_ bytes from offset_.
+			m_PutSize = offset_ + length_;
 		}
 
 		public IxraVoBoundedBuffer(int allocSize_, int readSize_) {

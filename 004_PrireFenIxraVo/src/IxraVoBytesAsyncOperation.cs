@@ -9,6 +9,17 @@ namespace PrireFen.IxraVo{
     /// </summary>
     internal class IxraVoBytesAsyncOperation : IxraVoDummyAsyncOperation, IDisposable
     {
+        /// <summary>
+        /// The operation reads into or writes from length_ bytes of bytes_ starting at start_.
+        /// </summary>
+        public IxraVoBytesAsyncOperation(byte[] bytes_, int start_, int length_, IIxraVoLoop loop_, AsyncCallback cb_, object state_)
+            : base(loop_, cb_, state_)
+        {
+            m_bytes = bytes_;
+            m_start = start_;
+            m_length = length_;
+        }
+
         public int Result
         {
             get

@@ -103,8 +103,8 @@ namespace PrireFen.IxraVo {
     public     void     SetException(Exception e_) {
       lock (m_readOpQueue) {
         while (m_readOpQueue.Count > 0) {
-          IxraVoCompoundStreamAsyncOperation readOp =
-              (IxraVoCompoundStreamAsyncOperation)m_readOpQueue.Dequeue();
+          IxraVoBytesAsyncOperation readOp =
+              (IxraVoBytesAsyncOperation)m_readOpQueue.Dequeue();
           readOp.Exception = e_;
           readOp.InvokeCallbacks();
         }
@@ -140,8 +140,8 @@ namespace PrireFen.IxraVo {
         // Stops once all added bytes are read, leaving later reads queued. Each dequeued read
         // takes what is available, up to its count.
         while (m_totalNumBytesProcessed < m_length  && m_readOpQueue.Count > 0) {
-          IxraVoCompoundStreamAsyncOperation readOp = 
-            (IxraVoCompoundStreamAsyncOperation)m_readOpQueue.Dequeue();
+          IxraVoBytesAsyncOperation readOp = 
+            (IxraVoBytesAsyncOperation)m_readOpQueue.Dequeue();
           using (readOp.AcquireLock()) {
             // A cancelled read is dropped from the queue with no result and no callback.
             if (!readOp.Cancelled) {
@@ -160,7 +160,7 @@ namespace PrireFen.IxraVo {
     public override IAsyncResult    BeginRead(byte[] bytes_, int offset_, int count_, 
                                        AsyncCallback cb_, object state_) {
 
-      IxraVoCompoundStreamAsyncOperation ar = new IxraVoCompoundStreamAsyncOperation(
+      IxraVoBytesAsyncOperation ar = new IxraVoBytesAsyncOperation(
               bytes_, offset_, count_, IxraVoLoopPoolImpl.Instance(), cb_, state_);
 
       lock (m_readOpQueue) {
@@ -189,16 +189,16 @@ namespace PrireFen.IxraVo {
 
     public override int     EndRead(IAsyncResult ar_) {
 
-      IxraVoCompoundStreamAsyncOperation readOp = 
-        (IxraVoCompoundStreamAsyncOperation)ar_; 
+      IxraVoBytesAsyncOperation readOp = 
+        (IxraVoBytesAsyncOperation)ar_; 
       readOp.EndOperation();
       return readOp.Result;
     }
 
 
     public override int Read(byte[] bytes_, int offset_, int count_) {
-      IxraVoCompoundStreamAsyncOperation readOp = 
-        (IxraVoCompoundStreamAsyncOperation)BeginRead(bytes_, offset_, count_, 
+      IxraVoBytesAsyncOperation readOp = 
+        (IxraVoBytesAsyncOperation)BeginRead(bytes_, offset_, count_, 
                                               null, null);
       readOp.TryToComplete(TIMEOUT);
       return readOp.Result;

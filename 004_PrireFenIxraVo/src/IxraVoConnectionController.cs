@@ -60,7 +60,7 @@ namespace PrireFen.IxraVo
         {
             m_maxTimeout = TimeSpan.FromMilliseconds(IxraVoConnectionConstants.DEFAULT_MAX_RETRY_TIME);
             m_maxRetries = IxraVoConnectionConstants.INFINITE_RETRIES;
-            m_retryEnabled = IxraVoRetryEnum.True;
+            m_retryEnabled = IxraVoRetryEnum.ENABLED;
             m_connectStateQueue = new Queue();
             m_disposed = false;
             m_disconnected = false;
@@ -75,7 +75,7 @@ namespace PrireFen.IxraVo
         {
             m_maxTimeout = TimeSpan.FromMilliseconds(IxraVoConnectionConstants.DEFAULT_MAX_RETRY_TIME);
             m_maxRetries = IxraVoConnectionConstants.INFINITE_RETRIES;
-            m_retryEnabled = IxraVoRetryEnum.True;
+            m_retryEnabled = IxraVoRetryEnum.ENABLED;
             m_connectStateQueue = new Queue();
             m_disposed = false;
             m_disconnected = false;
@@ -196,10 +196,10 @@ namespace PrireFen.IxraVo
 
             // Moves to the next endpoint for this attempt. When the list is exhausted it is reset
             // and started again, so retries cycle through the endpoints without end.
-            if (!m_nextEndPointList.MoveToNextEndPoint(IxraVoCyclingStatusEnum.True))
+            if (!m_nextEndPointList.MoveToNextEndPoint(IxraVoCyclingStatusEnum.CALLER_CAN_CYCLE))
             {
                 m_nextEndPointList.ResetEndPointList();
-                m_nextEndPointList.MoveToNextEndPoint(IxraVoCyclingStatusEnum.True);
+                m_nextEndPointList.MoveToNextEndPoint(IxraVoCyclingStatusEnum.CALLER_CAN_CYCLE);
             }
 
             // A new attempt is started only when a lower connector exists. Its result arrives
@@ -294,7 +294,7 @@ namespace PrireFen.IxraVo
                 {
                     //* Disconnect
                     // Decide on retry
-                    if (m_retryEnabled == IxraVoRetryEnum.True)
+                    if (m_retryEnabled == IxraVoRetryEnum.ENABLED)
                     {
                         // INFINITE_RETRIES skips the count check. Otherwise each disconnect uses
                         // one retry until m_maxRetries is reached, after which the retry state is
@@ -450,7 +450,7 @@ namespace PrireFen.IxraVo
                     // OnPipeBroken is subscribed only on a False-to-True change and unsubscribed
                     // only on a True-to-False change. Setting the same value twice therefore never
                     // adds or removes the handler twice.
-                    if (m_retryEnabled == IxraVoRetryEnum.False && value == IxraVoRetryEnum.True)
+                    if (m_retryEnabled == IxraVoRetryEnum.DISABLED && value == IxraVoRetryEnum.ENABLED)
                     {
                         // If turning on retry then register
                         if (m_transportErrorStatusSource != null)
@@ -458,7 +458,7 @@ namespace PrireFen.IxraVo
                             m_transportErrorStatusSource.OnPipeBroken += m_onConnectionStateChanged;
                         }
                     }
-                    else if (m_retryEnabled == IxraVoRetryEnum.True && value == IxraVoRetryEnum.False)
+                    else if (m_retryEnabled == IxraVoRetryEnum.ENABLED && value == IxraVoRetryEnum.DISABLED)
                     {
                         if (m_transportErrorStatusSource != null)
                         {
@@ -696,6 +696,67 @@ namespace PrireFen.IxraVo
             }
         }
 
+        /// <summary>
+        /// The asynchronous form of SyncConnect. The result arrives through DoneConnect, so a
+        /// failed attempt is passed on as DISCONNECTED and the retry rules apply to it.
+        /// </summary>
+        IAsyncResult IIxraVoConnector.BeginConnect(AsyncCallback cb_, object state_)
+        {
+            lock (this)
+            {
+                if (m_disposed)
+                {
+                    throw new IxraVoInvalidOperationException(m_id, "Cannot connect. IxraVoConnectionController is closed");
+                }
+                if (m_connectState == IxraVoConnectionLayerStateEnum.ESTABLISHING ||
+                    m_connectState == IxraVoConnectionLayerStateEnum.ESTABLISHED)
+                {
+                    throw new IxraVoInvalidOperationException(m_id,
+                        "Already connected or connecting");
+                }
+                m_disconnected = false;
+
+                m_internalState = IxraVoConnectionLayerStateEnum.ESTABLISHING;
+                m_connectState = m_internalState;
+                m_connectStateQueue.Enqueue(m_connectState);
+            }
+            NotifyConnectState();
+
+            ConnectOperation op = new ConnectOperation(cb_, state_);
+            m_nextEndPointList.MoveToNextEndPoint(IxraVoCyclingStatusEnum.CALLER_CAN_CYCLE);
+            if (m_nextConnector != null)
+            {
+                try
+                {
+                    m_nextConnector.BeginConnect(m_doneConnect, op);
+                }
+                catch (Exception e)
+                {
+                    // A connect that cannot even start is handled like one that failed later.
+                    op.Exception = e;
+                    lock (this)
+                    {
+                        m_internalState = IxraVoConnectionLayerStateEnum.DISCONNECTED;
+                    }
+                    OnConnectionStateChanged(this, new IxraVoConnectionLayerEventArgs(
+                        m_internalState, m_id, m_headOfChain));
+                    op.OperationDoneNotifyUser();
+                }
+            }
+            else
+            {
+                // With no lower connector there is nothing to wait for, as in OnRetryTimer.
+                lock (this)
+                {
+                    m_internalState = IxraVoConnectionLayerStateEnum.ESTABLISHED;
+                }
+                OnConnectionStateChanged(this, new IxraVoConnectionLayerEventArgs(
+                    m_internalState, m_id, m_headOfChain));
+                op.OperationDoneNotifyUser();
+            }
+            return op;
+        }
+
         IIxraVoEndPoint IIxraVoConnector.EndConnect(IAsyncResult res_)
         {
             ConnectOperation opParams = (ConnectOperation)res_;
@@ -740,7 +801,7 @@ namespace PrireFen.IxraVo
             {
                 // The endpoint is advanced before connecting, so each sync connect uses the next
                 // entry in the list.
-                m_nextEndPointList.MoveToNextEndPoint(IxraVoCyclingStatusEnum.True);
+                m_nextEndPointList.MoveToNextEndPoint(IxraVoCyclingStatusEnum.CALLER_CAN_CYCLE);
                 if (m_nextConnector != null)
                 {
                     retVal = m_nextConnector.SyncConnect(timeoutMilliseconds_);

@@ -76,7 +76,7 @@ namespace PrireFen.IxraVo
 
         void ConnStatusOnState(object sender_, IxraVoConnectionLayerEventArgs args_) {
 
-            if (args_.State == IxraVoConnectionLayerStateEnum.CONNECTED) {
+            if (args_.State == IxraVoConnectionLayerStateEnum.ESTABLISHED) {
 
                 if (OnConnect != null)
                     OnConnect(this, args_);

@@ -235,7 +235,7 @@ namespace PrireFen.IxraVo
 			// With no subscribers, the disconnect is not reported.
 			if(OnPipeBroken != null)
 			{
-				OnPipeBroken(m_callAs, new IxraVoConnectionLayerEventArgs(IxraVoConnectionLayerStateEnum.DISCONNECT, m_id, m_headOfChain));
+				OnPipeBroken(m_callAs, new IxraVoConnectionLayerEventArgs(IxraVoConnectionLayerStateEnum.DISCONNECTED, m_id, m_headOfChain));
 			}
 		}
 	}

@@ -126,7 +126,7 @@ public class IxraVoHttpProxy : IxraVoAbstractProxy
 	/// </summary>
 	protected override IAsyncResult BeginConnect(AsyncCallback cb_, object state_)
 	{
-		IxraVoAbstractProxyOperation se = new IxraVoAbstractProxyOperation(cb_, state_);
+		ConnectOperation se = new ConnectOperation(cb_, state_);
 		m_nextConnector.BeginConnect(m_doneConnect, se);
 		return se;
 	}
@@ -151,7 +151,7 @@ public class IxraVoHttpProxy : IxraVoAbstractProxy
 
 	protected void DoneConnect(IAsyncResult res_)
 	{
-		IxraVoAbstractProxyOperation se = (IxraVoAbstractProxyOperation) res_.AsyncState;
+		ConnectOperation se = (ConnectOperation) res_.AsyncState;
 		try
 		{
 			se.m_endPoint    = m_nextConnector.EndConnect(res_);
@@ -170,7 +170,7 @@ public class IxraVoHttpProxy : IxraVoAbstractProxy
 
 	protected override IIxraVoEndPoint EndConnect(IAsyncResult res_)
 	{
-		IxraVoAbstractProxyOperation se = (IxraVoAbstractProxyOperation) res_;
+		ConnectOperation se = (ConnectOperation) res_;
 		se.EndOperation();
 		// Returns the target endpoint; the proxy's own endpoint is kept in m_proxyEndPoint.
 		return m_endPoint;
@@ -178,7 +178,7 @@ public class IxraVoHttpProxy : IxraVoAbstractProxy
 
 	protected void DoneWrite(IAsyncResult res_)
 	{
-		IxraVoAbstractProxyOperation se = (IxraVoAbstractProxyOperation) res_.AsyncState;
+		ConnectOperation se = (ConnectOperation) res_.AsyncState;
 		try
 		{
 			m_stream.EndWrite(res_);
@@ -204,7 +204,7 @@ public class IxraVoHttpProxy : IxraVoAbstractProxy
 	{
 		int numBytesRead    = m_stream.EndRead(res_);
 		m_initialReadBuffer.BytesPutInBuffer(numBytesRead);
-		IxraVoAbstractProxyOperation se = (IxraVoAbstractProxyOperation) res_.AsyncState;
+		ConnectOperation se = (ConnectOperation) res_.AsyncState;
 		// ProcessResponse returns false after it has posted another read for more header bytes;
 		// the operation completes only on true.
 		if (ProcessResponse(se, numBytesRead))
@@ -217,7 +217,7 @@ public class IxraVoHttpProxy : IxraVoAbstractProxy
 	/// <summary>
 	/// Set up the state for the new stream.
 	/// </summary>
-	protected bool ProcessResponse(IxraVoAbstractProxyOperation op_, int numBytesRead_)
+	protected bool ProcessResponse(ConnectOperation op_, int numBytesRead_)
 	{
 		int startIndex = StartOffset;
        // A zero-byte reply ends the handshake as a failure. Asynchronously the error goes on the

@@ -417,6 +417,66 @@ namespace PrireFen.IxraVo{
             m_invokeQueue.Enqueue(new IxraVoInvokeAsync(cb_, res_));
             m_throttle.Set();
         }
+
+        /// <summary>
+        /// Puts a callback with its parameters on the queue of callbacks to invoke, and wakes up
+        /// the loop if it is sleeping.
+        /// </summary>
+        public void DispatchCallback(Delegate method_, params object[] args_)
+        {
+            m_invokeQueue.Enqueue(new IxraVoInvokeAny(method_, args_));
+            m_throttle.Set();
+        }
+
+        public void DispatchCallback(IxraVoVoidVoidDelegate cb_)
+        {
+            m_invokeQueue.Enqueue(new IxraVoInvokeVoid(cb_));
+            m_throttle.Set();
+        }
+
+        public void DispatchCallbackWithState(IxraVoVoidObjectDelegate cb_, object state_)
+        {
+            m_invokeQueue.Enqueue(new IxraVoInvokeObject(cb_, state_));
+            m_throttle.Set();
+        }
+
+        /// <summary>
+        /// Runs the callback on the loop thread and waits for its result. On the loop thread it
+        /// runs at once; from another thread the call blocks until the loop has run it. An
+        /// exception of the callback is rethrown wrapped in an IxraVoInvocationException.
+        /// </summary>
+        public object Invoke(Delegate method_, params object[] args_)
+        {
+            var ret = InvokeAndWait(new IxraVoInvokeAny(method_, args_));
+            return ret;
+        }
+
+        public void Invoke(IxraVoVoidVoidDelegate cb_)
+        {
+            InvokeAndWait(new IxraVoInvokeVoid(cb_));
+        }
+
+        public void InvokeWithState(IxraVoVoidObjectDelegate cb_, object state_)
+        {
+            InvokeAndWait(new IxraVoInvokeObject(cb_, state_));
+        }
+
+        protected object InvokeAndWait(IIxraVoExecute execute_)
+        {
+            var call = new IxraVoInvokeSynchronising(execute_);
+            if (InvokeRequired)
+            {
+                m_invokeQueue.Enqueue(call);
+                m_throttle.Set();
+            }
+            else
+            {
+                call.Execute();
+            }
+
+            var ret = call.WaitUntilDone();
+            return ret;
+        }
         
         /// <summary>
         /// Is the loop running?
@@ -648,8 +708,9 @@ namespace PrireFen.IxraVo{
             }
         }
  
-        protected override void OnDispose(bool disposing_)
+        protected override void Dispose(bool disposing_)
         {
+            base.Dispose(disposing_);
         }
          
         /// <summary>

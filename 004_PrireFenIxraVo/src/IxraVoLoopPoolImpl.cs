@@ -122,6 +122,12 @@ namespace PrireFen.IxraVo {
             IxraVoInvokeVoid invoker = new IxraVoInvokeVoid(cb_);
             ThreadPool.QueueUserWorkItem(m_wakeup, invoker);
         }
+        public void InvokeLater(Delegate cb_, params object[] params_) {
+            ThreadPool.QueueUserWorkItem(m_wakeup, new IxraVoInvokeAny(cb_, params_));
+        }
+        public void InvokeLaterWithState(IxraVoVoidObjectDelegate cb_, Object state_) {
+            ThreadPool.QueueUserWorkItem(m_wakeup, new IxraVoInvokeObject(cb_, state_));
+        }
         protected void WakeupExecuteResponse(Object o_) {
 	        IIxraVoExecute e = (IIxraVoExecute)o_;
 	        e.Execute();

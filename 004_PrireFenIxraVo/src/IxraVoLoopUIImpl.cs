@@ -420,6 +420,16 @@ namespace PrireFen.IxraVo
          DoAsyncInvoke(new IxraVoInvokeAsync(cb_, res_));
       }
 
+      public void DispatchCallback(IxraVoVoidVoidDelegate cb_)
+      {
+         DoAsyncInvoke(new IxraVoInvokeVoid(cb_));
+      }
+
+      public void DispatchCallbackWithState(IxraVoVoidObjectDelegate cb_, object state_)
+      {
+         DoAsyncInvoke(new IxraVoInvokeObject(cb_, state_));
+      }
+
       //
       // Protected instance methods.
       //

@@ -47,7 +47,7 @@ namespace PrireFen.IxraVo
 			length_ = (int) this.Length;
 			// Moving to the end marks the stream's contents as consumed by this call.
 			this.Seek(0, System.IO.SeekOrigin.End);
-			return IxraVoChunkTypeEnum.CHUNK_IS_RESIDUE_IN_SOURCE;
+			return IxraVoChunkTypeEnum.LAST;
 		}
 	}
 }

@@ -6,7 +6,6 @@ using System.Runtime.CompilerServices;
 using System.Net.Sockets;
 
 using PrireFen.Tools;
-using PrireFen.Tools.Common;
 using PrireFen.Tools.Xml;
 using PrireFen.IxraVo;
 

@@ -229,7 +229,7 @@ namespace PrireFen.IxraVo {
                 int size = ((IIxraVoMessageTransport)this).EndSend(res_);
                 DoneSendNotify(new IxraVoSendDoneEventArgs(m_id, size, res_.AsyncState));
             } catch (Exception e) {
-                ErrorNotify(IxraVoConnectionErrorEnum.SendProblems, e, res_.AsyncState);
+                ErrorNotify(IxraVoConnectionErrorEnum.WRITE_ERROR, e, res_.AsyncState);
             }
         }
         protected void DoneSendNotify(Object state_) {
@@ -356,14 +356,14 @@ namespace PrireFen.IxraVo {
 
         /// <summary>
         /// Any failure ending the background operation, or from a read handler, is reported through
-        /// OnError as RecvProblems.
+        /// OnError as READ_ERROR.
         /// </summary>
         protected void BackgroundReadDone(IAsyncResult res_) {
             try {
                 m_backgroundReadOperation.EndOperation();
                 ReadNotify(((ReadOperation)res_).m_message);
             } catch (Exception exc) {
-                ErrorNotify(IxraVoConnectionErrorEnum.RecvProblems, exc, res_.AsyncState);
+                ErrorNotify(IxraVoConnectionErrorEnum.READ_ERROR, exc, res_.AsyncState);
             }
         }
 

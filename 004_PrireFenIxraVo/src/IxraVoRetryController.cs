@@ -17,17 +17,6 @@ namespace PrireFen.IxraVo
 	// Delegates
 	public delegate void IxraVoRetryControllerDelegate(object sender_, IxraVoRetryControllerEventArgs state_);
 	
-	// Event args
-	public class IxraVoRetryControllerEventArgs : EventArgs
-	{
-		public IxraVoRetryControllerEventArgs(IxraVoRetryControllerStateEnum state_)
-		{
-			State = state_;
-		}
-
-		public IxraVoRetryControllerStateEnum State;
-	}
-
 	// Interface
 	public interface IIxraVoRetryController
 	{

@@ -125,6 +125,30 @@ namespace PrireFen.IxraVo
 			}
 		}
 
+		// Notify a new connection. Like errors, it reaches the handlers on the loop's thread.
+		protected void NewConnectionNotify(IIxraVoLayer connection_, IxraVoID connId_)
+		{
+			IxraVoNewConnectionEventArgs args = new IxraVoNewConnectionEventArgs(m_id, connId_, connection_);
+			if( m_loop.InvokeRequired)
+			{
+				m_loop.DispatchCallbackWithState(m_syncedNewConnectionNotify, args);
+			} else {
+				SyncedNewConnectionNotify(args);
+			}
+		}
+
+		// Notify of connection loss.
+		protected void RemoveConnectionNotify(IIxraVoLayer connection_, IxraVoID connId_)
+		{
+			IxraVoRemoveConnectionEventArgs args = new IxraVoRemoveConnectionEventArgs(m_id, connId_, connection_);
+			if( m_loop.InvokeRequired)
+			{
+				m_loop.DispatchCallbackWithState(m_syncedRemoveConnectionNotify, args);
+			} else {
+				SyncedRemoveConnectionNotify(args);
+			}
+		}
+
 		// Notify error.
 		protected void ErrorNotify(IxraVoServerErrorEventArgs args_) 
 		{

@@ -18,39 +18,39 @@ namespace PrireFen.IxraVo {
             new Hashtable();
         static IxraVoServerCertValidationStatus() {
             IxraVoServerCertValidationStatus.messages[
-                IxraVoServerCertValidationFailureEnum.BAD_ISSUER_NAME] =
+                IxraVoServerCertValidationFailureEnum.UNTRUSTED_DOMAIN] =
                 "Specified hostname is not in a trusted domain.";
             IxraVoServerCertValidationStatus.messages[
-                IxraVoServerCertValidationFailureEnum.NO_TRUSTED_ROOT] =
+                IxraVoServerCertValidationFailureEnum.ISSUER_NOT_RECOGNIZED] =
                 "The issuer of the server certificate is not a CA "
                 + "certificate trusted by this application.";
             IxraVoServerCertValidationStatus.messages[
-                IxraVoServerCertValidationFailureEnum.CANT_VERIFY_ISSUER_SIGNATURE] =
+                IxraVoServerCertValidationFailureEnum.ISSUER_SIGNATURE_INVALID] =
                 "The issuer's signature on the server certificate could not be verified.";
             IxraVoServerCertValidationStatus.messages[
-                IxraVoServerCertValidationFailureEnum.CERT_REVOKED] =
+                IxraVoServerCertValidationFailureEnum.REVOKED] =
                 "The server certificate has been revoked and cannot be trusted.";
             IxraVoServerCertValidationStatus.messages[
-                IxraVoServerCertValidationFailureEnum.CERT_DATE_INVALID] =
+                IxraVoServerCertValidationFailureEnum.EXPIRED_OR_NOT_YET_VALID] =
                 "The server certificate has either expired or is not yet valid.";
             IxraVoServerCertValidationStatus.messages[
-                IxraVoServerCertValidationFailureEnum.BAD_ROOT] =
+                IxraVoServerCertValidationFailureEnum.ISSUER_DOES_NOT_MATCH_EXPECTED_TRUSTED_CA] =
                 "The server certificate cannot be accepted. "
                 + "It has not been signed by the expected root CA.";
             IxraVoServerCertValidationStatus.messages[
-                IxraVoServerCertValidationFailureEnum.BAD_COMMON_NAME] =
+                IxraVoServerCertValidationFailureEnum.COMMON_NAME_INVALID] =
                 "Verification of the Common Name field of the "
                 + "server certificate failed.";
             IxraVoServerCertValidationStatus.messages[
-                IxraVoServerCertValidationFailureEnum.BAD_CERT] =
+                IxraVoServerCertValidationFailureEnum.NOT_FOR_SPECIFIED_HOST] =
                 "The server certificate cannot be accepted. "
                 + "It is not issued for host connected to";
             IxraVoServerCertValidationStatus.messages[
-                IxraVoServerCertValidationFailureEnum.BAD_KEY_USAGE] =
+                IxraVoServerCertValidationFailureEnum.KEY_USAGE_INVALID] =
                 "Verification of the Key Usage field of the "
                 + "server certificate failed.";
             IxraVoServerCertValidationStatus.messages[
-                IxraVoServerCertValidationFailureEnum.BAD_CERT_APPLICATION_DEFINED] =
+                IxraVoServerCertValidationFailureEnum.APPLICATION_DEFINED_FAILURE] =
                 "Application defined validation failed.";
         }
         // Constructors

@@ -37,11 +37,11 @@ namespace PrireFen.IxraVo {
         #region IIxraVoConnectionStatus Members
 
         /// <summary>
-        /// Always reports Connected; OnState is never raised here.
+        /// Always reports ESTABLISHED; OnState is never raised here.
         /// </summary>
         IxraVoConnectionLayerStateEnum IIxraVoConnectionStatus.State {
             get {
-                IxraVoConnectionLayerStateEnum state = IxraVoConnectionLayerStateEnum.Connected;
+                IxraVoConnectionLayerStateEnum state = IxraVoConnectionLayerStateEnum.ESTABLISHED;
                 return state;
             }
         }

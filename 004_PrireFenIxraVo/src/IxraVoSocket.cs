@@ -125,15 +125,6 @@ namespace PrireFen.IxraVo {
 			IxraVoIntAsyncOperation asyncOperation = (IxraVoIntAsyncOperation)res_.AsyncState;
 
 			try {
-				// The log calls sit inside the same try as EndReceive. A failure while logging is
-				// therefore caught by the general catch and reported as the read's exception, and
-				// no byte count is set.
-				OpenLogAppend(@"c:\temp\socket.log", "IxraVowork Log Begin");
-
-				PrireFen.Tools.Log.LogEntryManager.Add(new PrireFen.Tools.Log.InfoLogEntry("__SYSTEMLOG__", "IxraVoSocket.DoneRead", "" + res_.ToString(), ""));
-
-				PrireFen.Tools.Log.LogFileHelper.FlushAll();
-
 				// Byte count received. Zero means the peer closed its side of the connection.
 				asyncOperation.Result = m_socket.EndReceive(res_);
 
@@ -141,6 +132,17 @@ namespace PrireFen.IxraVo {
 				asyncOperation.Exception = new IxraVoBrokenPipeException(m_id, ex.Message, ex);
 			} catch (Exception e) {
 				asyncOperation.Exception = e;
+			}
+
+			// The log calls have their own try, so a log that cannot be opened or written does not
+			// fail the read.
+			try {
+				OpenLogAppend(@"c:\temp\socket.log", "IxraVowork Log Begin");
+
+				PrireFen.Tools.Log.LogEntryManager.Add(new PrireFen.Tools.Log.InfoLogEntry("__SYSTEMLOG__", "IxraVoSocket.DoneRead", "" + res_.ToString(), ""));
+
+				PrireFen.Tools.Log.LogFileHelper.FlushAll();
+			} catch (Exception) {
 			}
 
 			// Reached on success and on failure alike, so a pending caller is released either way.
@@ -158,7 +160,7 @@ namespace PrireFen.IxraVo {
 		    string nFileCreationDescription= String.Format("{0} - System log {1}", nDescription, DateTime.Now.ToString("dd MMM yyyy"));
 		    string nFileName = FileName;
 		    
-			PrireFen.Tools.Log.LogFileHelper.OpenAppend(PrireFen.Tools.Log.LogFileHelper.LogFileType.Text,nFileName,"__SYSTEMLOG__",string.Format("{0} - System log {1}", nDescription, DateTime.Now.ToString("dd MMM yyyy")),System.Text.Encoding.ASCII,false,false);
+			PrireFen.Tools.Log.LogFileHelper.OpenAppend(PrireFen.Tools.Log.LogFileHelper.LogFileType.PlainTextFile,nFileName,"__SYSTEMLOG__",string.Format("{0} - System log {1}", nDescription, DateTime.Now.ToString("dd MMM yyyy")),System.Text.Encoding.ASCII,false,false);
 		}	
 
 

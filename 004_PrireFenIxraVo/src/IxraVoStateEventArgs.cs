@@ -7,6 +7,11 @@ namespace PrireFen.IxraVo
    public class IxraVoStateEventArgs : IxraVoEventArgs
    {
 
+      public IxraVoStateEventArgs(IxraVoID id_, IxraVoConnectionStateEnum state_) : base(id_)
+      {
+         m_state = state_;
+      }
+
       //
       // Public instance accessor and mutator methods.
       //

@@ -1,10 +1,15 @@
 namespace PrireFen.IxraVo
 {
    /// <summary>
-   /// Read-only state. Nothing here sets m_state; only derived classes can.
+   /// Read-only state, set once by the constructor.
    /// </summary>
    public class IxraVoStateObjectEventArgs : IxraVoEventArgs
    {
+
+      public IxraVoStateObjectEventArgs(IxraVoID id_, object state_) : base(id_)
+      {
+         m_state = state_;
+      }
 
       //
       // Public instance Accessor methods.

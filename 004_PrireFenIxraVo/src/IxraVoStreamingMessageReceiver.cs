@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Threading;
 
 
 namespace PrireFen.IxraVo
@@ -8,7 +9,7 @@ namespace PrireFen.IxraVo
 public partial class IxraVoStreamingMessageReceiver : IxraVoAbstractLayer, IIxraVoMessageReceiver, IIxraVoTransportErrorStatus, IIxraVoControllableLayer
 {
 	/// <summary>
-	/// Raised with state CONN_STATE_BROKEN when a read returns zero bytes or throws
+	/// Raised with state DISCONNECTED when a read returns zero bytes or throws
 	/// IxraVoBrokenPipeException; handlers get m_callAs as sender.
 	/// </summary>
 	public event IxraVoConnectionLayerStateDelegate OnPipeBroken;
@@ -161,12 +162,107 @@ public partial class IxraVoStreamingMessageReceiver : IxraVoAbstractLayer, IIxra
 		return res.m_numBytes;
 	}
 
+	protected void Init()
+	{
+		m_readOpQueue = new Queue();
+		m_doneRead    = new AsyncCallback(DoneRead);
+		m_buffer      = new IxraVoBoundedBuffer(new byte[IxraVoBoundedBuffer.AllocSize], 0, 0);
+	}
+
+	/// <summary>
+	/// Starts the next queued read unless one is running. A message may already be complete in
+	/// the bytes left by the previous one; otherwise the stream is read.
+	/// </summary>
+	protected void AttemptADequeueRun()
+	{
+		if (Interlocked.CompareExchange(ref m_readingForMsgDone, 0, 1) != 1)
+			return;
+
+		IxraVoStreamingMessageReceiverOperation se;
+		lock (m_readOpQueue)
+		{
+			// Released under the queue lock, so a read enqueued meanwhile finds the flag free.
+			if (m_readOpQueue.Count == 0)
+			{
+				Interlocked.Exchange(ref m_readingForMsgDone, 1);
+				return;
+			}
+			se = (IxraVoStreamingMessageReceiverOperation) m_readOpQueue.Dequeue();
+		}
+
+		try
+		{
+			if (m_buffer.UnProcessedBytesSize > 0)
+			{
+				se.m_numBytes = m_buffer.UnProcessedBytesSize;
+				if (DoEndRead(se))
+					return;
+			}
+			m_stream.BeginRead(m_buffer.GetBytes(), m_buffer.WriteOffset, IxraVoBoundedBuffer.ReadSize, m_doneRead, se);
+		}
+		catch (Exception ex)
+		{
+			NotifyError(se, ex);
+		}
+	}
+
+	/// <summary>
+	/// Hands the message content found in the unread bytes to the operation's message and
+	/// notifies the operation on its first content, so the reader can start before the whole
+	/// message is in. Returns true once the message is complete; the next queued read is then
+	/// started. Returns false while more bytes are needed.
+	/// </summary>
+	protected bool DoEndRead(IxraVoStreamingMessageReceiverOperation op_)
+	{
+		byte[] bytes      = m_buffer.GetBytes();
+		int start         = m_buffer.ReadOffset;
+		bool headerRead   = op_.m_msgSize >= 0;
+		int prevLength    = op_.m_numBytesPutIn;
+		int contentStart  = start;
+		bool complete     = m_inspector.IsComplete(bytes, start, m_buffer.UnProcessedBytesSize,
+			ref contentStart, ref op_.m_numBytesPutIn, ref op_.m_msgSize);
+
+		int chunk = 0;
+		if (op_.m_msgSize >= 0)
+		{
+			int headerSize = headerRead ? 0 : contentStart - start;
+			chunk = headerRead ? op_.m_numBytesPutIn - prevLength : op_.m_numBytesPutIn;
+			if (chunk > 0)
+				op_.m_message.AddBuffer(new IxraVoBoundedBuffer(bytes, start + headerSize, chunk));
+			m_buffer.Processed(headerSize + chunk);
+		}
+
+		// The message's stream keeps referring to the array its chunks came from, so the rest
+		// moves to a new array instead of being overwritten by the next read.
+		if (chunk > 0 || m_buffer.Capacity < IxraVoBoundedBuffer.ReadSize)
+			MoveRestToNewBuffer();
+
+		if (op_.m_msgSize >= 0)
+			op_.Notify();
+
+		if (complete)
+		{
+			op_.m_message.Complete();
+			Interlocked.Exchange(ref m_readingForMsgDone, 1);
+			AttemptADequeueRun();
+		}
+		return complete;
+	}
+
+	protected void MoveRestToNewBuffer()
+	{
+		int rest     = m_buffer.UnProcessedBytesSize;
+		byte[] bytes = new byte[Math.Max(IxraVoBoundedBuffer.AllocSize, rest + IxraVoBoundedBuffer.ReadSize)];
+		Array.Copy(m_buffer.GetBytes(), m_buffer.ReadOffset, bytes, 0, rest);
+		m_buffer     = new IxraVoBoundedBuffer(bytes, 0, rest);
+	}
+
 	protected void NotifyDisconnectState()
 	{
 		if (OnPipeBroken != null)
 		{
 			OnPipeBroken(m_callAs, new IxraVoConnectionLayerEventArgs(
-				IxraVoConnectionLayerStateEnum.CONN_STATE_BROKEN,
+				IxraVoConnectionLayerStateEnum.DISCONNECTED,
 				m_id,
 				m_headOfChain));
 		}

@@ -152,7 +152,7 @@ namespace PrireFen.IxraVo
             ms.GetBytes(out b, out offset, out count);
             content_ = new IxraVoBoundedBuffer(b, offset, count);
 
-            m_framer.PrepareForSend(out content_, out prefix_, out suffix_);
+            m_framer.PrepareForSend(ref content_, out prefix_, out suffix_);
         }
 
 

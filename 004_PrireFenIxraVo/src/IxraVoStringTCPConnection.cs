@@ -19,5 +19,23 @@ namespace PrireFen.IxraVo
         {
 
         }
+
+        /// <summary>
+        /// Messages are IxraVoStringMessage, framed by IxraVoStringProtocol's length prefix.
+        /// </summary>
+        public IxraVoStringTCPConnection(IIxraVoLoop loop_,
+            IxraVoInetAddress address_,
+            IxraVoID name_,
+            bool enableInitialRead_) : base(loop_, address_, name_, enableInitialRead_, new IxraVoStringProtocol())
+        {
+
+        }
+
+        public IxraVoStringTCPConnection(IIxraVoLoop loop_,
+            IxraVoID name_,
+            bool enableInitialRead_) : base(loop_, name_, enableInitialRead_, new IxraVoStringProtocol())
+        {
+
+        }
     }
 }

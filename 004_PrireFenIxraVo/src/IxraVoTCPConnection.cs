@@ -33,6 +33,29 @@ namespace PrireFen.IxraVo
          ConstructLayers(address_, DEFAULT_PROTOCOL, enableInitialRead_);
       }
 
+      /// <summary>
+      /// As above, with the connection's name given instead of a generated one.
+      /// </summary>
+      public IxraVoTCPConnection(
+         IIxraVoLoop loop_,
+         IIxraVoAddress address_,
+         IxraVoID id_,
+         bool enableInitialRead_)
+         :
+         base(loop_, id_)
+      {
+         ConstructLayers(address_, DEFAULT_PROTOCOL, enableInitialRead_);
+      }
+
+      /// <summary>
+      /// Builds no layers, so a derived class can construct them with its own protocol.
+      /// </summary>
+      protected IxraVoTCPConnection(IIxraVoLoop loop_, IxraVoID id_)
+         :
+         base(loop_, id_)
+      {
+      }
+
       //
       // Protected instance methods.
       //

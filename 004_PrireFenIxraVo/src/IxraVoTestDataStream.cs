@@ -10,6 +10,7 @@ namespace PrireFen.IxraVo
 
 	public interface IIxraVoTestDataStream
 	{
+		IxraVoTestDataStateEnum TestDataState { get; }
 		void SendDataToTest(IxraVoBuffer dataToTest_);
 		void RetreiveTestDataFromEndPointToTest(IxraVoBuffer putDataInHere_);
 		void RetreiveTestDataFromTestToEndPoint(IxraVoBuffer putDataInHere_);

@@ -1,0 +1,9 @@
+namespace PrireFen.IxraVo
+{
+	/// <summary>
+	/// Settings of an authentication mechanism.
+	/// </summary>
+	public interface IIxraVoAuthProperties
+	{
+	}
+}

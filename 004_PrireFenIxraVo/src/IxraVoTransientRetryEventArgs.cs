@@ -1,0 +1,7 @@
+namespace PrireFen.IxraVo
+{
+	public class IxraVoTransientRetryEventArgs : IxraVoEventArgs {
+
+		public IxraVoTransientRetryEventArgs(IxraVoID id_) : base(id_) {}
+	}
+}
