@@ -1,0 +1,202 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using PrireFen.IxraVo;
+using Xunit;
+
+namespace IxraVo.Tests
+{
+    /// <summary>
+    /// The client connection the program runs on: IxraVoTCPConnection on the pool loop against a
+    /// loopback TcpListener.
+    /// </summary>
+    public class TcpConnectionTests
+    {
+        const int WAIT = 10000;
+
+        static IxraVoTCPConnection NewConnection(int port_, bool read_)
+        {
+            return new IxraVoTCPConnection(IxraVoLoopPoolImpl.Instance(),
+                new IxraVoInetAddress("127.0.0.1:" + port_), new IxraVoID("test"), read_);
+        }
+
+        static int FreePort()
+        {
+            TcpListener l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            int port = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            return port;
+        }
+
+        static string ReadFrom(NetworkStream stream_, int count_)
+        {
+            byte[] buf = new byte[count_];
+            int got = 0;
+            while (got < count_)
+            {
+                int n = stream_.Read(buf, got, count_ - got);
+                if (n == 0) break;
+                got += n;
+            }
+            return Encoding.ASCII.GetString(buf, 0, got);
+        }
+
+        static string Text(IIxraVoMessage message_)
+        {
+            byte[] bytes; int offset, length;
+            ((IxraVoByteMessage)message_).GetBytes(out bytes, out offset, out length);
+            return Encoding.ASCII.GetString(bytes, offset, length);
+        }
+
+        [Fact]
+        public void ConnectsSendsReadsAndReportsThePeerClosing()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            IxraVoTCPConnection conn = NewConnection(((IPEndPoint)listener.LocalEndpoint).Port, true);
+            ManualResetEvent connected = new ManualResetEvent(false);
+            ManualResetEvent disconnected = new ManualResetEvent(false);
+            ManualResetEvent sent = new ManualResetEvent(false);
+            ManualResetEvent read = new ManualResetEvent(false);
+            StringBuilder received = new StringBuilder();
+            conn.OnConnect += (s, a) => connected.Set();
+            conn.OnDisconnect += (s, a) => disconnected.Set();
+            conn.OnSendDone += (s, a) => { if (a.Sent == 5) sent.Set(); };
+            conn.OnRead += (s, a) => { lock (received) { received.Append(Text(a.Message)); if (received.ToString() == "world") read.Set(); } };
+            try
+            {
+                conn.SyncConnect();
+                using (TcpClient peer = listener.AcceptTcpClient())
+                {
+                    NetworkStream stream = peer.GetStream();
+                    stream.ReadTimeout = WAIT;
+                    Assert.True(connected.WaitOne(WAIT));
+                    Assert.True(conn.IsConnected);
+
+                    conn.AsyncSend(Encoding.ASCII.GetBytes("hello"), 5);
+                    Assert.Equal("hello", ReadFrom(stream, 5));
+                    Assert.True(sent.WaitOne(WAIT));
+
+                    byte[] world = Encoding.ASCII.GetBytes("world");
+                    stream.Write(world, 0, world.Length);
+                    Assert.True(read.WaitOne(WAIT));
+
+                    // Nobody to reconnect to once the peer is gone.
+                    listener.Stop();
+                }
+                Assert.True(disconnected.WaitOne(WAIT));
+                Assert.False(conn.IsConnected);
+            }
+            finally
+            {
+                conn.Close();
+                listener.Stop();
+            }
+        }
+
+        [Fact]
+        public void WithNobodyListeningItRetriesAndNeverConnects()
+        {
+            IxraVoTCPConnection conn = NewConnection(FreePort(), true);
+            ManualResetEvent retried = new ManualResetEvent(false);
+            ManualResetEvent failed = new ManualResetEvent(false);
+            bool connected = false;
+            conn.OnConnect += (s, a) => connected = true;
+            conn.OnRetry += (s, a) => retried.Set();
+            conn.OnError += (s, a) => { if (a.Error == IxraVoConnectionErrorEnum.CONNECT_FAILED) failed.Set(); };
+            try
+            {
+                conn.AsyncConnect(null);
+                Assert.True(failed.WaitOne(WAIT));
+                Assert.True(retried.WaitOne(WAIT));
+                Assert.False(connected);
+                Assert.False(conn.IsConnected);
+                Assert.Throws<IxraVoInvalidOperationException>(() => conn.AsyncSend(new byte[1], 1));
+            }
+            finally
+            {
+                conn.Close();
+            }
+        }
+
+        [Fact]
+        public void SyncConnectToNobodyThrows()
+        {
+            IxraVoTCPConnection conn = NewConnection(FreePort(), true);
+            try
+            {
+                Assert.Throws<IxraVoConnectionException>(() => conn.SyncConnect());
+                Assert.False(conn.IsConnected);
+            }
+            finally
+            {
+                conn.Close();
+            }
+        }
+
+        [Fact]
+        public void WithReadingDisabledBytesWaitForSyncRead()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            IxraVoTCPConnection conn = NewConnection(((IPEndPoint)listener.LocalEndpoint).Port, false);
+            bool readEvent = false;
+            conn.OnRead += (s, a) => readEvent = true;
+            try
+            {
+                conn.SyncConnect();
+                using (TcpClient peer = listener.AcceptTcpClient())
+                {
+                    byte[] abc = Encoding.ASCII.GetBytes("abc");
+                    peer.GetStream().Write(abc, 0, abc.Length);
+
+                    IxraVoByteMessage message = new IxraVoByteMessage();
+                    Assert.Equal(3, conn.SyncRead(message, WAIT));
+                    Assert.Equal("abc", Text(message));
+                    Assert.False(readEvent);
+                    Assert.Throws<IxraVoInvalidOperationException>(() => { conn.EnableReading(); conn.SyncRead(new IxraVoByteMessage(), WAIT); });
+                }
+            }
+            finally
+            {
+                conn.Close();
+                listener.Stop();
+            }
+        }
+
+        class Client : IxraVoAbstractClient
+        {
+            IxraVoTCPConnection m_conn;
+            public Client(IxraVoTCPConnection conn_) { m_conn = conn_; }
+            protected override IxraVoAbstractLayersConnectionAdapter Connection { get { return m_conn; } }
+        }
+
+        [Fact]
+        public void AbstractClientForwardsToTheConnection()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            Client client = new Client(NewConnection(((IPEndPoint)listener.LocalEndpoint).Port, true));
+            ManualResetEvent connected = new ManualResetEvent(false);
+            client.OnConnect += (s, a) => connected.Set();
+            try
+            {
+                client.SyncConnect();
+                Assert.True(connected.WaitOne(WAIT));
+                Assert.True(client.IsConnected);
+                Assert.Equal(IxraVoConnectionStateEnum.ESTABLISHED, client.State);
+                client.Close();
+                Assert.False(client.IsConnected);
+            }
+            finally
+            {
+                client.Close();
+                listener.Stop();
+            }
+        }
+    }
+}
