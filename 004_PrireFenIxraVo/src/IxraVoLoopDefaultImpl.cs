@@ -708,11 +708,6 @@ namespace PrireFen.IxraVo{
             }
         }
  
-        protected override void Dispose(bool disposing_)
-        {
-            base.Dispose(disposing_);
-        }
-         
         /// <summary>
         /// One registration. Times are milliseconds since the file-time epoch, and period 0 means
         /// one-shot. Its own monitor guards its fields against calls from other threads.
