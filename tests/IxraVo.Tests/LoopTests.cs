@@ -6,8 +6,8 @@ using Xunit;
 namespace IxraVo.Tests
 {
     /// <summary>
-    /// Each loop runs a callback handed to it from another thread and a timer, and Loop returns
-    /// after Quit.
+    /// Each loop runs a callback handed to it from another thread and a timer, skips a cancelled
+    /// timer, and Loop returns after Quit.
     /// </summary>
     public class LoopTests
     {
@@ -46,10 +46,13 @@ namespace IxraVo.Tests
 
             loop.InvokeLaterWithState(o => { if ((string)o == "state") invoked.Set(); }, "state");
             Assert.True(invoked.WaitOne(WAIT));
+            bool cancelledRan = false;
+            loop.CancelCallback(loop.CallbackAfterDelay(20, (t, a) => cancelledRan = true));
             loop.CallbackAfterDelay(50, (t, a) => { timed.Set(); loop.Quit(); });
             Assert.True(timed.WaitOne(WAIT));
             Assert.True(thread.Join(WAIT));
             Assert.Null(error);
+            Assert.False(cancelledRan);
             Assert.False(loop.IsRunning);
         }
 
