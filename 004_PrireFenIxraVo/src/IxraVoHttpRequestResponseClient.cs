@@ -257,7 +257,13 @@ namespace PrireFen.IxraVo
 
             try
             {
-                if (GetNumWorkerThread() < 2)
+                // A request without a body (a GET) has no request stream: the web request
+                // refuses one with a ProtocolViolationException, an InvalidOperationException.
+                if (op.m_bytesToSend == null)
+                {
+                    StartGetResponse(op);
+                }
+                else if (GetNumWorkerThread() < 2)
                 {
                     System.Threading.ThreadPool.QueueUserWorkItem(new System.Threading.WaitCallback(StartGetRequestStream), op);
                 }
