@@ -1,0 +1,172 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using System.Xml;
+using PrireFen.IxraVo;
+using Xunit;
+
+namespace IxraVo.Tests
+{
+    /// <summary>
+    /// The optional layers of a connection: address lists with fail-over and fail-back, tapping,
+    /// the auth layer against a loopback peer, and recording replayed with no network.
+    /// </summary>
+    public class LayerTests
+    {
+        const int WAIT = 15000;
+
+        static int FreePort()
+        {
+            TcpListener l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            int port = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            return port;
+        }
+
+        static int PortOf(TcpListener listener_)
+        {
+            return ((IPEndPoint)listener_.LocalEndpoint).Port;
+        }
+
+        static string ReadFrom(NetworkStream stream_, int count_)
+        {
+            byte[] buf = new byte[count_];
+            int got = 0;
+            while (got < count_)
+            {
+                int n = stream_.Read(buf, got, count_ - got);
+                if (n == 0) break;
+                got += n;
+            }
+            return Encoding.ASCII.GetString(buf, 0, got);
+        }
+
+        static string ReadLine(NetworkStream stream_)
+        {
+            StringBuilder line = new StringBuilder();
+            int b;
+            while ((b = stream_.ReadByte()) != -1)
+            {
+                line.Append((char)b);
+                if (b == '\n') break;
+            }
+            return line.ToString();
+        }
+
+        static void Write(NetworkStream stream_, string text_)
+        {
+            byte[] bytes = Encoding.ASCII.GetBytes(text_);
+            stream_.Write(bytes, 0, bytes.Length);
+        }
+
+        static string Text(IIxraVoMessage message_)
+        {
+            byte[] bytes; int offset, length;
+            ((IxraVoByteMessage)message_).GetBytes(out bytes, out offset, out length);
+            return Encoding.ASCII.GetString(bytes, offset, length);
+        }
+
+        // ---------------------------------------------------------------- I5
+
+        [Fact]
+        public void FailsOverToTheNextAddressAndFailsBackWhenThePrimaryReturns()
+        {
+            int primaryPort = FreePort();
+            TcpListener secondary = new TcpListener(IPAddress.Loopback, 0);
+            secondary.Start();
+            TcpListener primary = new TcpListener(IPAddress.Loopback, primaryPort);
+
+            // The addresses come from the configuration XML, whatever prefix it uses.
+            string xml = "<c:Config xmlns:c='urn:c'><c:TCPAccessPoints>" +
+                "<c:AccessPoint><c:Host>127.0.0.1</c:Host><c:Port>" + primaryPort + "</c:Port></c:AccessPoint>" +
+                "<c:AccessPoint><c:Host>127.0.0.1</c:Host><c:Port>" + PortOf(secondary) + "</c:Port></c:AccessPoint>" +
+                "</c:TCPAccessPoints></c:Config>";
+            IxraVoAddressSelector selector = new IxraVoAddressSelector();
+            IxraVoAddressListConfigurator.Configure(XmlReader.Create(new StringReader(xml)), selector);
+            Assert.Equal(primaryPort, ((IxraVoInetAddress)selector.Primary).Port);
+            Assert.Equal(PortOf(secondary), ((IxraVoInetAddress)selector.Secondary).Port);
+
+            IxraVoTCPConnection conn = new IxraVoTCPConnection(IxraVoLoopPoolImpl.Instance(),
+                selector.Primary, new IxraVoID("failover"), true);
+            conn.BackupAddress = selector.Secondary;
+            ManualResetEvent connected = new ManualResetEvent(false);
+            conn.OnConnect += (s, a) => connected.Set();
+
+            IxraVoFailBackConnection failBack = new IxraVoFailBackConnection("failback",
+                IxraVoLayerUtils.BuildChain(new IxraVoConnectionController(), selector,
+                    new IxraVoTCPChannel(), new IxraVoIOStream()));
+            ManualResetEvent primaryBack = new ManualResetEvent(false);
+            failBack.OnConnect += (s, a) => primaryBack.Set();
+            try
+            {
+                // The primary refuses, so the connection ends up on the secondary.
+                conn.AsyncConnect(null);
+                Assert.True(connected.WaitOne(WAIT));
+                Assert.True(secondary.Server.Poll(WAIT * 1000, SelectMode.SelectRead));
+                secondary.AcceptTcpClient().Close();
+
+                // The fail-back connection tries only the primary, and connects once it listens.
+                failBack.Start();
+                Assert.False(primaryBack.WaitOne(500));
+                primary.Start();
+                Assert.True(primaryBack.WaitOne(WAIT));
+                Assert.Equal(IxraVoConnectionLayerStateEnum.ESTABLISHED, failBack.State);
+                Assert.True(primary.Server.Poll(WAIT * 1000, SelectMode.SelectRead));
+            }
+            finally
+            {
+                failBack.Stop();
+                conn.Close();
+                secondary.Stop();
+                primary.Stop();
+            }
+        }
+
+        // ---------------------------------------------------------------- I10
+
+        [Fact]
+        public void TappingReportsEachWriteAndRead()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            IxraVoTCPConnection conn = new IxraVoTCPConnection(IxraVoLoopPoolImpl.Instance(),
+                new IxraVoInetAddress("127.0.0.1:" + PortOf(listener)), new IxraVoID("tap"), true);
+            List<IxraVoTapEventArgs> taps = new List<IxraVoTapEventArgs>();
+            ManualResetEvent both = new ManualResetEvent(false);
+            conn.OnTap += (s, a) => { lock (taps) { taps.Add(a); if (taps.Count == 2) both.Set(); } };
+            conn.Tapping = true;
+            try
+            {
+                conn.SyncConnect();
+                using (TcpClient peer = listener.AcceptTcpClient())
+                {
+                    NetworkStream stream = peer.GetStream();
+                    stream.ReadTimeout = WAIT;
+                    conn.AsyncSend(Encoding.ASCII.GetBytes("hello"), 5);
+                    Assert.Equal("hello", ReadFrom(stream, 5));
+                    Write(stream, "world");
+                    Assert.True(both.WaitOne(WAIT));
+                    conn.Close();
+                }
+                lock (taps)
+                {
+                    Assert.False(taps[0].Read);
+                    Assert.Equal("hello", Text(taps[0].Data));
+                    Assert.True(taps[1].Read);
+                    Assert.Equal("world", Text(taps[1].Data));
+                    Assert.Equal(PortOf(listener), ((IxraVoInetAddress)taps[1].RemoteAddress).Port);
+                }
+            }
+            finally
+            {
+                conn.Close();
+                listener.Stop();
+            }
+        }
+    }
+}
