@@ -420,6 +420,7 @@ namespace PrireFen.IxraVo
 				{
 					opContext.m_status = IxraVoAuthStatusEnum.FAILURE;			
 					opContext.Exception = new IxraVoEstablishException(errorMsg);
+					opContext.OperationDoneNotifyUser();
 				}
 			}
 			catch(Exception e)

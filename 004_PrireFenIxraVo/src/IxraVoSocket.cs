@@ -258,7 +258,11 @@ namespace PrireFen.IxraVo {
 			}
 			int ret;
 			if (timeoutMilliseconds_ == -1) {
-				ret = DoRead(buffer_, offset_, size_);
+				// The socket starts non-blocking, so the read is made blocking for its span with the
+				// socket's own ReceiveTimeout left as it is.
+				using (IxraVoTemporaryTimeOutChange timeout = new IxraVoTemporaryTimeOutChange(m_socket, SocketOptionName.ReceiveTimeout, (int) m_socket.GetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReceiveTimeout))) {
+					ret = DoRead(buffer_, offset_, size_);
+				}
 			} else {
 				using (IxraVoTemporaryTimeOutChange timeout = new IxraVoTemporaryTimeOutChange(m_socket, SocketOptionName.ReceiveTimeout, timeoutMilliseconds_)) {
 					ret = DoRead(buffer_, offset_, size_);

@@ -127,6 +127,126 @@ namespace IxraVo.Tests
             }
         }
 
+        // ---------------------------------------------------------------- I8
+
+        /// <summary>
+        /// The TCP connection with the auth layer between the tap and the TCP channel.
+        /// </summary>
+        class AuthConnection : IxraVoTCPConnection
+        {
+            public readonly IxraVoAuthLayer Auth = new IxraVoAuthLayer();
+
+            public AuthConnection(int port_)
+                : base(IxraVoLoopPoolImpl.Instance(), new IxraVoInetAddress("127.0.0.1:" + port_), new IxraVoID("auth"), true)
+            {
+                Auth.AddAuthMechanism(new IxraVoAnonymousAuthMechanism());
+            }
+
+            protected override IIxraVoLayer BuildLayers()
+            {
+                m_rootLayer = IxraVoLayerUtils.BuildAndConfigureChain(m_config, m_connCtrl, m_addrSel,
+                    (IIxraVoLayer)m_transport, m_receiver, m_transmitter, m_tap, Auth, m_tcpChannel, m_ioStream);
+                m_socket = (IxraVoSocket)m_ioStream.IOPipe;
+                return m_rootLayer;
+            }
+        }
+
+        /// <summary>
+        /// The peer's side of the handshake up to the mechanism list; returns the client's answer.
+        /// </summary>
+        static string PeerHandshake(NetworkStream stream_)
+        {
+            Write(stream_, "MATE ACCEPT 0.9 1.0\n");
+            Assert.Equal("MATE SELECT 1.0\n", ReadLine(stream_));
+            Write(stream_, "MATE ID server@127.0.0.1 AUTHLIST Kerberos Anonymous\n");
+            return ReadLine(stream_);
+        }
+
+        [Fact]
+        public void AuthLayerAnswersWithTheAnonymousTokenBeforeDataFlows()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            AuthConnection conn = new AuthConnection(PortOf(listener));
+            ManualResetEvent read = new ManualResetEvent(false);
+            string received = null;
+            conn.OnRead += (s, a) => { received = Text(a.Message); read.Set(); };
+            string answer = null;
+            Thread peer = new Thread(() =>
+            {
+                using (TcpClient client = listener.AcceptTcpClient())
+                {
+                    NetworkStream stream = client.GetStream();
+                    stream.ReadTimeout = WAIT;
+                    answer = PeerHandshake(stream);
+                    Write(stream, "MATE OK\n");
+                    Write(stream, "data");
+                    answer += ReadFrom(stream, 5);
+                }
+            });
+            try
+            {
+                peer.Start();
+                conn.SyncConnect();
+                Assert.True(conn.IsConnected);
+                IxraVoAuthContext context = conn.Auth.AuthContext;
+                Assert.Equal(IxraVoAnonymousAuthMechanism.MECH_NAME, context.AuthMechanism);
+                Assert.Equal("server", context.AuthenticationID);
+
+                Assert.True(read.WaitOne(WAIT));
+                Assert.Equal("data", received);
+                conn.AsyncSend(Encoding.ASCII.GetBytes("hello"), 5);
+                Assert.True(peer.Join(WAIT));
+                Assert.Equal("MATE AUTH Anonymous " + IxraVoAuthConstants.USER_NAME + "\nhello", answer);
+            }
+            finally
+            {
+                conn.Close();
+                listener.Stop();
+            }
+        }
+
+        [Fact]
+        public void AuthLayerReportsTheRefusal()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            AuthConnection conn = new AuthConnection(PortOf(listener));
+            conn.RetryFlag = false;
+            ManualResetEvent failed = new ManualResetEvent(false);
+            Exception error = null;
+            bool connected = false;
+            conn.OnConnect += (s, a) => connected = true;
+            conn.OnError += (s, a) => { if (a.Error == IxraVoConnectionErrorEnum.CONNECT_FAILED) { error = a.Exception; failed.Set(); } };
+            Thread peer = new Thread(() =>
+            {
+                using (TcpClient client = listener.AcceptTcpClient())
+                {
+                    NetworkStream stream = client.GetStream();
+                    stream.ReadTimeout = WAIT;
+                    PeerHandshake(stream);
+                    Write(stream, "MATE FAILURE denied\n");
+                    ReadFrom(stream, 1);
+                }
+            });
+            try
+            {
+                peer.Start();
+                conn.AsyncConnect(null);
+                Assert.True(failed.WaitOne(WAIT));
+                Assert.IsType<IxraVoEstablishException>(error);
+                Assert.Contains("denied", error.Message);
+                Assert.False(connected);
+                Assert.False(conn.IsConnected);
+            }
+            finally
+            {
+                conn.Close();
+                listener.Stop();
+                peer.Join(WAIT);
+            }
+        }
+
         // ---------------------------------------------------------------- I10
 
         [Fact]
