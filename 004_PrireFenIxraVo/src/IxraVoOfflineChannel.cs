@@ -6,7 +6,7 @@ namespace PrireFen.IxraVo {
 
   /// <summary>
   /// A channel that never connects. EndPoint always reads as null and ignores assignments. Every
-  /// connect path yields null, and Close and Disconnect do nothing.
+  /// connect path completes at once and yields null, and Close and Disconnect do nothing.
   /// </summary>
   public class			IxraVoOfflineChannel 
                 : IxraVoIOChannelBase {
@@ -42,16 +42,19 @@ namespace PrireFen.IxraVo {
     }
 
     /// <summary>
-    /// Returns null without ever invoking cb_, so no completion arrives by callback or result.
+    /// There is nothing to connect to, so the operation is done at once and cb_ is invoked.
     /// </summary>
     protected override IAsyncResult	BeginConnect(AsyncCallback cb_, object state_)	 {
 
-      IAsyncResult aRes = null;
+      IxraVoAsyncOperation aRes = new IxraVoAsyncOperation(cb_, state_);
+      aRes.OperationDoneNotifyUser();
 			
       return aRes;
     }
 
     protected override IIxraVoEndPoint EndConnect(IAsyncResult res_)	{
+
+      ((IxraVoAsyncOperation) res_).EndOperation();
 
       IIxraVoEndPoint endPoint_
         = null;

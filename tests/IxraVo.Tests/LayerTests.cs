@@ -247,6 +247,161 @@ namespace IxraVo.Tests
             }
         }
 
+        // ---------------------------------------------------------------- I9
+
+        /// <summary>
+        /// The TCP connection with the recording layer above the tap.
+        /// </summary>
+        class RecordingConnection : IxraVoTCPConnection
+        {
+            readonly IxraVoRecordingLayer m_recording;
+
+            public RecordingConnection(int port_, string directory_)
+                : base(IxraVoLoopPoolImpl.Instance(), new IxraVoInetAddress("127.0.0.1:" + port_), new IxraVoID("rec"), true)
+            {
+                m_recording = new IxraVoRecordingLayer(directory_);
+            }
+
+            protected override IIxraVoLayer BuildLayers()
+            {
+                m_rootLayer = IxraVoLayerUtils.BuildAndConfigureChain(m_config, m_connCtrl, m_addrSel,
+                    (IIxraVoLayer)m_transport, m_receiver, m_transmitter, m_recording, m_tap, m_tcpChannel, m_ioStream);
+                m_socket = (IxraVoSocket)m_ioStream.IOPipe;
+                return m_rootLayer;
+            }
+        }
+
+        /// <summary>
+        /// The same connection with the offline channel in place of the TCP channel, over one end
+        /// of a bidirectional pipe.
+        /// </summary>
+        class OfflineConnection : IxraVoTCPConnection
+        {
+            readonly IxraVoOfflineChannel m_offline = new IxraVoOfflineChannel();
+
+            public OfflineConnection(IIxraVoIOPipe pipe_)
+                : base(IxraVoLoopPoolImpl.Instance(), null, new IxraVoID("offline"), true)
+            {
+                m_config.IOPipe = pipe_;
+            }
+
+            protected override IIxraVoLayer BuildLayers()
+            {
+                m_rootLayer = IxraVoLayerUtils.BuildAndConfigureChain(m_config, m_connCtrl, m_addrSel,
+                    (IIxraVoLayer)m_transport, m_receiver, m_transmitter, m_tap, m_offline, m_ioStream);
+                return m_rootLayer;
+            }
+        }
+
+        /// <summary>
+        /// Sends text_ on conn_ and returns the text of the next read.
+        /// </summary>
+        static string SendAndRead(IxraVoTCPConnection conn_, string text_)
+        {
+            string received = null;
+            ManualResetEvent read = new ManualResetEvent(false);
+            conn_.OnRead += (s, a) => { received = Text(a.Message); read.Set(); };
+            conn_.AsyncSend(Encoding.ASCII.GetBytes(text_), text_.Length);
+            Assert.True(read.WaitOne(WAIT));
+            return received;
+        }
+
+        [Fact]
+        public void RecordedTrafficIsPlayedBackWithNoNetwork()
+        {
+            string directory = Path.Combine(Path.GetTempPath(), "ixravo-rec-" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
+            Directory.CreateDirectory(directory);
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            RecordingConnection recording = new RecordingConnection(PortOf(listener), directory);
+            Thread peer = new Thread(() =>
+            {
+                using (TcpClient client = listener.AcceptTcpClient())
+                {
+                    NetworkStream stream = client.GetStream();
+                    stream.ReadTimeout = WAIT;
+                    if (ReadFrom(stream, 5) == "hello") Write(stream, "world");
+                    ReadFrom(stream, 1);
+                }
+            });
+            try
+            {
+                peer.Start();
+                recording.SyncConnect();
+                Assert.Equal("world", SendAndRead(recording, "hello"));
+                recording.Close();
+                Assert.True(peer.Join(WAIT));
+                Assert.True(File.Exists(directory + "rec.0.xml"));
+
+                // The playback layer sits on the far end of the pipe and answers as the peer did.
+                IxraVoBidirectionalPipe pipe = new IxraVoBidirectionalPipe();
+                pipe.OtherPipe.ID = new IxraVoID("rec.0");
+                IxraVoLayerConfig config = new IxraVoLayerConfig();
+                config.IOPipe = pipe.OtherPipe;
+                IxraVoLayerUtils.BuildAndConfigureChain(config, new IxraVoPlaybackLayer(directory));
+
+                OfflineConnection offline = new OfflineConnection(pipe);
+                try
+                {
+                    offline.SyncConnect();
+                    Assert.True(offline.IsConnected);
+                    Assert.Equal("world", SendAndRead(offline, "hello"));
+                }
+                finally
+                {
+                    offline.Close();
+                }
+            }
+            finally
+            {
+                recording.Close();
+                listener.Stop();
+                Directory.Delete(directory, true);
+            }
+        }
+
+        /// <summary>
+        /// An offline peer that answers each message in upper case.
+        /// </summary>
+        class UpperCasePeer : IIxraVoOfflineConnection
+        {
+            public event IxraVoOfflineResponseDelegate OnData;
+            public event IxraVoVoidVoidDelegate OnDisconnect;
+
+            public IIxraVoOfflineConnection CreateNew() { return new UpperCasePeer(); }
+
+            public void DataToConnection(byte[] data_, int offset_, int size_)
+            {
+                byte[] reply = Encoding.ASCII.GetBytes(Encoding.ASCII.GetString(data_, offset_, size_).ToUpperInvariant());
+                OnData(reply, 0, reply.Length);
+            }
+
+            public void Close() { OnDisconnect(); }
+        }
+
+        [Fact]
+        public void OfflineConnectionLayerRelaysToItsPeer()
+        {
+            IxraVoBidirectionalPipe pipe = new IxraVoBidirectionalPipe();
+            IxraVoLayerConfig config = new IxraVoLayerConfig();
+            config.IOPipe = pipe.OtherPipe;
+            IxraVoLayerUtils.BuildAndConfigureChain(config, new IxraVoSimpleOffLineConnectionLayer(new UpperCasePeer()));
+
+            OfflineConnection offline = new OfflineConnection(pipe);
+            ManualResetEvent connected = new ManualResetEvent(false);
+            offline.OnConnect += (s, a) => connected.Set();
+            try
+            {
+                offline.AsyncConnect(null);
+                Assert.True(connected.WaitOne(WAIT));
+                Assert.Equal("PING", SendAndRead(offline, "ping"));
+            }
+            finally
+            {
+                offline.Close();
+            }
+        }
+
         // ---------------------------------------------------------------- I10
 
         [Fact]
