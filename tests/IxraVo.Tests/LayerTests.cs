@@ -64,6 +64,32 @@ namespace IxraVo.Tests
             stream_.Write(bytes, 0, bytes.Length);
         }
 
+        /// <summary>
+        /// Starts a thread that accepts one client on listener_ and runs body_ on its stream; a
+        /// failure there ends the thread and shows as what the peer did not say.
+        /// </summary>
+        static Thread StartPeer(TcpListener listener_, Action<NetworkStream> body_)
+        {
+            Thread peer = new Thread(() =>
+            {
+                try
+                {
+                    using (TcpClient client = listener_.AcceptTcpClient())
+                    {
+                        NetworkStream stream = client.GetStream();
+                        stream.ReadTimeout = WAIT;
+                        body_(stream);
+                    }
+                }
+                catch (Exception)
+                {
+                }
+            });
+            peer.IsBackground = true;
+            peer.Start();
+            return peer;
+        }
+
         static string Text(IIxraVoMessage message_)
         {
             byte[] bytes; int offset, length;
@@ -80,6 +106,7 @@ namespace IxraVo.Tests
             TcpListener secondary = new TcpListener(IPAddress.Loopback, 0);
             secondary.Start();
             TcpListener primary = new TcpListener(IPAddress.Loopback, primaryPort);
+            primary.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
 
             // The addresses come from the configuration XML, whatever prefix it uses.
             string xml = "<c:Config xmlns:c='urn:c'><c:TCPAccessPoints>" +
@@ -157,9 +184,9 @@ namespace IxraVo.Tests
         static string PeerHandshake(NetworkStream stream_)
         {
             Write(stream_, "MATE ACCEPT 0.9 1.0\n");
-            Assert.Equal("MATE SELECT 1.0\n", ReadLine(stream_));
+            string select = ReadLine(stream_);
             Write(stream_, "MATE ID server@127.0.0.1 AUTHLIST Kerberos Anonymous\n");
-            return ReadLine(stream_);
+            return select + ReadLine(stream_);
         }
 
         [Fact]
@@ -172,32 +199,26 @@ namespace IxraVo.Tests
             string received = null;
             conn.OnRead += (s, a) => { received = Text(a.Message); read.Set(); };
             string answer = null;
-            Thread peer = new Thread(() =>
-            {
-                using (TcpClient client = listener.AcceptTcpClient())
-                {
-                    NetworkStream stream = client.GetStream();
-                    stream.ReadTimeout = WAIT;
-                    answer = PeerHandshake(stream);
-                    Write(stream, "MATE OK\n");
-                    Write(stream, "data");
-                    answer += ReadFrom(stream, 5);
-                }
-            });
             try
             {
-                peer.Start();
+                Thread peer = StartPeer(listener, stream =>
+                {
+                    answer = PeerHandshake(stream);
+                    Write(stream, "MATE OK\n");
+                    answer += ReadFrom(stream, 5);
+                    Write(stream, "data");
+                });
                 conn.SyncConnect();
                 Assert.True(conn.IsConnected);
                 IxraVoAuthContext context = conn.Auth.AuthContext;
                 Assert.Equal(IxraVoAnonymousAuthMechanism.MECH_NAME, context.AuthMechanism);
                 Assert.Equal("server", context.AuthenticationID);
 
+                conn.AsyncSend(Encoding.ASCII.GetBytes("hello"), 5);
                 Assert.True(read.WaitOne(WAIT));
                 Assert.Equal("data", received);
-                conn.AsyncSend(Encoding.ASCII.GetBytes("hello"), 5);
                 Assert.True(peer.Join(WAIT));
-                Assert.Equal("MATE AUTH Anonymous " + IxraVoAuthConstants.USER_NAME + "\nhello", answer);
+                Assert.Equal("MATE SELECT 1.0\nMATE AUTH Anonymous " + IxraVoAuthConstants.USER_NAME + "\nhello", answer);
             }
             finally
             {
@@ -218,20 +239,14 @@ namespace IxraVo.Tests
             bool connected = false;
             conn.OnConnect += (s, a) => connected = true;
             conn.OnError += (s, a) => { if (a.Error == IxraVoConnectionErrorEnum.CONNECT_FAILED) { error = a.Exception; failed.Set(); } };
-            Thread peer = new Thread(() =>
+            Thread peer = StartPeer(listener, stream =>
             {
-                using (TcpClient client = listener.AcceptTcpClient())
-                {
-                    NetworkStream stream = client.GetStream();
-                    stream.ReadTimeout = WAIT;
-                    PeerHandshake(stream);
-                    Write(stream, "MATE FAILURE denied\n");
-                    ReadFrom(stream, 1);
-                }
+                PeerHandshake(stream);
+                Write(stream, "MATE FAILURE denied\n");
+                ReadFrom(stream, 1);
             });
             try
             {
-                peer.Start();
                 conn.AsyncConnect(null);
                 Assert.True(failed.WaitOne(WAIT));
                 Assert.IsType<IxraVoEstablishException>(error);
@@ -314,19 +329,13 @@ namespace IxraVo.Tests
             TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             RecordingConnection recording = new RecordingConnection(PortOf(listener), directory);
-            Thread peer = new Thread(() =>
-            {
-                using (TcpClient client = listener.AcceptTcpClient())
-                {
-                    NetworkStream stream = client.GetStream();
-                    stream.ReadTimeout = WAIT;
-                    if (ReadFrom(stream, 5) == "hello") Write(stream, "world");
-                    ReadFrom(stream, 1);
-                }
-            });
             try
             {
-                peer.Start();
+                Thread peer = StartPeer(listener, stream =>
+                {
+                    if (ReadFrom(stream, 5) == "hello") Write(stream, "world");
+                    ReadFrom(stream, 1);
+                });
                 recording.SyncConnect();
                 Assert.Equal("world", SendAndRead(recording, "hello"));
                 recording.Close();
