@@ -16,6 +16,7 @@ using System.Diagnostics;
 
 using PrireFen.DynamicInvoker;
 using PrireFen.Tools;
+using Log = PrireFen.Tools.Log;
 
 namespace VelriVel
 {
@@ -32,7 +33,7 @@ namespace VelriVel
             string desLogContent = string.Format("{0} - System log {1}", logContent, DateTime.Now.ToString("dd MMM yyyy"));
             string logName = FileName;
             Log.LogFileHelper.OpenOverwrite(
-                Log.LogFileHelper.LogFileType.Normal,
+                Log.LogFileHelper.LogFileType.StandardLogFile,
                 logName,
                 "__SYSTEMLOG__",
                 desLogContent,
@@ -88,14 +89,14 @@ namespace VelriVel
                     if (file.Exists)
                     {
                         int headindex = 0;
-                        // ".IxraVowork" is 12 characters long. An index equal to Length - 12
-                        // means the path ends with it, for example "a.IxraVowork" gives 13 - 12 =
+                        // ".IxraVowork" is 11 characters long. An index equal to Length - 11
+                        // means the path ends with it, for example "a.IxraVowork" gives 12 - 11 =
                         // 1.
                         headindex = args[i].LastIndexOf(".IxraVowork");
                         Log.LogEntryManager.Add(new Log.InfoLogEntry("__SYSTEMLOG__", "FoderHandler.cs:Run",
                             "args[i] length = " + args[i].Length + ".IxraVowork index=" + headindex + " -1 means not sending .IxraVowork files", ""));
                         Log.LogFileHelper.FlushAll();
-                        if (headindex > 0 && headindex == (args[i].Length - 12)){
+                        if (headindex > 0 && headindex == (args[i].Length - 11)){
                             MessageBox.Show("Error: *.IxraVowork file can not be sent!", "Error!");
                             Application.Exit();
                         }
@@ -114,7 +115,7 @@ namespace VelriVel
                 Log.LogEntryManager.Add(new Log.InfoLogEntry("__SYSTEMLOG__", "FoderHandler.cs:Run",
                             "finished called  new XingDataRequestHandler", ""));               
                 Log.LogFileHelper.FlushAll();
-                QuerySizeTransferred qt = new QuerySizeTransferred(arrayFiles, xd);
+                QuerySizeTransferred qt = new QuerySizeTransferred(arrayFiles, arrayDirs, xd);
                 Log.LogEntryManager.Add(new Log.InfoLogEntry("__SYSTEMLOG__", "FoderHandler.cs:Run",
                             "finished called  new QuerySizeTransferred",""));
                 Log.LogFileHelper.FlushAll();
@@ -165,7 +166,7 @@ namespace VelriVel
                 if (!bArrayErr)
                 {
                     XingDataRequestHandler xdGet = new XingDataRequestHandler(XingDataRequestHandler.ActionType.GetFiles);
-                    QuerySizeTransferred qtGet = new QuerySizeTransferred(arrayFiles, xdGet);
+                    QuerySizeTransferred qtGet = new QuerySizeTransferred(arrayFiles, arrayDirs, xdGet);
                     Thread getSocketThread = new Thread(new ThreadStart(xdGet.InitSocket));
                     getSocketThread.Start();
                     Application.Run(qtGet);

@@ -13,7 +13,6 @@ using System.Xml;
 using System.Xml.XPath;
 
 using PrireFen.Tools.Helper;
-using PrireFen.Tools.Log.Enums;
 using PrireFen.Tools.Log.Interfaces;
 using PrireFen.Tools.Log;
 using PrireFen.IxraVo;
@@ -347,7 +346,7 @@ namespace VelriVel
 			((IxraVoByteMessage)args_.Message).GetBytes(out buf, out start, out len);
 			string	strToParse	= System.Text.Encoding.ASCII.GetString(buf, start, len);
 
-			MemoryStream	msXmlResponse 	= new MemoryStream(buf);
+			MemoryStream	msXmlResponse 	= new MemoryStream(buf, start, len);
 			XPathDocument	docXmlResponse 	= new XPathDocument(msXmlResponse);
 			XPathNavigator	nav 						= docXmlResponse.CreateNavigator();
 			XPathNodeIterator	nodes 			= nav.Select("//AttachNewGMailAccountResponse");
@@ -473,7 +472,7 @@ namespace VelriVel
               FileMode.Create,
               FileAccess.Write,
               isoStore);
-          GMFolders Folders = new GMFolders();
+          Folders = new GMFolders();
           formatter.Serialize(oStreamWrite, Folders);
           oStreamWrite.Close();
         }
@@ -527,7 +526,7 @@ namespace VelriVel
             FileMode.Create,
             FileAccess.Write,
             isoStore);
-        GMFolders Folders = new GMFolders();
+        Folders = new GMFolders();
         BinaryFormatter formatter = new BinaryFormatter();
         formatter.Serialize(oStreamWrite, Folders);
         oStreamWrite.Close();
@@ -543,7 +542,7 @@ namespace VelriVel
             FileMode.OpenOrCreate,
             FileAccess.ReadWrite,
             isoStore);
-        GMFolders Folders = new GMFolders();
+        Folders = new GMFolders();
         BinaryFormatter formatter = new BinaryFormatter();
         formatter.Serialize(oStreamWrite, Folders);
         oStreamWrite.Close();

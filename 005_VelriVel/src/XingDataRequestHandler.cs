@@ -15,14 +15,11 @@ namespace VelriVel
 	using System.IO.IsolatedStorage;
 	using System.Runtime.Serialization;
 	using System.Runtime.Serialization.Formatters.Binary;
-	using VelriVel.MessageFormats;
 
 	using PrireFen.IxraVo;
-	using PrireFen.Tools.DataHash;
 	using PrireFen.Tools.Log;
  
 	using System.Threading;
-	using Sloppycode.net;
 	
 	/// <summary>
 	/// Sends folder and file requests as XML messages to the local drive service over TCP.
@@ -133,9 +130,9 @@ namespace VelriVel
 					streamFolders.Close();
 					Stream streamWrFld=new IsolatedStorageFileStream("stmXingFolders.xml",FileMode.Create,FileAccess.Write,fIso);
 					
-					GMFolders emptyFolders = new GMFolders();
+					Folders = new GMFolders();
 					 
-					formatter.Serialize(streamWrFld, emptyFolders);
+					formatter.Serialize(streamWrFld, Folders);
 					streamWrFld.Close();
 				}
 				else
@@ -207,9 +204,9 @@ namespace VelriVel
 					streamFolders.Close();
 
 				Stream streamWrFld=new IsolatedStorageFileStream("stmXingFolders.xml",FileMode.Create,FileAccess.Write,fIso);					
-				GMFolders emptyFolders = new GMFolders();
+				Folders = new GMFolders();
 				IFormatter formatter = new BinaryFormatter();
-				formatter.Serialize(streamWrFld, emptyFolders);
+				formatter.Serialize(streamWrFld, Folders);
 				streamWrFld.Close(); 
 			 
 			}
@@ -223,9 +220,9 @@ namespace VelriVel
 					streamFolders.Close();
 
 				Stream streamWrFld=new IsolatedStorageFileStream("stmXingFolders.xml",FileMode.OpenOrCreate,FileAccess.ReadWrite,fIso);					
-				GMFolders emptyFolders = new GMFolders();
+				Folders = new GMFolders();
 				IFormatter formatter = new BinaryFormatter();
-				formatter.Serialize(streamWrFld, emptyFolders);
+				formatter.Serialize(streamWrFld, Folders);
 				streamWrFld.Close(); 
 
 			}
@@ -336,7 +333,7 @@ namespace VelriVel
 				XingUserID+":"+dataChunk+")", "" ));
 			LogFileHelper.FlushAll();
 
-			MemoryStream soapFile = new MemoryStream( data);
+			MemoryStream soapFile = new MemoryStream( data, start, end);
 			XPathDocument soapDoc = new XPathDocument(soapFile);
 			XPathNavigator soapNavigatorOut = soapDoc.CreateNavigator();
 
