@@ -97,8 +97,11 @@ namespace VelriVel
                             "args[i] length = " + args[i].Length + ".IxraVowork index=" + headindex + " -1 means not sending .IxraVowork files", ""));
                         Log.LogFileHelper.FlushAll();
                         if (headindex > 0 && headindex == (args[i].Length - 11)){
+                            // The file is left out and the rest goes on to the window. No message
+                            // loop runs yet, so Application.Exit here ended nothing on Windows, but
+                            // under Mono it ended the window's Application.Run at once and left
+                            // the connection thread waiting for good.
                             MessageBox.Show("Error: *.IxraVowork file can not be sent!", "Error!");
-                            Application.Exit();
                         }
                         else{
                             arrayFiles.Add(args[i]);
