@@ -36,6 +36,8 @@ namespace VelriVel.Tests
             public void Dispose()
             {
                 Drive.Stop();
+                try { Directory.Delete(Root, true); }
+                catch (IOException) { }
             }
         }
 
