@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Reflection;
 using System.Threading;
@@ -318,6 +319,46 @@ namespace VelriVel.Tests
             Assert.False(File.Exists(Stored("delete@IxraVowork", "a.txt")));
             Assert.False(Directory.Exists(Stored("delete@IxraVowork", "dir")));
             Assert.True(File.Exists(Stored("delete@IxraVowork", "kept.txt")));
+        }
+
+        /// <summary>
+        /// The program as its users start it: mono VelriVel.exe, whose Main goes through
+        /// DynamicInvoker and the loader found through PrireFenLocation to the [Run] method.
+        /// </summary>
+        string StartProgram(string prireFenLocation_, string systemRoot_, params string[] args_)
+        {
+            ProcessStartInfo start = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "VelriVel.exe") + "\" " + string.Join(" ", args_));
+            start.UseShellExecute = false;
+            start.RedirectStandardError = true;
+            start.RedirectStandardOutput = true;
+            start.EnvironmentVariables.Remove("PrireFenLocation");
+            if (prireFenLocation_ != null)
+                start.EnvironmentVariables["PrireFenLocation"] = prireFenLocation_;
+            start.EnvironmentVariables["SystemRoot"] = systemRoot_;
+            using (Process program = Process.Start(start))
+            {
+                program.StandardOutput.ReadToEndAsync();
+                string errors = program.StandardError.ReadToEnd();
+                Assert.True(program.WaitForExit(60000), "the program did not end");
+                return program.ExitCode + " " + errors;
+            }
+        }
+
+        [Fact]
+        public void ProgramStartsThroughTheLoaderAndRunsItsCommand()
+        {
+            string dir = AppDomain.CurrentDomain.BaseDirectory;
+            while (!Directory.Exists(Path.Combine(dir, "build", "PrireFenLocation")))
+                dir = Path.GetDirectoryName(dir.TrimEnd(Path.DirectorySeparatorChar));
+            string empty = NewDir("empty");
+            string systemRoot = NewDir("windows");
+
+            Assert.StartsWith("0 ", StartProgram(Path.Combine(dir, "build", "PrireFenLocation"), systemRoot, "-d", empty));
+            Assert.Contains("FoderHandler -d Log Begin", File.ReadAllText(Path.Combine(systemRoot, "ros.log")));
+
+            string failed = StartProgram(null, systemRoot, "-d", empty);
+            Assert.False(failed.StartsWith("0 "));
+            Assert.Contains("Couldn't find PrireFenLocation environment variable", failed);
         }
     }
 }
