@@ -56,6 +56,7 @@ public class IxraVoBasicServerPolicyFactory : IIxraVoServerPolicyFactory
 			{
 				IIxraVoLayer previousConnection = (IIxraVoLayer) m_connectionsToReUse.Dequeue();
 				IIxraVoLayer[] layers = CalculateLayers(previousConnection);
+				protoConfig.HeadOfChain = previousConnection;
 				IxraVoLayerUtils.ConfigureChain(protoConfig, layers);
 				return previousConnection;
 			}

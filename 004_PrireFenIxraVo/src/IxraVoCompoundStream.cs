@@ -80,9 +80,20 @@ namespace PrireFen.IxraVo {
     public     void     Complete(){
     
       // After this, a read that finds no unread bytes completes with 0 instead of queuing. Reads
-      // already queued stay queued.
-      lock (m_readOpQueue)
+      // already queued wait at the end of the stream, so they end with 0 too.
+      lock (m_readOpQueue) {
         m_isComplete = true;
+        while (m_readOpQueue.Count > 0) {
+          IxraVoBytesAsyncOperation readOp =
+              (IxraVoBytesAsyncOperation)m_readOpQueue.Dequeue();
+          using (readOp.AcquireLock()) {
+            if (!readOp.Cancelled) {
+              readOp.Result = 0;
+              readOp.InvokeCallbacks();
+            }
+          }
+        }
+      }
 
     }
     /// <summary>

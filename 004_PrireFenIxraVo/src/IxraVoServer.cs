@@ -106,9 +106,10 @@ namespace PrireFen.IxraVo
 			// already gone.
 			RemoveIfPresent(args_.ID);
 
-			// The layer is disposed through the factory that built it, even if its ID was not in
-			// the table.
-			m_serverPolicyFactory.Dispose((IIxraVoLayer) sender_);
+			// The connection, the head of the chain the factory built, is disposed through that
+			// factory, even if its ID was not in the table. The sender is only the layer that
+			// raised the event.
+			m_serverPolicyFactory.Dispose(args_.HeadOfChain);
 		}
 		
 		// Remove connection.

@@ -75,14 +75,14 @@ namespace PrireFen.IxraVo {
     }
 
     /// <summary>
-    /// Copies this message's stream into msg_, the reverse of IxraVoStringMessage.Assign; msg_
+    /// Takes msg_'s stream into this message, as IxraVoStringMessage.Assign does; msg_
     /// must be a IxraVoStreamingInputMessage or the cast throws.
     /// </summary>
     public void Assign ( IIxraVoMessage msg_ ) {
       IxraVoStreamingInputMessage inputMessage
         = ( IxraVoStreamingInputMessage )msg_;
       // Both messages then share one stream; the completion flag and context are not copied.
-      inputMessage.m_stream = m_stream;
+      m_stream = inputMessage.m_stream;
     }
 
     /// <summary>

@@ -34,7 +34,14 @@ namespace PrireFen.IxraVo
             base.ConfigureLayer(config_);
             lock (this)
             {
-                if (m_socket == null || m_socket.IsClosed)
+                // An accepted connection comes with its socket, which the stream already holds.
+                IxraVoSocket accepted = config_.IOPipe as IxraVoSocket;
+                if (accepted != null)
+                {
+                    m_socket = accepted;
+                    m_socketUsed = true;
+                }
+                else if (m_socket == null || m_socket.IsClosed)
                 {
                     NewSocket();
                 }

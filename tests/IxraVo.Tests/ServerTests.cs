@@ -1,0 +1,335 @@
+using System;
+using System.Collections;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using PrireFen.IxraVo;
+using Xunit;
+
+namespace IxraVo.Tests
+{
+    /// <summary>
+    /// IxraVoServer with an IxraVoTCPAcceptor on loopback, and the string protocol on both sides.
+    /// </summary>
+    public class ServerTests
+    {
+        const int WAIT = 10000;
+
+        static int FreePort()
+        {
+            TcpListener l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            int port = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            return port;
+        }
+
+        static IxraVoServer NewServer(int port_, IIxraVoLayer exemplar_)
+        {
+            IIxraVoLoop loop = IxraVoLoopPoolImpl.Instance();
+            return new IxraVoServer(loop, new IxraVoID("server"),
+                new IxraVoTCPAcceptor(new IxraVoID("acceptor"), loop, new IxraVoInetAddress("127.0.0.1:" + port_)),
+                new IxraVoSimpleUserContextFactory(), new IxraVoBasicServerPolicyFactory(loop, exemplar_));
+        }
+
+        static IIxraVoLayer StringChain()
+        {
+            IxraVoStringProtocol protocol = new IxraVoStringProtocol();
+            return IxraVoLayerUtils.BuildChain(new IxraVoMessageTransport(), new IxraVoMessageReceiver(protocol),
+                new IxraVoMessageTransmitter(protocol), new IxraVoTCPChannel(), new IxraVoIOStream());
+        }
+
+        [Fact]
+        public void ServerAndStringConnectionExchangeStringsAndTheServerSeesTheConnectionComeAndGo()
+        {
+            int port = FreePort();
+            IxraVoServer server = NewServer(port, StringChain());
+            ManualResetEvent added = new ManualResetEvent(false);
+            ManualResetEvent removed = new ManualResetEvent(false);
+            ManualResetEvent serverRead = new ManualResetEvent(false);
+            ManualResetEvent clientRead = new ManualResetEvent(false);
+            ArrayList serverGot = ArrayList.Synchronized(new ArrayList());
+            ArrayList clientGot = ArrayList.Synchronized(new ArrayList());
+            IxraVoID addedId = null, removedId = null;
+            server.OnNewConnection += (s, a) =>
+            {
+                addedId = a.ConnectionID;
+                IIxraVoMessageTransport transport = (IIxraVoMessageTransport)a.Connection.FindFirstImplementation(typeof(IIxraVoMessageTransport));
+                transport.OnRead += (s2, r) =>
+                {
+                    string text = ((IxraVoStringMessage)r.Message).String;
+                    serverGot.Add(text);
+                    transport.AsyncSend(new IxraVoStringMessage("re: " + text, Encoding.UTF8), null);
+                    if (serverGot.Count == 2) serverRead.Set();
+                };
+                transport.ReadingEnabled = true;
+                ((IIxraVoControllableLayer)transport).Initialize();
+                added.Set();
+            };
+            server.OnRemoveConnection += (s, a) => { removedId = a.ConnectionID; removed.Set(); };
+            server.Start();
+            IxraVoStringTCPConnection client = new IxraVoStringTCPConnection(IxraVoLoopPoolImpl.Instance(),
+                new IxraVoInetAddress("127.0.0.1:" + port), new IxraVoID("client"), true);
+            client.OnRead += (s, r) =>
+            {
+                clientGot.Add(((IxraVoStringMessage)r.Message).String);
+                if (clientGot.Count == 2) clientRead.Set();
+            };
+            try
+            {
+                client.SyncConnect();
+                Assert.True(added.WaitOne(WAIT));
+                client.AsyncSend(new IxraVoStringMessage("hello", Encoding.UTF8), null);
+                client.AsyncSend(new IxraVoStringMessage("wörld", Encoding.UTF8), null);
+                Assert.True(serverRead.WaitOne(WAIT));
+                Assert.Equal(new object[] { "hello", "wörld" }, serverGot.ToArray());
+                Assert.True(clientRead.WaitOne(WAIT));
+                Assert.Equal(new object[] { "re: hello", "re: wörld" }, clientGot.ToArray());
+
+                client.Close();
+                Assert.True(removed.WaitOne(WAIT));
+                Assert.Equal(addedId, removedId);
+            }
+            finally
+            {
+                client.Close();
+                server.Stop();
+            }
+        }
+
+        [Fact]
+        public void AfterAConnectionLeavesTheServerServesTheNextOne()
+        {
+            int port = FreePort();
+            IxraVoServer server = NewServer(port, StringChain());
+            Hashtable handlers = Hashtable.Synchronized(new Hashtable());
+            ArrayList got = ArrayList.Synchronized(new ArrayList());
+            Semaphore read = new Semaphore(0, 10);
+            Semaphore removed = new Semaphore(0, 10);
+            server.OnNewConnection += (s, a) =>
+            {
+                IIxraVoMessageTransport transport = (IIxraVoMessageTransport)a.Connection.FindFirstImplementation(typeof(IIxraVoMessageTransport));
+                IxraVoReadDelegate onRead = (s2, r) => { got.Add(a.ConnectionID + " " + ((IxraVoStringMessage)r.Message).String); read.Release(); };
+                handlers[a.ConnectionID] = onRead;
+                transport.OnRead += onRead;
+                transport.ReadingEnabled = true;
+                ((IIxraVoControllableLayer)transport).Initialize();
+            };
+            // The server hands a finished connection's layers to the next one, so its handler goes.
+            server.OnRemoveConnection += (s, a) =>
+            {
+                ((IIxraVoMessageTransport)a.Connection).OnRead -= (IxraVoReadDelegate)handlers[a.ConnectionID];
+                removed.Release();
+            };
+            server.Start();
+            try
+            {
+                for (int i = 1; i <= 3; i++)
+                {
+                    IxraVoStringTCPConnection client = new IxraVoStringTCPConnection(IxraVoLoopPoolImpl.Instance(),
+                        new IxraVoInetAddress("127.0.0.1:" + port), new IxraVoID("client"), true);
+                    client.SyncConnect();
+                    client.AsyncSend(new IxraVoStringMessage("from " + i, Encoding.UTF8), null);
+                    Assert.True(read.WaitOne(WAIT));
+                    client.Close();
+                    Assert.True(removed.WaitOne(WAIT));
+                }
+                Assert.Equal(new object[] { "server #1 from 1", "server #2 from 2", "server #3 from 3" }, got.ToArray());
+            }
+            finally
+            {
+                server.Stop();
+            }
+        }
+
+        static byte[] Frame(string text_)
+        {
+            byte[] body = Encoding.UTF8.GetBytes(text_);
+            byte[] frame = new byte[4 + body.Length];
+            frame[0] = (byte)(body.Length >> 24); frame[1] = (byte)(body.Length >> 16);
+            frame[2] = (byte)(body.Length >> 8); frame[3] = (byte)body.Length;
+            Array.Copy(body, 0, frame, 4, body.Length);
+            return frame;
+        }
+
+        /// <summary>
+        /// Starts a server on a free port whose connections read in the background and hand what
+        /// they read to the given handler.
+        /// </summary>
+        static IxraVoServer ReadingServer(IIxraVoLayer exemplar_, out int port_, IxraVoReadDelegate onRead_)
+        {
+            port_ = FreePort();
+            IxraVoServer server = NewServer(port_, exemplar_);
+            server.OnNewConnection += (s, a) =>
+            {
+                IIxraVoMessageTransport transport = (IIxraVoMessageTransport)a.Connection.FindFirstImplementation(typeof(IIxraVoMessageTransport));
+                transport.OnRead += onRead_;
+                transport.ReadingEnabled = true;
+                ((IIxraVoControllableLayer)transport).Initialize();
+            };
+            server.Start();
+            return server;
+        }
+
+        [Fact]
+        public void APartialFrameWaitsForTheRestAndFramesInOneReadComeApart()
+        {
+            ArrayList got = ArrayList.Synchronized(new ArrayList());
+            ManualResetEvent two = new ManualResetEvent(false);
+            int port;
+            IxraVoServer server = ReadingServer(StringChain(), out port,
+                (s, r) => { got.Add(((IxraVoStringMessage)r.Message).String); if (got.Count == 2) two.Set(); });
+            try
+            {
+                using (TcpClient peer = new TcpClient("127.0.0.1", port))
+                {
+                    NetworkStream stream = peer.GetStream();
+                    byte[] first = Frame("hello");
+                    stream.Write(first, 0, 7);
+                    Thread.Sleep(300);
+                    Assert.Empty(got);
+
+                    byte[] second = Frame("second");
+                    byte[] rest = new byte[first.Length - 7 + second.Length];
+                    Array.Copy(first, 7, rest, 0, first.Length - 7);
+                    Array.Copy(second, 0, rest, first.Length - 7, second.Length);
+                    stream.Write(rest, 0, rest.Length);
+                    Assert.True(two.WaitOne(WAIT));
+                    Assert.Equal(new object[] { "hello", "second" }, got.ToArray());
+                }
+            }
+            finally
+            {
+                server.Stop();
+            }
+        }
+
+        [Fact]
+        public void AFrameOfLengthZeroIsAProtocolError()
+        {
+            int port = FreePort();
+            IxraVoServer server = NewServer(port, StringChain());
+            IIxraVoMessageTransport transport = null;
+            ManualResetEvent added = new ManualResetEvent(false);
+            server.OnNewConnection += (s, a) =>
+            {
+                transport = (IIxraVoMessageTransport)a.Connection.FindFirstImplementation(typeof(IIxraVoMessageTransport));
+                added.Set();
+            };
+            server.Start();
+            try
+            {
+                using (TcpClient peer = new TcpClient("127.0.0.1", port))
+                {
+                    // A good frame, then one whose length is zero.
+                    byte[] frames = new byte[8 + 4];
+                    Array.Copy(Frame("fine"), 0, frames, 0, 8);
+                    peer.GetStream().Write(frames, 0, frames.Length);
+                    Assert.True(added.WaitOne(WAIT));
+                    IxraVoStringMessage message = new IxraVoStringMessage();
+                    Assert.Equal(8, transport.SyncRead(message, WAIT));
+                    Assert.Equal("fine", message.String);
+                    Assert.Throws<IxraVoProtocolException>(() => transport.SyncRead(new IxraVoStringMessage(), WAIT));
+                }
+            }
+            finally
+            {
+                server.Stop();
+            }
+        }
+
+        [Fact]
+        public void AConnectionTheServerCannotBuildIsReportedAsAnError()
+        {
+            int port = FreePort();
+            // The receiver and transmitter find no stream below them.
+            IxraVoStringProtocol protocol = new IxraVoStringProtocol();
+            IxraVoServer server = NewServer(port, IxraVoLayerUtils.BuildChain(new IxraVoMessageTransport(),
+                new IxraVoMessageReceiver(protocol), new IxraVoMessageTransmitter(protocol)));
+            ManualResetEvent failed = new ManualResetEvent(false);
+            Exception error = null;
+            bool added = false;
+            server.OnError += (s, a) => { error = a.Exception; failed.Set(); };
+            server.OnNewConnection += (s, a) => added = true;
+            server.Start();
+            try
+            {
+                Assert.Throws<IxraVoInvalidOperationException>(() => server.Start());
+                using (TcpClient peer = new TcpClient("127.0.0.1", port))
+                {
+                    Assert.True(failed.WaitOne(WAIT));
+                    Assert.IsType<IxraVoInvalidLayerConfigurationException>(error);
+                    Assert.False(added);
+                }
+            }
+            finally
+            {
+                server.Stop();
+            }
+            Assert.Throws<IxraVoInvalidOperationException>(() => server.Stop());
+        }
+
+        [Fact]
+        public void AMessageLargerThanOneReadArrivesWholeAsAStream()
+        {
+            IxraVoStringProtocol protocol = new IxraVoStringProtocol();
+            IIxraVoLayer exemplar = IxraVoLayerUtils.BuildChain(new IxraVoMessageTransport(),
+                new IxraVoStreamingMessageReceiver(new IxraVoStringMessageFrameInspector()),
+                new IxraVoMessageTransmitter(protocol), new IxraVoTCPChannel(), new IxraVoIOStream());
+            Queue messages = Queue.Synchronized(new Queue());
+            Semaphore arrived = new Semaphore(0, 10);
+            int port;
+            IxraVoServer server = ReadingServer(exemplar, out port,
+                (s, r) => { messages.Enqueue(r.Message); arrived.Release(); });
+            StringBuilder big = new StringBuilder();
+            for (int i = 0; big.Length < 100000; i++) big.Append(i).Append(',');
+            IxraVoStringTCPConnection client = new IxraVoStringTCPConnection(IxraVoLoopPoolImpl.Instance(),
+                new IxraVoInetAddress("127.0.0.1:" + port), new IxraVoID("client"), false);
+            try
+            {
+                client.SyncConnect();
+                client.AsyncSend(new IxraVoStringMessage(big.ToString(), Encoding.UTF8), null);
+                client.AsyncSend(new IxraVoStringMessage("after", Encoding.UTF8), null);
+                Assert.True(arrived.WaitOne(WAIT));
+                Assert.Equal(big.ToString(), ReadToEnd((IxraVoStreamingInputMessage)messages.Dequeue()));
+                Assert.True(arrived.WaitOne(WAIT));
+                Assert.Equal("after", ReadToEnd((IxraVoStreamingInputMessage)messages.Dequeue()));
+            }
+            finally
+            {
+                client.Close();
+                server.Stop();
+            }
+        }
+
+        [Fact]
+        public void AReadWaitingAtTheEndOfAStreamedMessageEndsWhenTheMessageCompletes()
+        {
+            IxraVoStreamingInputMessage message = new IxraVoStreamingInputMessage();
+            message.AddBuffer(new IxraVoBoundedBuffer(Encoding.ASCII.GetBytes("abc")));
+            byte[] buf = new byte[10];
+            Assert.Equal(3, message.Stream.Read(buf, 0, buf.Length));
+            IAsyncResult waiting = message.Stream.BeginRead(buf, 0, buf.Length, null, null);
+            Assert.False(waiting.AsyncWaitHandle.WaitOne(200));
+            message.Complete();
+            Assert.True(waiting.AsyncWaitHandle.WaitOne(WAIT));
+            Assert.Equal(0, message.Stream.EndRead(waiting));
+        }
+
+        static string ReadToEnd(IxraVoStreamingInputMessage message_)
+        {
+            System.IO.MemoryStream all = new System.IO.MemoryStream();
+            byte[] buf = new byte[3000];
+            int n;
+            do
+            {
+                IAsyncResult read = message_.Stream.BeginRead(buf, 0, buf.Length, null, null);
+                Assert.True(read.AsyncWaitHandle.WaitOne(WAIT));
+                n = message_.Stream.EndRead(read);
+                all.Write(buf, 0, n);
+            } while (n > 0);
+            return Encoding.UTF8.GetString(all.ToArray());
+        }
+    }
+}
