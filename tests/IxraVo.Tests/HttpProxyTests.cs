@@ -6,6 +6,7 @@ using System.Text;
 using System.Threading;
 using PrireFen.IxraVo;
 using Xunit;
+using static IxraVo.Tests.Loopback;
 
 namespace IxraVo.Tests
 {
@@ -92,26 +93,6 @@ namespace IxraVo.Tests
                 new IxraVoInetAddress("127.0.0.1:" + endPointPort_), new IxraVoID("proxied"), true);
             conn.Proxy = new IxraVoHttpProxy(new IxraVoInetAddress("127.0.0.1:" + proxyPort_));
             return conn;
-        }
-
-        static string ReadFrom(NetworkStream stream_, int count_)
-        {
-            byte[] buf = new byte[count_];
-            int got = 0;
-            while (got < count_)
-            {
-                int n = stream_.Read(buf, got, count_ - got);
-                if (n == 0) break;
-                got += n;
-            }
-            return Encoding.ASCII.GetString(buf, 0, got);
-        }
-
-        static string Text(IIxraVoMessage message_)
-        {
-            byte[] bytes; int offset, length;
-            ((IxraVoByteMessage)message_).GetBytes(out bytes, out offset, out length);
-            return Encoding.ASCII.GetString(bytes, offset, length);
         }
 
         /// <summary>Connects with connect_, then sends "hello" and reads "world" through the tunnel.</summary>

@@ -6,6 +6,7 @@ using System.Text;
 using System.Threading;
 using PrireFen.IxraVo;
 using Xunit;
+using static IxraVo.Tests.Loopback;
 
 namespace IxraVo.Tests
 {
@@ -16,15 +17,6 @@ namespace IxraVo.Tests
     public class HttpTests
     {
         const int WAIT = 10000;
-
-        static int FreePort()
-        {
-            TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            return port;
-        }
 
         /// <summary>A listener that answers every request through handle_ until disposed.</summary>
         sealed class Server : IDisposable
@@ -240,13 +232,6 @@ namespace IxraVo.Tests
                 Assert.True(res.AsyncWaitHandle.WaitOne(WAIT));
                 Assert.Throws<IxraVoHttpAbortedException>(() => client.EndSendRequest(res));
             }
-        }
-
-        static string Text(IIxraVoMessage message_)
-        {
-            byte[] bytes; int offset, length;
-            ((IxraVoByteMessage)message_).GetBytes(out bytes, out offset, out length);
-            return Encoding.ASCII.GetString(bytes, offset, length);
         }
 
         static IxraVoHttpMessageTransport NewTransport(int port_)

@@ -8,6 +8,7 @@ using System.Threading;
 using System.Xml;
 using PrireFen.IxraVo;
 using Xunit;
+using static IxraVo.Tests.Loopback;
 
 namespace IxraVo.Tests
 {
@@ -19,31 +20,9 @@ namespace IxraVo.Tests
     {
         const int WAIT = 15000;
 
-        static int FreePort()
-        {
-            TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            return port;
-        }
-
         static int PortOf(TcpListener listener_)
         {
             return ((IPEndPoint)listener_.LocalEndpoint).Port;
-        }
-
-        static string ReadFrom(NetworkStream stream_, int count_)
-        {
-            byte[] buf = new byte[count_];
-            int got = 0;
-            while (got < count_)
-            {
-                int n = stream_.Read(buf, got, count_ - got);
-                if (n == 0) break;
-                got += n;
-            }
-            return Encoding.ASCII.GetString(buf, 0, got);
         }
 
         static string ReadLine(NetworkStream stream_)
@@ -88,13 +67,6 @@ namespace IxraVo.Tests
             peer.IsBackground = true;
             peer.Start();
             return peer;
-        }
-
-        static string Text(IIxraVoMessage message_)
-        {
-            byte[] bytes; int offset, length;
-            ((IxraVoByteMessage)message_).GetBytes(out bytes, out offset, out length);
-            return Encoding.ASCII.GetString(bytes, offset, length);
         }
 
         // ---------------------------------------------------------------- I5

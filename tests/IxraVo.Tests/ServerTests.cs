@@ -6,6 +6,7 @@ using System.Text;
 using System.Threading;
 using PrireFen.IxraVo;
 using Xunit;
+using static IxraVo.Tests.Loopback;
 
 namespace IxraVo.Tests
 {
@@ -15,15 +16,6 @@ namespace IxraVo.Tests
     public class ServerTests
     {
         const int WAIT = 10000;
-
-        static int FreePort()
-        {
-            TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            return port;
-        }
 
         static IxraVoServer NewServer(int port_, IIxraVoLayer exemplar_)
         {

@@ -6,6 +6,7 @@ using System.Text;
 using System.Threading;
 using PrireFen.IxraVo;
 using Xunit;
+using static IxraVo.Tests.Loopback;
 
 namespace IxraVo.Tests
 {
@@ -21,35 +22,6 @@ namespace IxraVo.Tests
         {
             return new IxraVoTCPConnection(IxraVoLoopPoolImpl.Instance(),
                 new IxraVoInetAddress("127.0.0.1:" + port_), new IxraVoID("test"), read_);
-        }
-
-        static int FreePort()
-        {
-            TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            return port;
-        }
-
-        static string ReadFrom(NetworkStream stream_, int count_)
-        {
-            byte[] buf = new byte[count_];
-            int got = 0;
-            while (got < count_)
-            {
-                int n = stream_.Read(buf, got, count_ - got);
-                if (n == 0) break;
-                got += n;
-            }
-            return Encoding.ASCII.GetString(buf, 0, got);
-        }
-
-        static string Text(IIxraVoMessage message_)
-        {
-            byte[] bytes; int offset, length;
-            ((IxraVoByteMessage)message_).GetBytes(out bytes, out offset, out length);
-            return Encoding.ASCII.GetString(bytes, offset, length);
         }
 
         [Fact]
