@@ -306,7 +306,7 @@ namespace PrireFen.IxraVo {
                             m_readQueue.Dequeue();
                             notifyUser = true;
                         }
-                    } else {
+                    } else if (!m_readingEnabled) {
                         // A failed receive with no read waiting starts no new read. Receiving
                         // resumes only when a read is enqueued.
                         return;
@@ -341,10 +341,14 @@ namespace PrireFen.IxraVo {
             }
             if (notifyUser) {
                 nextReadOp.InvokeCallbacks();
+            } else if (null != ex) {
+                // The background reader has no queued operation to carry the failure, so it is
+                // reported here as BackgroundReadDone would.
+                ErrorNotify(IxraVoConnectionErrorEnum.READ_ERROR, ex, null);
             }
 
-            // Each successful receive queues a fresh background operation, so one is always
-            // pending while reading is enabled. Errors stop this cycle.
+            // Each successful receive queues a fresh background operation, which takes the message
+            // held in m_message when no read was waiting. Errors stop this cycle.
             if (m_readingEnabled && null == ex) {
                 EnqueueNewBackGroundRead();
             }

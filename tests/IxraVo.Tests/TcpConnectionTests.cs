@@ -101,6 +101,34 @@ namespace IxraVo.Tests
         }
 
         [Fact]
+        public void WithReadingOnABadFrameIsReportedAsAReadError()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            IxraVoStringTCPConnection conn = new IxraVoStringTCPConnection(IxraVoLoopPoolImpl.Instance(),
+                new IxraVoInetAddress("127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port), new IxraVoID("test"), true);
+            ManualResetEvent failed = new ManualResetEvent(false);
+            Exception error = null;
+            conn.OnError += (s, a) => { if (a.Error == IxraVoConnectionErrorEnum.READ_ERROR) { error = a.Exception; failed.Set(); } };
+            try
+            {
+                conn.SyncConnect();
+                using (TcpClient peer = listener.AcceptTcpClient())
+                {
+                    // A string frame whose length prefix is 0.
+                    peer.GetStream().Write(new byte[4], 0, 4);
+                    Assert.True(failed.WaitOne(WAIT));
+                    Assert.IsType<IxraVoProtocolException>(error);
+                }
+            }
+            finally
+            {
+                conn.Close();
+                listener.Stop();
+            }
+        }
+
+        [Fact]
         public void WithNobodyListeningItRetriesAndNeverConnects()
         {
             IxraVoTCPConnection conn = NewConnection(FreePort(), true);
