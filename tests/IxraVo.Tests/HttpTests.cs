@@ -262,6 +262,7 @@ namespace IxraVo.Tests
                 Assert.Equal(HttpStatusCode.OK, ((IIxraVoHttpResponse)reply.MessageContext).StatusCode);
 
                 IAsyncResult sent = transport.BeginSend(Message(transport, "two"), null, null);
+                Assert.True(sent.AsyncWaitHandle.WaitOne(WAIT));
                 Assert.Equal(3, transport.EndSend(sent));
                 IAsyncResult read = transport.BeginRead(reply = transport.CreateEmptyMessage(), null, null);
                 Assert.True(read.AsyncWaitHandle.WaitOne(WAIT));

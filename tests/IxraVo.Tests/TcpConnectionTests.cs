@@ -85,6 +85,7 @@ namespace IxraVo.Tests
             {
                 conn.SyncConnect();
                 listener.AcceptTcpClient().Close();
+                Assert.True(listener.Server.Poll(WAIT * 1000, SelectMode.SelectRead));
                 using (TcpClient peer = listener.AcceptTcpClient())
                 {
                     Assert.True(reconnected.WaitOne(WAIT));

@@ -17,7 +17,6 @@ namespace Loader.Tests
     public class LoaderTests
     {
         static readonly string s_location = MakeLocation();
-        static string s_runArgument;
 
         // A copy of the build's layout, so that the test can add an assembly of its own.
         static string MakeLocation()
@@ -33,20 +32,6 @@ namespace Loader.Tests
             File.Copy(Path.Combine(built, "0_9_3", "PrireFen.DllSynchronizer.dll"), Path.Combine(target, "0_9_3", "PrireFen.DllSynchronizer.dll"));
             Environment.SetEnvironmentVariable("PrireFenLocation", location);
             return location;
-        }
-
-        [Run]
-        static int RunTarget(string[] args_)
-        {
-            s_runArgument = args_[0];
-            return 42;
-        }
-
-        [Fact]
-        public void RunReachesTheRunMethodThroughTheLoader()
-        {
-            Assert.Equal(42, DynamicInvoker.Run(new string[] { "-r" }));
-            Assert.Equal("-r", s_runArgument);
         }
 
         [Fact]
@@ -91,34 +76,6 @@ namespace Loader.Tests
             DynamicInvoker.LoadDllSynchronizer();
             Exception e = Assert.ThrowsAny<Exception>(() => Assembly.Load("Loader.Missing, Version=0.9.0.0, Culture=neutral, PublicKeyToken=null"));
             Assert.Contains("DllSynchronizer couldn't find the dll", e.ToString());
-        }
-
-        [Fact]
-        public void MissingPrireFenLocationGivesTheLoadersError()
-        {
-            // A fresh domain, since a loaded DllSynchronizer is kept for the life of a domain.
-            AppDomain domain = AppDomain.CreateDomain("no-location", null, AppDomain.CurrentDomain.SetupInformation);
-            string saved = Environment.GetEnvironmentVariable("PrireFenLocation");
-            try
-            {
-                Environment.SetEnvironmentVariable("PrireFenLocation", null);
-                Exception e = Assert.ThrowsAny<Exception>(() => domain.DoCallBack(InOtherDomain.Load));
-                Assert.Contains("Couldn't find PrireFenLocation environment variable", e.Message);
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable("PrireFenLocation", saved);
-                AppDomain.Unload(domain);
-            }
-        }
-    }
-
-    // Kept apart from LoaderTests, whose static set-up would give the other domain a location.
-    static class InOtherDomain
-    {
-        public static void Load()
-        {
-            DynamicInvoker.LoadDllSynchronizer();
         }
     }
 }

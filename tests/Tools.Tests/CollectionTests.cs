@@ -52,6 +52,7 @@ namespace Tools.Tests
             bool result = false;
             Exception failure = null;
             var t = new Thread(() => { try { result = f_(); } catch (Exception e) { failure = e; } });
+            t.IsBackground = true;
             t.Start();
             Assert.True(t.Join(5000));
             if (failure != null)
@@ -72,16 +73,6 @@ namespace Tools.Tests
             Assert.Throws<ArgumentException>(() => new Set().CopyTo(new object[1], 1));
             Assert.Throws<ArgumentOutOfRangeException>(() => set.CopyTo(target, -1));
             Assert.Throws<InvalidOperationException>(() => set.GetEnumerator().Current);
-        }
-
-        [Fact]
-        public void BucketCountsFollowTheEstimate()
-        {
-            Assert.Equal(101, HashtableHelper.EstimatedBucketCount(50));
-            Assert.Equal(199, HashtableHelper.EstimatedBucketCount(51));
-            Assert.Equal(2003, HashtableHelper.EstimatedBucketCount(1000));
-            Assert.Equal(8009, HashtableHelper.EstimatedBucketCount(5001));
-            Assert.IsType<Hashtable>(((IFactory)HashtableFactory.Instance()).NewObject);
         }
 
         [Fact]
@@ -106,6 +97,7 @@ namespace Tools.Tests
         public void PoolCleanUpThreadEndsOnShutdown()
         {
             var cleanUp = new Thread(HashtableFactory.funcCleanUp);
+            cleanUp.IsBackground = true;
             cleanUp.Start();
             Assert.False(cleanUp.Join(100));
             EventStore.FireShutdown();

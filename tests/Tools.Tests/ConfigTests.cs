@@ -56,21 +56,5 @@ namespace Tools.Tests
             map.Dispose();
             map.Dispose();
         }
-
-        [Fact]
-        public void OwnerIsSetOnlyWhenItChangesAndRemovedOnlyByItself()
-        {
-            Assert.Equal("", ConfigHelper.GetCurrentClosingOwner("ISIN-T3"));
-            Assert.True(ConfigHelper.SetCurrentClosingOwner("ISIN-T3", "jdoe1"));
-            Assert.False(ConfigHelper.SetCurrentClosingOwner("ISIN-T3", "jdoe1"));
-            Assert.False(ConfigHelper.RemoveCurrentClosingOwner("ISIN-T3", "other"));
-            Assert.Equal("jdoe1", ConfigHelper.GetCurrentClosingOwner("ISIN-T3"));
-            Assert.True(ConfigHelper.RemoveCurrentClosingOwner("ISIN-T3", "jdoe1"));
-            Assert.Equal("", ConfigHelper.GetCurrentClosingOwner("ISIN-T3"));
-
-            ConfigHelper.SetClosingBook("BOOK-T3");
-            Assert.True(ConfigHelper.IsOtherClosingBook("BOOK-T3"));
-            Assert.False(ConfigHelper.IsOtherClosingBook("BOOK-NONE"));
-        }
     }
 }

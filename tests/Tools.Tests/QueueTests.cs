@@ -15,6 +15,7 @@ namespace Tools.Tests
             // Capacities below 256 are raised to 256.
             Assert.Equal(256, queue.Capacity);
             var producer = new Thread(() => { for (int i = 0; i < 1000; i++) queue.Enqueue(i); });
+            producer.IsBackground = true;
             producer.Start();
             for (int i = 0; i < 1000; i++)
                 Assert.Equal(i, queue.Dequeue(TimeSpan.FromSeconds(10)));

@@ -338,9 +338,12 @@ namespace VelriVel.Tests
             using (Process program = Process.Start(start))
             {
                 program.StandardOutput.ReadToEndAsync();
-                string errors = program.StandardError.ReadToEnd();
-                Assert.True(program.WaitForExit(60000), "the program did not end");
-                return program.ExitCode + " " + errors;
+                var errors = program.StandardError.ReadToEndAsync();
+                bool ended = program.WaitForExit(60000);
+                if (!ended)
+                    program.Kill();
+                Assert.True(ended, "the program did not end");
+                return program.ExitCode + " " + errors.Result;
             }
         }
 
