@@ -297,8 +297,8 @@ namespace PrireFen.IxraVo
             IIxraVoEndPoint ep_;
             bool             ret_;
 
-            // Sequential cycling stops once the last connect has succeeded, so no further end
-            // point is tried. Round-robin cycling goes on to the next end point even after a
+            // A caller that cannot cycle stops once the last connect has succeeded, so no further
+            // end point is tried. One that can cycle goes on to the next end point even after a
             // success.
             if (LastConnectSuccess && status_ == IxraVoCyclingStatusEnum.CALLER_CANNOT_CYCLE)
             {

@@ -1,8 +1,8 @@
 namespace PrireFen.IxraVo
 {
    /// <summary>
-   /// The parameterless constructor builds no layers. Only the other constructors call
-   /// ConstructLayers.
+   /// The parameterless constructor and the protected (loop_, id_) one build no layers. Only the
+   /// other constructors call ConstructLayers.
    /// </summary>
    public class IxraVoTCPConnection : IxraVoAbstractLayersConnectionAdapter
    {
