@@ -112,10 +112,11 @@ namespace PrireFen.IxraVo
 			retVal.m_numBytes = request.Body.Length;
 			try
 			{
-				IAsyncResult temp = m_client.BeginSendRequest(request, m_doneSend, retVal);
 				lock(this)
 				{
-					// Requests in flight are kept so Cleanup can abort them.
+					// Requests in flight are kept so Cleanup can abort them. The request starts
+					// under the lock, so DoneSend cannot take it off before it is put on.
+					IAsyncResult temp = m_client.BeginSendRequest(request, m_doneSend, retVal);
 					m_opQueue.Enqueue(temp);
 				}
 			}
