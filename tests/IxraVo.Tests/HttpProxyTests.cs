@@ -148,18 +148,21 @@ namespace IxraVo.Tests
             ExchangeThroughProxy(conn => conn.AsyncConnect(null));
         }
 
-        [Fact]
-        public void RefusedConnectFailsTheSyncConnect()
+        /// <summary>
+        /// SyncConnect through a proxy that answers proxyReply_ fails with an establish error;
+        /// gives its message.
+        /// </summary>
+        static string SyncConnectFailure(int endPointPort_, string proxyReply_)
         {
-            using (ConnectProxy proxy = new ConnectProxy("HTTP/1.0 403 Forbidden\r\n\r\n"))
+            using (ConnectProxy proxy = new ConnectProxy(proxyReply_))
             {
-                IxraVoTCPConnection conn = NewConnection(1, proxy.Port);
+                IxraVoTCPConnection conn = NewConnection(endPointPort_, proxy.Port);
                 try
                 {
                     IxraVoConnectionException e = Assert.Throws<IxraVoConnectionException>(() => conn.SyncConnect());
                     Assert.IsType<IxraVoEstablishException>(e.InnerException);
-                    Assert.Contains("403", e.InnerException.Message);
                     Assert.False(conn.IsConnected);
+                    return e.InnerException.Message;
                 }
                 finally
                 {
@@ -169,27 +172,16 @@ namespace IxraVo.Tests
         }
 
         [Fact]
+        public void RefusedConnectFailsTheSyncConnect()
+        {
+            Assert.Contains("403", SyncConnectFailure(1, "HTTP/1.0 403 Forbidden\r\n\r\n"));
+        }
+
+        [Fact]
         public void TunnelClosedAfterTheReplyFailsTheConnect()
         {
-            TcpListener nobody = new TcpListener(IPAddress.Loopback, 0);
-            nobody.Start();
-            int port = ((IPEndPoint)nobody.LocalEndpoint).Port;
-            nobody.Stop();
-            using (ConnectProxy proxy = new ConnectProxy("HTTP/1.0 200 Connection established\r\n\r\n"))
-            {
-                IxraVoTCPConnection conn = NewConnection(port, proxy.Port);
-                try
-                {
-                    IxraVoConnectionException e = Assert.Throws<IxraVoConnectionException>(() => conn.SyncConnect());
-                    Assert.IsType<IxraVoEstablishException>(e.InnerException);
-                    Assert.Contains("could not connect to remote end point", e.InnerException.Message);
-                    Assert.False(conn.IsConnected);
-                }
-                finally
-                {
-                    conn.Close();
-                }
-            }
+            Assert.Contains("could not connect to remote end point",
+                SyncConnectFailure(FreePort(), "HTTP/1.0 200 Connection established\r\n\r\n"));
         }
 
         [Fact]
