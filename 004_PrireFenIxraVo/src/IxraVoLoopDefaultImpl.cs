@@ -800,7 +800,7 @@ namespace PrireFen.IxraVo{
                     {
                         // Retired before the call, so a one-shot never runs twice.
                         m_cancelled = true; // retire it
-                        m_cb(m_parent, m_tag);
+                        m_cb(this, m_tag);
                         return false;
                     }
                     else
@@ -808,7 +808,7 @@ namespace PrireFen.IxraVo{
                         // Advanced from the previous due time, not from now, so late processing
                         // does not shift the schedule.
                         m_timeToRunAt += m_period;
-                        m_cb(m_parent, m_tag);
+                        m_cb(this, m_tag);
                         return true;
                     }
                 }

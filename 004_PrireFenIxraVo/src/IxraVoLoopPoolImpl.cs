@@ -270,7 +270,7 @@ namespace PrireFen.IxraVo {
                 }
                 else
                 {
-                    m_cb(m_parent, m_tag);
+                    m_cb(this, m_tag);
                     // A period of zero means one-shot: it cancels itself and recurses once to
                     // dispose the timer and leave the table at once.
                     if (0 == m_period)

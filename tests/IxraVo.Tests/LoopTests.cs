@@ -48,7 +48,8 @@ namespace IxraVo.Tests
             Assert.True(invoked.WaitOne(WAIT));
             bool cancelledRan = false;
             loop.CancelCallback(loop.CallbackAfterDelay(20, (t, a) => cancelledRan = true));
-            loop.CallbackAfterDelay(50, (t, a) => { timed.Set(); loop.Quit(); });
+            // A repeating timer gets its own handle as timer_, so it can cancel itself.
+            loop.CallbackRepeatedly(50, (t, a) => { loop.CancelCallback(t); timed.Set(); loop.Quit(); });
             Assert.True(timed.WaitOne(WAIT));
             Assert.True(thread.Join(WAIT));
             Assert.Null(error);
@@ -101,8 +102,11 @@ namespace IxraVo.Tests
             ManualResetEvent timed = new ManualResetEvent(false);
             loop.InvokeLater(new Action<int>(x => { if (x == 7) invoked.Set(); }), 7);
             Assert.True(invoked.WaitOne(WAIT));
-            object timer = loop.CallbackAfterDelay(50, (t, a) => timed.Set());
+            int ticks = 0;
+            loop.CallbackRepeatedly(100, (t, a) => { Interlocked.Increment(ref ticks); loop.CancelCallback(t); timed.Set(); });
             Assert.True(timed.WaitOne(WAIT));
+            Thread.Sleep(300);
+            Assert.Equal(1, ticks);
 
             Thread thread = new Thread(() => loop.Loop());
             thread.IsBackground = true;
