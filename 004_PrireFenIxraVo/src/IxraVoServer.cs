@@ -78,11 +78,14 @@ namespace PrireFen.IxraVo
 			IIxraVoLayer top = m_serverPolicyFactory.Create(args_.Config, id, m_userContextFactory.Create());
 			IIxraVoConnectionStatus status = (IIxraVoConnectionStatus) top.FindFirstImplementation(typeof(IIxraVoConnectionStatus));
 			if( status != null) {
-				// Both a state change and a broken pipe lead to the same removal path.
+				// Both a state change and a broken pipe lead to the same removal path. A chain the
+				// factory reuses is subscribed already, and is subscribed once only.
+				status.OnState -= m_onStateChange;
 				status.OnState += m_onStateChange;
 			}
 			IIxraVoTransportErrorStatus errorStatus = (IIxraVoTransportErrorStatus) top.FindFirstImplementation(typeof(IIxraVoTransportErrorStatus));
 			if( errorStatus != null) {
+				errorStatus.OnPipeBroken -= m_onStateChange;
 				errorStatus.OnPipeBroken += m_onStateChange;
 			}
 

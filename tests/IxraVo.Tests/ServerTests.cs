@@ -117,17 +117,25 @@ namespace IxraVo.Tests
             server.Start();
             try
             {
-                for (int i = 1; i <= 3; i++)
+                IxraVoStringTCPConnection[] clients = new IxraVoStringTCPConnection[6];
+                for (int i = 1; i <= 5; i++)
                 {
-                    IxraVoStringTCPConnection client = new IxraVoStringTCPConnection(IxraVoLoopPoolImpl.Instance(),
+                    clients[i] = new IxraVoStringTCPConnection(IxraVoLoopPoolImpl.Instance(),
                         new IxraVoInetAddress("127.0.0.1:" + port), new IxraVoID("client"), true);
-                    client.SyncConnect();
-                    client.AsyncSend(new IxraVoStringMessage("from " + i, Encoding.UTF8), null);
+                    clients[i].SyncConnect();
+                    clients[i].AsyncSend(new IxraVoStringMessage("from " + i, Encoding.UTF8), null);
                     Assert.True(read.WaitOne(WAIT));
-                    client.Close();
+                    // The first three leave one after the other; the last two stay connected at once.
+                    if (i > 3) continue;
+                    clients[i].Close();
                     Assert.True(removed.WaitOne(WAIT));
                 }
-                Assert.Equal(new object[] { "server #1 from 1", "server #2 from 2", "server #3 from 3" }, got.ToArray());
+                clients[4].AsyncSend(new IxraVoStringMessage("again", Encoding.UTF8), null);
+                Assert.True(read.WaitOne(WAIT));
+                clients[4].Close();
+                clients[5].Close();
+                Assert.Equal(new object[] { "server #1 from 1", "server #2 from 2", "server #3 from 3",
+                    "server #4 from 4", "server #5 from 5", "server #4 again" }, got.ToArray());
             }
             finally
             {
