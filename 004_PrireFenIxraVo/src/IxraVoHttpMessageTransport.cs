@@ -31,7 +31,7 @@ namespace PrireFen.IxraVo
 
 		protected Queue m_replyQueue;
 		
-		protected Queue m_opQueue;
+		protected ArrayList m_opQueue;
 
 		protected GetMessageDelegate m_getResponse;
 
@@ -64,7 +64,7 @@ namespace PrireFen.IxraVo
 		{
 			m_getResponse = new GetMessageDelegate(GetResponseMessage);
 			m_replyQueue = new Queue();
-			m_opQueue = new Queue();
+			m_opQueue = new ArrayList();
 			m_doneSend = new AsyncCallback(DoneSend);
 		}
 
@@ -86,10 +86,11 @@ namespace PrireFen.IxraVo
 				if(!m_isClosed)
 				{
 					m_isClosed = true;
-					while(m_opQueue.Count > 0)
+					foreach(IAsyncResult op in m_opQueue.ToArray())
 					{
-						m_client.Abort((IAsyncResult)m_opQueue.Dequeue());
+						m_client.Abort(op);
 					}
+					m_opQueue.Clear();
 					m_replyQueue.Clear();
 				}
 			}
@@ -115,9 +116,13 @@ namespace PrireFen.IxraVo
 				lock(this)
 				{
 					// Requests in flight are kept so Cleanup can abort them. The request starts
-					// under the lock, so DoneSend cannot take it off before it is put on.
+					// under the lock, so DoneSend cannot look for it before it is put on; one that
+					// completed already, here or on another thread, is not put on.
 					IAsyncResult temp = m_client.BeginSendRequest(request, m_doneSend, retVal);
-					m_opQueue.Enqueue(temp);
+					if(!temp.IsCompleted)
+					{
+						m_opQueue.Add(temp);
+					}
 				}
 			}
 			catch(IxraVoHttpException)
@@ -136,7 +141,7 @@ namespace PrireFen.IxraVo
 				IIxraVoHttpResponse response = m_client.EndSendRequest(res_);
 				lock(this)
 				{
-					m_opQueue.Dequeue();
+					m_opQueue.Remove(res_);
 					m_replyQueue.Enqueue(response);
 					// Wakes one reader waiting in GetResponseMessage.
 					Monitor.Pulse(this);

@@ -261,13 +261,17 @@ namespace IxraVo.Tests
                 Assert.Equal("ONE", Text(reply));
                 Assert.Equal(HttpStatusCode.OK, ((IIxraVoHttpResponse)reply.MessageContext).StatusCode);
 
-                IAsyncResult sent = transport.BeginSend(Message(transport, "two"), null, null);
-                Assert.True(sent.AsyncWaitHandle.WaitOne(WAIT));
-                Assert.Equal(3, transport.EndSend(sent));
-                IAsyncResult read = transport.BeginRead(reply = transport.CreateEmptyMessage(), null, null);
-                Assert.True(read.AsyncWaitHandle.WaitOne(WAIT));
-                Assert.Equal(3, transport.EndRead(read));
-                Assert.Equal("TWO", Text(reply));
+                // Under Mono a request can complete inside BeginSend: twenty rounds in a row.
+                for (int i = 0; i < 20; i++)
+                {
+                    IAsyncResult sent = transport.BeginSend(Message(transport, "two"), null, null);
+                    Assert.True(sent.AsyncWaitHandle.WaitOne(WAIT));
+                    Assert.Equal(3, transport.EndSend(sent));
+                    IAsyncResult read = transport.BeginRead(reply = transport.CreateEmptyMessage(), null, null);
+                    Assert.True(read.AsyncWaitHandle.WaitOne(WAIT));
+                    Assert.Equal(3, transport.EndRead(read));
+                    Assert.Equal("TWO", Text(reply));
+                }
             }
         }
 
