@@ -76,6 +76,7 @@ namespace Loader.Tests
             DynamicInvoker.LoadDllSynchronizer();
             Exception e = Assert.ThrowsAny<Exception>(() => Assembly.Load("Loader.Missing, Version=0.9.0.0, Culture=neutral, PublicKeyToken=null"));
             Assert.Contains("DllSynchronizer couldn't find the dll", e.ToString());
+            Assert.DoesNotContain("Loader.Missing", DynamicInvoker.GetAssemblies().Cast<string>());
         }
     }
 }

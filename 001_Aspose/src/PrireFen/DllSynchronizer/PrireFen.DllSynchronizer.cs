@@ -90,14 +90,21 @@ namespace PrireFen.DllSynchronizer
             return delegate_.DynamicInvoke(args_);
         }
         /// <summary>
-        /// Names of the assemblies the loader has resolved.
+        /// Names of the assemblies the loader has resolved to a file; a lookup that failed is
+        /// kept in the table with an empty path and is not listed.
         /// </summary>
         public static ICollection GetAssemblies()
         {
+            ArrayList names_ = new ArrayList();
             lock (location_dll_table.SyncRoot)
             {
-                return new ArrayList(location_dll_table.Keys);
+                foreach (DictionaryEntry entry_ in location_dll_table)
+                {
+                    if (((string)entry_.Value).Length > 0)
+                        names_.Add(entry_.Key);
+                }
             }
+            return names_;
         }
         /// <summary>
         /// Runs the method with RunAttribute.
