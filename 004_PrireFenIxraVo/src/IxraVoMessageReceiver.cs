@@ -236,14 +236,15 @@ namespace PrireFen.IxraVo
 					m_pendingOp = null;
 				}
 			}
-			// Listeners hear of the broken pipe before the pending read fails.
-			if (brokenPipe)
-			{
-				NotifyDisconnectState();
-			}
+			// The pending read fails before listeners hear of the broken pipe, so a reconnect they
+			// start finds no read still pending and can start a new one.
 			if (done)
 			{
 				op.OperationDoneNotifyUser();
+			}
+			if (brokenPipe)
+			{
+				NotifyDisconnectState();
 			}
 		}
 
