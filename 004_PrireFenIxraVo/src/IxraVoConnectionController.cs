@@ -202,15 +202,16 @@ namespace PrireFen.IxraVo
                 m_nextEndPointList.MoveToNextEndPoint(IxraVoCyclingStatusEnum.CALLER_CAN_CYCLE);
             }
 
+            // Update retry state before the attempt starts, so a fast reconnect cannot reset it
+            // first.
+            NotifyRetryState();
+
             // A new attempt is started only when a lower connector exists. Its result arrives
             // later through DoneConnect.
             if (m_nextConnector != null)
             {
                 RetryBeginConnect();
             }
-
-            // Update retry state
-            NotifyRetryState();
 
             // With no lower connector there is nothing to wait for, so this layer counts itself
             // established right after the retry. The enqueue is matched by the dequeue in
@@ -270,6 +271,7 @@ namespace PrireFen.IxraVo
         /// </summary>
         protected void OnConnectionStateChanged(object sender_, IxraVoConnectionLayerEventArgs args_)
         {
+            bool retry = false;
             lock (this)
             {
                 if (m_disposed)
@@ -308,8 +310,8 @@ namespace PrireFen.IxraVo
                             // Will retry
                             m_retryState = IxraVoRetryControllerStateEnum.RETRYING;
 
-                            // Start retry timer, which will retry reconnection
-                            SetTimer();
+                            // The retry timer is started once DISCONNECTED is reported
+                            retry = true;
                         }
                         else
                         {
@@ -330,6 +332,19 @@ namespace PrireFen.IxraVo
             // Listeners are called outside the lock, so a handler can read State or call back into
             // this object without holding it.
             NotifyConnectState();
+
+            // Start retry timer, which will retry reconnection. Started only now, so the
+            // reconnect cannot report ESTABLISHED before this DISCONNECTED.
+            if (retry)
+            {
+                lock (this)
+                {
+                    if (!m_disconnected)
+                    {
+                        SetTimer();
+                    }
+                }
+            }
         }
 
 
