@@ -194,15 +194,18 @@ namespace PrireFen.IxraVo {
 		}
 
 		/// <summary>
-		/// Completion callback for BeginWrite. It has the same closed-socket early return and the
-		/// same exception capture as DoneRead.
+		/// Completion callback for BeginWrite. It has the same exception capture as DoneRead. If
+		/// the socket closed in the meantime, the operation fails with a broken pipe, so the
+		/// writer is released.
 		/// </summary>
 		protected void DoneWrite(IAsyncResult res_) {
+			IxraVoAsyncOperation asyncOperation = (IxraVoAsyncOperation)res_.AsyncState;
+
 			if (IsClosed) {
+				asyncOperation.Exception = new IxraVoBrokenPipeException(m_id, "IxraVoSocket closed during the write");
+				asyncOperation.OperationDoneNotifyUser();
 				return;
 			}
-
-			IxraVoAsyncOperation asyncOperation = (IxraVoAsyncOperation)res_.AsyncState;
 
 			try {
 				m_socket.EndSend(res_);
