@@ -102,6 +102,85 @@ namespace IxraVo.Tests
         }
 
         [Fact]
+        public void ThirtyDropsInARowEachReportDisconnectRetryConnectAndReadAgain()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            IxraVoTCPConnection conn = NewConnection(((IPEndPoint)listener.LocalEndpoint).Port, true);
+            StringBuilder log = new StringBuilder();
+            conn.OnDisconnect += (s, a) => { lock (log) log.Append("D"); };
+            conn.OnRetry += (s, a) => { lock (log) log.Append("R"); };
+            conn.OnConnect += (s, a) => { lock (log) log.Append("C"); };
+            conn.OnRead += (s, a) => { lock (log) log.Append(Text(a.Message) + ";"); };
+            Func<string> logged = () => { lock (log) return log.ToString(); };
+            TcpClient peer = null;
+            try
+            {
+                conn.SyncConnect();
+                peer = listener.AcceptTcpClient();
+                string expected = "C";
+                for (int i = 1; i <= 30; i++)
+                {
+                    peer.Close();
+                    Assert.True(listener.Server.Poll(WAIT * 1000, SelectMode.SelectRead), "no reconnect after drop " + i);
+                    peer = listener.AcceptTcpClient();
+                    byte[] ping = Encoding.ASCII.GetBytes("ping " + i);
+                    peer.GetStream().Write(ping, 0, ping.Length);
+                    expected += "DRCping " + i + ";";
+                    SpinWait.SpinUntil(() => logged() == expected, WAIT);
+                    Assert.Equal(expected, logged());
+                    Assert.Equal(IxraVoConnectionStateEnum.ESTABLISHED, conn.State);
+                }
+            }
+            finally
+            {
+                conn.Close();
+                if (peer != null) peer.Close();
+                listener.Stop();
+            }
+        }
+
+        [Fact]
+        public void APeerDropDuringALargeSendFailsThatSendAndLaterSendsGoOut()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            IxraVoTCPConnection conn = NewConnection(((IPEndPoint)listener.LocalEndpoint).Port, true);
+            AutoResetEvent connected = new AutoResetEvent(false);
+            AutoResetEvent failed = new AutoResetEvent(false);
+            Exception error = null;
+            conn.OnConnect += (s, a) => connected.Set();
+            conn.OnError += (s, a) => { if (a.Error == IxraVoConnectionErrorEnum.WRITE_ERROR) { error = a.Exception; failed.Set(); } };
+            byte[] big = new byte[32 << 20];
+            try
+            {
+                conn.SyncConnect();
+                for (int i = 0; i < 16; i++)
+                {
+                    Assert.True(listener.Server.Poll(WAIT * 1000, SelectMode.SelectRead));
+                    using (TcpClient peer = listener.AcceptTcpClient())
+                    {
+                        NetworkStream stream = peer.GetStream();
+                        stream.ReadTimeout = WAIT;
+                        Assert.True(connected.WaitOne(WAIT));
+                        conn.AsyncSend(Encoding.ASCII.GetBytes("ok"), 2);
+                        Assert.Equal("ok", ReadFrom(stream, 2));
+                        // The large send is under way when the peer drops with its bytes unread.
+                        conn.AsyncSend(big, big.Length);
+                        Assert.Equal(1, ReadFrom(stream, 1).Length);
+                    }
+                    Assert.True(failed.WaitOne(WAIT), "the send cut by drop " + (i + 1) + " never completed");
+                    Assert.IsType<IxraVoBrokenPipeException>(error);
+                }
+            }
+            finally
+            {
+                conn.Close();
+                listener.Stop();
+            }
+        }
+
+        [Fact]
         public void WithReadingOnABadFrameIsReportedAsAReadError()
         {
             TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
