@@ -71,37 +71,6 @@ namespace IxraVo.Tests
         }
 
         [Fact]
-        public void AfterThePeerDropsItReconnectsAndReadsAgain()
-        {
-            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            IxraVoTCPConnection conn = NewConnection(((IPEndPoint)listener.LocalEndpoint).Port, true);
-            int connects = 0;
-            ManualResetEvent reconnected = new ManualResetEvent(false);
-            ManualResetEvent read = new ManualResetEvent(false);
-            conn.OnConnect += (s, a) => { if (Interlocked.Increment(ref connects) == 2) reconnected.Set(); };
-            conn.OnRead += (s, a) => { if (Text(a.Message) == "again") read.Set(); };
-            try
-            {
-                conn.SyncConnect();
-                listener.AcceptTcpClient().Close();
-                Assert.True(listener.Server.Poll(WAIT * 1000, SelectMode.SelectRead));
-                using (TcpClient peer = listener.AcceptTcpClient())
-                {
-                    Assert.True(reconnected.WaitOne(WAIT));
-                    byte[] again = Encoding.ASCII.GetBytes("again");
-                    peer.GetStream().Write(again, 0, again.Length);
-                    Assert.True(read.WaitOne(WAIT));
-                }
-            }
-            finally
-            {
-                conn.Close();
-                listener.Stop();
-            }
-        }
-
-        [Fact]
         public void ThirtyDropsInARowEachReportDisconnectRetryConnectAndReadAgain()
         {
             TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
