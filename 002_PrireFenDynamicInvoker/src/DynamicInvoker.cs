@@ -209,12 +209,14 @@ namespace PrireFen.DynamicInvoker
                         Trace.WriteLine("TargetInvocationException :");
                         Trace.WriteLine(e.InnerException.Message);
                         Trace.WriteLine(e.InnerException.StackTrace);
+                        assemblyImpl = null;
                         throw;
                     }
                     catch (System.Exception e)
                     {
                         Trace.WriteLine(e.Message);
                         Trace.WriteLine(e.StackTrace);
+                        assemblyImpl = null;
                         throw;
                     }
                 }

@@ -71,11 +71,11 @@ namespace Loader.Tests
         }
 
         [Fact]
-        public void UnknownAssemblyGivesTheLoadersError()
+        public void UnknownAssemblyIsLeftToTheRuntime()
         {
             DynamicInvoker.LoadDllSynchronizer();
-            Exception e = Assert.ThrowsAny<Exception>(() => Assembly.Load("Loader.Missing, Version=0.9.0.0, Culture=neutral, PublicKeyToken=null"));
-            Assert.Contains("DllSynchronizer couldn't find the dll", e.ToString());
+            Assert.Throws<FileNotFoundException>(() => Assembly.Load("Loader.Missing, Version=0.9.0.0, Culture=neutral, PublicKeyToken=null"));
+            Assert.Null(DynamicInvoker.GetDllFullName("Loader.Unresolved"));
             Assert.DoesNotContain("Loader.Missing", DynamicInvoker.GetAssemblies().Cast<string>());
         }
     }

@@ -77,7 +77,7 @@ namespace PrireFen.DllSynchronizer
         {
             string full_file_url_ = location_dll_table[assemblyName_] as string;
             
-            if (FileOrUrlExist(full_file_url_))
+            if (full_file_url_ != null && FileOrUrlExist(full_file_url_))
                 return full_file_url_;
             else
                 return full_file_url_;
@@ -232,8 +232,8 @@ namespace PrireFen.DllSynchronizer
             }
             else
             {
-                //Throw an excepton saying that we haven't found the assembly
-                throw new  Exception ("DynamicInvoker - DllSynchronizer couldn't find the dll");
+                //Not in the storage: null lets the runtime go on with its own fallbacks
+                return null;
             }
 
             return assembly_;
