@@ -125,9 +125,12 @@ namespace PrireFen.IxraVo
 					}
 				}
 			}
-			catch(IxraVoHttpException)
+			catch(IxraVoHttpException e)
 			{
+				// The request never started, so the result fails here.
+				retVal.Exception = e;
 				NotifyDisconnect();
+				retVal.OperationDoneNotifyUser();
 			}
 			return retVal;
 		}
@@ -186,8 +189,17 @@ namespace PrireFen.IxraVo
 		}
 		public int SyncRead(IIxraVoMessage message_, int timeOutMilliseconds_)
 		{
-			int retVal = GetResponseMessage(message_);
-			return retVal;
+			lock(this)
+			{
+				// Waits for a reply no longer than the timeout; GetResponseMessage then takes it.
+				while(m_replyQueue.Count == 0)
+				{
+					if(!Monitor.Wait(this, timeOutMilliseconds_))
+						throw new IxraVoTimeOutException(m_id, "IxraVoHttpMessageTransport SyncRead timeout");
+				}
+				int retVal = GetResponseMessage(message_);
+				return retVal;
+			}
 		}
 
 		protected int GetResponseMessage(IIxraVoMessage message_)

@@ -272,6 +272,12 @@ namespace PrireFen.IxraVo
                     op.m_webRequest.BeginGetRequestStream(m_doneGetRequestStream, op);
                 }
             }
+            catch (ProtocolViolationException e)
+            {
+                // A request the web request refuses, e.g. a GET with a body: trying again cannot help.
+                op.Exception = new IxraVoHttpException(e.Message, e);
+                op.OperationDoneNotifyUser();
+            }
             catch (InvalidOperationException)
             {
                 System.Threading.ThreadPool.QueueUserWorkItem(new System.Threading.WaitCallback(StartGetRequestStream), op);
@@ -337,9 +343,14 @@ namespace PrireFen.IxraVo
                     op.m_webRequest.BeginGetResponse(m_doneGetResponse, op);
                 }
             }
+            catch (ProtocolViolationException e)
+            {
+                op.Exception = new IxraVoHttpException(e.Message, e);
+                op.OperationDoneNotifyUser();
+            }
             catch (InvalidOperationException)
             {
-                System.Threading.ThreadPool.QueueUserWorkItem(new System.Threading.WaitCallback(StartGetRequestStream), op);
+                System.Threading.ThreadPool.QueueUserWorkItem(new System.Threading.WaitCallback(StartGetResponse), op);
             }
         }
 
@@ -426,6 +437,8 @@ namespace PrireFen.IxraVo
                 }
                 else if (ro.m_numBytesToRead != 0)
                 {
+                    if (bytesRead == 0)
+                        throw new IxraVoHttpException("The connection closed before the whole body was read");
                     done = false;
                     ro.m_stream.BeginRead(ro.m_response.Body, ro.m_offset, ro.m_numBytesToRead, m_doneRead, ro);
                 }

@@ -156,6 +156,47 @@ namespace IxraVo.Tests
             }
         }
 
+        [Fact]
+        public void GetWithABodyFailsInsteadOfRetrying()
+        {
+            using (Server server = new Server(ctx => Reply(ctx, 200, "")))
+            {
+                IxraVoHttpRequest request = new IxraVoHttpRequest("GET", null, null, "/");
+                request.Body = Encoding.ASCII.GetBytes("x");
+                Assert.Throws<IxraVoHttpException>(() => NewClient(server.Port).SyncSendRequest(request, WAIT));
+            }
+        }
+
+        [Fact]
+        public void BodyCutShortIsAnError()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            Thread peer = new Thread(() =>
+            {
+                using (TcpClient c = listener.AcceptTcpClient())
+                {
+                    NetworkStream s = c.GetStream();
+                    string head = "";
+                    while (!head.EndsWith("\r\n\r\n")) head += (char)s.ReadByte();
+                    byte[] reply = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: 10\r\nConnection: close\r\n\r\nabc");
+                    s.Write(reply, 0, reply.Length);
+                }
+            });
+            peer.IsBackground = true;
+            peer.Start();
+            try
+            {
+                IxraVoHttpRequest request = new IxraVoHttpRequest("GET", null, null, "/");
+                Assert.Throws<IxraVoHttpException>(() => NewClient(((IPEndPoint)listener.LocalEndpoint).Port).SyncSendRequest(request, WAIT));
+                Assert.True(peer.Join(WAIT));
+            }
+            finally
+            {
+                listener.Stop();
+            }
+        }
+
         /// <summary>Takes connections and reads from them, but never answers.</summary>
         sealed class SilentServer : IDisposable
         {
@@ -273,6 +314,22 @@ namespace IxraVo.Tests
                     Assert.Equal("TWO", Text(reply));
                 }
             }
+        }
+
+        [Fact]
+        public void TransportSyncReadWithNoReplyTimesOut()
+        {
+            IxraVoHttpMessageTransport transport = NewTransport(FreePort());
+            Exception error = null;
+            Thread reader = new Thread(() =>
+            {
+                try { transport.SyncRead(transport.CreateEmptyMessage(), 300); }
+                catch (Exception e) { error = e; }
+            });
+            reader.IsBackground = true;
+            reader.Start();
+            Assert.True(reader.Join(WAIT));
+            Assert.IsType<IxraVoTimeOutException>(error);
         }
 
         [Fact]
