@@ -202,14 +202,23 @@ public class IxraVoHttpProxy : IxraVoAbstractProxy
 
 	protected void DoneRead(IAsyncResult res_)
 	{
-		int numBytesRead    = m_stream.EndRead(res_);
-		m_initialReadBuffer.BytesPutInBuffer(numBytesRead);
 		ConnectOperation se = (ConnectOperation) res_.AsyncState;
-		// ProcessResponse returns false after it has posted another read for more header bytes;
-		// the operation completes only on true.
-		if (ProcessResponse(se, numBytesRead))
+		try
 		{
-			m_initialReadBuffer.Clear();
+			int numBytesRead    = m_stream.EndRead(res_);
+			m_initialReadBuffer.BytesPutInBuffer(numBytesRead);
+			// ProcessResponse returns false after it has posted another read for more header bytes;
+			// the operation completes only on true.
+			if (ProcessResponse(se, numBytesRead))
+			{
+				m_initialReadBuffer.Clear();
+				se.OperationDoneNotifyUser();
+			}
+		}
+		catch (Exception ex)
+		{
+			LastConnectSuccess = false;
+			se.Exception       = ex;
 			se.OperationDoneNotifyUser();
 		}
 	}
@@ -339,11 +348,12 @@ public class IxraVoHttpProxy : IxraVoAbstractProxy
 			ArrayList writeList = new ArrayList();
 			writeList.Add(nextLayerSocket.Socket);
 			// ESTABLISH_TIMEOUT is in microseconds for Socket.Select, so 1000000 is one second.
-			// The socket is passed in the read list slot, so a non-empty list after the wait means
-			// the proxy sent more data or closed, which is treated as a failure.
+			// The socket is passed in the read list slot, so a non-empty list after the wait with
+			// nothing to read means the proxy closed, which is treated as a failure; data is the end
+			// point's (a greeting) and stays for the reads that follow.
 			Socket.Select(writeList, null, null, ESTABLISH_TIMEOUT);
 
-			if (writeList.Count != 0)
+			if (writeList.Count != 0 && nextLayerSocket.Socket.Available == 0)
 			{
 				IxraVoEstablishException ex = new IxraVoEstablishException(
 					"HTTP proxy could not connect to remote end point");

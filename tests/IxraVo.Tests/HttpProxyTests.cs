@@ -148,6 +148,51 @@ namespace IxraVo.Tests
             ExchangeThroughProxy(conn => conn.AsyncConnect(null));
         }
 
+        [Fact]
+        public void EndPointThatSpeaksFirstIsReachedThroughTheTunnel()
+        {
+            TcpListener endPoint = new TcpListener(IPAddress.Loopback, 0);
+            endPoint.Start();
+            // The end point greets a little after the proxy's reply, as a server that speaks first.
+            Thread greeter = new Thread(() =>
+            {
+                try
+                {
+                    using (TcpClient peer = endPoint.AcceptTcpClient())
+                    {
+                        NetworkStream stream = peer.GetStream();
+                        stream.ReadTimeout = WAIT;
+                        Thread.Sleep(200);
+                        byte[] welcome = Encoding.ASCII.GetBytes("welcome");
+                        stream.Write(welcome, 0, welcome.Length);
+                        stream.ReadByte();
+                    }
+                }
+                catch (Exception) { }
+            });
+            greeter.IsBackground = true;
+            greeter.Start();
+            using (ConnectProxy proxy = new ConnectProxy("HTTP/1.0 200 Connection established\r\n\r\n"))
+            {
+                IxraVoTCPConnection conn = NewConnection(((IPEndPoint)endPoint.LocalEndpoint).Port, proxy.Port);
+                ManualResetEvent read = new ManualResetEvent(false);
+                string received = null;
+                conn.OnRead += (s, a) => { received = Text(a.Message); read.Set(); };
+                try
+                {
+                    conn.SyncConnect();
+                    Assert.True(read.WaitOne(WAIT));
+                    Assert.Equal("welcome", received);
+                }
+                finally
+                {
+                    conn.Close();
+                    endPoint.Stop();
+                    greeter.Join(WAIT);
+                }
+            }
+        }
+
         /// <summary>
         /// SyncConnect through a proxy that answers proxyReply_ fails with an establish error;
         /// gives its message.
@@ -184,10 +229,12 @@ namespace IxraVo.Tests
                 SyncConnectFailure(FreePort(), "HTTP/1.0 200 Connection established\r\n\r\n"));
         }
 
-        [Fact]
-        public void RefusedConnectFailsTheAsyncConnect()
+        [Theory]
+        [InlineData("HTTP/1.0 403 Forbidden\r\n\r\n")]
+        [InlineData("HTTP/\r\n\r\n")]
+        public void RefusedConnectFailsTheAsyncConnect(string reply_)
         {
-            using (ConnectProxy proxy = new ConnectProxy("HTTP/1.0 403 Forbidden\r\n\r\n"))
+            using (ConnectProxy proxy = new ConnectProxy(reply_))
             {
                 IxraVoTCPConnection conn = NewConnection(1, proxy.Port);
                 ManualResetEvent failed = new ManualResetEvent(false);
