@@ -422,6 +422,11 @@ namespace PrireFen.IxraVo
 					opContext.Exception = new IxraVoEstablishException(errorMsg);
 					opContext.OperationDoneNotifyUser();
 				}
+				else if(msgOut == null && opContext.m_status == IxraVoAuthStatusEnum.SUCCESS)
+				{
+					// The peer's success in another form than SUCCESS_MSG, e.g. without its terminator.
+					opContext.OperationDoneNotifyUser();
+				}
 			}
 			catch(Exception e)
 			{

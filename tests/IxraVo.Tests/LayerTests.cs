@@ -234,6 +234,39 @@ namespace IxraVo.Tests
             }
         }
 
+        [Fact]
+        public void AuthLayerTakesASuccessWithoutItsTerminator()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            AuthConnection conn = new AuthConnection(PortOf(listener));
+            conn.RetryFlag = false;
+            ManualResetEvent connected = new ManualResetEvent(false);
+            conn.OnConnect += (s, a) => connected.Set();
+            string sent = null;
+            Thread peer = StartPeer(listener, stream =>
+            {
+                PeerHandshake(stream);
+                Write(stream, "MATE OK");
+                sent = ReadFrom(stream, 5);
+            });
+            try
+            {
+                conn.AsyncConnect(null);
+                Assert.True(connected.WaitOne(WAIT));
+                Assert.True(conn.IsConnected);
+                conn.AsyncSend(Encoding.ASCII.GetBytes("hello"), 5);
+                Assert.True(peer.Join(WAIT));
+                Assert.Equal("hello", sent);
+            }
+            finally
+            {
+                conn.Close();
+                listener.Stop();
+                peer.Join(WAIT);
+            }
+        }
+
         // ---------------------------------------------------------------- I9
 
         /// <summary>
