@@ -56,6 +56,18 @@ namespace Tools.Tests
         }
     }
 
+    public class QueuedOrder
+    {
+        public string Id;
+    }
+
+    /// <summary>The XmlSerializer refuses it: it has no parameterless constructor.</summary>
+    public class NoDefaultOrder
+    {
+        public NoDefaultOrder(string id_) { Id = id_; }
+        public string Id;
+    }
+
     /// <summary>Listed in App.config's XmlPreSerializer section, with its reader and writer below.</summary>
     public class PreSerializedOrder : ISerializationNotify
     {
@@ -181,6 +193,18 @@ namespace Tools.Tests
             AddConfigs(Config("XslOrder", typeof(PlainOrder), "xsl", typeof(HandOrderMarshaller)));
             Assert.Throws<MarshallingException>(() => MasterMarshaller.DoMarshal(new PlainOrder()));
             Assert.Throws<MarshallingException>(() => MasterMarshaller.DoUnMarshal(ReaderDoc("<XslOrder/>")));
+        }
+
+        [Fact]
+        public void AnAutoTypeTheSerializerRefusesLeavesTheOthersQueuedWithItWorking()
+        {
+            AddConfigs(
+                Config("QueuedOrder", typeof(QueuedOrder), "auto", typeof(QueuedOrder)),
+                Config("NoDefaultOrder", typeof(NoDefaultOrder), "auto", typeof(NoDefaultOrder)));
+
+            XmlDocument doc = MasterMarshaller.DoMarshal(new QueuedOrder { Id = "Q1" });
+            Assert.Equal("Q1", ((QueuedOrder)MasterMarshaller.DoUnMarshal(doc)).Id);
+            Assert.Throws<MarshallingException>(() => MasterMarshaller.DoMarshal(new NoDefaultOrder("N1")));
         }
 
         static XmlDocument ReaderDoc(string xml_)

@@ -118,14 +118,28 @@ namespace PrireFen.Tools.Xml
 					Int64 nowTicks = now.Ticks;
 					// FromTypes returns serializers in the same order as the types, which keeps
 					// types and keys aligned by index.
-					XmlSerializer[] sers = XmlSerializer.FromTypes(types);
+					XmlSerializer[] sers;
+					try
+					{
+						sers = XmlSerializer.FromTypes(types);
+					}
+					catch (InvalidOperationException)
+					{
+						// One type the serializer cannot handle fails the whole batch, so each type
+						// is then built alone; one that still fails is left out of serializers.
+						sers = new XmlSerializer[types.Length];
+						for (int i=0;i<types.Length;i++)
+						{
+							try { sers[i] = new XmlSerializer(types[i]); } catch (InvalidOperationException) {}
+						}
+					}
 					// Elapsed seconds (ticks per second is 10,000,000); computed but not used.
 					double elapsed = (DateTime.Now.Ticks - nowTicks)/10000000.0;
 					for (int i=0;i<keys.Length;i++) 
 					{
 						// Add throws if the key is already built; the check in CacheSerializer
 						// keeps keys out of both tables at once.
-						serializers.Add(keys[i], sers[i]);
+						if (sers[i] != null) serializers.Add(keys[i], sers[i]);
 						serializersToConstruct.Remove(keys[i]);
 					}
 				}
