@@ -49,8 +49,13 @@ namespace PrireFen.Tools.Iso
             string newString = dtString_;
 
             // If .NET is not using the ISO 8601 seperator,   replace them before parsing.
+            // Only the text before the first time separator is the date, so the sign of a
+            // "-05:00" offset is kept.
             if (s_dateSeperator != MICROSOFT_DATE_SEPERATOR) {
-                newString = dtString_.Replace(s_dateSeperator, MICROSOFT_DATE_SEPERATOR);
+                int timeStart = dtString_.IndexOf(s_timeSeperator);
+                if (timeStart < 0) timeStart = dtString_.Length;
+                newString = dtString_.Substring(0, timeStart).Replace(s_dateSeperator, MICROSOFT_DATE_SEPERATOR)
+                    + dtString_.Substring(timeStart);
             }
             
             // Replacing ':' with ':' does nothing.
@@ -114,11 +119,13 @@ namespace PrireFen.Tools.Iso
                 rawString += newString;
             }
                 
-            // Replace the '/' with user configured string
+            // Replace the '-' with user configured string
             if (s_dateSeperator != MICROSOFT_DATE_SEPERATOR) {
-                // The "u" format uses '-' for dates, not '/', so this replace finds nothing in the
-                // text that "u" produced.
-                rawString = rawString.Replace('/', s_dateSeperator);
+                // The "u" format uses '-' for dates; only the date, before the space, is changed,
+                // so the sign of the offset stays.
+                int dateEnd = rawString.IndexOf(' ');
+                rawString = rawString.Substring(0, dateEnd).Replace(DEFAULT_DATE_SEPERATOR, s_dateSeperator)
+                    + rawString.Substring(dateEnd);
             }
             
             // Replace the ':' used for separating the time units with user configured string
