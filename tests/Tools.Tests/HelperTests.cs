@@ -71,6 +71,16 @@ namespace Tools.Tests
                 Assert.Equal(utc, ISODateTimeFormatter.FromString(iso, true));
                 // A date alone is not shifted to UTC.
                 Assert.Equal(new DateTime(2007, 3, 5), ISODateTimeFormatter.FromString("2007-03-05", true));
+                // The offset's minus sign is not taken for a date separator.
+                Assert.Equal(utc.AddHours(5), ISODateTimeFormatter.FromString("2007-03-05T08.59.07-05.00", true));
+
+                ISODateTimeFormatter.DateSeperator = '.';
+                ISODateTimeFormatter.TimeSeperator = ':';
+                iso = ISODateTimeFormatter.ToString(utc, true);
+                Assert.Equal("2007.03.05T08:59:07Z", iso);
+                Assert.Equal(utc, ISODateTimeFormatter.FromString(iso, true));
+                Assert.Equal(utc, ISODateTimeFormatter.FromString(ISODateTimeFormatter.ToString(utc, false), true));
+                ISODateTimeFormatter.DateSeperator = ISODateTimeFormatter.DEFAULT_DATE_SEPERATOR;
 
                 ISODateTimeFormatter.TimeSeperator = '-';
                 Assert.Throws<IllegalStateException>(() => ISODateTimeFormatter.ToString(utc, true));
@@ -78,6 +88,7 @@ namespace Tools.Tests
             finally
             {
                 ISODateTimeFormatter.TimeSeperator = ISODateTimeFormatter.DEFAULT_TIME_SEPERATOR;
+                ISODateTimeFormatter.DateSeperator = ISODateTimeFormatter.DEFAULT_DATE_SEPERATOR;
             }
         }
 
@@ -109,6 +120,7 @@ namespace Tools.Tests
             Assert.Equal("5,3", StringHelper.JoinCommaSeperatedLongs(new[] { 5, 3 }));
             Assert.Empty(StringHelper.SplitCommaSeperatedLongs(" ,x"));
             Assert.Equal("123", StringHelper.AddCommas("123"));
+            Assert.Equal("-123,456", StringHelper.AddCommas("-123456"));
             Assert.Equal("12.000", StringHelper.PadTZ("12", 3));
             Assert.Equal("12.5", StringHelper.StripTZ("12.500"));
             Assert.Equal("12", StringHelper.StripTZ("12.000"));
@@ -134,6 +146,8 @@ namespace Tools.Tests
             Assert.Null(XmlHelper.GetStringValueListAtPath(doc, "r/c"));
             Assert.Null(XmlHelper.GetVersionId(doc));
             Assert.Equal(2, XmlHelper.GetChildNodesNamed(doc, "r", "a").Count);
+            // A leading slash starts at the document, wherever the search begins.
+            Assert.Equal("x", XmlHelper.GetOrMakeNode(doc.DocumentElement.FirstChild, "/r/b").InnerText);
 
             var bad = Assert.Throws<InfraException>(() => XmlHelper.XmlParseStsmlDate("2024-01-05"));
             Assert.IsType<FormatException>(bad.InnerException);

@@ -245,7 +245,8 @@ namespace PrireFen.Tools.Basic
 			Result += Value.Substring(0,Remaining);
 			for ( int i = Remaining; i < Decimal; i+=3)
 			{
-				if ( i > 0 ) Result += ",";
+				// A leading group that is only the minus sign takes no comma after it.
+				if ( i > 0 && Result != "-" ) Result += ",";
 				Result += Value.Substring(i,3);
 			}
 			Result += Value.Substring(Decimal);

@@ -211,7 +211,7 @@ namespace PrireFen.Tools.Helper {
         /// begin your path_ with a slash, for example :
         ///
         ///		/root/child1/child2 - will search the document for the document element (which
-        /// should named root, but that doesn't matter) before starting to look at child1
+        /// should be named root) before starting to look at child1
         /// elements.
         ///
         ///This method is mostly useful if you want to create documents that will contain
@@ -226,10 +226,9 @@ namespace PrireFen.Tools.Helper {
             // The path is split on '/' and each step is matched by name only, so predicates, "."
             // or ".." are taken as literal element names.
             char[] sep = {'/'};
-            // A leading slash gives an empty first step; no node is named "", so an element with
-            // an empty name is then created, which XmlDocument rejects.
-            string[] xpathSplit = path_.Split(sep);
-            XmlNode curNode = doc_;
+            // A leading slash starts the steps at the document that holds doc_.
+            string[] xpathSplit = path_.TrimStart(sep).Split(sep);
+            XmlNode curNode = (path_.StartsWith("/") && doc_.OwnerDocument != null) ? doc_.OwnerDocument : doc_;
             XmlNode node = curNode;
 
             foreach (string s in xpathSplit)
