@@ -34,8 +34,8 @@ namespace PrireFen.Tools.General {
 			while(true) 
 				{ 
 					codePoint = Console.Read() ;
-					// Enter ends input, and the carriage return is not added to the result.
-					if(codePoint == (int)'\r') {
+					// Enter or the end of the input stops reading; neither is added to the result.
+					if(codePoint == (int)'\r' || codePoint == -1) {
 						Console.WriteLine('\r') ; 
 						break ; 
 					}

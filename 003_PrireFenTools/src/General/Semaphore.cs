@@ -58,6 +58,8 @@ namespace PrireFen.Tools.General {
 			if (Handle == InvalidHandle) {
 				Handle = CreateSemaphore(securityAttribs_, initialCount_, maximumCount_, name_);
 				m_name = name_;
+				// The native call fails with a null handle, which is kept as no handle at all.
+				if (Handle == IntPtr.Zero) Handle = InvalidHandle;
 				result = (Handle != InvalidHandle);
 			} else {
 				result = false;
@@ -79,6 +81,7 @@ namespace PrireFen.Tools.General {
 			if (Handle == InvalidHandle) {
 				Handle = OpenSemaphore(desiredAccess_, inheritHandle_, name_);
 				m_name = name_;
+				if (Handle == IntPtr.Zero) Handle = InvalidHandle;
 				result = Handle != InvalidHandle;
 			} else {
 				result = false;
