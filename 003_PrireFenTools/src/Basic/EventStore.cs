@@ -119,9 +119,7 @@ namespace PrireFen.Tools.Basic
 				}
 				else
 				{
-					// The infinite case is capped at 1,000,000 ms, about 16.7 minutes, after which
-					// false is returned even though the event was never set.
-					bool Result = Event.WaitOne(1000000, false);
+					bool Result = Event.WaitOne();
 					return Result;
 				}
 			}

@@ -332,15 +332,13 @@ namespace PrireFen.Tools.Config
 		{
 			get 
 			{
-				// Lazily creates the fixed log root on first use. It also primes logFilePath with
-				// the same folder, so LogFilePath then skips its timestamped subfolder unless it
-				// was read first.
+				// Lazily creates the fixed log root on first use; LogFilePath adds its timestamped
+				// subfolder below it.
 				if (subLogFilePath == String.Empty)
 				{
 					String DebugPath = @"C:\Payhub\LOGS\";
 					Directory.CreateDirectory(DebugPath);
 					subLogFilePath = DebugPath;
-					logFilePath = DebugPath;
 				}
 
 				Trace.WriteLine("SubLogfile path: "+subLogFilePath);

@@ -75,6 +75,8 @@ namespace PrireFen.Tools.Helper {
 
                                 foreach (Assembly anAsm in arsAssembly) {
                                     string strFileName = anAsm.GetName().CodeBase;
+                                    // A dynamic or in-memory assembly has no CodeBase and no file.
+                                    if (strFileName == null) continue;
                                     // CodeBase is a URI, so the text after the last '/' is the
                                     // file name, which is compared ignoring case.
                                     strFileName = strFileName.Substring(strFileName.LastIndexOf('/') + 1);
