@@ -524,7 +524,8 @@ namespace PrireFen.IxraVo{
                 m_timedCallbackListLock.ReleaseReaderLock();
             }
 
-            return (int)waittime;
+            // A timer more than about 24.8 days ahead would not fit an int; the loop wakes before.
+            return (int)Math.Min(waittime, int.MaxValue);
         }
         
         protected int NextTimeout()
@@ -777,7 +778,7 @@ namespace PrireFen.IxraVo{
             {       
                 lock(this)
                 {
-                    return (int)(m_timeToRunAt-((TimedCallback)o_).m_timeToRunAt);
+                    return m_timeToRunAt.CompareTo(((TimedCallback)o_).m_timeToRunAt);
                 }
             }
 

@@ -70,9 +70,14 @@ namespace PrireFen.IxraVo {
         public event IxraVoVoidObjectDelegate OnLoopExit;
 
         protected object AddTimeout(Int64 timeToRunAt_, Int64 period_, IxraVoTimerDelegate cb_, String tag_) {
-	        AddedTimer t = new AddedTimer(this, timeToRunAt_, period_, cb_, tag_);
+	        AddedTimer t;
             // Timers are kept in the table so they stay referenced until they remove themselves.
-            m_timers.Add(t, 0);
+            // The table is locked while the timer is made and added, so one due at once cannot
+            // remove itself before it is in the table.
+            lock (m_timers) {
+                t = new AddedTimer(this, timeToRunAt_, period_, cb_, tag_);
+                m_timers.Add(t, 0);
+            }
 	        return t;
         }
         public object CallbackAt(DateTime time_, IxraVoTimerDelegate cb_) {
@@ -80,9 +85,8 @@ namespace PrireFen.IxraVo {
             return o;
         }
         public object CallbackAt(DateTime time_, IxraVoTimerDelegate cb_, String tag_) {
-            // A time in the past gives a negative delay, which the timer rejects unless it is
-            // exactly -1.
-            object o = CallbackAfterDelay((Int64)(time_ - System.DateTime.Now).TotalMilliseconds, cb_, tag_);
+            // A time in the past gives a delay of zero, so the callback runs at once.
+            object o = CallbackAfterDelay(Math.Max(0L, (Int64)(time_ - System.DateTime.Now).TotalMilliseconds), cb_, tag_);
             return o;
         }
         public object CallbackAfterDelay(Int64 delay_, IxraVoTimerDelegate cb_) {
@@ -229,7 +233,7 @@ namespace PrireFen.IxraVo {
                 {
                     lock (this)
                     {
-                        m_tag = new IxraVoTimerEventArgs(new IxraVoID(value));
+                        m_tag.ID = new IxraVoID(value);
                     }
                 }
             }
@@ -265,8 +269,11 @@ namespace PrireFen.IxraVo {
                 // The flag is read without the lock that Cancel takes.
                 if (m_cancelled)
                 {
-                    m_timer.Dispose();
-                    m_parent.m_timers.Remove(this);
+                    lock (m_parent.m_timers)
+                    {
+                        m_timer.Dispose();
+                        m_parent.m_timers.Remove(this);
+                    }
                 }
                 else
                 {
@@ -281,8 +288,8 @@ namespace PrireFen.IxraVo {
                 }
             }
             /// <summary>
-            /// The hash follows the tag args object, which Tag replaces, so a timer whose tag is
-            /// changed is hashed differently than when it was added to the table.
+            /// The hash follows the tag args object, which Tag keeps and only gives a new ID, so a
+            /// timer whose tag is changed is still found in the table.
             /// </summary>
             public override Int32 GetHashCode()
             {

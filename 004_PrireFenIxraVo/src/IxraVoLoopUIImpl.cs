@@ -178,7 +178,10 @@ namespace PrireFen.IxraVo
             // So all I really need to do is wait for another thread
             // in this AppDomain to call the handlers.
             //
-            res_.AsyncWaitHandle.WaitOne(timeoutMillis_, true);
+            if(!res_.AsyncWaitHandle.WaitOne(timeoutMillis_, true))
+            {
+               throw new IxraVoSyncTimeoutException();
+            }
          }
          else
          {
@@ -253,11 +256,11 @@ namespace PrireFen.IxraVo
          DateTime time_, IxraVoTimerDelegate cb_, string tag_)
       {
          // The delay is taken from now, truncated to whole milliseconds; 2.5 s ahead gives 2500.
-         // time_ must lie in the future, since System.Timers.Timer rejects an interval of zero or
-         // less.
+         // A time already passed gives 1 ms, since System.Timers.Timer rejects an interval of zero
+         // or less.
          return new TimerEntry(
             m_mainForm,
-            (long) ((TimeSpan) (time_ - DateTime.Now)).TotalMilliseconds,
+            Math.Max(1L, (long) ((TimeSpan) (time_ - DateTime.Now)).TotalMilliseconds),
             false,
             cb_,
             tag_);
