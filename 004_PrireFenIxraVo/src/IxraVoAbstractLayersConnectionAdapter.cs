@@ -1578,9 +1578,10 @@ namespace PrireFen.IxraVo
 		protected virtual void NotifyState()
 		{
 			IxraVoConnectionStateEnum state = State;
-			if( null != m_onState )
+			IxraVoStateDelegate stateDel = m_onState;
+			if( null != stateDel )
 			{
-				m_onState( m_callAs, new IxraVoStateEventArgs( m_id, state ) );
+				stateDel( m_callAs, new IxraVoStateEventArgs( m_id, state ) );
 			}
 		}
 
@@ -1713,7 +1714,11 @@ namespace PrireFen.IxraVo
 
 		protected void SyncedTransientReconnectNotify()
 		{
-			m_onTransientReconnect( m_callAs, new IxraVoTransientReconnectEventArgs( m_id ) );
+			IxraVoTransientReconnectDelegate del = m_onTransientReconnect;
+			if( null != del )
+			{
+				del( m_callAs, new IxraVoTransientReconnectEventArgs( m_id ) );
+			}
 		}
 
 		protected void OnTransientDisconnectInvoked( object sender_, IxraVoTransientDisconnectEventArgs args_ )
@@ -1731,7 +1736,11 @@ namespace PrireFen.IxraVo
 
 		protected void SyncedTransientDisconnectNotify()
 		{
-			m_onTransientDisconnect( m_callAs, new IxraVoTransientDisconnectEventArgs( m_id ) );
+			IxraVoTransientDisconnectDelegate del = m_onTransientDisconnect;
+			if( null != del )
+			{
+				del( m_callAs, new IxraVoTransientDisconnectEventArgs( m_id ) );
+			}
 		}
 
 		protected void OnTransientRetryInvoked( object sender_, IxraVoTransientRetryEventArgs args_ )
@@ -1749,7 +1758,11 @@ namespace PrireFen.IxraVo
 
 		protected void SyncedTransientRetryNotify()
 		{
-			m_onTransientRetry( m_callAs, new IxraVoTransientRetryEventArgs( m_id ) );
+			IxraVoTransientRetryDelegate del = m_onTransientRetry;
+			if( null != del )
+			{
+				del( m_callAs, new IxraVoTransientRetryEventArgs( m_id ) );
+			}
 		}
 
 		// ****** Dispose ******
