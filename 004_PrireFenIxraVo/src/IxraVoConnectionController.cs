@@ -133,7 +133,8 @@ namespace PrireFen.IxraVo
             set
             {
                 // Detaches the handler from the old source before replacing it. Otherwise a source
-                // that is no longer used could still trigger retries.
+                // that is no longer used could still trigger retries. The new source is subscribed
+                // only while retry is enabled, as Retrying subscribes it when retry is turned on.
                 if (m_transportErrorStatusSource != null)
                 {
                     m_transportErrorStatusSource.OnPipeBroken -= m_onConnectionStateChanged;
@@ -141,7 +142,7 @@ namespace PrireFen.IxraVo
 
                 m_transportErrorStatusSource = value;
 
-                if (m_transportErrorStatusSource != null)
+                if (m_transportErrorStatusSource != null && m_retryEnabled == IxraVoRetryEnum.ENABLED)
                 {
                     m_transportErrorStatusSource.OnPipeBroken += m_onConnectionStateChanged;
                 }
@@ -214,14 +215,14 @@ namespace PrireFen.IxraVo
             }
 
             // With no lower connector there is nothing to wait for, so this layer counts itself
-            // established right after the retry. The enqueue is matched by the dequeue in
-            // NotifyConnectState.
+            // established right after the retry, as in BeginConnect: OnConnectionStateChanged sets
+            // State, resets the retry info and notifies listeners.
             if (m_nextConnector == null)
             {
                 //* Connect
                 m_internalState = IxraVoConnectionLayerStateEnum.ESTABLISHED;
-                m_connectStateQueue.Enqueue(m_internalState);
-                NotifyConnectState();
+                OnConnectionStateChanged(this, new IxraVoConnectionLayerEventArgs(
+                    m_internalState, m_id, m_headOfChain));
             }
         }
 
