@@ -39,6 +39,19 @@ namespace PrireFen.IxraVo
 			lock(m_listLock)
 			{
 				m_isComplete = true;
+				// Reads already waiting find the buffer empty, so they end with 0 bytes too.
+				while(m_readOperations.Count > 0)
+				{
+					IxraVoBytesAsyncOperation readOp = (IxraVoBytesAsyncOperation)m_readOperations.Dequeue();
+					using(readOp.AcquireLock())
+					{
+						if(!readOp.Cancelled)
+						{
+							readOp.Result = 0;
+							readOp.InvokeCallbacks();
+						}
+					}
+				}
 			}
 		}
 		/// <summary>
@@ -113,12 +126,11 @@ namespace PrireFen.IxraVo
 						}
 					}while(readOp.Cancelled && m_readOperations.Count > 0);
 				}
-				else
-				{
-					m_buffer.EnsureCapacity(toAdd_.Length);
-					Array.Copy(toAdd_, 0, m_buffer.GetBytes(), m_buffer.WriteOffset, toAdd_.Length);
-					m_buffer.BytesPutInBuffer(toAdd_.Length);
-				}
+				// Reached when bytes are buffered, when no read waits, or when every waiting read
+				// was cancelled.
+				m_buffer.EnsureCapacity(toAdd_.Length);
+				Array.Copy(toAdd_, 0, m_buffer.GetBytes(), m_buffer.WriteOffset, toAdd_.Length);
+				m_buffer.BytesPutInBuffer(toAdd_.Length);
 			}
 		}
 		public IxraVoBidirectionalPipe OtherPipe
@@ -198,9 +210,12 @@ namespace PrireFen.IxraVo
 		{
 			int num;
 			IxraVoBytesAsyncOperation ar = (IxraVoBytesAsyncOperation)BeginRead(buffer_, offset_, size_, null, null);
-			// Blocks up to TIMEOUT and throws if the read has not finished by then.
-			if(ar.TryToComplete(TIMEOUT))
+			// Blocks up to ReadTimeout, or TIMEOUT when none is set, and throws if the read has not
+			// finished by then.
+			if(ar.TryToComplete(ReadTimeout > 0 ? ReadTimeout : TIMEOUT))
 			{
+				// Rethrows an exception that SetException gave the read.
+				ar.EndOperation();
 				num = ar.Result;
 			}
 			else

@@ -124,14 +124,18 @@ namespace PrireFen.IxraVo {
 
 
     public     void    AddBuffer(IxraVoBoundedBuffer buffer_) {
-      // Grow before storing, so m_numBuffers always indexes a free slot.
-      if(m_buffers.Length == m_numBuffers)
-        IncreaseArraySize();
-      m_buffers[m_numBuffers++] = buffer_;
-      // Only the buffer's unprocessed bytes count toward Length.
-      m_length += buffer_.UnProcessedBytesSize;
-      // New bytes may satisfy reads that queued while no data was available.
-      ProcessPendingRequests();
+      // The buffers are changed under the read lock, so a read never sees a slot before it is
+      // filled.
+      lock (m_readOpQueue) {
+        // Grow before storing, so m_numBuffers always indexes a free slot.
+        if(m_buffers.Length == m_numBuffers)
+          IncreaseArraySize();
+        m_buffers[m_numBuffers++] = buffer_;
+        // Only the buffer's unprocessed bytes count toward Length.
+        m_length += buffer_.UnProcessedBytesSize;
+        // New bytes may satisfy reads that queued while no data was available.
+        ProcessPendingRequests();
+      }
     }
 
 
@@ -211,7 +215,9 @@ namespace PrireFen.IxraVo {
       IxraVoBytesAsyncOperation readOp = 
         (IxraVoBytesAsyncOperation)BeginRead(bytes_, offset_, count_, 
                                               null, null);
-      readOp.TryToComplete(TIMEOUT);
+      // Rethrows an exception that SetException gave the read.
+      if (readOp.TryToComplete(TIMEOUT))
+        readOp.EndOperation();
       return readOp.Result;
     }
 
