@@ -193,9 +193,13 @@ namespace PrireFen.IxraVo
          byte[] data = (byte[]) res_ . AsyncState;
          m_handler . DataFromTestToRemoteEndPoint(
             new IxraVoBuffer(data, nread));
-         // A read is always re-armed. An exception from the handler, such as a mismatch, leaves
-         // the callback before this and ends reading.
-         BeginReceiveData();
+         // A read is re-armed unless it ended with 0 bytes, when the test has completed its side.
+         // An exception from the handler, such as a mismatch, leaves the callback before this and
+         // ends reading.
+         if(nread > 0)
+         {
+            BeginReceiveData();
+         }
       }
 
       //

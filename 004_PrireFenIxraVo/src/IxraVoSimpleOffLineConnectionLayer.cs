@@ -52,9 +52,12 @@ namespace PrireFen.IxraVo {
             int len = m_pipe.EndRead(res_);
             Byte[] buffer = (Byte[])res_.AsyncState;
 	        m_connection.DataToConnection(buffer, 0, len);
-	        // Each completed read re-arms the next one with the same buffer, so the buffer must
-	        // not be kept by the connection after DataToConnection returns.
-	        m_pipe.BeginRead(buffer, 0, 1000, m_readCallback, buffer);
+	        // Each read that got bytes re-arms the next one with the same buffer, so the buffer must
+	        // not be kept by the connection after DataToConnection returns. A read of 0 bytes is
+	        // the end of the pipe's data and ends reading.
+	        if(len > 0) {
+		        m_pipe.BeginRead(buffer, 0, 1000, m_readCallback, buffer);
+	        }
         }
         protected void Response(Byte[] bytes_, Int32 start_, Int32 length_) {
 	        // Responses are written synchronously with a 1000 ms timeout.

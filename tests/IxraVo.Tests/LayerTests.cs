@@ -383,6 +383,74 @@ namespace IxraVo.Tests
             }
         }
 
+        /// <summary>
+        /// Stands as the playback handler or the offline peer and keeps the sizes of the first
+        /// sends it is given; Ended is set by a send of 0 bytes.
+        /// </summary>
+        class SendSizes : IIxraVoPlaybackHandler, IIxraVoOfflineConnection
+        {
+            public readonly List<int> Sizes = new List<int>();
+            public readonly ManualResetEvent Ended = new ManualResetEvent(false);
+            public event IxraVoOfflineResponseDelegate OnData;
+            public event IxraVoVoidVoidDelegate OnDisconnect;
+
+            void Add(int size_)
+            {
+                lock (Sizes) { if (Sizes.Count < 3) Sizes.Add(size_); }
+                if (size_ == 0) Ended.Set();
+            }
+
+            public void Init(IIxraVoTestDataStream testStream_) { }
+            public void DataFromTestToRemoteEndPoint(IxraVoBuffer testData_) { Add(testData_.Size); }
+            public IIxraVoOfflineConnection CreateNew() { return new SendSizes(); }
+            public void DataToConnection(byte[] data_, int offset_, int size_) { Add(size_); }
+            public void Close() { }
+        }
+
+        /// <summary>
+        /// Writes "ping" into the layer's end of pipe_, then completes that end; the layer must
+        /// pass on the 4 bytes and then the end once, and read no more.
+        /// </summary>
+        static void AssertReadingStopsAtTheEnd(IxraVoBidirectionalPipe pipe_, SendSizes sizes_)
+        {
+            pipe_.Write(Encoding.ASCII.GetBytes("ping"), 0, 4);
+            pipe_.OtherPipe.Complete();
+            Assert.True(sizes_.Ended.WaitOne(WAIT));
+            Thread.Sleep(500);
+            lock (sizes_.Sizes) Assert.Equal(new[] { 4, 0 }, sizes_.Sizes);
+        }
+
+        [Fact]
+        public void PlaybackAndOfflineLayersStopReadingWhenTheTestCompletesItsSide()
+        {
+            string directory = Path.Combine(Path.GetTempPath(), "ixravo-end-" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
+            Directory.CreateDirectory(directory);
+            try
+            {
+                using (FileStream file = File.Create(directory + "end.xml"))
+                    new System.Xml.Serialization.XmlSerializer(typeof(IxraVoRecordingLayer.DataItem[])).Serialize(file,
+                        new IxraVoRecordingLayer.DataItem[] { new IxraVoRecordingLayer.DataToServer(Encoding.ASCII.GetBytes("ping")) });
+                IxraVoBidirectionalPipe pipe = new IxraVoBidirectionalPipe();
+                pipe.OtherPipe.ID = new IxraVoID("end");
+                IxraVoLayerConfig config = new IxraVoLayerConfig();
+                config.IOPipe = pipe.OtherPipe;
+                SendSizes handler = new SendSizes();
+                IxraVoLayerUtils.BuildAndConfigureChain(config, new IxraVoPlaybackLayer(directory, handler));
+                AssertReadingStopsAtTheEnd(pipe, handler);
+            }
+            finally
+            {
+                Directory.Delete(directory, true);
+            }
+
+            IxraVoBidirectionalPipe offlinePipe = new IxraVoBidirectionalPipe();
+            IxraVoLayerConfig offlineConfig = new IxraVoLayerConfig();
+            offlineConfig.IOPipe = offlinePipe.OtherPipe;
+            SendSizes peer = new SendSizes();
+            IxraVoLayerUtils.BuildAndConfigureChain(offlineConfig, new IxraVoSimpleOffLineConnectionLayer(peer));
+            AssertReadingStopsAtTheEnd(offlinePipe, peer);
+        }
+
         // ---------------------------------------------------------------- I10
 
         [Fact]
