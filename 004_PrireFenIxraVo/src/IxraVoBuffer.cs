@@ -275,8 +275,9 @@ namespace PrireFen.IxraVo
         /// <param name="size_"></param>
         public void Store(byte[] buffer_, int offset_, int size_)
 		{
-			// The tail is moved and space made before the copy; the index is worked out after
-			// expansion because compaction can shift the tail.
+			// Room for size_ bytes is made first, then the tail is moved; the index is worked out
+			// after expansion because compaction can shift the tail.
+			EnsureCapacity(size_);
 			m_tail += size_;
 			ExpandBufferIfRequired();
 			int index = m_tail - size_;

@@ -101,6 +101,23 @@ namespace IxraVo.Tests
             Assert.Same(compoundError, FailWaitingRead(compound, compound.SetException, compoundError));
         }
 
+        // ---------------------------------------------------------------- buffer
+
+        [Fact]
+        public void BufferStoresABlockLargerThanItsArray()
+        {
+            IxraVoBuffer buffer = new IxraVoBuffer();
+            byte[] block = new byte[3 * buffer.GetBytes().Length];
+            for (int i = 0; i < block.Length; i++) block[i] = (byte)i;
+            buffer.Store(Ascii("head"), 0, 4);
+            buffer.Store(block, 0, block.Length);
+
+            byte[] stored = new byte[4 + block.Length];
+            buffer.Retrieve(stored);
+            Assert.Equal("head", Encoding.ASCII.GetString(stored, 0, 4));
+            Assert.Equal(block, new ArraySegment<byte>(stored, 4, block.Length));
+        }
+
         // ---------------------------------------------------------------- I11 compound stream
 
         [Fact]
