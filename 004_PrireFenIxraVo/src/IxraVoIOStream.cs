@@ -26,8 +26,10 @@ namespace PrireFen.IxraVo {
         protected override void AssignLayer(IIxraVoLayer src_) {
             IxraVoIOStream other = (IxraVoIOStream)src_;
             m_pipe = other.m_pipe;
-	        // Unlike the copy constructor, assignment takes ownership of the shared pipe.
-	        m_ownPipe = true;
+	        // Unlike the copy constructor, assignment takes over the other stream's ownership of the
+	        // shared pipe, so only one of them disposes it.
+	        m_ownPipe = other.m_ownPipe;
+	        other.m_ownPipe = false;
         }
 
         public IIxraVoIOPipe IOPipe {

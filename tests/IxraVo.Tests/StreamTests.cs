@@ -118,6 +118,36 @@ namespace IxraVo.Tests
             Assert.Equal(block, new ArraySegment<byte>(stored, 4, block.Length));
         }
 
+        // ---------------------------------------------------------------- IO stream
+
+        /// <summary>
+        /// A pipe that counts how often it is disposed.
+        /// </summary>
+        class CountingPipe : IxraVoBidirectionalPipe
+        {
+            public int Disposed;
+
+            protected override void Dispose(bool disposing_)
+            {
+                Disposed++;
+                base.Dispose(disposing_);
+            }
+        }
+
+        [Fact]
+        public void AnAssignedIOStreamTakesOverThePipeItsSourceOwned()
+        {
+            CountingPipe pipe = new CountingPipe();
+            IxraVoIOStream source = new IxraVoIOStream(pipe, true);
+            IxraVoIOStream assigned = new IxraVoIOStream();
+            assigned.Assign(source);
+
+            source.Close();
+            Assert.Equal(0, pipe.Disposed);
+            assigned.Close();
+            Assert.Equal(1, pipe.Disposed);
+        }
+
         // ---------------------------------------------------------------- I11 compound stream
 
         [Fact]
