@@ -148,6 +148,30 @@ namespace IxraVo.Tests
             Assert.Equal(1, pipe.Disposed);
         }
 
+        // ---------------------------------------------------------------- memory stream
+
+        static string Chunk(IIxraVoUnderlyingByteRetrieval stream_)
+        {
+            byte[] data; int start, length;
+            Assert.Equal(IxraVoChunkTypeEnum.LAST, stream_.RetrieveNextChunk(out data, out start, out length));
+            return Encoding.ASCII.GetString(data, start, length);
+        }
+
+        [Fact]
+        public void MemoryStreamOverACallersArrayGivesItsOwnBytes()
+        {
+            byte[] bytes = Ascii("abcdef");
+            Assert.Equal("abcdef", Chunk(new IxraVoMemoryStream(bytes)));
+            Assert.Equal("abcdef", Chunk(new IxraVoMemoryStream(bytes, false)));
+            Assert.Equal("cde", Chunk(new IxraVoMemoryStream(bytes, 2, 3)));
+            Assert.Equal("cde", Chunk(new IxraVoMemoryStream(bytes, 2, 3, false)));
+            Assert.Equal("cde", Chunk(new IxraVoMemoryStream(bytes, 2, 3, true, true)));
+
+            int start = 1;
+            byte[] data = ((IIxraVoUnderlyingByteRetrieval)new IxraVoMemoryStream(bytes, 2, 3)).RetrieveData(ref start, 2);
+            Assert.Equal("de", Encoding.ASCII.GetString(data, start, 2));
+        }
+
         // ---------------------------------------------------------------- I11 compound stream
 
         [Fact]
