@@ -100,7 +100,8 @@ namespace PrireFen.IxraVo
 			bool readFromBase_ = false;
 			lock( this )
 			{
-				if (!m_initialReadBufferConsumed)
+				// An empty held buffer has nothing to serve, so the read goes to the pipe.
+				if (!m_initialReadBufferConsumed && m_readOffset < m_initialReadBuffer.Length)
 				{
 
 					if (m_initialReadBuffer.Length - m_readOffset > count_)
