@@ -180,9 +180,8 @@ namespace PrireFen.IxraVo
 		/// <param name="size_"></param>
         public void SetBytes(byte[] buffer_, int offset_, int size_)
         {
-			// The tail becomes size minus offset, so size_ is treated as an end position in the
-			// source, not as a count.
-			m_tail = size_ - offset_;
+			// size_ bytes are taken from offset_ on.
+			m_tail = size_;
 			// Capacity is rounded up to whole read units plus room to spare, e.g. 10000 bytes at
 			// 8192 gives 10000 / 8192 + 2 = 3 units, 24576 bytes.
 			int numIncrements = m_tail / m_maxReadSize + 2;

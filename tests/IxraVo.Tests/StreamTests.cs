@@ -118,6 +118,15 @@ namespace IxraVo.Tests
             Assert.Equal(block, new ArraySegment<byte>(stored, 4, block.Length));
         }
 
+        [Fact]
+        public void BufferMadeFromPartOfAnArrayHoldsThatPart()
+        {
+            IxraVoBuffer buffer = new IxraVoBuffer(Ascii("abcdef"), 2, 3);
+            byte[] held = new byte[buffer.Size];
+            buffer.Retrieve(held);
+            Assert.Equal("cde", Encoding.ASCII.GetString(held));
+        }
+
         // ---------------------------------------------------------------- IO stream
 
         /// <summary>
