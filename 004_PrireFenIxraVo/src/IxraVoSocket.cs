@@ -113,16 +113,18 @@ namespace PrireFen.IxraVo {
 		}
 
 		/// <summary>
-		/// Completion callback for BeginRead. If the socket closed in the meantime, it returns
-		/// without ending the receive and without notifying the caller. Failures are stored on the
+		/// Completion callback for BeginRead. If the socket closed in the meantime, the operation
+		/// fails with a broken pipe, so the reader is released. Failures are stored on the
 		/// operation instead of being thrown on the I/O thread.
 		/// </summary>
 		protected void DoneRead(IAsyncResult res_) {
+			IxraVoIntAsyncOperation asyncOperation = (IxraVoIntAsyncOperation)res_.AsyncState;
+
 			if (IsClosed) {
+				asyncOperation.Exception = new IxraVoBrokenPipeException(m_id, "IxraVoSocket closed during the read");
+				asyncOperation.OperationDoneNotifyUser();
 				return;
 			}
-
-			IxraVoIntAsyncOperation asyncOperation = (IxraVoIntAsyncOperation)res_.AsyncState;
 
 			try {
 				// Byte count received. Zero means the peer closed its side of the connection.
@@ -320,8 +322,9 @@ namespace PrireFen.IxraVo {
 
 		/// <summary>
 		/// Safe to call more than once. The flag is set under the lock before the socket is torn
-		/// down, so later calls and the Done callbacks see it and return. Shutdown errors, for
-		/// example on a socket that never connected, are ignored so that Close still runs.
+		/// down, so later calls see it and throw, and the Done callbacks fail with a broken pipe.
+		/// Shutdown errors, for example on a socket that never connected, are ignored so that
+		/// Close still runs.
 		/// </summary>
 		public void Close() {
 			lock (this) {
