@@ -93,16 +93,19 @@ namespace PrireFen.IxraVo {
 
         /** Takes care of completing async Accept operation, continues watching for more accepts */
         protected void DoneAccept(IAsyncResult res_) {
-            // Any failure in EndAccept, the handler or the re-arm is reported as an accept error,
-            // and no further accept is started after it.
+            // Any failure in EndAccept, the handler or the re-arm is reported as an accept error.
+            // The next accept is started even after a failed accept or handler.
             try {
                 // After Stop the socket is closed and completions are ignored here, so EndAccept
                 // is not called on it.
                 if(m_started) {
                     IxraVoSocket socket = (IxraVoSocket)res_.AsyncState;
-                    Socket ns = socket.Socket.EndAccept(res_);
-                    AcceptNotify(ns);
-                    socket.Socket.BeginAccept(m_cb, socket);
+                    try {
+                        Socket ns = socket.Socket.EndAccept(res_);
+                        AcceptNotify(ns);
+                    } finally {
+                        socket.Socket.BeginAccept(m_cb, socket);
+                    }
                 }
             } catch(Exception ar) {
                 AcceptErrorNotify(ar);

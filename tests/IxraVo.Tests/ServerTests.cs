@@ -143,6 +143,39 @@ namespace IxraVo.Tests
             }
         }
 
+        [Fact]
+        public void AfterAConnectionHandlerThrowsTheServerReportsItAndAcceptsTheNext()
+        {
+            int port = FreePort();
+            IxraVoServer server = NewServer(port, StringChain());
+            Semaphore added = new Semaphore(0, 10);
+            ManualResetEvent failed = new ManualResetEvent(false);
+            int count = 0;
+            server.OnNewConnection += (s, a) =>
+            {
+                added.Release();
+                if (Interlocked.Increment(ref count) == 1) throw new InvalidOperationException("handler failed");
+            };
+            server.OnError += (s, a) => { if (a.Exception is InvalidOperationException) failed.Set(); };
+            server.Start();
+            try
+            {
+                using (TcpClient first = new TcpClient("127.0.0.1", port))
+                {
+                    Assert.True(added.WaitOne(WAIT));
+                    Assert.True(failed.WaitOne(WAIT));
+                    using (TcpClient second = new TcpClient("127.0.0.1", port))
+                    {
+                        Assert.True(added.WaitOne(WAIT));
+                    }
+                }
+            }
+            finally
+            {
+                server.Stop();
+            }
+        }
+
         static byte[] Frame(string text_)
         {
             byte[] body = Encoding.UTF8.GetBytes(text_);
