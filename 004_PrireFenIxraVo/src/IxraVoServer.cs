@@ -90,8 +90,11 @@ namespace PrireFen.IxraVo
 			}
 
 			// Registration happens before listeners are told, so a handler can already find the
-			// connection in the table.
-			m_connections[id] = top;
+			// connection in the table. Removals run on the connections' own threads, so the table
+			// is written under its lock.
+			lock (m_connections) {
+				m_connections[id] = top;
+			}
 			
 			NewConnectionNotify(top, id);
 		}
@@ -118,14 +121,16 @@ namespace PrireFen.IxraVo
 		// Remove connection.
 		protected void RemoveIfPresent(IxraVoID id_)
 		{
-			if( m_connections.ContainsKey(id_))
-			{
-				IIxraVoLayer layer = (IIxraVoLayer) m_connections[id_];
-				// Removed first, then reported, so listeners never see a connection that is still
-				// in the table.
-				m_connections.Remove(id_);
-				RemoveConnectionNotify(layer, id_);
-				
+			lock (m_connections) {
+				if( m_connections.ContainsKey(id_))
+				{
+					IIxraVoLayer layer = (IIxraVoLayer) m_connections[id_];
+					// Removed first, then reported, so listeners never see a connection that is
+					// still in the table.
+					m_connections.Remove(id_);
+					RemoveConnectionNotify(layer, id_);
+					
+				}
 			}
 		}
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Concurrent;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -174,6 +175,67 @@ namespace IxraVo.Tests
             {
                 server.Stop();
             }
+        }
+
+        /// <summary>
+        /// A connection that the test drops on its own thread, as a connection's I/O thread does.
+        /// </summary>
+        class DroppingLayer : IxraVoAbstractLayer, IIxraVoTransportErrorStatus
+        {
+            public event IxraVoConnectionLayerStateDelegate OnPipeBroken;
+            public DroppingLayer(IxraVoID id_) { m_id = id_; }
+            public void Drop() { OnPipeBroken(this, new IxraVoConnectionLayerEventArgs(IxraVoConnectionLayerStateEnum.DISCONNECTED, m_id, this)); }
+        }
+
+        class DroppingFactory : IIxraVoServerPolicyFactory
+        {
+            public IIxraVoLayer Create(IxraVoLayerConfig config_, IxraVoID name_, object userContext_) { return new DroppingLayer(name_); }
+            public void Dispose(IIxraVoLayer layer_) { }
+        }
+
+        /// <summary>
+        /// The server with its table's size in view.
+        /// </summary>
+        class CountingServer : IxraVoServer
+        {
+            public CountingServer(IIxraVoLoop loop_, IIxraVoAcceptor acceptor_)
+                : base(loop_, new IxraVoID("server"), acceptor_, new IxraVoSimpleUserContextFactory(), new DroppingFactory()) { }
+            public int Count { get { return m_connections.Count; } }
+        }
+
+        [Fact]
+        public void ConnectionsDroppedOnOtherThreadsWhileOthersAreAcceptedAreEachRemovedOnce()
+        {
+            const int COUNT = 200000;
+            IIxraVoLoop loop = IxraVoLoopPoolImpl.Instance();
+            CountingServer server = new CountingServer(loop,
+                new IxraVoTCPAcceptor(new IxraVoID("acceptor"), loop, new IxraVoInetAddress("127.0.0.1:" + FreePort())));
+            BlockingCollection<DroppingLayer> accepted = new BlockingCollection<DroppingLayer>();
+            int removed = 0;
+            Exception failure = null;
+            server.OnNewConnection += (s, a) => accepted.Add((DroppingLayer)a.Connection);
+            server.OnRemoveConnection += (s, a) => Interlocked.Increment(ref removed);
+            // One thread accepts, as the acceptor does; three drop what it accepted.
+            Thread[] threads = new Thread[4];
+            threads[0] = new Thread(() =>
+            {
+                try { for (int i = 0; i < COUNT; i++) server.Accept(null, new IxraVoAcceptEventArgs(new IxraVoID("acceptor"), new IxraVoLayerConfig())); }
+                catch (Exception e) { failure = e; }
+                accepted.CompleteAdding();
+            });
+            for (int t = 1; t < threads.Length; t++)
+            {
+                threads[t] = new Thread(() =>
+                {
+                    try { foreach (DroppingLayer l in accepted.GetConsumingEnumerable()) l.Drop(); }
+                    catch (Exception e) { failure = e; }
+                });
+            }
+            foreach (Thread t in threads) { t.IsBackground = true; t.Start(); }
+            foreach (Thread t in threads) Assert.True(t.Join(WAIT * 3));
+            Assert.Null(failure);
+            Assert.Equal(COUNT, removed);
+            Assert.Equal(0, server.Count);
         }
 
         static byte[] Frame(string text_)
