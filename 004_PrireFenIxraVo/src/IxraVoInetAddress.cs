@@ -57,14 +57,14 @@ namespace PrireFen.IxraVo
 
             string addr = m_host;
             bool isHostName = true;
+            IPAddress ipAddr;
             if (isUri)
             {
                 addr = new Uri(m_host).Host;
             }
-            else if (addr[0] > '0' && addr[0] < '3')
+            else if (addr[0] > '0' && addr[0] < '3' && IPAddress.TryParse(addr, out ipAddr))
             {
                 // case of an IP address - We resolve by name
-                IPAddress ipAddr = IPAddress.Parse(addr);
                 // A reverse lookup on the address; it can throw when the address has no DNS entry,
                 // which aborts construction.
                 m_IPHostEntry = Dns.GetHostByAddress(ipAddr);

@@ -38,5 +38,13 @@ namespace IxraVo.Tests
                 listener.Stop();
             }
         }
+
+        [Fact]
+        public void AHostNameBeginningWithADigitIsResolvedAsAName()
+        {
+            // The name does not exist, so the lookup fails; it is not taken for an IP address.
+            Assert.Throws<SocketException>(() => new IxraVoInetAddress("1host.invalid:80"));
+            Assert.Throws<SocketException>(() => new IxraVoInetAddress("2host.invalid:80"));
+        }
     }
 }
