@@ -41,14 +41,12 @@ namespace PrireFen.IxraVo
 				IxraVoConfiguratorUtils.GetLocalNameXPath(addressListElName) + "/" +
 				IxraVoConfiguratorUtils.GetLocalNameXPath(addressElName));
 
-			// host and port are declared outside the loop, so an access point missing Host or Port
-			// reuses the value from the previous entry.
-			string host = null;
-			string port = null;
-
 			while( nit.MoveNext() )
 			{
 				XPathNavigator nav = nit.Current;
+				// An access point missing Host or Port is skipped, not given the previous entry's.
+				string host = null;
+				string port = null;
 
 				XPathNodeIterator nitHost = nav.Select(IxraVoConfiguratorUtils.GetLocalNameXPath(addressHostElName) );
 				// nitHost has only one value at this point

@@ -37,8 +37,13 @@ namespace PrireFen.IxraVo {
                 throw new IxraVoInvalidOperationException(m_id, "Can not start an already started acceptor");
             }
             IxraVoSocket socket = m_socket = new IxraVoSocket();
-            // Only the first endpoint of the address is bound.
-            socket.Bind(((IxraVoTCPEndPoint)m_address.GetEndPoint(0)).IPEndPoint);
+            // Only the first endpoint of the address is bound. A failed bind closes the socket.
+            try {
+                socket.Bind(((IxraVoTCPEndPoint)m_address.GetEndPoint(0)).IPEndPoint);
+            } catch {
+                socket.Close();
+                throw;
+            }
             // The address port is passed as the listen backlog.
             socket.Listen(m_address.Port);
             // The flag is set before BeginAccept so that a completion arriving at once is not

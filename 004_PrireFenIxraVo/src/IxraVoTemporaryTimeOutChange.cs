@@ -39,7 +39,8 @@ namespace PrireFen.IxraVo
 			}
 			// A socket whose Connected check throws is treated the same as a disconnected one.
 			if( ! isConnected) {
-				// Shouldn't happen.
+				// Shouldn't happen. Dispose will not run, so the blocking mode is put back here.
+				s_.Blocking = m_origBlocking;
 				throw new IxraVoInternalError("Socket invalid or disconnected");
 			}
 			m_opt = option_;
