@@ -37,8 +37,13 @@ namespace PrireFen.IxraVo {
                 throw new IxraVoInvalidOperationException(m_id, "Can not start an already started acceptor");
             }
             IxraVoSocket socket = m_socket = new IxraVoSocket();
-            // Only the first endpoint of the address is bound.
-            socket.Bind(((IxraVoTCPEndPoint)m_address.GetEndPoint(0)).IPEndPoint);
+            // Only the first endpoint of the address is bound. A failed bind closes the socket.
+            try {
+                socket.Bind(((IxraVoTCPEndPoint)m_address.GetEndPoint(0)).IPEndPoint);
+            } catch {
+                socket.Close();
+                throw;
+            }
             // The address port is passed as the listen backlog.
             socket.Listen(m_address.Port);
             // The flag is set before BeginAccept so that a completion arriving at once is not
@@ -93,16 +98,19 @@ namespace PrireFen.IxraVo {
 
         /** Takes care of completing async Accept operation, continues watching for more accepts */
         protected void DoneAccept(IAsyncResult res_) {
-            // Any failure in EndAccept, the handler or the re-arm is reported as an accept error,
-            // and no further accept is started after it.
+            // Any failure in EndAccept, the handler or the re-arm is reported as an accept error.
+            // The next accept is started even after a failed accept or handler.
             try {
                 // After Stop the socket is closed and completions are ignored here, so EndAccept
                 // is not called on it.
                 if(m_started) {
                     IxraVoSocket socket = (IxraVoSocket)res_.AsyncState;
-                    Socket ns = socket.Socket.EndAccept(res_);
-                    AcceptNotify(ns);
-                    socket.Socket.BeginAccept(m_cb, socket);
+                    try {
+                        Socket ns = socket.Socket.EndAccept(res_);
+                        AcceptNotify(ns);
+                    } finally {
+                        socket.Socket.BeginAccept(m_cb, socket);
+                    }
                 }
             } catch(Exception ar) {
                 AcceptErrorNotify(ar);
