@@ -456,18 +456,18 @@ namespace PrireFen.IxraVo
 					// Now we can send the suffix
 					if( sendOp.m_suffix.Allocated )
 					{
-						doneSendLoop = false;
 						m_stream.BeginWrite(sendOp.m_suffix.GetBytes(), sendOp.m_suffix.ReadOffset, sendOp.m_suffix.UnProcessedBytesSize, 
 							m_doneSendSuffix, sendOp);
+						doneSendLoop = false;
 					}
 				}
 				else
 				{
-					doneSendLoop = false;
 					// More buffers to send, send the next buffer
 					int buffNum = sendOp.m_numBuffersSent;
 					m_stream.BeginWrite(sendOp.m_contentList[buffNum].GetBytes(), sendOp.m_contentList[buffNum].ReadOffset, 
 						sendOp.m_contentList[buffNum].UnProcessedBytesSize, m_doneSendContent, sendOp);
+					doneSendLoop = false;
 				}
 			}
 			catch( IxraVoBrokenPipeException e )
