@@ -129,10 +129,15 @@ namespace PrireFen.IxraVo {
             m_isReadingStopped = true;
             ReadOperation nextReadOp;
             // This loop ends only because Cancel marks the head cancelled, and the next
-            // GetNextReadOperationLocked call then dequeues it.
+            // GetNextReadOperationLocked call then dequeues it. A read the caller waits on also
+            // fails, so its callback runs and its EndRead returns; the background operation is
+            // only cancelled, as turning reading off does.
             while (null != (nextReadOp = GetNextReadOperationLocked())) {
                 using(nextReadOp) {
-                    nextReadOp.Cancel();
+                    if (!nextReadOp.Cancel() && nextReadOp != m_backgroundReadOperation) {
+                        nextReadOp.Exception = new IxraVoBrokenPipeException(m_id, "IxraVoMessageTransport stopped reading");
+                        nextReadOp.InvokeCallbacks();
+                    }
                 }
             }
         }
@@ -193,7 +198,11 @@ namespace PrireFen.IxraVo {
                     try {
                         IIxraVoMessage newMessageToRead = m_receiver.CreateEmptyMessage();
                         m_receiver.BeginRead(newMessageToRead, m_readDone, newMessageToRead);
-                    } catch (Exception) {
+                    } catch (Exception e) {
+                        // No receive is running, so the next read can start one; the failure is
+                        // reported as a failed background receive is.
+                        Interlocked.Exchange(ref m_receivePending, 0);
+                        ErrorNotify(IxraVoConnectionErrorEnum.READ_ERROR, e, null);
                     }
                 }
 
@@ -284,6 +293,7 @@ namespace PrireFen.IxraVo {
             bool notifyUser = false;
             bool startNewRead = false;
             ReadOperation nextReadOp = null;
+            Queue failedReads = new Queue();
             int actualReadSize;
             IIxraVoMessage readMessage;
             lock (m_readSubSystemLock) {
@@ -305,6 +315,17 @@ namespace PrireFen.IxraVo {
                             nextReadOp.SignalDone();
                             m_readQueue.Dequeue();
                             notifyUser = true;
+                        }
+                        // No receive is started for the reads queued behind it, so they fail with
+                        // the same error instead of waiting for ever.
+                        ReadOperation queuedOp;
+                        while (null != (queuedOp = GetNextReadOperationLocked())) {
+                            using (queuedOp) {
+                                queuedOp.Exception = ex;
+                                queuedOp.SignalDone();
+                                m_readQueue.Dequeue();
+                                failedReads.Enqueue(queuedOp);
+                            }
                         }
                     } else if (!m_readingEnabled) {
                         // A failed receive with no read waiting starts no new read. Receiving
@@ -341,6 +362,9 @@ namespace PrireFen.IxraVo {
             }
             if (notifyUser) {
                 nextReadOp.InvokeCallbacks();
+                foreach (ReadOperation failedRead in failedReads) {
+                    failedRead.InvokeCallbacks();
+                }
             } else if (null != ex) {
                 // The background reader has no queued operation to carry the failure, so it is
                 // reported here as BackgroundReadDone would.
