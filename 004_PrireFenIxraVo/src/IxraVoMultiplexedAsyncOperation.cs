@@ -48,13 +48,9 @@ namespace PrireFen.IxraVo
             if (e_ != null)
                 m_exceptions.Add(e_);
             // pendingOperations starts at the planned total, so finishing children before all are
-            // created cannot reach zero early.
-            Interlocked.Decrement(ref m_pendingOperations);
-            // Exchanging a field with its own value acts only as an atomic read. The two reads are
-            // separate, so two children finishing together could both see the final state.
-            if (Interlocked.Exchange(ref m_addedOperations,m_addedOperations) ==
-                m_totalOperations &&
-                Interlocked.Exchange(ref m_pendingOperations, m_pendingOperations) == 0)
+            // created cannot reach zero early. Only the child whose decrement reaches zero
+            // completes the operation.
+            if (Interlocked.Decrement(ref m_pendingOperations) == 0)
             {
                 // Null when no child failed; otherwise one exception that sums up all the
                 // failures.

@@ -10,7 +10,8 @@ namespace IxraVo.Tests
 {
     /// <summary>
     /// The message transport under the TCP connection (I2) with reading disabled, where each
-    /// BeginRead waits in the transport's queue.
+    /// BeginRead waits in the transport's queue; and the multiplexed operation that completes once
+    /// all its children are done.
     /// </summary>
     public class MessageTests
     {
@@ -89,6 +90,55 @@ namespace IxraVo.Tests
                 conn.Close();
                 listener.Stop();
             }
+        }
+
+        [Fact]
+        public void TwoChildrenFinishingTogetherCompleteTheOperationOnce()
+        {
+            const int ROUNDS = 20000;
+            int[] callbacks = new int[ROUNDS];
+            IxraVoMultiplexedAsyncOperation.ChildOperation[,] children = new IxraVoMultiplexedAsyncOperation.ChildOperation[ROUNDS, 2];
+            for (int round = 0; round < ROUNDS; round++)
+            {
+                int r = round;
+                IxraVoMultiplexedAsyncOperation op = new IxraVoMultiplexedAsyncOperation(IxraVoLoopPoolImpl.Instance(),
+                    res_ => Interlocked.Increment(ref callbacks[r]), null, 2);
+                children[round, 0] = op.CreateChild(null);
+                children[round, 1] = op.CreateChild(null);
+            }
+            // Each round both threads spin on one flag and then finish their child, the second a
+            // little later each round, so that the two finishes meet.
+            int go = -1, finished = -1;
+            Exception[] errors = new Exception[2];
+            System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
+            Thread other = new Thread(() =>
+            {
+                try
+                {
+                    for (int round = 0; round < ROUNDS; round++)
+                    {
+                        while (Volatile.Read(ref go) < round) if (clock.ElapsedMilliseconds > WAIT) return;
+                        Thread.SpinWait(round % 64);
+                        children[round, 1].DoneOperation();
+                        Volatile.Write(ref finished, round);
+                    }
+                }
+                catch (Exception e) { errors[1] = e; }
+            });
+            other.Start();
+            try
+            {
+                for (int round = 0; round < ROUNDS && errors[1] == null; round++)
+                {
+                    Volatile.Write(ref go, round);
+                    children[round, 0].DoneOperation();
+                    while (Volatile.Read(ref finished) < round && errors[1] == null && clock.ElapsedMilliseconds < WAIT) { }
+                }
+            }
+            catch (Exception e) { errors[0] = e; Volatile.Write(ref go, ROUNDS); }
+            Assert.True(other.Join(WAIT));
+            Assert.Null(errors[0] ?? errors[1]);
+            Assert.All(callbacks, n_ => Assert.Equal(1, n_));
         }
     }
 }
