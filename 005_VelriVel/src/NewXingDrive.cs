@@ -7,6 +7,7 @@ using System.Runtime.Serialization.Formatters.Binary;
 using System.IO;
 using System.IO.IsolatedStorage;
 using System.Text;
+using System.Security.Cryptography;
 using System.Security.Principal;
 using System.Threading;
 using System.Xml;
@@ -50,7 +51,7 @@ namespace VelriVel
           if (string.Equals((String)Folders.Status[i], "Active"))
           {
             this.txtboxGMailID.Text = (String)Folders.UserNames[i];
-            this.txtboxPassword.Text = (String)Folders.Passwords[i];
+            this.txtboxPassword.Text = Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String((String)Folders.Passwords[i]), null, DataProtectionScope.CurrentUser));
             this.label5.Text = (string)Folders.FolderFullNames[i];
           }
         }
@@ -538,14 +539,7 @@ namespace VelriVel
         {
           stm.Close();
         }
-        Stream oStreamWrite = new IsolatedStorageFileStream("stmXingFolders.xml",
-            FileMode.OpenOrCreate,
-            FileAccess.ReadWrite,
-            isoStore);
         Folders = new GMFolders();
-        BinaryFormatter formatter = new BinaryFormatter();
-        formatter.Serialize(oStreamWrite, Folders);
-        oStreamWrite.Close();
       }
       finally
       {
@@ -582,7 +576,7 @@ namespace VelriVel
 						this.Folders.FolderFullNames.Add(XingFolder);
 						this.Folders.ServerNames.Add(XingServer);
 						this.Folders.UserNames.Add(XingUserID);
-						this.Folders.Passwords.Add(XingPasswd);
+						this.Folders.Passwords.Add(Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(XingPasswd), null, DataProtectionScope.CurrentUser)));
 						this.Folders.Status.Add("Active");
 					}
 					isoStore	= IsolatedStorageFile.GetStore(IsolatedStorageScope.User |

@@ -13,6 +13,7 @@ namespace VelriVel
 	using System.Xml.XPath;
 
 	using System.IO.IsolatedStorage;
+	using System.Security.Cryptography;
 	using System.Runtime.Serialization;
 	using System.Runtime.Serialization.Formatters.Binary;
 
@@ -176,7 +177,7 @@ namespace VelriVel
 						{
 							XingServer =(String)Folders.ServerNames[i];
 							XingUserID =(String)Folders.UserNames[i];    
-							XingPasswd =(String)Folders.Passwords[i]; 
+							XingPasswd =Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String((String)Folders.Passwords[i]), null, DataProtectionScope.CurrentUser)); 
 							XingFolder =(String)Folders.FolderFullNames[i]; 
 
 				 
@@ -219,11 +220,7 @@ namespace VelriVel
 				if(streamFolders!=null)
 					streamFolders.Close();
 
-				Stream streamWrFld=new IsolatedStorageFileStream("stmXingFolders.xml",FileMode.OpenOrCreate,FileAccess.ReadWrite,fIso);					
 				Folders = new GMFolders();
-				IFormatter formatter = new BinaryFormatter();
-				formatter.Serialize(streamWrFld, Folders);
-				streamWrFld.Close(); 
 
 			}
 			finally
@@ -363,7 +360,7 @@ namespace VelriVel
 					Folders.FolderFullNames.Add(XingFolder);
 					Folders.ServerNames.Add(XingServer);
 					Folders.UserNames.Add(XingUserID);
-					Folders.Passwords.Add(XingPasswd); 
+					Folders.Passwords.Add(Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(XingPasswd), null, DataProtectionScope.CurrentUser))); 
 					Folders.Status.Add(status);
 					}
 

@@ -208,6 +208,10 @@ namespace VelriVel.Tests
             Assert.Equal("alice@IxraVowork", remembered.XingUserID);
             Assert.Equal("secret", remembered.XingPasswd);
             Assert.Equal(folder, remembered.XingFolder);
+            // The password is kept protected (DPAPI), not as its text.
+            string[] stores = Directory.GetFiles(isoStore, "stmXingFolders.xml", SearchOption.AllDirectories);
+            Assert.Single(stores);
+            Assert.DoesNotContain("secret", File.ReadAllText(stores[0]));
         }
 
         [Fact]

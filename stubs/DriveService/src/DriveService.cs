@@ -4,7 +4,8 @@
 // does the work the root element names and answers once with one element whose text is
 // "Successful" or what failed; then it waits for the client to close.
 // Each account keeps its files in a store folder of its own: <store>/<account>; the folder an
-// account is mapped to is kept in <store>/<account>.folder.
+// account is mapped to is kept in <store>/<account>.folder. An account's password is the one its
+// first attach gave (kept while the stand-in runs); a later attach with another one is refused.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -24,6 +25,7 @@ namespace DriveService
         private readonly string m_store;
         private readonly int[] m_ports;
         private readonly List<TcpListener> m_listeners = new List<TcpListener>();
+        private readonly Dictionary<string, string> m_passwords = new Dictionary<string, string>();
 
         public DriveService(string store_, int attachPort_, int filesPort_)
         {
@@ -147,6 +149,13 @@ namespace DriveService
                 return "Invalid account name: " + account;
             if (folder.Length == 0)
                 return "Folder name is required";
+            lock (m_passwords)
+            {
+                string known;
+                if (m_passwords.TryGetValue(account, out known) && known != Text(request_, "AccountPwd"))
+                    return "Wrong password for " + account;
+                m_passwords[account] = Text(request_, "AccountPwd");
+            }
             try
             {
                 Directory.CreateDirectory(Local(folder));
