@@ -390,7 +390,7 @@ namespace VelriVel
       {
         if (!ZensafenMessageBox.ShowQuestion(this, "IxraVowork is connecting to GMail, are you sure to exit?", "Interrupt Operation and Exit"))
         {
-          System.Windows.Forms.Application.Exit();
+          return;
         }
       }
       Close();

@@ -225,6 +225,55 @@ namespace VelriVel.Tests
         }
 
         [Fact]
+        public void CancelWhileConnectingAnsweredNoKeepsTheWindow()
+        {
+            const string question = "IxraVowork is connecting to GMail, are you sure to exit?";
+            bool keptOpen = false;
+            List<string> texts = Run(new string[] { "-a", NewDir("cancel") }, delegate(Form form, List<string> seen)
+            {
+                if (!(form is NewXingDrive))
+                    return false;
+                // Each step waits until the message boxes before it are closed.
+                foreach (Form open in Application.OpenForms)
+                {
+                    if (open.GetType().Name == "MessageBoxForm")
+                        return false;
+                }
+                if (form.Tag == null)
+                {
+                    if (!Find(form, "btnCreate").Enabled)
+                        return false;
+                    // An attach the service refuses: the window stays, still connecting.
+                    form.Tag = "connecting";
+                    Find(form, "txtboxGMailID").Text = "cancel@IxraVowork";
+                    Find(form, "txtboxPassword").Text = "";
+                    ((Button)Find(form, "btnCreate")).PerformClick();
+                    return false;
+                }
+                lock (seen)
+                {
+                    if (seen.Count == 0)
+                        return false;
+                    if ((string)form.Tag == "connecting")
+                    {
+                        // The question is modal: the click is posted so that this call returns.
+                        // Closing the question without a Yes answers No.
+                        form.Tag = "cancelled";
+                        form.BeginInvoke(new MethodInvoker(((Button)Find(form, "btnCancel")).PerformClick));
+                        return false;
+                    }
+                    if (!seen.Contains(question))
+                        return false;
+                }
+                keptOpen = form.Visible;
+                form.Close();
+                return true;
+            });
+            Assert.Contains(question, texts);
+            Assert.True(keptOpen, "the window closed although the user answered No");
+        }
+
+        [Fact]
         public void RefreshAttachesTheRememberedFolderAgainWithoutAWindow()
         {
             string folder = Attach("refresh@IxraVowork");
