@@ -187,7 +187,8 @@ namespace VelriVel
 				root.AppendChild(el_FolderName);
 				doc.AppendChild(root);
 				String		strSend			= doc.InnerXml;
-				m_conn.AsyncSend(System.Text.Encoding.ASCII.GetBytes(strSend), strSend.Length);
+				byte[]		bytesSend		= System.Text.Encoding.UTF8.GetBytes(strSend);
+				m_conn.AsyncSend(bytesSend, bytesSend.Length);
 			}
 			catch (Exception ex_nf)
 			{

@@ -307,8 +307,8 @@ namespace VelriVel
 			} 
 			soapMessage.AppendChild(filesRequest);
 			string str=   soapMessage.InnerXml;
-			
-			m_conn.AsyncSend(System.Text.Encoding.ASCII.GetBytes(str), str.Length, null);
+			byte[] bytes= System.Text.Encoding.UTF8.GetBytes(str);
+			m_conn.AsyncSend(bytes, bytes.Length, null);
 		}
 
 

@@ -225,6 +225,14 @@ namespace VelriVel.Tests
         }
 
         [Fact]
+        public void AttachSendsNonAsciiAccountAndFolderNamesIntact()
+        {
+            string parent = NewDir("drivé");
+            Assert.Contains("Attach Result: Successful", RunAttach(parent, "zoë@IxraVowork", "sécret", false));
+            Assert.Equal(Path.Combine(parent, "zoë@IxraVowork"), File.ReadAllText(m_service.Drive.Store + "/zoë@IxraVowork.folder"));
+        }
+
+        [Fact]
         public void CancelWhileConnectingAnsweredNoKeepsTheWindow()
         {
             const string question = "IxraVowork is connecting to GMail, are you sure to exit?";
@@ -305,6 +313,20 @@ namespace VelriVel.Tests
             Assert.Equal("A", File.ReadAllText(Stored("send@IxraVowork", "a.txt")));
             Assert.Equal("BB", File.ReadAllText(Stored("send@IxraVowork", "b.txt")));
             Assert.Equal("CCC", File.ReadAllText(Stored("send@IxraVowork", "dir/sub/c.txt")));
+        }
+
+        [Fact]
+        public void SendKeepsNonAsciiFileAndFolderNames()
+        {
+            Attach("names@IxraVowork");
+            string src = NewDir("names");
+            Directory.CreateDirectory(Path.Combine(src, "dïr"));
+            File.WriteAllText(Path.Combine(src, "dïr", "é.txt"), "E");
+
+            RunTransfer(new string[] { "-s", Path.Combine(src, "dïr") },
+                delegate() { return File.Exists(Stored("names@IxraVowork", "dïr/é.txt")); });
+
+            Assert.Equal("E", File.ReadAllText(Stored("names@IxraVowork", "dïr/é.txt")));
         }
 
         [Fact]

@@ -1,6 +1,6 @@
 // Stand-in for the local drive service, another program that VelriVel.exe talks to and that can't
 // be had. It listens on 127.0.0.1 (3247 for attach, refresh and delete; 3245 for send and get),
-// reads one ASCII XML request per connection (no length prefix, possibly in several reads),
+// reads one UTF-8 XML request per connection (no length prefix, possibly in several reads),
 // does the work the root element names and answers once with one element whose text is
 // "Successful" or what failed; then it waits for the client to close.
 // Each account keeps its files in a store folder of its own: <store>/<account>; the folder an
@@ -88,11 +88,11 @@ namespace DriveService
                         if (n <= 0)
                             return;
                         received.Write(buf, 0, n);
-                        request = TryParse(Encoding.ASCII.GetString(received.ToArray()));
+                        request = TryParse(Encoding.UTF8.GetString(received.ToArray()));
                     }
                     string reply = Handle(request);
                     Console.WriteLine("{0} -> {1}", request.DocumentElement.Name, reply);
-                    byte[] bytes = Encoding.ASCII.GetBytes(reply);
+                    byte[] bytes = Encoding.UTF8.GetBytes(reply);
                     stream.Write(bytes, 0, bytes.Length);
                     // Lets the client close first; gives up after a while.
                     client_.ReceiveTimeout = 30000;
