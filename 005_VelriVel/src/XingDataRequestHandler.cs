@@ -249,6 +249,10 @@ namespace VelriVel
 			{ 
 				filesRequest = soapMessage.CreateElement("GetFilesRequest");
 			}
+			else if(this.actionType == ActionType.AttachFolder)
+			{ 
+				filesRequest = soapMessage.CreateElement("AttachFolderRequest");
+			}
 			filesRequest.SetAttribute("MessageLayoutVersion", "0.1.0");
 			 
 			// connect server 
