@@ -208,6 +208,10 @@ namespace VelriVel.Tests
             Assert.Equal("alice@IxraVowork", remembered.XingUserID);
             Assert.Equal("secret", remembered.XingPasswd);
             Assert.Equal(folder, remembered.XingFolder);
+            // The password is kept protected (DPAPI), not as its text.
+            string[] stores = Directory.GetFiles(isoStore, "stmXingFolders.xml", SearchOption.AllDirectories);
+            Assert.Single(stores);
+            Assert.DoesNotContain("secret", File.ReadAllText(stores[0]));
         }
 
         [Fact]
@@ -218,6 +222,63 @@ namespace VelriVel.Tests
             Assert.Equal(new string[] { "Attach Result: Account name and password are required" }, texts.ToArray());
             Assert.False(Directory.Exists(Path.Combine(parent, "nopass@IxraVowork")));
             Assert.False(File.Exists(m_service.Drive.Store + "/nopass@IxraVowork.folder"));
+        }
+
+        [Fact]
+        public void AttachSendsNonAsciiAccountAndFolderNamesIntact()
+        {
+            string parent = NewDir("drivé");
+            Assert.Contains("Attach Result: Successful", RunAttach(parent, "zoë@IxraVowork", "sécret", false));
+            Assert.Equal(Path.Combine(parent, "zoë@IxraVowork"), File.ReadAllText(m_service.Drive.Store + "/zoë@IxraVowork.folder"));
+        }
+
+        [Fact]
+        public void CancelWhileConnectingAnsweredNoKeepsTheWindow()
+        {
+            const string question = "IxraVowork is connecting to GMail, are you sure to exit?";
+            bool keptOpen = false;
+            List<string> texts = Run(new string[] { "-a", NewDir("cancel") }, delegate(Form form, List<string> seen)
+            {
+                if (!(form is NewXingDrive))
+                    return false;
+                // Each step waits until the message boxes before it are closed.
+                foreach (Form open in Application.OpenForms)
+                {
+                    if (open.GetType().Name == "MessageBoxForm")
+                        return false;
+                }
+                if (form.Tag == null)
+                {
+                    if (!Find(form, "btnCreate").Enabled)
+                        return false;
+                    // An attach the service refuses: the window stays, still connecting.
+                    form.Tag = "connecting";
+                    Find(form, "txtboxGMailID").Text = "cancel@IxraVowork";
+                    Find(form, "txtboxPassword").Text = "";
+                    ((Button)Find(form, "btnCreate")).PerformClick();
+                    return false;
+                }
+                lock (seen)
+                {
+                    if (seen.Count == 0)
+                        return false;
+                    if ((string)form.Tag == "connecting")
+                    {
+                        // The question is modal: the click is posted so that this call returns.
+                        // Closing the question without a Yes answers No.
+                        form.Tag = "cancelled";
+                        form.BeginInvoke(new MethodInvoker(((Button)Find(form, "btnCancel")).PerformClick));
+                        return false;
+                    }
+                    if (!seen.Contains(question))
+                        return false;
+                }
+                keptOpen = form.Visible;
+                form.Close();
+                return true;
+            });
+            Assert.Contains(question, texts);
+            Assert.True(keptOpen, "the window closed although the user answered No");
         }
 
         [Fact]
@@ -252,6 +313,20 @@ namespace VelriVel.Tests
             Assert.Equal("A", File.ReadAllText(Stored("send@IxraVowork", "a.txt")));
             Assert.Equal("BB", File.ReadAllText(Stored("send@IxraVowork", "b.txt")));
             Assert.Equal("CCC", File.ReadAllText(Stored("send@IxraVowork", "dir/sub/c.txt")));
+        }
+
+        [Fact]
+        public void SendKeepsNonAsciiFileAndFolderNames()
+        {
+            Attach("names@IxraVowork");
+            string src = NewDir("names");
+            Directory.CreateDirectory(Path.Combine(src, "dïr"));
+            File.WriteAllText(Path.Combine(src, "dïr", "é.txt"), "E");
+
+            RunTransfer(new string[] { "-s", Path.Combine(src, "dïr") },
+                delegate() { return File.Exists(Stored("names@IxraVowork", "dïr/é.txt")); });
+
+            Assert.Equal("E", File.ReadAllText(Stored("names@IxraVowork", "dïr/é.txt")));
         }
 
         [Fact]
