@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Collections;
 using System.Runtime.Serialization;
+using System.Security.Cryptography;
+using System.Text;
 
 namespace VelriVel
 {
@@ -41,6 +43,31 @@ namespace VelriVel
             info.AddValue("UserNames", UserNames);
             info.AddValue("Passwords", Passwords);
             info.AddValue("Status", Status);
+        }
+        /// <summary>
+        /// A password is kept protected for the current user (DPAPI), as base64.
+        /// </summary>
+        public static string ProtectPassword(string password_)
+        {
+            return Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(password_), null, DataProtectionScope.CurrentUser));
+        }
+        /// <summary>
+        /// Gives the password back; an entry kept before passwords were protected is its own text.
+        /// </summary>
+        public static string UnprotectPassword(string stored_)
+        {
+            try
+            {
+                return Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String(stored_), null, DataProtectionScope.CurrentUser));
+            }
+            catch (FormatException)
+            {
+                return stored_;
+            }
+            catch (CryptographicException)
+            {
+                return stored_;
+            }
         }
     }
 }

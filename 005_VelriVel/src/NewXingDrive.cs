@@ -7,7 +7,6 @@ using System.Runtime.Serialization.Formatters.Binary;
 using System.IO;
 using System.IO.IsolatedStorage;
 using System.Text;
-using System.Security.Cryptography;
 using System.Security.Principal;
 using System.Threading;
 using System.Xml;
@@ -51,7 +50,7 @@ namespace VelriVel
           if (string.Equals((String)Folders.Status[i], "Active"))
           {
             this.txtboxGMailID.Text = (String)Folders.UserNames[i];
-            this.txtboxPassword.Text = Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String((String)Folders.Passwords[i]), null, DataProtectionScope.CurrentUser));
+            this.txtboxPassword.Text = GMFolders.UnprotectPassword((String)Folders.Passwords[i]);
             this.label5.Text = (string)Folders.FolderFullNames[i];
           }
         }
@@ -577,7 +576,7 @@ namespace VelriVel
 						this.Folders.FolderFullNames.Add(XingFolder);
 						this.Folders.ServerNames.Add(XingServer);
 						this.Folders.UserNames.Add(XingUserID);
-						this.Folders.Passwords.Add(Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(XingPasswd), null, DataProtectionScope.CurrentUser)));
+						this.Folders.Passwords.Add(GMFolders.ProtectPassword(XingPasswd));
 						this.Folders.Status.Add("Active");
 					}
 					isoStore	= IsolatedStorageFile.GetStore(IsolatedStorageScope.User |

@@ -13,7 +13,6 @@ namespace VelriVel
 	using System.Xml.XPath;
 
 	using System.IO.IsolatedStorage;
-	using System.Security.Cryptography;
 	using System.Runtime.Serialization;
 	using System.Runtime.Serialization.Formatters.Binary;
 
@@ -177,7 +176,7 @@ namespace VelriVel
 						{
 							XingServer =(String)Folders.ServerNames[i];
 							XingUserID =(String)Folders.UserNames[i];    
-							XingPasswd =Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String((String)Folders.Passwords[i]), null, DataProtectionScope.CurrentUser)); 
+							XingPasswd =GMFolders.UnprotectPassword((String)Folders.Passwords[i]); 
 							XingFolder =(String)Folders.FolderFullNames[i]; 
 
 				 
@@ -364,7 +363,7 @@ namespace VelriVel
 					Folders.FolderFullNames.Add(XingFolder);
 					Folders.ServerNames.Add(XingServer);
 					Folders.UserNames.Add(XingUserID);
-					Folders.Passwords.Add(Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(XingPasswd), null, DataProtectionScope.CurrentUser))); 
+					Folders.Passwords.Add(GMFolders.ProtectPassword(XingPasswd)); 
 					Folders.Status.Add(status);
 					}
 

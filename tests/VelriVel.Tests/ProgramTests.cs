@@ -212,6 +212,19 @@ namespace VelriVel.Tests
             string[] stores = Directory.GetFiles(isoStore, "stmXingFolders.xml", SearchOption.AllDirectories);
             Assert.Single(stores);
             Assert.DoesNotContain("secret", File.ReadAllText(stores[0]));
+
+            // A store kept before passwords were protected still gives its password.
+            GMFolders plain = new GMFolders();
+            plain.ServerNames.Add("");
+            plain.FolderFullNames.Add(folder);
+            plain.UserNames.Add("alice@IxraVowork");
+            plain.Passwords.Add("secret");
+            plain.Status.Add("Active");
+            using (FileStream file = File.Create(stores[0]))
+                new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter().Serialize(file, plain);
+            remembered = new XingDataRequestHandler(XingDataRequestHandler.ActionType.SendFiles);
+            remembered.Cleanup();
+            Assert.Equal("secret", remembered.XingPasswd);
         }
 
         [Fact]
