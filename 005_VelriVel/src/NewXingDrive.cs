@@ -192,6 +192,9 @@ namespace VelriVel
 			catch (Exception ex_nf)
 			{
 				MessageBox.Show("Error: " + ex_nf.Message + ex_nf.StackTrace.ToString());
+				// A refresh (-r) has no window that the user could close to end the run.
+				if (!Visible)
+					Application.Exit();
 			}
 		}
 
@@ -372,6 +375,9 @@ namespace VelriVel
 			else
 			{
 				MessageBox.Show("Attach Result: " + attachResult);
+				// A refresh (-r) has no window that the user could close to end the run.
+				if (!Visible)
+					Application.Exit();
 			}
 		}
 

@@ -168,6 +168,23 @@ namespace VelriVel.Tests
             return Path.Combine(parent, account_);
         }
 
+        /// <summary>
+        /// Keeps one remembered folder, written as the program writes its store before passwords
+        /// were protected.
+        /// </summary>
+        void Remember(string folder_, string account_, string password_)
+        {
+            GMFolders folders = new GMFolders();
+            folders.ServerNames.Add("");
+            folders.FolderFullNames.Add(folder_);
+            folders.UserNames.Add(account_);
+            folders.Passwords.Add(password_);
+            folders.Status.Add("Active");
+            string[] stores = Directory.GetFiles(Path.Combine(m_service.Root, "config"), "stmXingFolders.xml", SearchOption.AllDirectories);
+            using (FileStream file = File.Create(stores[0]))
+                new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter().Serialize(file, folders);
+        }
+
         /// <summary>-s and -g: clicks Transfer in the transfer window, closes it once done_ holds.</summary>
         static List<string> RunTransfer(string[] args_, Func<bool> done_)
         {
@@ -214,14 +231,7 @@ namespace VelriVel.Tests
             Assert.DoesNotContain("secret", File.ReadAllText(stores[0]));
 
             // A store kept before passwords were protected still gives its password.
-            GMFolders plain = new GMFolders();
-            plain.ServerNames.Add("");
-            plain.FolderFullNames.Add(folder);
-            plain.UserNames.Add("alice@IxraVowork");
-            plain.Passwords.Add("secret");
-            plain.Status.Add("Active");
-            using (FileStream file = File.Create(stores[0]))
-                new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter().Serialize(file, plain);
+            Remember(folder, "alice@IxraVowork", "secret");
             remembered = new XingDataRequestHandler(XingDataRequestHandler.ActionType.SendFiles);
             remembered.Cleanup();
             Assert.Equal("secret", remembered.XingPasswd);
@@ -308,6 +318,29 @@ namespace VelriVel.Tests
 
             Assert.Equal(new string[] { "Attach Result: Successful" }, texts.ToArray());
             Assert.Equal(folder, File.ReadAllText(mapping));
+        }
+
+        [Fact]
+        public void RefreshThatCannotAttachShowsWhyAndEnds()
+        {
+            Func<Form, List<string>, bool> noWindow = delegate(Form form, List<string> seen)
+            {
+                throw new Exception("-r showed a window: " + form.Text);
+            };
+            // Nothing remembered: there is no folder to attach again.
+            string isoStore = Path.Combine(m_service.Root, "config");
+            if (Directory.Exists(isoStore))
+                Directory.Delete(isoStore, true);
+            string parent = NewDir("refused");
+            List<string> texts = Run(new string[] { "-r", parent }, noWindow);
+            Assert.Single(texts);
+            Assert.StartsWith("Error: ", texts[0]);
+
+            // A remembered folder whose password the service refuses.
+            Assert.Contains("Attach Result: Successful", RunAttach(parent, "refused@IxraVowork", "other", false));
+            string folder = Path.Combine(parent, "refused@IxraVowork");
+            Remember(folder, "refused@IxraVowork", "wrong");
+            Assert.Equal(new string[] { "Attach Result: Wrong password for refused@IxraVowork" }, Run(new string[] { "-r", folder }, noWindow).ToArray());
         }
 
         [Fact]
