@@ -293,7 +293,7 @@ namespace PrireFen.IxraVo {
             bool notifyUser = false;
             bool startNewRead = false;
             ReadOperation nextReadOp = null;
-            Queue failedReads = new Queue();
+            Queue failedReads = null;
             int actualReadSize;
             IIxraVoMessage readMessage;
             lock (m_readSubSystemLock) {
@@ -318,6 +318,7 @@ namespace PrireFen.IxraVo {
                         }
                         // No receive is started for the reads queued behind it, so they fail with
                         // the same error instead of waiting for ever.
+                        failedReads = new Queue();
                         ReadOperation queuedOp;
                         while (null != (queuedOp = GetNextReadOperationLocked())) {
                             using (queuedOp) {
@@ -362,8 +363,10 @@ namespace PrireFen.IxraVo {
             }
             if (notifyUser) {
                 nextReadOp.InvokeCallbacks();
-                foreach (ReadOperation failedRead in failedReads) {
-                    failedRead.InvokeCallbacks();
+                if (null != failedReads) {
+                    foreach (ReadOperation failedRead in failedReads) {
+                        failedRead.InvokeCallbacks();
+                    }
                 }
             } else if (null != ex) {
                 // The background reader has no queued operation to carry the failure, so it is
