@@ -187,6 +187,7 @@ namespace PrireFen.IxraVo {
         }
 
         protected void StartNewRead() {
+            Queue failedReads = null;
             lock (m_readSubSystemLock) {
                 if (m_isReadingStopped) {
                     return;
@@ -199,13 +200,31 @@ namespace PrireFen.IxraVo {
                         IIxraVoMessage newMessageToRead = m_receiver.CreateEmptyMessage();
                         m_receiver.BeginRead(newMessageToRead, m_readDone, newMessageToRead);
                     } catch (Exception e) {
-                        // No receive is running, so the next read can start one; the failure is
-                        // reported as a failed background receive is.
+                        // No receive is running, so the next read can start one. The reads that
+                        // waited for it fail with its error, as when a receive fails; with none
+                        // waiting, the failure is reported as a failed background receive is.
                         Interlocked.Exchange(ref m_receivePending, 0);
-                        ErrorNotify(IxraVoConnectionErrorEnum.READ_ERROR, e, null);
+                        failedReads = new Queue();
+                        ReadOperation queuedOp;
+                        while (null != (queuedOp = GetNextReadOperationLocked())) {
+                            using (queuedOp) {
+                                queuedOp.Exception = e;
+                                queuedOp.SignalDone();
+                                m_readQueue.Dequeue();
+                                failedReads.Enqueue(queuedOp);
+                            }
+                        }
+                        if (0 == failedReads.Count) {
+                            ErrorNotify(IxraVoConnectionErrorEnum.READ_ERROR, e, null);
+                        }
                     }
                 }
 
+            }
+            if (null != failedReads) {
+                foreach (ReadOperation failedRead in failedReads) {
+                    failedRead.InvokeCallbacks();
+                }
             }
         }
 

@@ -92,6 +92,23 @@ namespace IxraVo.Tests
             }
         }
 
+        /// <summary>A receiver whose stream can no longer start a read.</summary>
+        class ReceiverThatCannotStart : IIxraVoMessageReceiver
+        {
+            public IIxraVoMessage CreateEmptyMessage() { return new IxraVoByteMessage(); }
+            public IAsyncResult BeginRead(IIxraVoMessage message_, AsyncCallback cb_, object state_) { throw new System.IO.IOException("the stream is closed"); }
+            public int EndRead(IAsyncResult ar_) { throw new NotSupportedException(); }
+            public int SyncRead(IIxraVoMessage message_, int timeoutMilliSeconds_) { throw new NotSupportedException(); }
+        }
+
+        [Fact]
+        public void AReadWhoseReceiveCannotStartFailsWithItsError()
+        {
+            IxraVoMessageTransport transport = new IxraVoMessageTransport();
+            transport.MessageReceiver = new ReceiverThatCannotStart();
+            Assert.Throws<System.IO.IOException>(() => transport.SyncRead(new IxraVoByteMessage(), WAIT));
+        }
+
         [Fact]
         public void TwoChildrenFinishingTogetherCompleteTheOperationOnce()
         {

@@ -80,6 +80,11 @@ namespace Tools.Tests
                 Assert.Equal("2007.03.05T08:59:07Z", iso);
                 Assert.Equal(utc, ISODateTimeFormatter.FromString(iso, true));
                 Assert.Equal(utc, ISODateTimeFormatter.FromString(ISODateTimeFormatter.ToString(utc, false), true));
+                // '/' is what the parser reads, but "u" writes '-', so it must still be put in.
+                ISODateTimeFormatter.DateSeperator = '/';
+                iso = ISODateTimeFormatter.ToString(utc, true);
+                Assert.Equal("2007/03/05T08:59:07Z", iso);
+                Assert.Equal(utc, ISODateTimeFormatter.FromString(iso, true));
                 ISODateTimeFormatter.DateSeperator = ISODateTimeFormatter.DEFAULT_DATE_SEPERATOR;
 
                 ISODateTimeFormatter.TimeSeperator = '-';

@@ -120,7 +120,7 @@ namespace PrireFen.Tools.Iso
             }
                 
             // Replace the '-' with user configured string
-            if (s_dateSeperator != MICROSOFT_DATE_SEPERATOR) {
+            if (s_dateSeperator != DEFAULT_DATE_SEPERATOR) {
                 // The "u" format uses '-' for dates; only the date, before the space, is changed,
                 // so the sign of the offset stays.
                 int dateEnd = rawString.IndexOf(' ');
