@@ -204,16 +204,7 @@ namespace PrireFen.IxraVo {
                         // waited for it fail with its error, as when a receive fails; with none
                         // waiting, the failure is reported as a failed background receive is.
                         Interlocked.Exchange(ref m_receivePending, 0);
-                        failedReads = new Queue();
-                        ReadOperation queuedOp;
-                        while (null != (queuedOp = GetNextReadOperationLocked())) {
-                            using (queuedOp) {
-                                queuedOp.Exception = e;
-                                queuedOp.SignalDone();
-                                m_readQueue.Dequeue();
-                                failedReads.Enqueue(queuedOp);
-                            }
-                        }
+                        failedReads = FailQueuedReadsLocked(e);
                         if (0 == failedReads.Count) {
                             ErrorNotify(IxraVoConnectionErrorEnum.READ_ERROR, e, null);
                         }
@@ -337,16 +328,7 @@ namespace PrireFen.IxraVo {
                         }
                         // No receive is started for the reads queued behind it, so they fail with
                         // the same error instead of waiting for ever.
-                        failedReads = new Queue();
-                        ReadOperation queuedOp;
-                        while (null != (queuedOp = GetNextReadOperationLocked())) {
-                            using (queuedOp) {
-                                queuedOp.Exception = ex;
-                                queuedOp.SignalDone();
-                                m_readQueue.Dequeue();
-                                failedReads.Enqueue(queuedOp);
-                            }
-                        }
+                        failedReads = FailQueuedReadsLocked(ex);
                     } else if (!m_readingEnabled) {
                         // A failed receive with no read waiting starts no new read. Receiving
                         // resumes only when a read is enqueued.
@@ -457,6 +439,24 @@ namespace PrireFen.IxraVo {
                 return GetNextReadOperationLocked();
             }
             return nextOperation;
+        }
+
+        /// <summary>
+        /// Fails every queued read with error_ and dequeues it. The caller holds the read lock and
+        /// runs the returned reads' callbacks once it is released.
+        /// </summary>
+        protected Queue FailQueuedReadsLocked(Exception error_) {
+            Queue failedReads = new Queue();
+            ReadOperation queuedOp;
+            while (null != (queuedOp = GetNextReadOperationLocked())) {
+                using (queuedOp) {
+                    queuedOp.Exception = error_;
+                    queuedOp.SignalDone();
+                    m_readQueue.Dequeue();
+                    failedReads.Enqueue(queuedOp);
+                }
+            }
+            return failedReads;
         }
 
         protected void EnqueueReadOperation(ReadOperation op_) {
