@@ -43,8 +43,11 @@ namespace IxraVo.Tests
             Assert.IsType<IxraVoBrokenPipeException>(read_.Result);
         }
 
-        [Fact]
-        public void WhenThePeerDropsEveryQueuedReadFails()
+        /// <summary>
+        /// Connects a connection to a loopback peer and runs body_ with both; the connection is
+        /// closed and the listener stopped afterwards.
+        /// </summary>
+        static void WithConnectedPeer(Action<IxraVoTCPConnection, TcpListener, TcpClient> body_)
         {
             TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
@@ -54,12 +57,7 @@ namespace IxraVo.Tests
                 conn.SyncConnect();
                 using (TcpClient peer = listener.AcceptTcpClient())
                 {
-                    Task<Exception> first = Read(conn);
-                    Task<Exception> second = Read(conn);
-                    listener.Stop();
-                    peer.Close();
-                    Completes(first, "the first read");
-                    Completes(second, "the read queued behind it");
+                    body_(conn, listener, peer);
                 }
             }
             finally
@@ -70,26 +68,28 @@ namespace IxraVo.Tests
         }
 
         [Fact]
+        public void WhenThePeerDropsEveryQueuedReadFails()
+        {
+            WithConnectedPeer((conn, listener, peer) =>
+            {
+                Task<Exception> first = Read(conn);
+                Task<Exception> second = Read(conn);
+                listener.Stop();
+                peer.Close();
+                Completes(first, "the first read");
+                Completes(second, "the read queued behind it");
+            });
+        }
+
+        [Fact]
         public void CloseEndsAReadStillWaiting()
         {
-            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            IxraVoTCPConnection conn = NewConnection(listener);
-            try
+            WithConnectedPeer((conn, listener, peer) =>
             {
-                conn.SyncConnect();
-                using (TcpClient peer = listener.AcceptTcpClient())
-                {
-                    Task<Exception> read = Read(conn);
-                    conn.Close();
-                    Completes(read, "the read");
-                }
-            }
-            finally
-            {
+                Task<Exception> read = Read(conn);
                 conn.Close();
-                listener.Stop();
-            }
+                Completes(read, "the read");
+            });
         }
 
         /// <summary>A receiver whose stream can no longer start a read.</summary>
