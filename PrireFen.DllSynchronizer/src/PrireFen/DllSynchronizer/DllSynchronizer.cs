@@ -165,9 +165,7 @@ namespace PrireFen.DllSynchronizer
             }
             catch (System.Reflection.TargetInvocationException e)
             {
-                System.Exception newEx =
-                    new System.Reflection.TargetInvocationException("AppMain [MSDEMain] method generated unhandled exception.", e.InnerException);
-                throw newEx;
+                throw new System.Reflection.TargetInvocationException("AppMain [MSDEMain] method generated unhandled exception.", e.InnerException);
             }
             return returnValue;
         }
@@ -198,24 +196,24 @@ namespace PrireFen.DllSynchronizer
         protected static Assembly OnAssemblyResolve (Object sender, System.ResolveEventArgs args)
         {
             string assemblyName_ = "";
-            string version_ = "";
-            string culture_ = "";
+            string majorVersion_ = "";
+            string minorVersion_ = "";
 
             //Get name of the assembly that  wasn't resolved
-            int separtor_ = args.Name.IndexOf (",");
-            if (separtor_ != -1)
+            int separator_ = args.Name.IndexOf (",");
+            if (separator_ != -1)
             {
                 assemblyName_ =
-                    args.Name.Substring (0, separtor_);
-                string verstion_and_culture_ = args.Name.Substring (args.Name.IndexOf ("Version=") + "Version=".Length);
-                string[] splitted_by_dot_ = verstion_and_culture_.Split('.');
-                version_ = splitted_by_dot_[0];
-                culture_ = splitted_by_dot_[1];
+                    args.Name.Substring (0, separator_);
+                string version_and_culture_ = args.Name.Substring (args.Name.IndexOf ("Version=") + "Version=".Length);
+                string[] splitted_by_dot_ = version_and_culture_.Split('.');
+                majorVersion_ = splitted_by_dot_[0];
+                minorVersion_ = splitted_by_dot_[1];
             }
 
             //Auto - upgrade
             string assembly_full_name_ =
-                AutoUpgradeDllByName(assemblyName_, version_, culture_);
+                AutoUpgradeDllByName(assemblyName_, majorVersion_, minorVersion_);
 
             Assembly assembly_ = null;
             if (FileOrUrlExist(assembly_full_name_))
@@ -274,11 +272,11 @@ namespace PrireFen.DllSynchronizer
             string name_ = "";
             string version_string_ = "";
             string culture_string_ = "neutral";
-            int separtor_ = args_.Name.IndexOf (",");
-            if (separtor_ != -1)
+            int separator_ = args_.Name.IndexOf (",");
+            if (separator_ != -1)
             {
                 name_ =
-                    args_.Name.Substring (0, separtor_);
+                    args_.Name.Substring (0, separator_);
                 version_string_ = args_.Name.Substring (args_.Name.IndexOf ("Version=") + "Version=".Length);
                 int position_of_culture_ =
                     args_.Name.IndexOf ("Culture=");
@@ -286,9 +284,9 @@ namespace PrireFen.DllSynchronizer
                     args_.Name.IndexOf ("Culture=")+"Culture=".Length)
                 {
                     string culture_cut_off_ = args_.Name.Substring (args_.Name.IndexOf ("Culture=") + "Culture=".Length);
-                    separtor_ = culture_cut_off_.IndexOf (",");
-                    if (separtor_ !=-1)
-                        culture_string_ = culture_cut_off_.Substring (0,separtor_);
+                    separator_ = culture_cut_off_.IndexOf (",");
+                    if (separator_ !=-1)
+                        culture_string_ = culture_cut_off_.Substring (0,separator_);
                 }
 
                 //Prepare version
