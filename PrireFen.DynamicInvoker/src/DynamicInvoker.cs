@@ -35,7 +35,7 @@ namespace PrireFen.DynamicInvoker
         protected static Type dllSyncObj = null;
         protected static Object loadingLocker = "";
         protected static string dllSynchronizer = null;
-        protected static string Big_MinorVersion = "0_9";
+        protected static string linkVersion = "0_9";
 
         public static object Run(Delegate delegate_, params Object[] args_)
         {
@@ -55,8 +55,7 @@ namespace PrireFen.DynamicInvoker
             {
                 // The failure from the invoked member is rethrown wrapped in LoaderException, so
                 // callers can catch a single type and read AppException.
-                LoaderException le = new LoaderException(e.InnerException);
-                throw le;
+                throw new LoaderException(e.InnerException);
             }
             return returnObj;
         }
@@ -93,7 +92,7 @@ namespace PrireFen.DynamicInvoker
         {
             LoadDllSynchronizer();
 
-            object[] args = new object[] { assemblyName }; ;
+            object[] args = new object[] { assemblyName };
 
             try
             {
@@ -145,8 +144,7 @@ namespace PrireFen.DynamicInvoker
             }
             catch (TargetInvocationException e)
             {
-                LoaderException le = new LoaderException(e.InnerException);
-                throw le;
+                throw new LoaderException(e.InnerException);
             }
         }
 
@@ -173,15 +171,15 @@ namespace PrireFen.DynamicInvoker
                     XmlDocument metadata = new XmlDocument();
                     metadata.Load(metadataFile);
                     // Selects the latestversion text of the release whose linkversion equals
-                    // Big_MinorVersion. For example, linkversion 0_9 with latestversion 0_9_3
+                    // linkVersion. For example, linkversion 0_9 with latestversion 0_9_3
                     // yields "0_9_3", which becomes the folder name below.
-                    XmlNode linkversion = metadata.SelectSingleNode("/DllMetadata/releases/release[linkversion/text()='" + Big_MinorVersion + "']/latestversion/text()");
-                    if (linkversion == null)
+                    XmlNode latestVersion = metadata.SelectSingleNode("/DllMetadata/releases/release[linkversion/text()='" + linkVersion + "']/latestversion/text()");
+                    if (latestVersion == null)
                     {
-                        Trace.WriteLine("Error: release " + Big_MinorVersion + " could not be found in " + metadataFile);
+                        Trace.WriteLine("Error: release " + linkVersion + " could not be found in " + metadataFile);
                         throw new System.ApplicationException(
                             string.Format("Could not load DllSynchronizer assembly, release {0} could not be found in {1}",
-                            Big_MinorVersion, PrireFenLocation + "\\PrireFen\\DllSynchronizer\\")
+                            linkVersion, PrireFenLocation + "\\PrireFen\\DllSynchronizer\\")
                         );
                     }
                     try
@@ -189,7 +187,7 @@ namespace PrireFen.DynamicInvoker
                         // Builds the path
                         // %PrireFenLocation%\PrireFen\DllSynchronizer\<latestversion>\PrireFen.DllSynchronizer.dll.
                         // LoadFrom loads the assembly from that exact file.
-                        assemblyImpl = Assembly.LoadFrom(PrireFenLocation + "\\PrireFen\\DllSynchronizer\\" + linkversion.InnerText + "\\PrireFen.DllSynchronizer.dll");
+                        assemblyImpl = Assembly.LoadFrom(PrireFenLocation + "\\PrireFen\\DllSynchronizer\\" + latestVersion.InnerText + "\\PrireFen.DllSynchronizer.dll");
                         if (assemblyImpl == null)
                         {
                             Trace.WriteLine("Error: cannot load assembly {0}", dllSynchronizer);

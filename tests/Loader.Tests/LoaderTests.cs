@@ -11,7 +11,7 @@ using Xunit;
 namespace Loader.Tests
 {
     /// <summary>
-    /// The start chain of 001 and 002: DynamicInvoker finds the loader through the folder that
+    /// The start chain of PrireFen.DllSynchronizer and PrireFen.DynamicInvoker: DynamicInvoker finds the loader through the folder that
     /// PrireFenLocation names (laid out by the build), and the loader resolves the rest from there.
     /// </summary>
     public class LoaderTests
