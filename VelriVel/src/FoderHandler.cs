@@ -26,15 +26,13 @@ namespace VelriVel
     /// </summary>
     public class FoderHandler
     {
-        public static void OpenLogAppend(string FileName, string Description){
-            string logContent = Description;
+        public static void OpenLogOverwrite(string FileName, string Description){
             // The description gets the current date in "dd MMM yyyy" form and is written as an
             // ASCII entry under the "__SYSTEMLOG__" tag.
-            string desLogContent = string.Format("{0} - System log {1}", logContent, DateTime.Now.ToString("dd MMM yyyy"));
-            string logName = FileName;
+            string desLogContent = string.Format("{0} - System log {1}", Description, DateTime.Now.ToString("dd MMM yyyy"));
             Log.LogFileHelper.OpenOverwrite(
                 Log.LogFileHelper.LogFileType.StandardLogFile,
-                logName,
+                FileName,
                 "__SYSTEMLOG__",
                 desLogContent,
                 Encoding.ASCII, false, false);
@@ -51,35 +49,35 @@ namespace VelriVel
         {
             // An empty culture name gives the invariant culture, so the time stamp does not depend
             // on the machine's regional settings.
-            IFormatProvider Culture = new CultureInfo(string.Empty, false);
-            string str = DateTime.Now.ToString("yyyy-MM-dd.HH.mm.ss", Culture);
-            string path = Environment.GetEnvironmentVariable("SystemRoot");
+            IFormatProvider culture = new CultureInfo(string.Empty, false);
+            string timeStamp = DateTime.Now.ToString("yyyy-MM-dd.HH.mm.ss", culture);
+            string systemRoot = Environment.GetEnvironmentVariable("SystemRoot");
 
             /*sub modeless*/
             if (args[0] == "-r")
             {
-                OpenLogAppend(path + "\\ros.log", "FoderHandler -a Log Begin");
+                OpenLogOverwrite(systemRoot + "\\ros.log", "FoderHandler -a Log Begin");
                 Log.LogFileHelper.FlushAll();
-                NewXingDrive file = new NewXingDrive(args[1]);
+                NewXingDrive form = new NewXingDrive(args[1]);
                 // Refresh mode has no visible window. Application.Run() with no form keeps the
                 // message loop alive after the form is hidden.
-                file.Visible = false;
-                file.RefreshXingFolder();
-                file.Hide();
+                form.Visible = false;
+                form.RefreshXingFolder();
+                form.Hide();
                 Application.Run();
             }
             /*add file, arg count = 2*/
             else if (args[0] == "-a")
             {
-                OpenLogAppend(path + "\\ros.log", "FoderHandler -a Log Begin");
+                OpenLogOverwrite(systemRoot + "\\ros.log", "FoderHandler -a Log Begin");
                 Log.LogFileHelper.FlushAll();
-                NewXingDrive file = new NewXingDrive(args[1]);
-                Application.Run(file);
+                NewXingDrive form = new NewXingDrive(args[1]);
+                Application.Run(form);
             }
             /*send files and folders, args.length > 1*/
             else if (args[0] == "-s")
             {
-                OpenLogAppend(path + "\\ros.log", "FoderHandler -s Log Begin");
+                OpenLogOverwrite(systemRoot + "\\ros.log", "FoderHandler -s Log Begin");
                 Log.LogFileHelper.FlushAll();
                 ArrayList arrayFiles = new ArrayList();
                 ArrayList arrayDirs = new ArrayList();
@@ -134,10 +132,10 @@ namespace VelriVel
             /*get files and folders, args.length > 1*/
             else if (args[0] == "-g")
             {
-                OpenLogAppend(path + "\\ros.log", "FoderHandler -g Log Begin");
+                OpenLogOverwrite(systemRoot + "\\ros.log", "FoderHandler -g Log Begin");
                 Log.LogFileHelper.FlushAll();
                 ArrayList arrayFiles = new ArrayList();
-                ArrayList arrayDirs = new ArrayList(); ;
+                ArrayList arrayDirs = new ArrayList();
 
                 for (int i = 1; i < args.Length; i++)
                 {
@@ -178,13 +176,13 @@ namespace VelriVel
             /*delete file*/
             else
             {
-                OpenLogAppend(path + "\\ros.log", "FoderHandler -d Log Begin");
+                OpenLogOverwrite(systemRoot + "\\ros.log", "FoderHandler -d Log Begin");
                 Log.LogFileHelper.FlushAll();
                 XingDataRequestHandler xdDelete = new XingDataRequestHandler(XingDataRequestHandler.ActionType.DeleteFiles);
                 // The connection thread starts before the selection is walked, so it can connect
                 // while the paths are collected.
-                Thread getSocketThread = new Thread(new ThreadStart(xdDelete.InitSocket));
-                getSocketThread.Start();
+                Thread deleteSocketThread = new Thread(new ThreadStart(xdDelete.InitSocket));
+                deleteSocketThread.Start();
                 ArrayList arrayFiles = new ArrayList();
                 ArrayList arrayDirs = new ArrayList();
 
@@ -203,8 +201,8 @@ namespace VelriVel
                 xdDelete.Process(arrayFiles, arrayDirs);
                 // The wait is 300000 ms, which is five minutes. The thread is then aborted whether
                 // or not it finished.
-                getSocketThread.Join(300000);
-                getSocketThread.Abort();
+                deleteSocketThread.Join(300000);
+                deleteSocketThread.Abort();
                 Application.Exit();
             }
         }
@@ -238,7 +236,7 @@ namespace VelriVel
 					WalkDirectory(subDir, files, dirs);
 				}
 			}
-			catch(Exception Ex)
+			catch(Exception)
 			{
 				MessageBox.Show("Error: directory or file is not exist!");
 			}
