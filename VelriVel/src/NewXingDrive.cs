@@ -22,16 +22,16 @@ namespace VelriVel
 	public class NewXingDrive : System.Windows.Forms.Form
 	{
 		private System.Windows.Forms.Button btnCancel;
-		private System.Windows.Forms.Label label1;
-		private System.Windows.Forms.Label label2;
+		private System.Windows.Forms.Label labelUserName;
+		private System.Windows.Forms.Label labelPassword;
 		private System.Windows.Forms.TextBox txtboxPassword;
 		private System.Windows.Forms.TextBox txtboxFolderName;
-		private System.Windows.Forms.Label label4;
+		private System.Windows.Forms.Label labelCreatedAt;
 		private System.Windows.Forms.Button btnCreate;
 		public string CurrentSelection;
 		private DirectoryInfo CurrentGMFolderParent;
 		private DirectoryInfo CurrentGMFolder;
-		private System.Windows.Forms.Label label5;
+		private System.Windows.Forms.Label labelFolderPath;
 		private System.Windows.Forms.CheckBox checkBoxRemeber;
 		private System.Windows.Forms.TextBox txtboxGMailID;
     private void Init()
@@ -51,7 +51,7 @@ namespace VelriVel
           {
             this.txtboxGMailID.Text = (String)Folders.UserNames[i];
             this.txtboxPassword.Text = GMFolders.UnprotectPassword((String)Folders.Passwords[i]);
-            this.label5.Text = (string)Folders.FolderFullNames[i];
+            this.labelFolderPath.Text = (string)Folders.FolderFullNames[i];
           }
         }
 
@@ -212,13 +212,13 @@ namespace VelriVel
 		{
 			System.Resources.ResourceManager resources = new System.Resources.ResourceManager(typeof(NewXingDrive));
 			this.btnCancel = new System.Windows.Forms.Button();
-			this.label1 = new System.Windows.Forms.Label();
-			this.label2 = new System.Windows.Forms.Label();
+			this.labelUserName = new System.Windows.Forms.Label();
+			this.labelPassword = new System.Windows.Forms.Label();
 			this.txtboxPassword = new System.Windows.Forms.TextBox();
 			this.txtboxFolderName = new System.Windows.Forms.TextBox();
-			this.label4 = new System.Windows.Forms.Label();
+			this.labelCreatedAt = new System.Windows.Forms.Label();
 			this.btnCreate = new System.Windows.Forms.Button();
-			this.label5 = new System.Windows.Forms.Label();
+			this.labelFolderPath = new System.Windows.Forms.Label();
 			this.checkBoxRemeber = new System.Windows.Forms.CheckBox();
 			this.txtboxGMailID = new System.Windows.Forms.TextBox();
 			this.SuspendLayout();
@@ -231,23 +231,23 @@ namespace VelriVel
 			this.btnCancel.Text = "Canel";
 			this.btnCancel.Click += new System.EventHandler(this.btnCancel_Click);
 			// 
-			// label1
+			// labelUserName
 			// 
-			this.label1.Location = new System.Drawing.Point(16, 32);
-			this.label1.Name = "label1";
-			this.label1.Size = new System.Drawing.Size(168, 16);
-			this.label1.TabIndex = 2;
-			this.label1.Text = "Your IxraVowork User Name :";
-			this.label1.TextAlign = System.Drawing.ContentAlignment.MiddleRight;
+			this.labelUserName.Location = new System.Drawing.Point(16, 32);
+			this.labelUserName.Name = "labelUserName";
+			this.labelUserName.Size = new System.Drawing.Size(168, 16);
+			this.labelUserName.TabIndex = 2;
+			this.labelUserName.Text = "Your IxraVowork User Name :";
+			this.labelUserName.TextAlign = System.Drawing.ContentAlignment.MiddleRight;
 			// 
-			// label2
+			// labelPassword
 			// 
-			this.label2.Location = new System.Drawing.Point(16, 72);
-			this.label2.Name = "label2";
-			this.label2.Size = new System.Drawing.Size(160, 16);
-			this.label2.TabIndex = 4;
-			this.label2.Text = "Your IxraVowork Password :";
-			this.label2.TextAlign = System.Drawing.ContentAlignment.MiddleRight;
+			this.labelPassword.Location = new System.Drawing.Point(16, 72);
+			this.labelPassword.Name = "labelPassword";
+			this.labelPassword.Size = new System.Drawing.Size(160, 16);
+			this.labelPassword.TabIndex = 4;
+			this.labelPassword.Text = "Your IxraVowork Password :";
+			this.labelPassword.TextAlign = System.Drawing.ContentAlignment.MiddleRight;
 			// 
 			// txtboxPassword
 			// 
@@ -267,13 +267,13 @@ namespace VelriVel
 			this.txtboxFolderName.Text = "";
 			this.txtboxFolderName.Visible = false;
 			// 
-			// label4
+			// labelCreatedAt
 			// 
-			this.label4.Location = new System.Drawing.Point(16, 120);
-			this.label4.Name = "label4";
-			this.label4.Size = new System.Drawing.Size(168, 23);
-			this.label4.TabIndex = 8;
-			this.label4.Text = "Xing Folder will be created at : ";
+			this.labelCreatedAt.Location = new System.Drawing.Point(16, 120);
+			this.labelCreatedAt.Name = "labelCreatedAt";
+			this.labelCreatedAt.Size = new System.Drawing.Size(168, 23);
+			this.labelCreatedAt.TabIndex = 8;
+			this.labelCreatedAt.Text = "Xing Folder will be created at : ";
 			// 
 			// btnCreate
 			// 
@@ -284,13 +284,13 @@ namespace VelriVel
 			this.btnCreate.Text = "Create Now";
 			this.btnCreate.Click += new System.EventHandler(this.btnCreate_Click);
 			// 
-			// label5
+			// labelFolderPath
 			// 
-			this.label5.Font = new System.Drawing.Font("Microsoft Sans Serif", 8.25F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, ((System.Byte)(0)));
-			this.label5.Location = new System.Drawing.Point(184, 112);
-			this.label5.Name = "label5";
-			this.label5.Size = new System.Drawing.Size(280, 24);
-			this.label5.TabIndex = 10;
+			this.labelFolderPath.Font = new System.Drawing.Font("Microsoft Sans Serif", 8.25F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, ((System.Byte)(0)));
+			this.labelFolderPath.Location = new System.Drawing.Point(184, 112);
+			this.labelFolderPath.Name = "labelFolderPath";
+			this.labelFolderPath.Size = new System.Drawing.Size(280, 24);
+			this.labelFolderPath.TabIndex = 10;
 			// 
 			// checkBoxRemeber
 			// 
@@ -318,11 +318,11 @@ namespace VelriVel
 			this.Controls.Add(this.txtboxFolderName);
 			this.Controls.Add(this.txtboxPassword);
 			this.Controls.Add(this.checkBoxRemeber);
-			this.Controls.Add(this.label5);
+			this.Controls.Add(this.labelFolderPath);
 			this.Controls.Add(this.btnCreate);
-			this.Controls.Add(this.label4);
-			this.Controls.Add(this.label2);
-			this.Controls.Add(this.label1);
+			this.Controls.Add(this.labelCreatedAt);
+			this.Controls.Add(this.labelPassword);
+			this.Controls.Add(this.labelUserName);
 			this.Controls.Add(this.btnCancel);
 			this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
 			this.Name = "NewXingDrive";
@@ -384,8 +384,8 @@ namespace VelriVel
 		private void comboBoxGMailID_TextChanged(object sender, System.EventArgs e)
 		{
 			checkBoxRemeber.Checked	= false;
-			label4.Text					= "Xing Folder will be created at : ";
-			this.label5.Text			= CurrentSelection + "\\" + txtboxGMailID.Text;
+			labelCreatedAt.Text					= "Xing Folder will be created at : ";
+			this.labelFolderPath.Text			= CurrentSelection + "\\" + txtboxGMailID.Text;
 			this.txtboxPassword.Text	= "";
 			this.UseExistAccount	= false;
 		}
@@ -613,8 +613,8 @@ namespace VelriVel
 		private void txtboxGMailID_TextChanged(object sender, System.EventArgs e)
 		{
 			checkBoxRemeber.Checked	= false;
-			label4.Text					= "Xing Folder will be created at : ";
-			this.label5.Text			= CurrentSelection + "\\" + txtboxGMailID.Text;
+			labelCreatedAt.Text					= "Xing Folder will be created at : ";
+			this.labelFolderPath.Text			= CurrentSelection + "\\" + txtboxGMailID.Text;
 			this.UseExistAccount	= false;
 		}
 
