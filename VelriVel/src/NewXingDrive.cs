@@ -70,12 +70,12 @@ namespace VelriVel
     private GMFolders             Folders = null;
     private bool                  UseExistAccount = false;
 
-		public NewXingDrive(string  args)
+		public NewXingDrive(string  selection)
 		{
 			LogEntryManager.Add(new InfoLogEntry("__SYSTEMLOG__", "VelriVel.NewXingDrive", "constructor, events", ""));
 			LogFileHelper.FlushAll();
 
-			initCurrentGMFolderParent(args);
+			initCurrentGMFolderParent(selection);
 			InitializeComponent();
 			
       ReadIsoStore();
@@ -84,29 +84,23 @@ namespace VelriVel
       m_loop = IxraVoLoopPoolImpl.Instance();
 
       m_conn = new IxraVoTCPConnection(m_loop, new IxraVoInetAddress("127.0.0.1:3247"), new IxraVoID("NewXingDrive"), true);
-      IxraVoTCPConnection conn = m_conn;
 
-      IxraVoConnectDelegate  connectDelegate    = new IxraVoConnectDelegate(this.Connect);
-      IxraVoDisconnectDelegate  disconnectDelegate = new IxraVoDisconnectDelegate(this.Disconnect);
-      IxraVoReadDelegate     readDelegate       = new IxraVoReadDelegate(this.Receive);
-
-      conn.OnConnect        += connectDelegate;
-      conn.OnDisconnect     += disconnectDelegate;
-      conn.OnRead           += readDelegate;
+      m_conn.OnConnect        += new IxraVoConnectDelegate(this.Connect);
+      m_conn.OnDisconnect     += new IxraVoDisconnectDelegate(this.Disconnect);
+      m_conn.OnRead           += new IxraVoReadDelegate(this.Receive);
 
       m_conn.SyncConnect();
 
-      SimpleFunction sf = new SimpleFunction(Init);
-      AsyncDelegateHelper.FireAndForget(sf);
+      AsyncDelegateHelper.FireAndForget(new SimpleFunction(Init));
 		}
 
-		public void	initCurrentGMFolderParent(string args)
+		public void	initCurrentGMFolderParent(string selection)
 		{
-			CurrentSelection	= args;
+			CurrentSelection	= selection;
 
 			try
 			{
-				LogEntryManager.Add(new InfoLogEntry("__SYSTEMLOG__", "VelriVel.initSelectedDir", "(args," + args + ")", ""));
+				LogEntryManager.Add(new InfoLogEntry("__SYSTEMLOG__", "VelriVel.initSelectedDir", "(args," + selection + ")", ""));
 				LogFileHelper.FlushAll();
 				FileInfo	fi	= new FileInfo(CurrentSelection);
 				if (fi.Exists)
@@ -147,8 +141,7 @@ namespace VelriVel
 				XmlElement root	= doc.CreateElement("AttachFolderRequest");
 				root.SetAttribute("MessageLayoutVersion", "0.1.0");
 				XmlElement	el_ServerName 	= doc.CreateElement("ServerName");
-				String		str_ServerName 	= this.XingServer;
-				el_ServerName.InnerText 				= str_ServerName;
+				el_ServerName.InnerText 				= this.XingServer;
 				root.AppendChild(el_ServerName);
 				XmlElement	el_AccountName 	= doc.CreateElement("AccountName");
 				if (UseExistAccount)
@@ -166,8 +159,7 @@ namespace VelriVel
 				LogFileHelper.FlushAll();
 				XmlElement	el_AccountPwd 	= doc.CreateElement("AccountPwd");
 				this.XingPasswd =	txtboxPassword.Text;
-				String		str_AccountPwd 	= this.XingPasswd;
-				el_AccountPwd.InnerText 				= str_AccountPwd;
+				el_AccountPwd.InnerText 				= this.XingPasswd;
 				root.AppendChild(el_AccountPwd);
 				LogEntryManager.Add(new InfoLogEntry("__SYSTEMLOG__", "VelriVel.SendAttachFolderRequest.txtboxPassword", "********", ""));
 				LogFileHelper.FlushAll();
@@ -185,13 +177,12 @@ namespace VelriVel
 				CurrentGMFolder	= new DirectoryInfo(str_FolderName);
 				root.AppendChild(el_FolderName);
 				doc.AppendChild(root);
-				String		strSend			= doc.InnerXml;
-				byte[]		bytesSend		= System.Text.Encoding.UTF8.GetBytes(strSend);
+				byte[]		bytesSend		= System.Text.Encoding.UTF8.GetBytes(doc.InnerXml);
 				m_conn.AsyncSend(bytesSend, bytesSend.Length);
 			}
-			catch (Exception ex_nf)
+			catch (Exception ex)
 			{
-				MessageBox.Show("Error: " + ex_nf.Message + ex_nf.StackTrace.ToString());
+				MessageBox.Show("Error: " + ex.Message + ex.StackTrace.ToString());
 				// A refresh (-r) has no window that the user could close to end the run.
 				if (!Visible)
 					Application.Exit();
@@ -355,7 +346,7 @@ namespace VelriVel
 			XPathNavigator	nav 						= docXmlResponse.CreateNavigator();
 			XPathNodeIterator	nodes 			= nav.Select("//AttachNewGMailAccountResponse");
 			XPathNavigator	nav_Value			= nodes.Current;
-			string	attachResult					= nav_Value.Value.ToString();
+			string	attachResult					= nav_Value.Value;
       LogEntryManager.Add(new InfoLogEntry("__SYSTEMLOG__", "VelriVel.Receive", this.XingUserID + ":" + attachResult, ""));
 			LogFileHelper.FlushAll();
 			if (attachResult.Equals("Successful"))
@@ -365,9 +356,9 @@ namespace VelriVel
 					// Add this Folder path to the FileStore
 					AddXingDrive(this.CurrentGMFolder.FullName, XingServer, XingUserID, XingPasswd, "Active");
 				}
-				FolderIcon	fi	= new FolderIcon(this.CurrentGMFolder.FullName);
+				FolderIcon	folderIcon	= new FolderIcon(this.CurrentGMFolder.FullName);
 				string	iconpath	= System.Environment.GetEnvironmentVariable("windir") + "\\folder.ico";
-				fi.CreateFolderIcon(iconpath, "IxraVowork");
+				folderIcon.CreateFolderIcon(iconpath, "IxraVowork");
 
 				MessageBox.Show("Attach Result: " + attachResult);
 				Application.Exit();
@@ -425,9 +416,9 @@ namespace VelriVel
 						SendAttachFolderRequest();
 
 					}
-					catch (Exception ex_nf)
+					catch (Exception ex)
 					{
-						MessageBox.Show("Error: " + ex_nf.Message + "\n" + ex_nf.StackTrace);
+						MessageBox.Show("Error: " + ex.Message + "\n" + ex.StackTrace);
                                                 Connecting = false;
 					}
 		}
@@ -488,14 +479,14 @@ namespace VelriVel
           this.Folders = (GMFolders)formatter.Deserialize(stm);
           LogEntryManager.Add(new InfoLogEntry("__SYSTEMLOG__", "XingDataRequestHandler.Init", "Folders' Count=" + Folders.FolderFullNames.Count, ""));
           LogFileHelper.FlushAll();
-          ArrayList alst = new ArrayList();
+          ArrayList folderNames = new ArrayList();
           for (int i = 0; i < Folders.FolderFullNames.Count; ++i)
           {
-            alst.Add(Folders.FolderFullNames[i]);
+            folderNames.Add(Folders.FolderFullNames[i]);
           }
-          for (int i = 0; i < alst.Count; ++i)
+          for (int i = 0; i < folderNames.Count; ++i)
           {
-            DirectoryInfo di = new DirectoryInfo((string)alst[i]);
+            DirectoryInfo di = new DirectoryInfo((string)folderNames[i]);
             if (!di.Exists)
             {
               if (Folders.FolderFullNames.Contains(di.FullName))
@@ -512,7 +503,7 @@ namespace VelriVel
             }
             else
             {
-				this.CurrentGMFolder = new DirectoryInfo((string)alst[i]);
+				this.CurrentGMFolder = new DirectoryInfo((string)folderNames[i]);
             }
           }
         }
