@@ -106,7 +106,7 @@ namespace VelriVel
  
 		public void ReadIsoStore()
 		{
-			IsolatedStorageFile fIso=null;
+			IsolatedStorageFile isoStore=null;
 			System.IO.Stream streamFolders=null;
 
 			try
@@ -115,8 +115,8 @@ namespace VelriVel
 					"XingDataRequestHandler.ReadIsoStore",  "begin", "" ));
 				LogFileHelper.FlushAll();
 
-				fIso = IsolatedStorageFile.GetStore(IsolatedStorageScope.User | IsolatedStorageScope.Assembly, null, null);
-				streamFolders=new IsolatedStorageFileStream("stmXingFolders.xml",FileMode.Open,FileAccess.Read,fIso);
+				isoStore = IsolatedStorageFile.GetStore(IsolatedStorageScope.User | IsolatedStorageScope.Assembly, null, null);
+				streamFolders=new IsolatedStorageFileStream("stmXingFolders.xml",FileMode.Open,FileAccess.Read,isoStore);
 				
 				IFormatter formatter = new BinaryFormatter();
 
@@ -128,7 +128,7 @@ namespace VelriVel
 				if( streamFolders.Length == 0 )
 				{   
 					streamFolders.Close();
-					Stream streamWrFld=new IsolatedStorageFileStream("stmXingFolders.xml",FileMode.Create,FileAccess.Write,fIso);
+					Stream streamWrFld=new IsolatedStorageFileStream("stmXingFolders.xml",FileMode.Create,FileAccess.Write,isoStore);
 					
 					Folders = new GMFolders();
 					 
@@ -203,7 +203,7 @@ namespace VelriVel
 				if(streamFolders!=null)
 					streamFolders.Close();
 
-				Stream streamWrFld=new IsolatedStorageFileStream("stmXingFolders.xml",FileMode.Create,FileAccess.Write,fIso);					
+				Stream streamWrFld=new IsolatedStorageFileStream("stmXingFolders.xml",FileMode.Create,FileAccess.Write,isoStore);					
 				Folders = new GMFolders();
 				IFormatter formatter = new BinaryFormatter();
 				formatter.Serialize(streamWrFld, Folders);
@@ -224,8 +224,8 @@ namespace VelriVel
 			}
 			finally
 			{
-				if(fIso!=null)
-					fIso.Close(); 
+				if(isoStore!=null)
+					isoStore.Close(); 
 			}
 		}
 
@@ -234,83 +234,75 @@ namespace VelriVel
 		{	
  
 
-			XmlDocument soapMessage = new XmlDocument();
+			XmlDocument requestDoc = new XmlDocument();
 			XmlElement filesRequest =null;
 			if(this.actionType == ActionType.SendFiles)
 			{ 
-				filesRequest = soapMessage.CreateElement("SendFilesRequest");
+				filesRequest = requestDoc.CreateElement("SendFilesRequest");
 			}
 			else if(this.actionType == ActionType.DeleteFiles)
 			{ 
-				filesRequest = soapMessage.CreateElement("DeleteFilesRequest");
+				filesRequest = requestDoc.CreateElement("DeleteFilesRequest");
 			}
 			else if(this.actionType == ActionType.GetFiles)
 			{ 
-				filesRequest = soapMessage.CreateElement("GetFilesRequest");
+				filesRequest = requestDoc.CreateElement("GetFilesRequest");
 			}
 			else if(this.actionType == ActionType.AttachFolder)
 			{ 
-				filesRequest = soapMessage.CreateElement("AttachFolderRequest");
+				filesRequest = requestDoc.CreateElement("AttachFolderRequest");
 			}
 			filesRequest.SetAttribute("MessageLayoutVersion", "0.1.0");
 			 
 			// connect server 
-			XmlElement eleServer = soapMessage.CreateElement("ServerName");
+			XmlElement eleServer = requestDoc.CreateElement("ServerName");
 			
-			string nameServer= this.XingServer;
-			eleServer.InnerText = nameServer;
+			eleServer.InnerText = this.XingServer;
 			filesRequest.AppendChild(eleServer);
 			// login account
-			XmlElement eleUser = soapMessage.CreateElement("AccountName");
-			string nameUser= this.XingUserID;
-			eleUser.InnerText = nameUser; 
+			XmlElement eleUser = requestDoc.CreateElement("AccountName");
+			eleUser.InnerText = this.XingUserID; 
 			filesRequest.AppendChild(eleUser);
 
-			XmlElement elePwd = soapMessage.CreateElement("AccountPwd");
-			string nameLogon= this.XingPasswd;
-			elePwd.InnerText = nameLogon; 
+			XmlElement elePwd = requestDoc.CreateElement("AccountPwd");
+			elePwd.InnerText = this.XingPasswd; 
 			filesRequest.AppendChild(elePwd);
 
 			if(this.actionType == ActionType.AttachFolder)
 			{
-				XmlElement folders = soapMessage.CreateElement("FolderNames");
-					XmlElement folder = soapMessage.CreateElement("FolderName");
-					string folderName = (string)(dirs[0]);
-					folder.InnerText = folderName;
+				XmlElement folders = requestDoc.CreateElement("FolderNames");
+					XmlElement folder = requestDoc.CreateElement("FolderName");
+					folder.InnerText = (string)(dirs[0]);
 					folders.AppendChild(folder); 
 				filesRequest.AppendChild(folders);
 			}
 			else
 			{ 
-				XmlElement beginFolder = soapMessage.CreateElement("XingFolder");
-				string xingFolder = XingFolder;
+				XmlElement beginFolder = requestDoc.CreateElement("XingFolder");
 				
-				beginFolder.InnerText = xingFolder;
+				beginFolder.InnerText = XingFolder;
 				filesRequest.AppendChild(beginFolder);
 
-				XmlElement folders = soapMessage.CreateElement("FolderNames");
+				XmlElement folders = requestDoc.CreateElement("FolderNames");
 				for(int i=0;i<dirs.Count;i++)
 				{
-				XmlElement folder = soapMessage.CreateElement("FolderName");
-				string folderName = (string)(dirs[i]);
-				folder.InnerText = folderName;
+				XmlElement folder = requestDoc.CreateElement("FolderName");
+				folder.InnerText = (string)(dirs[i]);
 				folders.AppendChild(folder); 
 				}
 				filesRequest.AppendChild(folders);
 			 
-				XmlElement fls = soapMessage.CreateElement("FileNames");
+				XmlElement eleFiles = requestDoc.CreateElement("FileNames");
 				for(int i=0;i<files.Count;i++)
 				{
-				XmlElement fl = soapMessage.CreateElement("FileName");
-				string fileName = (string)(files[i]);
-				fl.InnerText = fileName;
-				fls.AppendChild(fl); 
+				XmlElement eleFile = requestDoc.CreateElement("FileName");
+				eleFile.InnerText = (string)(files[i]);
+				eleFiles.AppendChild(eleFile); 
 				}
-				filesRequest.AppendChild(fls);
+				filesRequest.AppendChild(eleFiles);
 			} 
-			soapMessage.AppendChild(filesRequest);
-			string str=   soapMessage.InnerXml;
-			byte[] bytes= System.Text.Encoding.UTF8.GetBytes(str);
+			requestDoc.AppendChild(filesRequest);
+			byte[] bytes= System.Text.Encoding.UTF8.GetBytes(requestDoc.InnerXml);
 			m_conn.AsyncSend(bytes, bytes.Length, null);
 		}
 
@@ -323,26 +315,26 @@ namespace VelriVel
 				Console.WriteLine("Thread name: " + XingUserID);
 		
 			byte[] data;
-			int start, end;
-			((PrireFen.IxraVo.IxraVoByteMessage)(args_.Message)).GetBytes(out data, out start, out end);
+			int start, length;
+			((PrireFen.IxraVo.IxraVoByteMessage)(args_.Message)).GetBytes(out data, out start, out length);
 
-			string dataChunk = Encoding.ASCII.GetString(data, start, end);
+			string dataChunk = Encoding.ASCII.GetString(data, start, length);
 
 			LogEntryManager.Add(new InfoLogEntry("__SYSTEMLOG__", 
 				"XingDataRequestHandler.Receive",  "dataChunk=("+ 
 				XingUserID+":"+dataChunk+")", "" ));
 			LogFileHelper.FlushAll();
 
-			MemoryStream soapFile = new MemoryStream( data, start, end);
-			XPathDocument soapDoc = new XPathDocument(soapFile);
-			XPathNavigator soapNavigatorOut = soapDoc.CreateNavigator();
+			MemoryStream responseStream = new MemoryStream( data, start, length);
+			XPathDocument responseDoc = new XPathDocument(responseStream);
+			XPathNavigator responseNavigator = responseDoc.CreateNavigator();
 
-			XPathNodeIterator nodeIteratorNoBillCount =
-				soapNavigatorOut.Select("//SendFilesResponse");
+			XPathNodeIterator responseNodes =
+				responseNavigator.Select("//SendFilesResponse");
 
-			XPathNavigator nodeCurrentBillCount = nodeIteratorNoBillCount.Current;
+			XPathNavigator responseNode = responseNodes.Current;
 
-			string strResult = nodeCurrentBillCount.Value.ToString();
+			string strResult = responseNode.Value;
 
 			m_loop.Quit(); 
 			m_conn.Close();
@@ -354,7 +346,7 @@ namespace VelriVel
 			if(Folders!=null)
 			{
 
-				IsolatedStorageFile storeFolderUnderWD = null;
+				IsolatedStorageFile isoStore = null;
 				try
 				{ 
 
@@ -368,11 +360,11 @@ namespace VelriVel
 					}
 
 					// create a Iso storage stream for writing 
-					storeFolderUnderWD = 
+					isoStore = 
 						IsolatedStorageFile.GetUserStoreForAssembly();
  
 					System.IO.Stream stmWrFolders=
-						new IsolatedStorageFileStream("stmXingFolders.xml",FileMode.Open,FileAccess.Write,storeFolderUnderWD);
+						new IsolatedStorageFileStream("stmXingFolders.xml",FileMode.Open,FileAccess.Write,isoStore);
 					IFormatter formatter = new BinaryFormatter();
 					 
 
@@ -386,8 +378,8 @@ namespace VelriVel
 				}
 				finally
 				{
-					if(storeFolderUnderWD!=null)
-						storeFolderUnderWD.Close();
+					if(isoStore!=null)
+						isoStore.Close();
 				}
 			}
 		}
