@@ -22,16 +22,16 @@ namespace VelriVel
 	public class NewXingDrive : System.Windows.Forms.Form
 	{
 		private System.Windows.Forms.Button btnCancel;
-		private System.Windows.Forms.Label label1;
-		private System.Windows.Forms.Label label2;
+		private System.Windows.Forms.Label labelUserName;
+		private System.Windows.Forms.Label labelPassword;
 		private System.Windows.Forms.TextBox txtboxPassword;
 		private System.Windows.Forms.TextBox txtboxFolderName;
-		private System.Windows.Forms.Label label4;
+		private System.Windows.Forms.Label labelCreatedAt;
 		private System.Windows.Forms.Button btnCreate;
 		public string CurrentSelection;
 		private DirectoryInfo CurrentGMFolderParent;
 		private DirectoryInfo CurrentGMFolder;
-		private System.Windows.Forms.Label label5;
+		private System.Windows.Forms.Label labelFolderPath;
 		private System.Windows.Forms.CheckBox checkBoxRemeber;
 		private System.Windows.Forms.TextBox txtboxGMailID;
     private void Init()
@@ -51,7 +51,7 @@ namespace VelriVel
           {
             this.txtboxGMailID.Text = (String)Folders.UserNames[i];
             this.txtboxPassword.Text = GMFolders.UnprotectPassword((String)Folders.Passwords[i]);
-            this.label5.Text = (string)Folders.FolderFullNames[i];
+            this.labelFolderPath.Text = (string)Folders.FolderFullNames[i];
           }
         }
 
@@ -70,12 +70,12 @@ namespace VelriVel
     private GMFolders             Folders = null;
     private bool                  UseExistAccount = false;
 
-		public NewXingDrive(string  args)
+		public NewXingDrive(string  selection)
 		{
 			LogEntryManager.Add(new InfoLogEntry("__SYSTEMLOG__", "VelriVel.NewXingDrive", "constructor, events", ""));
 			LogFileHelper.FlushAll();
 
-			initCurrentGMFolderParent(args);
+			initCurrentGMFolderParent(selection);
 			InitializeComponent();
 			
       ReadIsoStore();
@@ -84,29 +84,23 @@ namespace VelriVel
       m_loop = IxraVoLoopPoolImpl.Instance();
 
       m_conn = new IxraVoTCPConnection(m_loop, new IxraVoInetAddress("127.0.0.1:3247"), new IxraVoID("NewXingDrive"), true);
-      IxraVoTCPConnection conn = m_conn;
 
-      IxraVoConnectDelegate  connectDelegate    = new IxraVoConnectDelegate(this.Connect);
-      IxraVoDisconnectDelegate  disconnectDelegate = new IxraVoDisconnectDelegate(this.Disconnect);
-      IxraVoReadDelegate     readDelegate       = new IxraVoReadDelegate(this.Receive);
-
-      conn.OnConnect        += connectDelegate;
-      conn.OnDisconnect     += disconnectDelegate;
-      conn.OnRead           += readDelegate;
+      m_conn.OnConnect        += new IxraVoConnectDelegate(this.Connect);
+      m_conn.OnDisconnect     += new IxraVoDisconnectDelegate(this.Disconnect);
+      m_conn.OnRead           += new IxraVoReadDelegate(this.Receive);
 
       m_conn.SyncConnect();
 
-      SimpleFunction sf = new SimpleFunction(Init);
-      AsyncDelegateHelper.FireAndForget(sf);
+      AsyncDelegateHelper.FireAndForget(new SimpleFunction(Init));
 		}
 
-		public void	initCurrentGMFolderParent(string args)
+		public void	initCurrentGMFolderParent(string selection)
 		{
-			CurrentSelection	= args;
+			CurrentSelection	= selection;
 
 			try
 			{
-				LogEntryManager.Add(new InfoLogEntry("__SYSTEMLOG__", "VelriVel.initSelectedDir", "(args," + args + ")", ""));
+				LogEntryManager.Add(new InfoLogEntry("__SYSTEMLOG__", "VelriVel.initSelectedDir", "(args," + selection + ")", ""));
 				LogFileHelper.FlushAll();
 				FileInfo	fi	= new FileInfo(CurrentSelection);
 				if (fi.Exists)
@@ -147,8 +141,7 @@ namespace VelriVel
 				XmlElement root	= doc.CreateElement("AttachFolderRequest");
 				root.SetAttribute("MessageLayoutVersion", "0.1.0");
 				XmlElement	el_ServerName 	= doc.CreateElement("ServerName");
-				String		str_ServerName 	= this.XingServer;
-				el_ServerName.InnerText 				= str_ServerName;
+				el_ServerName.InnerText 				= this.XingServer;
 				root.AppendChild(el_ServerName);
 				XmlElement	el_AccountName 	= doc.CreateElement("AccountName");
 				if (UseExistAccount)
@@ -166,8 +159,7 @@ namespace VelriVel
 				LogFileHelper.FlushAll();
 				XmlElement	el_AccountPwd 	= doc.CreateElement("AccountPwd");
 				this.XingPasswd =	txtboxPassword.Text;
-				String		str_AccountPwd 	= this.XingPasswd;
-				el_AccountPwd.InnerText 				= str_AccountPwd;
+				el_AccountPwd.InnerText 				= this.XingPasswd;
 				root.AppendChild(el_AccountPwd);
 				LogEntryManager.Add(new InfoLogEntry("__SYSTEMLOG__", "VelriVel.SendAttachFolderRequest.txtboxPassword", "********", ""));
 				LogFileHelper.FlushAll();
@@ -185,13 +177,12 @@ namespace VelriVel
 				CurrentGMFolder	= new DirectoryInfo(str_FolderName);
 				root.AppendChild(el_FolderName);
 				doc.AppendChild(root);
-				String		strSend			= doc.InnerXml;
-				byte[]		bytesSend		= System.Text.Encoding.UTF8.GetBytes(strSend);
+				byte[]		bytesSend		= System.Text.Encoding.UTF8.GetBytes(doc.InnerXml);
 				m_conn.AsyncSend(bytesSend, bytesSend.Length);
 			}
-			catch (Exception ex_nf)
+			catch (Exception ex)
 			{
-				MessageBox.Show("Error: " + ex_nf.Message + ex_nf.StackTrace.ToString());
+				MessageBox.Show("Error: " + ex.Message + ex.StackTrace.ToString());
 				// A refresh (-r) has no window that the user could close to end the run.
 				if (!Visible)
 					Application.Exit();
@@ -212,13 +203,13 @@ namespace VelriVel
 		{
 			System.Resources.ResourceManager resources = new System.Resources.ResourceManager(typeof(NewXingDrive));
 			this.btnCancel = new System.Windows.Forms.Button();
-			this.label1 = new System.Windows.Forms.Label();
-			this.label2 = new System.Windows.Forms.Label();
+			this.labelUserName = new System.Windows.Forms.Label();
+			this.labelPassword = new System.Windows.Forms.Label();
 			this.txtboxPassword = new System.Windows.Forms.TextBox();
 			this.txtboxFolderName = new System.Windows.Forms.TextBox();
-			this.label4 = new System.Windows.Forms.Label();
+			this.labelCreatedAt = new System.Windows.Forms.Label();
 			this.btnCreate = new System.Windows.Forms.Button();
-			this.label5 = new System.Windows.Forms.Label();
+			this.labelFolderPath = new System.Windows.Forms.Label();
 			this.checkBoxRemeber = new System.Windows.Forms.CheckBox();
 			this.txtboxGMailID = new System.Windows.Forms.TextBox();
 			this.SuspendLayout();
@@ -231,23 +222,23 @@ namespace VelriVel
 			this.btnCancel.Text = "Canel";
 			this.btnCancel.Click += new System.EventHandler(this.btnCancel_Click);
 			// 
-			// label1
+			// labelUserName
 			// 
-			this.label1.Location = new System.Drawing.Point(16, 32);
-			this.label1.Name = "label1";
-			this.label1.Size = new System.Drawing.Size(168, 16);
-			this.label1.TabIndex = 2;
-			this.label1.Text = "Your IxraVowork User Name :";
-			this.label1.TextAlign = System.Drawing.ContentAlignment.MiddleRight;
+			this.labelUserName.Location = new System.Drawing.Point(16, 32);
+			this.labelUserName.Name = "labelUserName";
+			this.labelUserName.Size = new System.Drawing.Size(168, 16);
+			this.labelUserName.TabIndex = 2;
+			this.labelUserName.Text = "Your IxraVowork User Name :";
+			this.labelUserName.TextAlign = System.Drawing.ContentAlignment.MiddleRight;
 			// 
-			// label2
+			// labelPassword
 			// 
-			this.label2.Location = new System.Drawing.Point(16, 72);
-			this.label2.Name = "label2";
-			this.label2.Size = new System.Drawing.Size(160, 16);
-			this.label2.TabIndex = 4;
-			this.label2.Text = "Your IxraVowork Password :";
-			this.label2.TextAlign = System.Drawing.ContentAlignment.MiddleRight;
+			this.labelPassword.Location = new System.Drawing.Point(16, 72);
+			this.labelPassword.Name = "labelPassword";
+			this.labelPassword.Size = new System.Drawing.Size(160, 16);
+			this.labelPassword.TabIndex = 4;
+			this.labelPassword.Text = "Your IxraVowork Password :";
+			this.labelPassword.TextAlign = System.Drawing.ContentAlignment.MiddleRight;
 			// 
 			// txtboxPassword
 			// 
@@ -267,13 +258,13 @@ namespace VelriVel
 			this.txtboxFolderName.Text = "";
 			this.txtboxFolderName.Visible = false;
 			// 
-			// label4
+			// labelCreatedAt
 			// 
-			this.label4.Location = new System.Drawing.Point(16, 120);
-			this.label4.Name = "label4";
-			this.label4.Size = new System.Drawing.Size(168, 23);
-			this.label4.TabIndex = 8;
-			this.label4.Text = "Xing Folder will be created at : ";
+			this.labelCreatedAt.Location = new System.Drawing.Point(16, 120);
+			this.labelCreatedAt.Name = "labelCreatedAt";
+			this.labelCreatedAt.Size = new System.Drawing.Size(168, 23);
+			this.labelCreatedAt.TabIndex = 8;
+			this.labelCreatedAt.Text = "Xing Folder will be created at : ";
 			// 
 			// btnCreate
 			// 
@@ -284,13 +275,13 @@ namespace VelriVel
 			this.btnCreate.Text = "Create Now";
 			this.btnCreate.Click += new System.EventHandler(this.btnCreate_Click);
 			// 
-			// label5
+			// labelFolderPath
 			// 
-			this.label5.Font = new System.Drawing.Font("Microsoft Sans Serif", 8.25F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, ((System.Byte)(0)));
-			this.label5.Location = new System.Drawing.Point(184, 112);
-			this.label5.Name = "label5";
-			this.label5.Size = new System.Drawing.Size(280, 24);
-			this.label5.TabIndex = 10;
+			this.labelFolderPath.Font = new System.Drawing.Font("Microsoft Sans Serif", 8.25F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, ((System.Byte)(0)));
+			this.labelFolderPath.Location = new System.Drawing.Point(184, 112);
+			this.labelFolderPath.Name = "labelFolderPath";
+			this.labelFolderPath.Size = new System.Drawing.Size(280, 24);
+			this.labelFolderPath.TabIndex = 10;
 			// 
 			// checkBoxRemeber
 			// 
@@ -318,11 +309,11 @@ namespace VelriVel
 			this.Controls.Add(this.txtboxFolderName);
 			this.Controls.Add(this.txtboxPassword);
 			this.Controls.Add(this.checkBoxRemeber);
-			this.Controls.Add(this.label5);
+			this.Controls.Add(this.labelFolderPath);
 			this.Controls.Add(this.btnCreate);
-			this.Controls.Add(this.label4);
-			this.Controls.Add(this.label2);
-			this.Controls.Add(this.label1);
+			this.Controls.Add(this.labelCreatedAt);
+			this.Controls.Add(this.labelPassword);
+			this.Controls.Add(this.labelUserName);
 			this.Controls.Add(this.btnCancel);
 			this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
 			this.Name = "NewXingDrive";
@@ -355,7 +346,7 @@ namespace VelriVel
 			XPathNavigator	nav 						= docXmlResponse.CreateNavigator();
 			XPathNodeIterator	nodes 			= nav.Select("//AttachNewGMailAccountResponse");
 			XPathNavigator	nav_Value			= nodes.Current;
-			string	attachResult					= nav_Value.Value.ToString();
+			string	attachResult					= nav_Value.Value;
       LogEntryManager.Add(new InfoLogEntry("__SYSTEMLOG__", "VelriVel.Receive", this.XingUserID + ":" + attachResult, ""));
 			LogFileHelper.FlushAll();
 			if (attachResult.Equals("Successful"))
@@ -365,9 +356,9 @@ namespace VelriVel
 					// Add this Folder path to the FileStore
 					AddXingDrive(this.CurrentGMFolder.FullName, XingServer, XingUserID, XingPasswd, "Active");
 				}
-				FolderIcon	fi	= new FolderIcon(this.CurrentGMFolder.FullName);
+				FolderIcon	folderIcon	= new FolderIcon(this.CurrentGMFolder.FullName);
 				string	iconpath	= System.Environment.GetEnvironmentVariable("windir") + "\\folder.ico";
-				fi.CreateFolderIcon(iconpath, "IxraVowork");
+				folderIcon.CreateFolderIcon(iconpath, "IxraVowork");
 
 				MessageBox.Show("Attach Result: " + attachResult);
 				Application.Exit();
@@ -384,8 +375,8 @@ namespace VelriVel
 		private void comboBoxGMailID_TextChanged(object sender, System.EventArgs e)
 		{
 			checkBoxRemeber.Checked	= false;
-			label4.Text					= "Xing Folder will be created at : ";
-			this.label5.Text			= CurrentSelection + "\\" + txtboxGMailID.Text;
+			labelCreatedAt.Text					= "Xing Folder will be created at : ";
+			this.labelFolderPath.Text			= CurrentSelection + "\\" + txtboxGMailID.Text;
 			this.txtboxPassword.Text	= "";
 			this.UseExistAccount	= false;
 		}
@@ -425,9 +416,9 @@ namespace VelriVel
 						SendAttachFolderRequest();
 
 					}
-					catch (Exception ex_nf)
+					catch (Exception ex)
 					{
-						MessageBox.Show("Error: " + ex_nf.Message + "\n" + ex_nf.StackTrace);
+						MessageBox.Show("Error: " + ex.Message + "\n" + ex.StackTrace);
                                                 Connecting = false;
 					}
 		}
@@ -488,14 +479,14 @@ namespace VelriVel
           this.Folders = (GMFolders)formatter.Deserialize(stm);
           LogEntryManager.Add(new InfoLogEntry("__SYSTEMLOG__", "XingDataRequestHandler.Init", "Folders' Count=" + Folders.FolderFullNames.Count, ""));
           LogFileHelper.FlushAll();
-          ArrayList alst = new ArrayList();
+          ArrayList folderNames = new ArrayList();
           for (int i = 0; i < Folders.FolderFullNames.Count; ++i)
           {
-            alst.Add(Folders.FolderFullNames[i]);
+            folderNames.Add(Folders.FolderFullNames[i]);
           }
-          for (int i = 0; i < alst.Count; ++i)
+          for (int i = 0; i < folderNames.Count; ++i)
           {
-            DirectoryInfo di = new DirectoryInfo((string)alst[i]);
+            DirectoryInfo di = new DirectoryInfo((string)folderNames[i]);
             if (!di.Exists)
             {
               if (Folders.FolderFullNames.Contains(di.FullName))
@@ -512,7 +503,7 @@ namespace VelriVel
             }
             else
             {
-				this.CurrentGMFolder = new DirectoryInfo((string)alst[i]);
+				this.CurrentGMFolder = new DirectoryInfo((string)folderNames[i]);
             }
           }
         }
@@ -613,8 +604,8 @@ namespace VelriVel
 		private void txtboxGMailID_TextChanged(object sender, System.EventArgs e)
 		{
 			checkBoxRemeber.Checked	= false;
-			label4.Text					= "Xing Folder will be created at : ";
-			this.label5.Text			= CurrentSelection + "\\" + txtboxGMailID.Text;
+			labelCreatedAt.Text					= "Xing Folder will be created at : ";
+			this.labelFolderPath.Text			= CurrentSelection + "\\" + txtboxGMailID.Text;
 			this.UseExistAccount	= false;
 		}
 
