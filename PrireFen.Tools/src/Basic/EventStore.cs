@@ -114,13 +114,11 @@ namespace PrireFen.Tools.Basic
 				// Any negative timeout counts as infinite here.
 				if (Timeout > -1) // Not infinite
 				{
-					bool Result = Event.WaitOne(Timeout,false);
-					return Result;
+					return Event.WaitOne(Timeout,false);
 				}
 				else
 				{
-					bool Result = Event.WaitOne();
-					return Result;
+					return Event.WaitOne();
 				}
 			}
 			else
@@ -151,13 +149,11 @@ namespace PrireFen.Tools.Basic
 			{
 				// WaitAny returns the lowest index among events already signalled, not necessarily
 				// the first one set.
-				int Result = WaitHandle.WaitAny(Events, Timeout, false);
-				return Result;
+				return WaitHandle.WaitAny(Events, Timeout, false);
 			}
 			else
 			{
-				int Result = WaitHandle.WaitAny(Events);
-				return Result;
+				return WaitHandle.WaitAny(Events);
 			}
 		}
 
@@ -182,13 +178,11 @@ namespace PrireFen.Tools.Basic
 			}
 			else if (Timeout > -1) // Not infinite
 			{
-				bool Result = WaitHandle.WaitAll(Events, Timeout, false);
-				return Result;
+				return WaitHandle.WaitAll(Events, Timeout, false);
 			}
 			else
 			{
-				bool Result = WaitHandle.WaitAll(Events);
-				return Result;
+				return WaitHandle.WaitAll(Events);
 			}
 		}
 

@@ -191,9 +191,8 @@ namespace PrireFen.Tools.Config
 		{
 			// GetString writes "" into the store when the ISIN has no owner yet, so even a read
 			// creates the entry.
-			string CurrentOwner = Config.GetString("",
+			return Config.GetString("",
 				"CONFIG", "USER SETTINGS", "CURRENTCLOSINGOWNER", ISIN);
-			return CurrentOwner;
 		}
 
 		/// <summary>
@@ -256,9 +255,8 @@ namespace PrireFen.Tools.Config
 		/// <returns>current owner as string</returns>
 		public static string GetCurrentResearchOwner(string ISIN)
 		{
-			string CurrentOwner = Config.GetString("",
+			return Config.GetString("",
 				"CONFIG", "USER SETTINGS", "CURRENTRESEARCHOWNER", ISIN);
-			return CurrentOwner;
 		}
 
 		/// <summary>
@@ -399,9 +397,8 @@ namespace PrireFen.Tools.Config
 			else
 			{
 				// get the full database(book) name for this user
-				string Book = Config.GetString("",
+				return Config.GetString("",
 					"UserDetails", "DATABASES", "Transfer.Book.FullProcessingBook");
-				return Book;
 			}
         }
 
@@ -790,9 +787,7 @@ namespace PrireFen.Tools.Config
 			{
 				// Neither get nor set locks Nodes.SyncRoot. Compound updates must lock it
 				// themselves, as the owner methods do.
-				object o = Config.Nodes.GetValue(args);
-				
-				return o;
+				return Config.Nodes.GetValue(args);
 			} 
 			set
 			{
@@ -814,9 +809,7 @@ namespace PrireFen.Tools.Config
 				if (!UserList.ContainsKey(User))
 					UserList[User] = new User(User);
 
-				User objUser = (User)UserList[User];
-
-				return objUser;
+				return (User)UserList[User];
 			}
 		}
 
@@ -835,8 +828,7 @@ namespace PrireFen.Tools.Config
 
 				User objUser = (User)UserList[User];
 
-				string desc = objUser.Description;
-				return desc;
+				return objUser.Description;
 			}
 		}
 

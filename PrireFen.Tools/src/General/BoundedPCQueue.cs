@@ -93,8 +93,7 @@ namespace PrireFen.Tools.General
 		{
 			get
 			{
-				int retval = m_array.Length;
-				return retval;
+				return m_array.Length;
 			}
 			set
 			{

@@ -10,8 +10,7 @@ namespace PrireFen.Tools.General {
 	/// </summary>
 	public class EnumConverter {
 		public static string Convert(object o_) {
-			string result = Convert(o_, false);
-			return result;
+			return Convert(o_, false);
 		}
 
 		public static string Convert(object o_, bool giveFullName_) {

@@ -44,26 +44,22 @@ namespace PrireFen.Tools.General {
 
 		public virtual int AddValue(string inSingleKey, object Value) {
 			KeyMap.Key k			= new KeyMap.Key(inSingleKey);
-			int result				= AddValue(ref k, Value);
-			return result;
+			return AddValue(ref k, Value);
 		}
 
 		public virtual int AddValue(string[] inKeyList, object Value) {
 			KeyMap.Key k			= new KeyMap.Key(inKeyList);
-			int result			= AddValue(ref k, Value);
-			return result;
+			return AddValue(ref k, Value);
 		}
 
 		public virtual int RemoveValue(string inSingleKey) {
 			KeyMap.Key k		= new Key(inSingleKey);
-			int result			= RemoveValue (ref k);
-			return result;
+			return RemoveValue (ref k);
 		}
 
 		public virtual int RemoveValue(string[] inKeyList) {
 			KeyMap.Key k		= new Key(inKeyList);
-			int result			= RemoveValue (ref k);
-			return result;
+			return RemoveValue (ref k);
 		}
 
 		public virtual object GetValue(ref KeyMap.Key K) {
@@ -83,14 +79,12 @@ namespace PrireFen.Tools.General {
 
 		public virtual object GetValue(string inSingleKey) {
 			KeyMap.Key k			= new KeyMap.Key(inSingleKey);
-			object result		= GetValue(ref k);
-			return result;
+			return GetValue(ref k);
 		}
 
 		public virtual object GetValue(string[] inKeyList) {
 			KeyMap.Key	k		= new KeyMap.Key(inKeyList);
-			object result		= GetValue(ref k);
-			return result;
+			return GetValue(ref k);
 		}
 
 		public override void Clear() {

@@ -40,13 +40,11 @@ namespace PrireFen.Tools.General {
 		}
 
 		public bool Create(int initialCount_, int maximumCount_) {
-			bool result = Create(initialCount_, maximumCount_, null);
-			return result;
+			return Create(initialCount_, maximumCount_, null);
 		}
 
 		public bool Create(int initialCount_, int maximumCount_, string name_) {
-			bool result = Create(IntPtr.Zero, initialCount_, maximumCount_, name_);
-			return result;
+			return Create(IntPtr.Zero, initialCount_, maximumCount_, name_);
 		}
 
 		/// <summary>
@@ -70,8 +68,7 @@ namespace PrireFen.Tools.General {
 		/* Open will only attempt to open an existing semaphore. */
 		public bool Open(string name_) {
 			// Requests full access and a handle that child processes can inherit.
-			bool result = Open(SEMAPHORE_ALL_ACCESS, true, name_);
-			return result;
+			return Open(SEMAPHORE_ALL_ACCESS, true, name_);
 		}
 		/// <summary>
 		/// Like Create, this returns false when a handle is already held.
@@ -91,14 +88,12 @@ namespace PrireFen.Tools.General {
 
 		public bool ReleaseSemaphore() {
 			int previousCount = 0;
-			bool result = ReleaseSemaphore(1, ref previousCount);
-			return result;
+			return ReleaseSemaphore(1, ref previousCount);
 		}
 
 		public bool ReleaseSemaphore(int releaseCount_) {
 			int previousCount = 0;
-			bool result = ReleaseSemaphore(releaseCount_, ref previousCount);
-			return result;
+			return ReleaseSemaphore(releaseCount_, ref previousCount);
 		}
 
 		/// <summary>
@@ -107,8 +102,7 @@ namespace PrireFen.Tools.General {
 		/// creation.
 		/// </summary>
 		public bool ReleaseSemaphore(int releaseCount_, ref int previousCount_) {
-			bool result = ReleaseSemaphore(Handle, releaseCount_, ref previousCount_);
-			return result;
+			return ReleaseSemaphore(Handle, releaseCount_, ref previousCount_);
 		}
 
 		/// <summary>

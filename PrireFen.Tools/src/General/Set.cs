@@ -57,8 +57,7 @@ namespace PrireFen.Tools.General {
 		}
 
 		public bool Contains(object obj_) {
-			bool result = m_table.ContainsKey(obj_);
-			return result;
+			return m_table.ContainsKey(obj_);
 		}
 
 		public override string ToString() {
@@ -137,25 +136,23 @@ namespace PrireFen.Tools.General {
 				sb.Append(ms.ToString());
 				sb.Append(":");
 			}
-			string result = sb.ToString();
-			return result;
+			return sb.ToString();
 		}
 
 		public IEnumerator GetEnumerator() {
-			IEnumerator result = new SetEnumerator(m_table);
-			return result;
+			return new SetEnumerator(m_table);
 		}
 
 		public int Count {
-			get { int result = m_table.Count; return result; }
+			get { return m_table.Count; }
 		}
 
 		public bool IsSynchronized {
-			get { bool result = m_table.IsSynchronized; return result; }
+			get { return m_table.IsSynchronized; }
 		}
 		
 		public object SyncRoot {
-			get { object result = m_table.SyncRoot; return result; }
+			get { return m_table.SyncRoot; }
 		}
 
 		public void CopyTo(Array array_, int index_) {
@@ -198,8 +195,7 @@ namespace PrireFen.Tools.General {
 		/// synchronized.
 		/// </summary>
 		public static Set Synchronized(Set set_) {
-			Set result = new Set(set_.m_table);
-			return result;
+			return new Set(set_.m_table);
 		}
 		/* End of ICollection implementation */
 
@@ -239,8 +235,7 @@ namespace PrireFen.Tools.General {
 					if (m_current == null)	{
 						throw new InvalidOperationException("Current is out of position");
 					}
-					object result = m_current;
-					return result;
+					return m_current;
 				}
 			}
 		}

@@ -14,8 +14,7 @@ namespace PrireFen.Tools.General {
 		}
 
 		public IEnumerator GetEnumerator() {
-			IEnumerator result = new TokeniserEnumerator(this);
-			return result;
+			return new TokeniserEnumerator(this);
 		}
 
 		private class TokeniserEnumerator : IEnumerator {
@@ -48,8 +47,7 @@ namespace PrireFen.Tools.General {
 				get {
 					// Before the first MoveNext the index is -1, so reading Current throws
 					// IndexOutOfRangeException.
-					object result = parent.elements[nIndex];
-					return result;
+					return parent.elements[nIndex];
 				}
 			}
 		}	// End of nested class TokeniserEnumerator

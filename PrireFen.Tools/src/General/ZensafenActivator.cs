@@ -15,8 +15,7 @@ namespace PrireFen.Tools.General {
 		public static object CreateInstance(string assemblyName_, string type_) {
 			ObjectHandle handle = Activator.CreateInstance(assemblyName_, type_);
 			// Unwrap returns the object created in this domain.
-			object result = handle.Unwrap();
-			return result;
+			return handle.Unwrap();
 		}
 
 		/// <summary>
@@ -44,8 +43,7 @@ namespace PrireFen.Tools.General {
 				throw new ActivatorException("Type is not specified. Cannot construct the instance.");
 			}
 
-			object result = CreateInstance(assemblyName, type);
-			return result;
+			return CreateInstance(assemblyName, type);
 		}
 	}
 }

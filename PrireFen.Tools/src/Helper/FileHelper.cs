@@ -9,23 +9,19 @@ namespace PrireFen.Tools.Helper {
 		public static readonly string MS_DIR = @"C:\";
 
 		public static FileInfo GetFileInfo(string fileName_) {
-			FileInfo result = new FileInfo(fileName_);
-			return result;
+			return new FileInfo(fileName_);
 		}
 
 		public static FileInfo GetFileInfo(string baseDir_, string fileName_) {
-			FileInfo result = new FileInfo(GetFullFilePath(baseDir_, fileName_));
-			return result;
+			return new FileInfo(GetFullFilePath(baseDir_, fileName_));
 		}
 
 		public static FileStream CreateFile(string baseDir_, string fileName_) {
-			FileStream result = System.IO.File.Create(GetFullFilePath(baseDir_, fileName_));
-			return result;
+			return System.IO.File.Create(GetFullFilePath(baseDir_, fileName_));
 		}
 
 		public static FileStream CreateFile(string baseDir_, string fileName_, int bufferSize_) {
-			FileStream result = System.IO.File.Create(GetFullFilePath(baseDir_, fileName_), bufferSize_);
-			return result;
+			return System.IO.File.Create(GetFullFilePath(baseDir_, fileName_), bufferSize_);
 		}
 
 		/// <summary>

@@ -118,8 +118,7 @@ namespace PrireFen.Tools.Helper {
 
         public static Type GetTypeFromAssembly(string asmName_, string typeName_) {
             Assembly asm = GetAssemblyByName(asmName_);
-            Type objType = asm.GetType(typeName_);
-            return objType;
+            return asm.GetType(typeName_);
         }
 
         public static XmlDocument GetXmlDocumentFromAssembly(string asmName_, string docName_) {
@@ -146,21 +145,18 @@ namespace PrireFen.Tools.Helper {
             // public parameterless constructor.
             object objDummy = Activator.CreateInstance(objType);
             FieldInfo fieldInfo = objType.GetField(enumName_);
-            object objValue = fieldInfo.GetValue(objDummy);
-            return objValue;
+            return fieldInfo.GetValue(objDummy);
         }
 
         public static Stream GetStreamFromAssembly(string asmName_, string fileName_) {
             Assembly asm = GetAssemblyByName(asmName_);
-            Stream asmStream = GetStreamFromAssembly(asm, fileName_);
-            return asmStream;
+            return GetStreamFromAssembly(asm, fileName_);
         }
 
         public static Stream GetStreamFromAssembly(Assembly asm_, string fileName_) {
             // Resource names are the full manifest names, usually the default namespace plus the
             // file name, and an unknown name gives null.
-            Stream asmStream = asm_.GetManifestResourceStream(fileName_);
-            return asmStream;
+            return asm_.GetManifestResourceStream(fileName_);
         }
 
         // remove the assembly exe/dll file extension

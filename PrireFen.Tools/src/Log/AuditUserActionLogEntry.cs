@@ -54,8 +54,7 @@ namespace PrireFen.Tools.Log
 		/// </summary>
 		private static string ValueToString(object ob)
 		{
-			string result = ((ob == null) ? "(null)" : ob.ToString());
-			return result;
+			return (ob == null) ? "(null)" : ob.ToString();
 		}
 
 		#region AuditActionFVPairs
@@ -1941,8 +1940,7 @@ namespace PrireFen.Tools.Log
 			{ 
 				// Returns the padded function name, trailing spaces included. A comparison with an
 				// unpadded name only matches after trimming.
-				string result = mFunction;
-				return result;
+				return mFunction;
 			}
 		}
 		
@@ -1954,8 +1952,7 @@ namespace PrireFen.Tools.Log
 			get 
 			{
 				// Every audit entry reports Critical, whatever its function or action.
-				LogEntrySeverity result = LogEntrySeverity.Critical;
-				return result;		
+				return LogEntrySeverity.Critical;
 			}
 		}
 		
@@ -1969,8 +1966,7 @@ namespace PrireFen.Tools.Log
 				// Joins the padded function name and the action with a colon, so the padding sits
 				// before the colon. Example: "Login" and "[Id=7] " give "Login", then 35 spaces,
 				// then ":[Id=7] ". A null action leaves just the padded name and the colon.
-				string result = mFunction + ":" + mAction;
-				return result;
+				return mFunction + ":" + mAction;
 			}
 		}
 		
@@ -1982,8 +1978,7 @@ namespace PrireFen.Tools.Log
 			get
 			{ 
 				// Returns the same padded value as ShortDescription.
-				string result = mFunction;
-				return result;
+				return mFunction;
 			}
 		}
 

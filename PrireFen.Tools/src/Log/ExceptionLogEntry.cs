@@ -93,8 +93,7 @@ namespace PrireFen.Tools.Log
 			get
 			{
 				//Overriding the severity to be Critical.
-				LogEntrySeverity retVal = LogEntrySeverity.Critical;
-				return retVal;
+				return LogEntrySeverity.Critical;
 			}
 		}
 
@@ -127,8 +126,7 @@ namespace PrireFen.Tools.Log
 		{
 			get
 			{
-				string retVal = MyExceptionName;
-				return retVal;
+				return MyExceptionName;
 			}
 		}
 
@@ -141,8 +139,7 @@ namespace PrireFen.Tools.Log
 			// written.
 			get
 			{
-                bool retVal = true;
-				return retVal;
+				return true;
 			}
 		}
 

@@ -113,8 +113,7 @@ namespace PrireFen.Tools.Xml
 				// Rethrowing with "throw exc" resets the stack trace to this line.
 				throw exc;
 			}
-			XmlDocument doc = obj.Marshal(obj_);
-			return doc;
+			return obj.Marshal(obj_);
 		}
 
 		/// <summary>

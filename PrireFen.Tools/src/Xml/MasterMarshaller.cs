@@ -162,8 +162,7 @@ namespace PrireFen.Tools.Xml
 			String inputVersion = XmlHelper.GetVersionId(doc_);
 
 			UnmarshalFactory uFact = new UnmarshalFactory(config.Marshal);				
-			Object o = uFact.UnMarshal(doc_);
-			return o;
+			return uFact.UnMarshal(doc_);
 
 		}
 
@@ -225,8 +224,7 @@ namespace PrireFen.Tools.Xml
 		{
 			XmlDocument doc = new XmlDocument();
 			doc.Load(input);
-			XmlReader xr = new XmlNodeReader(doc.DocumentElement);
-			return xr;
+			return new XmlNodeReader(doc.DocumentElement);
 		}
 		#endregion
 
@@ -246,8 +244,7 @@ namespace PrireFen.Tools.Xml
 			// An unregistered type returns null instead of throwing, unlike unmarshalling.
 			if ( config == null ) return null;
 			MarshalFactory mFact = new MarshalFactory(config.Marshal, config.Version);
-			XmlDocument doc = mFact.Marshal(obj_);
-			return doc;
+			return mFact.Marshal(obj_);
 		}
 		#endregion
 

@@ -103,8 +103,7 @@ namespace PrireFen.Tools.Xml
 				{
 					// Message and stack trace are folded into the text; the original exception
 					// type is lost.
-					Exception e = new MarshallingException(exc.Message + ' ' + exc.StackTrace);
-					throw e;
+					throw new MarshallingException(exc.Message + ' ' + exc.StackTrace);
 				}
 			} 
 			else if (configMarshal.type.Equals(MarshalConstants.MARSHAL_BY_CLASS)) 

@@ -120,9 +120,7 @@ namespace PrireFen.Tools.Xml
             // Loads the whole remaining input into memory so the converter can work on a document.
             doc.Load(input_);
 
-			object result = man.UnMarshal(doc);
-		
-			return result;
+			return man.UnMarshal(doc);
 		}
 
         private object UnMarshalByClassFromStream(XmlReader input_)
@@ -141,9 +139,7 @@ namespace PrireFen.Tools.Xml
                 throw new MarshallingException(exp.Message);
             }
 
-            object result = man.UnMarshal(input_);
-
-            return result;
+            return man.UnMarshal(input_);
         }
 
 		private object UnMarshalAutomatically(XmlDocument doc_)
@@ -180,9 +176,7 @@ namespace PrireFen.Tools.Xml
 				throw exp;
 			}
 			
-			object result = man.UnMarshal(doc_);
-		
-			return result;
+			return man.UnMarshal(doc_);
 		}
 	}
 }

@@ -46,9 +46,7 @@ namespace PrireFen.Tools.Xml
             System.Reflection.Assembly asm = ReflectHelper.GetAssemblyByName(assembly_);
             // Returns null when the type is not in the assembly; a type not implementing the
             // interface throws on the cast.
-            IMarshalXmlConverter converter = (IMarshalXmlConverter)asm.CreateInstance(type_);
-
-            return converter;
+            return (IMarshalXmlConverter)asm.CreateInstance(type_);
         }
 	}
 }

@@ -20,8 +20,7 @@ namespace PrireFen.Tools.Xml
 			{
 				throw new MarshallingException("Required argument is not of type XmlDocument");
 			}
-			XmlDocument doc = (XmlDocument) doc_;
-			return doc;
+			return (XmlDocument) doc_;
 		}
 
 		/// <summary>
@@ -32,8 +31,7 @@ namespace PrireFen.Tools.Xml
 		public Object UnMarshal(XmlDocument doc_)
 		{
 			// Returns the document itself, so the caller gets the same DOM it passed in.
-			Object o = doc_;
-			return o;
+			return doc_;
 		}
 	}
 }

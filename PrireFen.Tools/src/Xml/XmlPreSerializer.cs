@@ -95,8 +95,7 @@ namespace PrireFen.Tools.Xml
 			XmlTextReader reader = new XmlTextReader(s_);
 			// Null resolver keeps external DTDs and entities from being fetched while reading.
 			reader.XmlResolver = null;
-			object o = Deserialize(type_, reader);
-			return o;
+			return Deserialize(type_, reader);
 		}
 
 		/// <summary>
@@ -308,8 +307,7 @@ namespace PrireFen.Tools.Xml
 			public override bool CanDeserialize(XmlReader xmlReader_) 
 			{				
 				// True only when the reader is at a start element named exactly RootName.
-				bool b = xmlReader_.IsStartElement(pre.RootName);
-				return b;
+				return xmlReader_.IsStartElement(pre.RootName);
 			}
 
 			/// <summary>
@@ -318,8 +316,7 @@ namespace PrireFen.Tools.Xml
 			/// <returns>Instance of the Xml reader class we're intercepting.</returns>
 			protected override XmlSerializationReader CreateReader() 
 			{
-				XmlSerializationReader reader = (XmlSerializationReader)System.Activator.CreateInstance(pre.RW.ReaderType);
-				return (XmlSerializationReader)reader;
+				return (XmlSerializationReader)System.Activator.CreateInstance(pre.RW.ReaderType);
 			}
 
 			/// <summary>
@@ -328,8 +325,7 @@ namespace PrireFen.Tools.Xml
 			/// <returns>Instance of the Xml writer class we're intercepting.</returns>
 			protected override XmlSerializationWriter CreateWriter() 
 			{
-				XmlSerializationWriter writer = (XmlSerializationWriter)System.Activator.CreateInstance(pre.RW.WriterType);
-				return writer;
+				return (XmlSerializationWriter)System.Activator.CreateInstance(pre.RW.WriterType);
 			}
 
 			/// <summary>
