@@ -143,7 +143,7 @@ namespace PrireFen.Tools.Basic
 			if ( Events == null )
 			{
 				// A null array reports the same value as a timeout, 258.
-				return (int)WaitHandle.WaitTimeout;
+				return WaitHandle.WaitTimeout;
 			}
 			else if (Timeout > -1) // Not infinite
 			{

@@ -146,7 +146,7 @@ namespace PrireFen.Tools.Basic
 			catch
 			{
 				// On failure Result is today's date at midnight, not DateTime.MinValue.
-				Result = DateTime.Now.Date;;
+				Result = DateTime.Now.Date;
 				return false;
 			}
 		}
@@ -232,7 +232,7 @@ namespace PrireFen.Tools.Basic
 			if ( Len == 0 ) return Value;
 			int Decimal = Value.IndexOf('.');
 			if (Decimal < 0)
-				Decimal = Len - 0;
+				Decimal = Len;
 
 			// Integer parts of three digits or fewer need no separators.
 			if ( Decimal < 4 ) return Value;

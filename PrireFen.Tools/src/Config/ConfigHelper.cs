@@ -468,7 +468,7 @@ namespace PrireFen.Tools.Config
 					String NTLogin = Config.GetString("", "UserDetails", "NTLOGIN");
 					String ConfigPath;
 					// use the application path from running Payhub
-					ConfigPath = ConfigPath = Path.Combine(
+					ConfigPath = Path.Combine(
 						Path.GetDirectoryName(Application.ExecutablePath), @"..\Config\");
 
 					Directory.CreateDirectory(ConfigPath);

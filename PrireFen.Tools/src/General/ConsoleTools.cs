@@ -35,7 +35,7 @@ namespace PrireFen.Tools.General {
 				{ 
 					codePoint = Console.Read() ;
 					// Enter or the end of the input stops reading; neither is added to the result.
-					if(codePoint == (int)'\r' || codePoint == -1) {
+					if(codePoint == '\r' || codePoint == -1) {
 						Console.WriteLine('\r') ; 
 						break ; 
 					}

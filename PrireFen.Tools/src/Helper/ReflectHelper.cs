@@ -164,7 +164,6 @@ namespace PrireFen.Tools.Helper {
             if (assemblyName_.ToLower().EndsWith(ASSEMBLY_EXE_EXTENSION)) {
                 return assemblyName_.Substring(0, assemblyName_.Length - ASSEMBLY_EXE_EXTENSION.Length);
             } else if (assemblyName_.ToLower().EndsWith(ASSEMBLY_DLL_EXTENSION)) {
-                string strAssemblyName = assemblyName_.Substring(0, assemblyName_.Length - ASSEMBLY_DLL_EXTENSION.Length);
                 return assemblyName_.Substring(0, assemblyName_.Length - ASSEMBLY_DLL_EXTENSION.Length);
             } else {
                 return assemblyName_;

@@ -230,8 +230,7 @@ namespace PrireFen.Tools.Log
         #region Notification Methods
         static void ManageLogFunc()
         {
-            string strTheadName = "Log";
-            Thread.CurrentThread.Name = strTheadName;
+            Thread.CurrentThread.Name = "Log";
             Thread.CurrentThread.IsBackground = true;
             LogFileHelper.WriteLine(ConstFiles.SystemLog, "Started ManageLogFunc Thread");
             // The quit event is first so WaitAny returns its index 0 when quit and new entries are

@@ -110,8 +110,7 @@ namespace PrireFen.Tools.Xml
 
 		static MasterMarshaller()
 		{
-			instance=null;
-			instance = new MasterMarshaller();;
+			instance = new MasterMarshaller();
 		}
 
 		/// <summary>

@@ -112,7 +112,7 @@ namespace PrireFen.Tools.Xml
 				SerializerWrapper ser = new SerializerWrapper(pst);
 				// The result is discarded, so a root element that does not match still goes on to
 				// Deserialize.
-				bool b = ser.CanDeserialize(reader_);			
+				ser.CanDeserialize(reader_);			
 				return ser.Deserialize(reader_);			
 			} 
 			else 
