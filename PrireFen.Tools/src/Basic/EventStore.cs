@@ -30,9 +30,9 @@ namespace PrireFen.Tools.Basic
 		public static bool WaitMainWindow()
 		{
 			// Blocks with no timeout until FireMainWindowComplete has been called.
-			bool hg = _MainWindowCompleteEvent.WaitOne();
+			bool signalled = _MainWindowCompleteEvent.WaitOne();
 			Trace.WriteLine(string.Format("WaitMainWindow3: {0}",DateTime.Now.ToLongTimeString()));
-			return hg;
+			return signalled;
 
 		}
 

@@ -102,21 +102,21 @@ namespace PrireFen.Tools.General {
 		/// </summary>
 		protected int ThrUnsafeGetHashCode() {
 			int hashCode = 0;
-			foreach(object ms in this) {
-				hashCode ^= ms.GetHashCode();
+			foreach(object member in this) {
+				hashCode ^= member.GetHashCode();
 			}
 			return hashCode;
 		}
 
 		protected bool ThrUnsafeEquals(object obj_) {
 			bool result = false;
-			Set set_ = obj_ as Set;
+			Set other = obj_ as Set;
 			// Equal counts plus every element of obj_ being found here means the same elements,
 			// since neither set holds duplicates.
-			if (set_ != null && set_.Count == Count) {
+			if (other != null && other.Count == Count) {
 				bool equals = true;
-				foreach(object ms in set_) {
-					equals = equals && Contains(ms);
+				foreach(object member in other) {
+					equals = equals && Contains(member);
 					if (!equals) {
 						break;
 					}
@@ -132,8 +132,8 @@ namespace PrireFen.Tools.General {
 		/// </summary>
 		protected string ThrUnsafeToString() {
 			StringBuilder sb = new StringBuilder();
-			foreach(object ms in this) {
-				sb.Append(ms.ToString());
+			foreach(object member in this) {
+				sb.Append(member.ToString());
 				sb.Append(":");
 			}
 			return sb.ToString();

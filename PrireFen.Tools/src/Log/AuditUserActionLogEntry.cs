@@ -1992,22 +1992,22 @@ namespace PrireFen.Tools.Log
 		   // from _EntryDateTime, not from the moment of each write.
 		   if (_LogTextValue == string.Empty)
 			{
-				StringBuilder out1 = new StringBuilder();
+				StringBuilder line = new StringBuilder();
 				// The format gives a 24-hour time, then milliseconds after a colon rather than a
 				// dot, then a trailing space: 13 characters in all, e.g. 14:05:09:123 and a space.
 				// The line carries no date.
-				out1.Append(_EntryDateTime.ToString("HH:mm:ss:fff "));
+				line.Append(_EntryDateTime.ToString("HH:mm:ss:fff "));
 				// With the 40-character padding, the action starts at a fixed column. The time
 				// takes 13 characters, "[" is at position 14, the name fills positions 15 to 54,
 				// "]" is at 55, a space is at 56, and the action starts at 57. A name longer than
 				// 40 characters shifts the action right by the excess.
-				out1.Append("[" + mFunction + "]" + " ");
+				line.Append("[" + mFunction + "]" + " ");
 				// The action is appended with no separator of its own. Text built by
 				// AuditActionFVPairs already ends with a space, e.g. "[Id=7] ", so the written
 				// line ends with that space too. A null action appends nothing and leaves the line
 				// ending after "] ".
-				out1.Append(mAction); 
-				_LogTextValue = out1.ToString();
+				line.Append(mAction); 
+				_LogTextValue = line.ToString();
 			}			 
 			LogFileHelper.WriteLinePlain (LogFile, _LogTextValue, true);			
 		}

@@ -159,21 +159,21 @@ namespace PrireFen.Tools.Log {
         public virtual void WriteToLog() {
             // The primary name is read once so the same value is used both for the primary write
             // and for excluding it from the additional logs.
-            string PLFL= PrimaryLogFile ;
+            string Primary= PrimaryLogFile ;
             
             // Log Primary
-            if ( PLFL != string.Empty ) {
-                WriteToLogFile(PLFL) ;
+            if ( Primary != string.Empty ) {
+                WriteToLogFile(Primary) ;
             }
             // Additional logs
             string[] Others= AdditionalLogFiles ;
             if ( Others != null ) {
-                foreach( string Oth in Others ) {
+                foreach( string Other in Others ) {
                     // Empty names and the primary log are skipped, so the primary never gets the
                     // entry twice. Repeated names within the additional list are not filtered and
                     // each one is written.
-                    if ( Oth != string.Empty && Oth != PLFL) {
-                        WriteToLogFile(Oth) ;
+                    if ( Other != string.Empty && Other != Primary) {
+                        WriteToLogFile(Other) ;
                     }
                 }
             }

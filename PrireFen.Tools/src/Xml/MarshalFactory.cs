@@ -101,19 +101,19 @@ namespace PrireFen.Tools.Xml
 		{
 			System.Reflection.Assembly asm = ReflectHelper.GetAssemblyByName(configMarshal.MarshalClass.Assembly);
 			//dynamically instantiate object with Reflector from the option that's in the config file
-			ICustomMarshaller obj = null;
+			ICustomMarshaller customMarshaller = null;
 			try 
 			{
 				// A type not found makes CreateInstance return null, and the call below then
 				// throws NullReferenceException.
-				obj = (ICustomMarshaller) asm.CreateInstance(configMarshal.MarshalClass.Type);
+				customMarshaller = (ICustomMarshaller) asm.CreateInstance(configMarshal.MarshalClass.Type);
 			} 
 			catch (Exception exc) 
 			{
 				// Rethrowing with "throw exc" resets the stack trace to this line.
 				throw exc;
 			}
-			return obj.Marshal(obj_);
+			return customMarshaller.Marshal(obj_);
 		}
 
 		/// <summary>
@@ -123,11 +123,11 @@ namespace PrireFen.Tools.Xml
 		private XmlDocument HandleObjectByStreamMarshal(Object obj_) 
 		{
 			System.Reflection.Assembly asm = ReflectHelper.GetAssemblyByName(configMarshal.MarshalClass.Assembly);
-			ICustomStreamMarshaller obj = (ICustomStreamMarshaller) asm.CreateInstance(configMarshal.MarshalClass.Type);
+			ICustomStreamMarshaller customMarshaller = (ICustomStreamMarshaller) asm.CreateInstance(configMarshal.MarshalClass.Type);
 			XmlDocument doc = new XmlDocument();
 			using (XmlWriter writer = doc.CreateNavigator().AppendChild())
 			{
-				obj.Marshal(obj_, writer);
+				customMarshaller.Marshal(obj_, writer);
 			}
 			return doc;
 		}

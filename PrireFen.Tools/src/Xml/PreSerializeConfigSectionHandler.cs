@@ -24,10 +24,10 @@ namespace PrireFen.Tools.Xml
 		public virtual object Create(object parent_, object configContext_, XmlNode section_) 
 		{
 			ArrayList typesToRegister = new ArrayList();
-            foreach (XmlNode n in section_.ChildNodes)
+            foreach (XmlNode node in section_.ChildNodes)
 			{
 				// Skips comments and whitespace nodes so only elements must carry the attributes.
-				if (n.NodeType != XmlNodeType.Element) 
+				if (node.NodeType != XmlNodeType.Element) 
 				{ 
 					continue;
 				}
@@ -36,10 +36,10 @@ namespace PrireFen.Tools.Xml
 				{						         
                       // A missing attribute gives a null from the indexer, and the resulting
                       // exception is replaced by the generic message below.
-                      String rootName = n.Attributes["typeName"].InnerText;
-					  String assemblyName = n.Attributes["assembly"].InnerText;
+                      String typeName = node.Attributes["typeName"].InnerText;
+					  String assemblyName = node.Attributes["assembly"].InnerText;
 					  tconfig = new PreSerTypeRW();
-					  tconfig.TypeName = rootName;
+					  tconfig.TypeName = typeName;
 					  tconfig.AssemblyName = assemblyName;
 					
 				}

@@ -52,10 +52,10 @@ namespace PrireFen.Tools.Xml
 			{
 				System.Reflection.Assembly asm = ReflectHelper.GetAssemblyByName(configMarshal.MarshalClass.Assembly);
 				//dynamically instantiate object with Reflector from the option that's in the config file
-				ICustomMarshaller obj = null;
+				ICustomMarshaller customMarshaller = null;
 				try 
 				{
-					obj = (ICustomMarshaller) asm.CreateInstance(configMarshal.MarshalClass.Type);
+					customMarshaller = (ICustomMarshaller) asm.CreateInstance(configMarshal.MarshalClass.Type);
 				} 
 				catch (Exception exc) 
 				{
@@ -65,7 +65,7 @@ namespace PrireFen.Tools.Xml
 				// The custom marshaller gets a whole DOM, so the entire input is loaded into
 				// memory first.
 				doc.Load(input_);
-				ret = obj.UnMarshal(doc);
+				ret = customMarshaller.UnMarshal(doc);
 			} 
 			else 
 			{
@@ -111,17 +111,17 @@ namespace PrireFen.Tools.Xml
 				System.Reflection.Assembly asm = ReflectHelper.GetAssemblyByName(configMarshal.MarshalClass.Assembly);
 
 				//dynamically instantiate object with Reflector from the option that's in the config file
-				ICustomMarshaller obj = null;
+				ICustomMarshaller customMarshaller = null;
 				try 
 				{
-					obj = (ICustomMarshaller) asm.CreateInstance(configMarshal.MarshalClass.Type);
+					customMarshaller = (ICustomMarshaller) asm.CreateInstance(configMarshal.MarshalClass.Type);
 				} 
 				catch (Exception exc) 
 				{
 					throw exc;
 				}
 				// Throws NullReferenceException if CreateInstance found no such type.
-				ret = obj.UnMarshal(doc_);
+				ret = customMarshaller.UnMarshal(doc_);
 			} 
 			else 
 			{

@@ -81,7 +81,7 @@ namespace PrireFen.Tools.Xml
 		{
 			// The assembly is resolved before the branch but is used only on the preserialization
 			// path, where its GetType supplies the target type.
-			System.Reflection.Assembly ass  = ReflectHelper.GetAssemblyByName(marshaller.MarshalClass.Assembly);
+			System.Reflection.Assembly asm  = ReflectHelper.GetAssemblyByName(marshaller.MarshalClass.Assembly);
             object result = null;
             
 			if (!MasterMarshaller.Instance.PreserializationEnabled)
@@ -93,7 +93,7 @@ namespace PrireFen.Tools.Xml
 			}
 			else
 			{
-				result = XmlPreSerializer.Deserialize(ass.GetType(marshaller.MarshalClass.Type), input_);
+				result = XmlPreSerializer.Deserialize(asm.GetType(marshaller.MarshalClass.Type), input_);
             }
 			
 			return result;
@@ -101,14 +101,14 @@ namespace PrireFen.Tools.Xml
 
 		private object UnMarshalByClass(XmlReader input_)
 		{			
-			System.Reflection.Assembly ass  = ReflectHelper.GetAssemblyByName(marshaller.MarshalClass.Assembly);
+			System.Reflection.Assembly asm  = ReflectHelper.GetAssemblyByName(marshaller.MarshalClass.Assembly);
 			
-			PrireFen.Tools.Xml.ICustomMarshaller man = null;
+			PrireFen.Tools.Xml.ICustomMarshaller customMarshaller = null;
 			try
 			{
                 // The configured type must implement ICustomMarshaller. A failed cast is wrapped
                 // in MarshallingException, which keeps only the message.
-                man = (PrireFen.Tools.Xml.ICustomMarshaller)ass.CreateInstance(marshaller.MarshalClass.Type);
+                customMarshaller = (PrireFen.Tools.Xml.ICustomMarshaller)asm.CreateInstance(marshaller.MarshalClass.Type);
 			}
 			catch (Exception exp)
 			{
@@ -120,31 +120,31 @@ namespace PrireFen.Tools.Xml
             // Loads the whole remaining input into memory so the converter can work on a document.
             doc.Load(input_);
 
-			return man.UnMarshal(doc);
+			return customMarshaller.UnMarshal(doc);
 		}
 
         private object UnMarshalByClassFromStream(XmlReader input_)
         {
-            System.Reflection.Assembly ass = ReflectHelper.GetAssemblyByName(marshaller.MarshalClass.Assembly);
+            System.Reflection.Assembly asm = ReflectHelper.GetAssemblyByName(marshaller.MarshalClass.Assembly);
 
-            ICustomStreamMarshaller man = null;
+            ICustomStreamMarshaller customMarshaller = null;
             try
             {
                 // The stream converter reads the XmlReader directly, so no intermediate document
                 // is built.
-                man = (ICustomStreamMarshaller)ass.CreateInstance(marshaller.MarshalClass.Type);
+                customMarshaller = (ICustomStreamMarshaller)asm.CreateInstance(marshaller.MarshalClass.Type);
             }
             catch (Exception exp)
             {
                 throw new MarshallingException(exp.Message);
             }
 
-            return man.UnMarshal(input_);
+            return customMarshaller.UnMarshal(input_);
         }
 
 		private object UnMarshalAutomatically(XmlDocument doc_)
 		{
-			System.Reflection.Assembly ass  = ReflectHelper.GetAssemblyByName(marshaller.MarshalClass.Assembly);			
+			System.Reflection.Assembly asm  = ReflectHelper.GetAssemblyByName(marshaller.MarshalClass.Assembly);			
 			object result = null;
 			if (!MasterMarshaller.Instance.PreserializationEnabled)
 			{
@@ -154,7 +154,7 @@ namespace PrireFen.Tools.Xml
 			}
 			else
 			{
-				result = XmlPreSerializer.Deserialize(ass.GetType(marshaller.MarshalClass.Type), new System.Xml.XmlNodeReader(doc_));
+				result = XmlPreSerializer.Deserialize(asm.GetType(marshaller.MarshalClass.Type), new System.Xml.XmlNodeReader(doc_));
 			}
 			
 			return result;
@@ -162,12 +162,12 @@ namespace PrireFen.Tools.Xml
 
 		private object UnMarshalByClass(XmlDocument doc_)
 		{			
-			System.Reflection.Assembly ass  = ReflectHelper.GetAssemblyByName(marshaller.MarshalClass.Assembly);
+			System.Reflection.Assembly asm  = ReflectHelper.GetAssemblyByName(marshaller.MarshalClass.Assembly);
 			
-			PrireFen.Tools.Xml.ICustomMarshaller man = null;
+			PrireFen.Tools.Xml.ICustomMarshaller customMarshaller = null;
 			try
 			{
-                man = (PrireFen.Tools.Xml.ICustomMarshaller)ass.CreateInstance(marshaller.MarshalClass.Type);
+                customMarshaller = (PrireFen.Tools.Xml.ICustomMarshaller)asm.CreateInstance(marshaller.MarshalClass.Type);
 			}
 			catch (Exception exp)
 			{
@@ -176,7 +176,7 @@ namespace PrireFen.Tools.Xml
 				throw exp;
 			}
 			
-			return man.UnMarshal(doc_);
+			return customMarshaller.UnMarshal(doc_);
 		}
 	}
 }
