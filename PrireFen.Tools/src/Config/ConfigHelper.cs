@@ -111,14 +111,14 @@ namespace PrireFen.Tools.Config
 
 			// The indexer reads without taking the Nodes lock and does not insert a default, so an
 			// unknown book leaves the store unchanged.
-			object o = Config["CONFIG", "USER SETTINGS", 
+			object stored = Config["CONFIG", "USER SETTINGS", 
 					  "CLOSINGBOOKNAMES", BookName];
 			// Only a stored boolean true counts. A string such as "true" read from a file fails
 			// true.Equals and returns false.
-			if (o == null)
+			if (stored == null)
 				return false;
 			else
-				return true.Equals(o);
+				return true.Equals(stored);
 		}
 
 		/// <summary>
@@ -680,14 +680,14 @@ namespace PrireFen.Tools.Config
 			// default.
 			lock (Config.Nodes.SyncRoot)
 			{
-				object o = Config.Nodes.GetValue(args);
-				bool b = Default;
-				if (o == null || !StringHelper.ConvertToBool(o, out b))
+				object stored = Config.Nodes.GetValue(args);
+				bool result = Default;
+				if (stored == null || !StringHelper.ConvertToBool(stored, out result))
 				{
 					Config.Nodes.AddValue(args, Default);
 					return Default;
 				}
-				return b;
+				return result;
 			}
 		}
 
@@ -701,14 +701,14 @@ namespace PrireFen.Tools.Config
 		{
 			lock (Config.Nodes.SyncRoot)
 			{
-				object o = Config.Nodes.GetValue(args);
-				int i = Default;
-				if (o == null || !StringHelper.ConvertToInt(o, out i))
+				object stored = Config.Nodes.GetValue(args);
+				int result = Default;
+				if (stored == null || !StringHelper.ConvertToInt(stored, out result))
 				{
 					Config.Nodes.AddValue(args, Default);
 					return Default;
 				}
-				return i;
+				return result;
 			}
 		}
 
@@ -722,14 +722,14 @@ namespace PrireFen.Tools.Config
 		{
 			lock (Config.Nodes.SyncRoot)
 			{
-				object o = Config.Nodes.GetValue(args);
-				double d = Default;
-				if (o == null || !StringHelper.ConvertToDouble(o, out d))
+				object stored = Config.Nodes.GetValue(args);
+				double result = Default;
+				if (stored == null || !StringHelper.ConvertToDouble(stored, out result))
 				{
 					Config.Nodes.AddValue(args, Default);
 					return Default;
 				}
-				return d;
+				return result;
 			}
 		}
 
@@ -743,14 +743,14 @@ namespace PrireFen.Tools.Config
 		{
 			lock (Config.Nodes.SyncRoot)
 			{
-				object o = Config.Nodes.GetValue(args);
-				DateTime dt = Default;
-				if (o == null || !StringHelper.ConvertToDateTime(o, out dt))
+				object stored = Config.Nodes.GetValue(args);
+				DateTime result = Default;
+				if (stored == null || !StringHelper.ConvertToDateTime(stored, out result))
 				{
 					Config.Nodes.AddValue(args, Default);
 					return Default;
 				}
-				return dt;
+				return result;
 			}
 		}
 
@@ -766,13 +766,13 @@ namespace PrireFen.Tools.Config
 			{
 				// Unlike the typed getters, any non-null value is accepted via ToString, so no
 				// conversion can fail here.
-				object o = Config.Nodes.GetValue(args);
-				if (o == null )
+				object stored = Config.Nodes.GetValue(args);
+				if (stored == null )
 				{
 					Config.Nodes.AddValue(args, Default);
 					return Default;
 				}
-				return o.ToString();
+				return stored.ToString();
 			}
 		}
 		

@@ -65,12 +65,12 @@ namespace PrireFen.Tools.General {
 		public virtual object GetValue(ref KeyMap.Key K) {
 			// false only looks the key up and never registers it. Unknown keys, keys with no value
 			// and keys with a stored null all return null.
-			int i				= CheckKey(ref K, false);
-			if (i == -1 ) {
+			int keyId				= CheckKey(ref K, false);
+			if (keyId == -1 ) {
 				return null;
 			} else {
-				if (_KeyId2ValueMap.ContainsKey(i)) {
-					return _KeyId2ValueMap[i];
+				if (_KeyId2ValueMap.ContainsKey(keyId)) {
+					return _KeyId2ValueMap[keyId];
 				} else {
 					return null;
 				}

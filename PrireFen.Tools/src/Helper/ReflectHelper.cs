@@ -87,8 +87,8 @@ namespace PrireFen.Tools.Helper {
                                     }
                                 }
                             }
-                        } catch (NullReferenceException ex1) {
-                            throw new System.IO.FileNotFoundException("AssemblyResolver cannot find the assembly with the specified path", strAssemblyName, ex1);
+                        } catch (NullReferenceException nullRef) {
+                            throw new System.IO.FileNotFoundException("AssemblyResolver cannot find the assembly with the specified path", strAssemblyName, nullRef);
                         } catch (Exception) {
                             var strPath = dllFullName;
                             // This branch builds the path from dllFullName, so it only works when

@@ -231,11 +231,11 @@ namespace PrireFen.Tools.Helper {
             XmlNode curNode = (path_.StartsWith("/") && doc_.OwnerDocument != null) ? doc_.OwnerDocument : doc_;
             XmlNode node = curNode;
 
-            foreach (string s in xpathSplit)
+            foreach (string step in xpathSplit)
             {
                 // Each step reuses the first existing child with that name and only creates one
                 // when none exists, so repeated calls with the same path do not duplicate nodes.
-                node = GetChildNodeNamed(curNode, s);
+                node = GetChildNodeNamed(curNode, step);
 
                 if (node == null)
                 {
@@ -251,9 +251,9 @@ namespace PrireFen.Tools.Helper {
                         currentDocument = curNode.OwnerDocument;
                     }
 
-                    XmlElement e = currentDocument.CreateElement(s);
-                    curNode.AppendChild(e);
-                    node = e;
+                    XmlElement element = currentDocument.CreateElement(step);
+                    curNode.AppendChild(element);
+                    node = element;
                 }
 
                 curNode = node;

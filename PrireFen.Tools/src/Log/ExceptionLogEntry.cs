@@ -30,18 +30,18 @@ namespace PrireFen.Tools.Log
 		/// </summary>
 		/// <param name="inPrimaryLogFile">Log File to write to on Dispose.</param>
 		/// <param name="inName">Name set on entry.</param>
-		/// <param name="inE">Exception.</param>
-		public ExceptionLogEntry(string inPrimaryLogFile, string inName, Exception inE) :
+		/// <param name="inException">Exception.</param>
+		public ExceptionLogEntry(string inPrimaryLogFile, string inName, Exception inException) :
 			base(inPrimaryLogFile)
 		{
 			// ExternalException covers Win32 and COM errors; they only add a trace line, and the
 			// entry is stored the same way as any other exception.
-			if (inE is System.Runtime.InteropServices.ExternalException) 
+			if (inException is System.Runtime.InteropServices.ExternalException) 
 			{
 				Trace.WriteLine("Win32Error");
 			}
 
-			MyInnerException = inE;
+			MyInnerException = inException;
 			MyExceptionName = inName;
 		}
 
@@ -50,13 +50,13 @@ namespace PrireFen.Tools.Log
 		/// </summary>
 		/// <param name="inPrimaryLogFile">Log File to write to on Dispose.</param>
 		/// <param name="inName">Name set on entry.</param>
-		/// <param name="inE">Exception.</param>
+		/// <param name="inException">Exception.</param>
 		/// <param name="inAdditonalInfo">Additanioal information to log.</param>
-		public ExceptionLogEntry(string inPrimaryLogFile, string inName, Exception inE, 
+		public ExceptionLogEntry(string inPrimaryLogFile, string inName, Exception inException, 
 			string inAdditonalInfo) :
 			base(inPrimaryLogFile)
 		{
-			MyInnerException = inE;
+			MyInnerException = inException;
 			MyExceptionName = inName;
 			MyAdditionalInfo = inAdditonalInfo;
 		}

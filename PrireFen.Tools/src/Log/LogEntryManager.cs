@@ -157,12 +157,12 @@ namespace PrireFen.Tools.Log
                 {
                     for (int i = 0; i < Difference; ++i)
                     {
-                        ILogEntry temp = m_loggedItems[i] as ILogEntry;
+                        ILogEntry oldEntry = m_loggedItems[i] as ILogEntry;
 
-                        if (temp != null)
+                        if (oldEntry != null)
                         {
-                            s_ItemCache.Remove(temp.ID);
-                            temp.Dispose();							
+                            s_ItemCache.Remove(oldEntry.ID);
+                            oldEntry.Dispose();							
                         }
 
                         m_loggedItems[i] = null;

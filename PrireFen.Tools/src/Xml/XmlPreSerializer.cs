@@ -361,9 +361,9 @@ namespace PrireFen.Tools.Xml
 				if (notify != null)
 					notify.PreSerialization();
 
-				object[] o = new object[1];
-				o[0] = objectToSerialize_;
-				pre.RW.WriteMethod.Invoke(writer_, o);
+				object[] args = new object[1];
+				args[0] = objectToSerialize_;
+				pre.RW.WriteMethod.Invoke(writer_, args);
 
 				// Skipped if the write throws, leaving PostSerialization uncalled.
 				if (notify != null)
