@@ -10,12 +10,12 @@ namespace PrireFen.Tools.Basic
 		private int _LogThreshold;
 		private string _Name;
 
-		public FactoryCounter(string inName, int inLogThreadshold)
+		public FactoryCounter(string inName, int inLogThreshold)
 		{
 			_Name = inName;
 			_QHighWater=0;
 			_Obtains=0;
-			_LogThreshold=inLogThreadshold;
+			_LogThreshold=inLogThreshold;
 		}
 
 		public void New()

@@ -13,7 +13,7 @@ namespace PrireFen.Tools.Basic
 	{
 		public static string GetHex(int numb)
 		{
-			string ss ="";
+			string hex ="";
 			int res = 0;
 			int tmp; 
 			// The loop keeps tmp at zero or above until tmp < 16 returns; negative input returns
@@ -24,33 +24,33 @@ namespace PrireFen.Tools.Basic
 				switch (res)
 				{
 					case 10 :
-						ss = "A" + ss;
+						hex = "A" + hex;
 						break;
 					case 11 :
-						ss = "B" + ss;
+						hex = "B" + hex;
 						break;
 					case 12 :
-						ss = "C" + ss;
+						hex = "C" + hex;
 						break;
 					case 13 :
-						ss = "D" + ss;
+						hex = "D" + hex;
 						break;
 					case 14 :
-						ss = "E" + ss;
+						hex = "E" + hex;
 						break;
 					case 15 :
-						ss = "F" + ss;
+						hex = "F" + hex;
 						break;
 					default:
-						ss = res.ToString() + ss;
+						hex = res.ToString() + hex;
 						break;
 				}
 				if ( tmp < 16)
 				{
-					return ss;
+					return hex;
 				}
 			}
-			return ss;
+			return hex;
 		}
 
 		/// <summary>
@@ -230,26 +230,26 @@ namespace PrireFen.Tools.Basic
 		{
 			int Len = Value.Length;
 			if ( Len == 0 ) return Value;
-			int Decimal = Value.IndexOf('.');
-			if (Decimal < 0)
-				Decimal = Len;
+			int PointIndex = Value.IndexOf('.');
+			if (PointIndex < 0)
+				PointIndex = Len;
 
 			// Integer parts of three digits or fewer need no separators.
-			if ( Decimal < 4 ) return Value;
+			if ( PointIndex < 4 ) return Value;
 
 			int Remaining;
 			// Remaining is the length of the leading group; "1234567.5" has 7 integer digits,
 			// giving "1" and then "1,234,567.5".
-			Math.DivRem(Decimal,3,out Remaining);
+			Math.DivRem(PointIndex,3,out Remaining);
 			string Result=string.Empty;
 			Result += Value.Substring(0,Remaining);
-			for ( int i = Remaining; i < Decimal; i+=3)
+			for ( int i = Remaining; i < PointIndex; i+=3)
 			{
 				// A leading group that is only the minus sign takes no comma after it.
 				if ( i > 0 && Result != "-" ) Result += ",";
 				Result += Value.Substring(i,3);
 			}
-			Result += Value.Substring(Decimal);
+			Result += Value.Substring(PointIndex);
 			return Result;
 		}
 
@@ -267,19 +267,19 @@ namespace PrireFen.Tools.Basic
 			if ( DP < 0 ) return Value;
 			int Len = Value.Length;
 			if ( Len == 0 ) return Value;
-			int Decimal = Value.IndexOf('.');
+			int PointIndex = Value.IndexOf('.');
 			// With no point, ".0" is added, so one zero is already counted toward DP; "12" with DP
 			// 3 becomes "12.000".
-			if (Decimal == -1)
+			if (PointIndex == -1)
 			{
 				if ( DP == 0 ) return Value;
 				Value += ".0";
-				Decimal = Len;
+				PointIndex = Len;
 				Len += 2;
 			}
 			// Fill is DP minus the digits already after the point; a value already at or past DP
 			// is returned unchanged.
-			int Fill = DP - ( Len - ( Decimal + 1 ));
+			int Fill = DP - ( Len - ( PointIndex + 1 ));
 			if ( Fill <= 0 ) return Value;
 			switch (Fill)
 			{

@@ -414,12 +414,12 @@ namespace PrireFen.Tools.Config
 				{
 					// The path is relative to the executable's folder, e.g.
 					// bin\..\TransactionLogs\, and is created on first access.
-					String TransactionOutputPath = String.Empty;
+					String outputPath = String.Empty;
 					// use the application path from running Payhub
-					TransactionOutputPath = Path.Combine(
+					outputPath = Path.Combine(
 						Path.GetDirectoryName(Application.ExecutablePath), @"..\TransactionLogs\");
-					Directory.CreateDirectory(TransactionOutputPath);
-					transactionOutputPath = TransactionOutputPath;
+					Directory.CreateDirectory(outputPath);
+					transactionOutputPath = outputPath;
 				}
 				Trace.WriteLine("Transaction Output Path: "+transactionOutputPath);
 				return transactionOutputPath;

@@ -23,9 +23,9 @@ namespace PrireFen.Tools.Helper
         /// Every exception from the delegate is caught and dropped here, so a failing handler
         /// cannot end the pool thread.
         /// </summary>
-        private static void InvokeDelegate(object p)
+        private static void InvokeDelegate(object state)
         {
-            InvokeData invokeData = (InvokeData)p;
+            InvokeData invokeData = (InvokeData)state;
             try {
                 invokeData.MethodToInvoke.DynamicInvoke(invokeData.MethodArgs);
             } catch (TargetInvocationException ex ) {

@@ -25,13 +25,13 @@ namespace PrireFen.Tools.Xml
 
 		public void AddConverterToChain(string fromVersion_, string toVersion_, IMarshalXmlConverter converter_) 
 		{
-			ConverterChain cc = new ConverterChain();
-			cc.FromVersion = fromVersion_;
-			cc.ToVersion = toVersion_;
-			cc.Converter = converter_;
+			ConverterChain chain = new ConverterChain();
+			chain.FromVersion = fromVersion_;
+			chain.ToVersion = toVersion_;
+			chain.Converter = converter_;
 			// Hashtable.Add throws on a second converter from the same version, so each version
 			// has one path.
-			fromVersionsToConvertersList.Add(fromVersion_, cc);
+			fromVersionsToConvertersList.Add(fromVersion_, chain);
 		}
 		
 		public XmlDocument ConvertVersionToCurrent(string version_, XmlDocument doc_) 

@@ -167,8 +167,8 @@ namespace PrireFen.Tools.Xml
 				{
 					// The type is resolved when queued, so a bad assembly or type name surfaces
 					// here.
-					Type t = ReflectHelper.GetTypeFromAssembly(assembly_, type_);
-					serializersToConstruct.Add(key, t);
+					Type type = ReflectHelper.GetTypeFromAssembly(assembly_, type_);
+					serializersToConstruct.Add(key, type);
 				}
 			}
 		}
