@@ -98,7 +98,7 @@ namespace PrireFen.Tools.Basic
 		//=================================================================================
 		public static bool WaitEvent(ManualResetEvent Event)
 		{			
-			return WaitEvent(Event, -1);
+			return WaitEvent(Event, Timeout.Infinite);
 		}
 
 		/// <summary>
@@ -129,7 +129,7 @@ namespace PrireFen.Tools.Basic
 		//=================================================================================
 		public static int WaitAnyEvents(ManualResetEvent[] Events)
 		{
-			return WaitAnyEvents(Events, -1);
+			return WaitAnyEvents(Events, Timeout.Infinite);
 		}
 
 		/// <summary>
@@ -160,7 +160,7 @@ namespace PrireFen.Tools.Basic
 		//=================================================================================
 		public static bool WaitAllEvents(ManualResetEvent[] Events)
 		{
-			return WaitAllEvents(Events, -1);
+			return WaitAllEvents(Events, Timeout.Infinite);
 		}
 
 		/// <summary>

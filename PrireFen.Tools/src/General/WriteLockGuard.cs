@@ -20,7 +20,7 @@ namespace PrireFen.Tools.General {
 
 		public IDisposable Acquire() {
 			// -1 waits without a timeout.
-			TryAcquire( -1);
+			TryAcquire( Timeout.Infinite);
 			return this;
 		}
 

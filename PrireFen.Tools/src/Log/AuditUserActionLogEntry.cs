@@ -23,12 +23,12 @@ namespace PrireFen.Tools.Log
 		/// <summary>
 		/// additional log files every audit entry is written to
 		/// </summary>
-		private static string[] mTransactionLogFiles = new string[]{"__TRANSACTIONLOG__"};
+		private static string[] mTransactionLogFiles = new string[]{ConstFiles.TransactionLog};
 
 		/// <summary>
 		/// Constructor inherited from BaseLogEntry
 		/// </summary>
-		public AuditUserActionLogEntry (string inFunction, string inAction) : base ("__SYSTEMLOG__") 
+		public AuditUserActionLogEntry (string inFunction, string inAction) : base (ConstFiles.SystemLog) 
 		{
 			// PadRight only pads and never truncates. A name shorter than 40 characters is filled
 			// with spaces to exactly 40, and a longer name is kept whole. For example, "Login" (5

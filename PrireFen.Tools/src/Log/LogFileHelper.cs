@@ -457,7 +457,7 @@ namespace PrireFen.Tools.Log {
 		/// <summary>
 		/// The name to be used for general system logging.
 		/// </summary>
-		public static string SystemLogKey = "__SYSTEMLOG__";
+		public static string SystemLogKey = ConstFiles.SystemLog;
 
 	}
 }
