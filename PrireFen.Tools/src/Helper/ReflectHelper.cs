@@ -90,10 +90,9 @@ namespace PrireFen.Tools.Helper {
                         } catch (NullReferenceException nullRef) {
                             throw new System.IO.FileNotFoundException("AssemblyResolver cannot find the assembly with the specified path", strAssemblyName, nullRef);
                         } catch (Exception) {
-                            var strPath = dllFullName;
                             // This branch builds the path from dllFullName, so it only works when
                             // dllFullName was already set before the failure.
-                            var strAssemblyPath = dllFullName.Substring(0, strPath.LastIndexOfAny(new char[] {'/', '\\'}) + 1) + strAssemblyName + ".dll";
+                            var strAssemblyPath = dllFullName.Substring(0, dllFullName.LastIndexOfAny(new char[] {'/', '\\'}) + 1) + strAssemblyName + ".dll";
 
                             var asmName = AssemblyName.GetAssemblyName(strAssemblyPath);
                             asm = AppDomain.CurrentDomain.Load(asmName);

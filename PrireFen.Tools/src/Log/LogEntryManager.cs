@@ -49,8 +49,7 @@ namespace PrireFen.Tools.Log
             s_newLogs							= new Queue();
             m_loggedItems						= new ArrayList();
             m_currentItems						= new ArrayList();
-            int ItemCacheSize					= HashtableHelper.EstimatedBucketCount(1000);
-            s_ItemCache							= HashtableFactory.New(ItemCacheSize);
+            s_ItemCache							= HashtableFactory.New(HashtableHelper.EstimatedBucketCount(1000));
             defaultLogEntryManager				= new LogEntryManager();
 
             m_Thread							= new Thread(ManageLogFunc);

@@ -88,11 +88,11 @@ namespace PrireFen.Tools.Xml
 		/// Deserializes an opbject from a stream of its type.
 		/// </summary>
 		/// <param name="type_">The Type of the object we're deserializing.</param>
-		/// <param name="s_">The input stream to the serialized object.</param>
+		/// <param name="stream_">The input stream to the serialized object.</param>
 		/// <returns>The constructed object</returns>
-		public static object Deserialize(Type type_, Stream s_) 
+		public static object Deserialize(Type type_, Stream stream_) 
 		{
-			XmlTextReader reader = new XmlTextReader(s_);
+			XmlTextReader reader = new XmlTextReader(stream_);
 			// Null resolver keeps external DTDs and entities from being fetched while reading.
 			reader.XmlResolver = null;
 			return Deserialize(type_, reader);

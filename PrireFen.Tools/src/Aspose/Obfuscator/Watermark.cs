@@ -12,9 +12,9 @@ namespace Aspose.Obfuscator
 		/// <summary>
 		/// Keeps the given text, which is exposed and can be replaced through property a.
 		/// </summary>
-		public Watermark(string a)
+		public Watermark(string value)
 		{
-			text = a;
+			text = value;
 		}
 		
 		public virtual string  a
