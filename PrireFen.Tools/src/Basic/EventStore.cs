@@ -30,9 +30,9 @@ namespace PrireFen.Tools.Basic
 		public static bool WaitMainWindow()
 		{
 			// Blocks with no timeout until FireMainWindowComplete has been called.
-			bool hg = _MainWindowCompleteEvent.WaitOne();
+			bool signalled = _MainWindowCompleteEvent.WaitOne();
 			Trace.WriteLine(string.Format("WaitMainWindow3: {0}",DateTime.Now.ToLongTimeString()));
-			return hg;
+			return signalled;
 
 		}
 
@@ -98,7 +98,7 @@ namespace PrireFen.Tools.Basic
 		//=================================================================================
 		public static bool WaitEvent(ManualResetEvent Event)
 		{			
-			return WaitEvent(Event, -1);
+			return WaitEvent(Event, Timeout.Infinite);
 		}
 
 		/// <summary>
@@ -114,13 +114,11 @@ namespace PrireFen.Tools.Basic
 				// Any negative timeout counts as infinite here.
 				if (Timeout > -1) // Not infinite
 				{
-					bool Result = Event.WaitOne(Timeout,false);
-					return Result;
+					return Event.WaitOne(Timeout,false);
 				}
 				else
 				{
-					bool Result = Event.WaitOne();
-					return Result;
+					return Event.WaitOne();
 				}
 			}
 			else
@@ -131,7 +129,7 @@ namespace PrireFen.Tools.Basic
 		//=================================================================================
 		public static int WaitAnyEvents(ManualResetEvent[] Events)
 		{
-			return WaitAnyEvents(Events, -1);
+			return WaitAnyEvents(Events, Timeout.Infinite);
 		}
 
 		/// <summary>
@@ -145,26 +143,24 @@ namespace PrireFen.Tools.Basic
 			if ( Events == null )
 			{
 				// A null array reports the same value as a timeout, 258.
-				return (int)WaitHandle.WaitTimeout;
+				return WaitHandle.WaitTimeout;
 			}
 			else if (Timeout > -1) // Not infinite
 			{
 				// WaitAny returns the lowest index among events already signalled, not necessarily
 				// the first one set.
-				int Result = WaitHandle.WaitAny(Events, Timeout, false);
-				return Result;
+				return WaitHandle.WaitAny(Events, Timeout, false);
 			}
 			else
 			{
-				int Result = WaitHandle.WaitAny(Events);
-				return Result;
+				return WaitHandle.WaitAny(Events);
 			}
 		}
 
 		//=================================================================================
 		public static bool WaitAllEvents(ManualResetEvent[] Events)
 		{
-			return WaitAllEvents(Events, -1);
+			return WaitAllEvents(Events, Timeout.Infinite);
 		}
 
 		/// <summary>
@@ -182,13 +178,11 @@ namespace PrireFen.Tools.Basic
 			}
 			else if (Timeout > -1) // Not infinite
 			{
-				bool Result = WaitHandle.WaitAll(Events, Timeout, false);
-				return Result;
+				return WaitHandle.WaitAll(Events, Timeout, false);
 			}
 			else
 			{
-				bool Result = WaitHandle.WaitAll(Events);
-				return Result;
+				return WaitHandle.WaitAll(Events);
 			}
 		}
 

@@ -111,14 +111,14 @@ namespace PrireFen.Tools.Config
 
 			// The indexer reads without taking the Nodes lock and does not insert a default, so an
 			// unknown book leaves the store unchanged.
-			object o = Config["CONFIG", "USER SETTINGS", 
+			object stored = Config["CONFIG", "USER SETTINGS", 
 					  "CLOSINGBOOKNAMES", BookName];
 			// Only a stored boolean true counts. A string such as "true" read from a file fails
 			// true.Equals and returns false.
-			if (o == null)
+			if (stored == null)
 				return false;
 			else
-				return true.Equals(o);
+				return true.Equals(stored);
 		}
 
 		/// <summary>
@@ -191,9 +191,8 @@ namespace PrireFen.Tools.Config
 		{
 			// GetString writes "" into the store when the ISIN has no owner yet, so even a read
 			// creates the entry.
-			string CurrentOwner = Config.GetString("",
+			return Config.GetString("",
 				"CONFIG", "USER SETTINGS", "CURRENTCLOSINGOWNER", ISIN);
-			return CurrentOwner;
 		}
 
 		/// <summary>
@@ -256,9 +255,8 @@ namespace PrireFen.Tools.Config
 		/// <returns>current owner as string</returns>
 		public static string GetCurrentResearchOwner(string ISIN)
 		{
-			string CurrentOwner = Config.GetString("",
+			return Config.GetString("",
 				"CONFIG", "USER SETTINGS", "CURRENTRESEARCHOWNER", ISIN);
-			return CurrentOwner;
 		}
 
 		/// <summary>
@@ -399,9 +397,8 @@ namespace PrireFen.Tools.Config
 			else
 			{
 				// get the full database(book) name for this user
-				string Book = Config.GetString("",
+				return Config.GetString("",
 					"UserDetails", "DATABASES", "Transfer.Book.FullProcessingBook");
-				return Book;
 			}
         }
 
@@ -417,12 +414,12 @@ namespace PrireFen.Tools.Config
 				{
 					// The path is relative to the executable's folder, e.g.
 					// bin\..\TransactionLogs\, and is created on first access.
-					String TransactionOutputPath = String.Empty;
+					String outputPath = String.Empty;
 					// use the application path from running Payhub
-					TransactionOutputPath = Path.Combine(
+					outputPath = Path.Combine(
 						Path.GetDirectoryName(Application.ExecutablePath), @"..\TransactionLogs\");
-					Directory.CreateDirectory(TransactionOutputPath);
-					transactionOutputPath = TransactionOutputPath;
+					Directory.CreateDirectory(outputPath);
+					transactionOutputPath = outputPath;
 				}
 				Trace.WriteLine("Transaction Output Path: "+transactionOutputPath);
 				return transactionOutputPath;
@@ -471,7 +468,7 @@ namespace PrireFen.Tools.Config
 					String NTLogin = Config.GetString("", "UserDetails", "NTLOGIN");
 					String ConfigPath;
 					// use the application path from running Payhub
-					ConfigPath = ConfigPath = Path.Combine(
+					ConfigPath = Path.Combine(
 						Path.GetDirectoryName(Application.ExecutablePath), @"..\Config\");
 
 					Directory.CreateDirectory(ConfigPath);
@@ -683,14 +680,14 @@ namespace PrireFen.Tools.Config
 			// default.
 			lock (Config.Nodes.SyncRoot)
 			{
-				object o = Config.Nodes.GetValue(args);
-				bool b = Default;
-				if (o == null || !StringHelper.ConvertToBool(o, out b))
+				object stored = Config.Nodes.GetValue(args);
+				bool result = Default;
+				if (stored == null || !StringHelper.ConvertToBool(stored, out result))
 				{
 					Config.Nodes.AddValue(args, Default);
 					return Default;
 				}
-				return b;
+				return result;
 			}
 		}
 
@@ -704,14 +701,14 @@ namespace PrireFen.Tools.Config
 		{
 			lock (Config.Nodes.SyncRoot)
 			{
-				object o = Config.Nodes.GetValue(args);
-				int i = Default;
-				if (o == null || !StringHelper.ConvertToInt(o, out i))
+				object stored = Config.Nodes.GetValue(args);
+				int result = Default;
+				if (stored == null || !StringHelper.ConvertToInt(stored, out result))
 				{
 					Config.Nodes.AddValue(args, Default);
 					return Default;
 				}
-				return i;
+				return result;
 			}
 		}
 
@@ -725,14 +722,14 @@ namespace PrireFen.Tools.Config
 		{
 			lock (Config.Nodes.SyncRoot)
 			{
-				object o = Config.Nodes.GetValue(args);
-				double d = Default;
-				if (o == null || !StringHelper.ConvertToDouble(o, out d))
+				object stored = Config.Nodes.GetValue(args);
+				double result = Default;
+				if (stored == null || !StringHelper.ConvertToDouble(stored, out result))
 				{
 					Config.Nodes.AddValue(args, Default);
 					return Default;
 				}
-				return d;
+				return result;
 			}
 		}
 
@@ -746,14 +743,14 @@ namespace PrireFen.Tools.Config
 		{
 			lock (Config.Nodes.SyncRoot)
 			{
-				object o = Config.Nodes.GetValue(args);
-				DateTime dt = Default;
-				if (o == null || !StringHelper.ConvertToDateTime(o, out dt))
+				object stored = Config.Nodes.GetValue(args);
+				DateTime result = Default;
+				if (stored == null || !StringHelper.ConvertToDateTime(stored, out result))
 				{
 					Config.Nodes.AddValue(args, Default);
 					return Default;
 				}
-				return dt;
+				return result;
 			}
 		}
 
@@ -769,13 +766,13 @@ namespace PrireFen.Tools.Config
 			{
 				// Unlike the typed getters, any non-null value is accepted via ToString, so no
 				// conversion can fail here.
-				object o = Config.Nodes.GetValue(args);
-				if (o == null )
+				object stored = Config.Nodes.GetValue(args);
+				if (stored == null )
 				{
 					Config.Nodes.AddValue(args, Default);
 					return Default;
 				}
-				return o.ToString();
+				return stored.ToString();
 			}
 		}
 		
@@ -790,9 +787,7 @@ namespace PrireFen.Tools.Config
 			{
 				// Neither get nor set locks Nodes.SyncRoot. Compound updates must lock it
 				// themselves, as the owner methods do.
-				object o = Config.Nodes.GetValue(args);
-				
-				return o;
+				return Config.Nodes.GetValue(args);
 			} 
 			set
 			{
@@ -814,9 +809,7 @@ namespace PrireFen.Tools.Config
 				if (!UserList.ContainsKey(User))
 					UserList[User] = new User(User);
 
-				User objUser = (User)UserList[User];
-
-				return objUser;
+				return (User)UserList[User];
 			}
 		}
 
@@ -835,8 +828,7 @@ namespace PrireFen.Tools.Config
 
 				User objUser = (User)UserList[User];
 
-				string desc = objUser.Description;
-				return desc;
+				return objUser.Description;
 			}
 		}
 

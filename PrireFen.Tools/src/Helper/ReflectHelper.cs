@@ -87,13 +87,12 @@ namespace PrireFen.Tools.Helper {
                                     }
                                 }
                             }
-                        } catch (NullReferenceException ex1) {
-                            throw new System.IO.FileNotFoundException("AssemblyResolver cannot find the assembly with the specified path", strAssemblyName, ex1);
+                        } catch (NullReferenceException nullRef) {
+                            throw new System.IO.FileNotFoundException("AssemblyResolver cannot find the assembly with the specified path", strAssemblyName, nullRef);
                         } catch (Exception) {
-                            var strPath = dllFullName;
                             // This branch builds the path from dllFullName, so it only works when
                             // dllFullName was already set before the failure.
-                            var strAssemblyPath = dllFullName.Substring(0, strPath.LastIndexOfAny(new char[] {'/', '\\'}) + 1) + strAssemblyName + ".dll";
+                            var strAssemblyPath = dllFullName.Substring(0, dllFullName.LastIndexOfAny(new char[] {'/', '\\'}) + 1) + strAssemblyName + ".dll";
 
                             var asmName = AssemblyName.GetAssemblyName(strAssemblyPath);
                             asm = AppDomain.CurrentDomain.Load(asmName);
@@ -118,8 +117,7 @@ namespace PrireFen.Tools.Helper {
 
         public static Type GetTypeFromAssembly(string asmName_, string typeName_) {
             Assembly asm = GetAssemblyByName(asmName_);
-            Type objType = asm.GetType(typeName_);
-            return objType;
+            return asm.GetType(typeName_);
         }
 
         public static XmlDocument GetXmlDocumentFromAssembly(string asmName_, string docName_) {
@@ -146,21 +144,18 @@ namespace PrireFen.Tools.Helper {
             // public parameterless constructor.
             object objDummy = Activator.CreateInstance(objType);
             FieldInfo fieldInfo = objType.GetField(enumName_);
-            object objValue = fieldInfo.GetValue(objDummy);
-            return objValue;
+            return fieldInfo.GetValue(objDummy);
         }
 
         public static Stream GetStreamFromAssembly(string asmName_, string fileName_) {
             Assembly asm = GetAssemblyByName(asmName_);
-            Stream asmStream = GetStreamFromAssembly(asm, fileName_);
-            return asmStream;
+            return GetStreamFromAssembly(asm, fileName_);
         }
 
         public static Stream GetStreamFromAssembly(Assembly asm_, string fileName_) {
             // Resource names are the full manifest names, usually the default namespace plus the
             // file name, and an unknown name gives null.
-            Stream asmStream = asm_.GetManifestResourceStream(fileName_);
-            return asmStream;
+            return asm_.GetManifestResourceStream(fileName_);
         }
 
         // remove the assembly exe/dll file extension
@@ -168,7 +163,6 @@ namespace PrireFen.Tools.Helper {
             if (assemblyName_.ToLower().EndsWith(ASSEMBLY_EXE_EXTENSION)) {
                 return assemblyName_.Substring(0, assemblyName_.Length - ASSEMBLY_EXE_EXTENSION.Length);
             } else if (assemblyName_.ToLower().EndsWith(ASSEMBLY_DLL_EXTENSION)) {
-                string strAssemblyName = assemblyName_.Substring(0, assemblyName_.Length - ASSEMBLY_DLL_EXTENSION.Length);
                 return assemblyName_.Substring(0, assemblyName_.Length - ASSEMBLY_DLL_EXTENSION.Length);
             } else {
                 return assemblyName_;

@@ -23,12 +23,12 @@ namespace PrireFen.Tools.Log
 		/// <summary>
 		/// additional log files every audit entry is written to
 		/// </summary>
-		private static string[] mTransactionLogFiles = new string[]{"__TRANSACTIONLOG__"};
+		private static string[] mTransactionLogFiles = new string[]{ConstFiles.TransactionLog};
 
 		/// <summary>
 		/// Constructor inherited from BaseLogEntry
 		/// </summary>
-		public AuditUserActionLogEntry (string inFunction, string inAction) : base ("__SYSTEMLOG__") 
+		public AuditUserActionLogEntry (string inFunction, string inAction) : base (ConstFiles.SystemLog) 
 		{
 			// PadRight only pads and never truncates. A name shorter than 40 characters is filled
 			// with spaces to exactly 40, and a longer name is kept whole. For example, "Login" (5
@@ -54,8 +54,7 @@ namespace PrireFen.Tools.Log
 		/// </summary>
 		private static string ValueToString(object ob)
 		{
-			string result = ((ob == null) ? "(null)" : ob.ToString());
-			return result;
+			return (ob == null) ? "(null)" : ob.ToString();
 		}
 
 		#region AuditActionFVPairs
@@ -1941,8 +1940,7 @@ namespace PrireFen.Tools.Log
 			{ 
 				// Returns the padded function name, trailing spaces included. A comparison with an
 				// unpadded name only matches after trimming.
-				string result = mFunction;
-				return result;
+				return mFunction;
 			}
 		}
 		
@@ -1954,8 +1952,7 @@ namespace PrireFen.Tools.Log
 			get 
 			{
 				// Every audit entry reports Critical, whatever its function or action.
-				LogEntrySeverity result = LogEntrySeverity.Critical;
-				return result;		
+				return LogEntrySeverity.Critical;
 			}
 		}
 		
@@ -1969,8 +1966,7 @@ namespace PrireFen.Tools.Log
 				// Joins the padded function name and the action with a colon, so the padding sits
 				// before the colon. Example: "Login" and "[Id=7] " give "Login", then 35 spaces,
 				// then ":[Id=7] ". A null action leaves just the padded name and the colon.
-				string result = mFunction + ":" + mAction;
-				return result;
+				return mFunction + ":" + mAction;
 			}
 		}
 		
@@ -1982,8 +1978,7 @@ namespace PrireFen.Tools.Log
 			get
 			{ 
 				// Returns the same padded value as ShortDescription.
-				string result = mFunction;
-				return result;
+				return mFunction;
 			}
 		}
 
@@ -1997,22 +1992,22 @@ namespace PrireFen.Tools.Log
 		   // from _EntryDateTime, not from the moment of each write.
 		   if (_LogTextValue == string.Empty)
 			{
-				StringBuilder out1 = new StringBuilder();
+				StringBuilder line = new StringBuilder();
 				// The format gives a 24-hour time, then milliseconds after a colon rather than a
 				// dot, then a trailing space: 13 characters in all, e.g. 14:05:09:123 and a space.
 				// The line carries no date.
-				out1.Append(_EntryDateTime.ToString("HH:mm:ss:fff "));
+				line.Append(_EntryDateTime.ToString("HH:mm:ss:fff "));
 				// With the 40-character padding, the action starts at a fixed column. The time
 				// takes 13 characters, "[" is at position 14, the name fills positions 15 to 54,
 				// "]" is at 55, a space is at 56, and the action starts at 57. A name longer than
 				// 40 characters shifts the action right by the excess.
-				out1.Append("[" + mFunction + "]" + " ");
+				line.Append("[" + mFunction + "]" + " ");
 				// The action is appended with no separator of its own. Text built by
 				// AuditActionFVPairs already ends with a space, e.g. "[Id=7] ", so the written
 				// line ends with that space too. A null action appends nothing and leaves the line
 				// ending after "] ".
-				out1.Append(mAction); 
-				_LogTextValue = out1.ToString();
+				line.Append(mAction); 
+				_LogTextValue = line.ToString();
 			}			 
 			LogFileHelper.WriteLinePlain (LogFile, _LogTextValue, true);			
 		}

@@ -49,8 +49,7 @@ namespace PrireFen.Tools.Log
             s_newLogs							= new Queue();
             m_loggedItems						= new ArrayList();
             m_currentItems						= new ArrayList();
-            int ItemCacheSize					= HashtableHelper.EstimatedBucketCount(1000);
-            s_ItemCache							= HashtableFactory.New(ItemCacheSize);
+            s_ItemCache							= HashtableFactory.New(HashtableHelper.EstimatedBucketCount(1000));
             defaultLogEntryManager				= new LogEntryManager();
 
             m_Thread							= new Thread(ManageLogFunc);
@@ -157,12 +156,12 @@ namespace PrireFen.Tools.Log
                 {
                     for (int i = 0; i < Difference; ++i)
                     {
-                        ILogEntry temp = m_loggedItems[i] as ILogEntry;
+                        ILogEntry oldEntry = m_loggedItems[i] as ILogEntry;
 
-                        if (temp != null)
+                        if (oldEntry != null)
                         {
-                            s_ItemCache.Remove(temp.ID);
-                            temp.Dispose();							
+                            s_ItemCache.Remove(oldEntry.ID);
+                            oldEntry.Dispose();							
                         }
 
                         m_loggedItems[i] = null;
@@ -230,8 +229,7 @@ namespace PrireFen.Tools.Log
         #region Notification Methods
         static void ManageLogFunc()
         {
-            string strTheadName = "Log";
-            Thread.CurrentThread.Name = strTheadName;
+            Thread.CurrentThread.Name = "Log";
             Thread.CurrentThread.IsBackground = true;
             LogFileHelper.WriteLine(ConstFiles.SystemLog, "Started ManageLogFunc Thread");
             // The quit event is first so WaitAny returns its index 0 when quit and new entries are

@@ -88,15 +88,14 @@ namespace PrireFen.Tools.Xml
 		/// Deserializes an opbject from a stream of its type.
 		/// </summary>
 		/// <param name="type_">The Type of the object we're deserializing.</param>
-		/// <param name="s_">The input stream to the serialized object.</param>
+		/// <param name="stream_">The input stream to the serialized object.</param>
 		/// <returns>The constructed object</returns>
-		public static object Deserialize(Type type_, Stream s_) 
+		public static object Deserialize(Type type_, Stream stream_) 
 		{
-			XmlTextReader reader = new XmlTextReader(s_);
+			XmlTextReader reader = new XmlTextReader(stream_);
 			// Null resolver keeps external DTDs and entities from being fetched while reading.
 			reader.XmlResolver = null;
-			object o = Deserialize(type_, reader);
-			return o;
+			return Deserialize(type_, reader);
 		}
 
 		/// <summary>
@@ -113,7 +112,7 @@ namespace PrireFen.Tools.Xml
 				SerializerWrapper ser = new SerializerWrapper(pst);
 				// The result is discarded, so a root element that does not match still goes on to
 				// Deserialize.
-				bool b = ser.CanDeserialize(reader_);			
+				ser.CanDeserialize(reader_);			
 				return ser.Deserialize(reader_);			
 			} 
 			else 
@@ -308,8 +307,7 @@ namespace PrireFen.Tools.Xml
 			public override bool CanDeserialize(XmlReader xmlReader_) 
 			{				
 				// True only when the reader is at a start element named exactly RootName.
-				bool b = xmlReader_.IsStartElement(pre.RootName);
-				return b;
+				return xmlReader_.IsStartElement(pre.RootName);
 			}
 
 			/// <summary>
@@ -318,8 +316,7 @@ namespace PrireFen.Tools.Xml
 			/// <returns>Instance of the Xml reader class we're intercepting.</returns>
 			protected override XmlSerializationReader CreateReader() 
 			{
-				XmlSerializationReader reader = (XmlSerializationReader)System.Activator.CreateInstance(pre.RW.ReaderType);
-				return (XmlSerializationReader)reader;
+				return (XmlSerializationReader)System.Activator.CreateInstance(pre.RW.ReaderType);
 			}
 
 			/// <summary>
@@ -328,8 +325,7 @@ namespace PrireFen.Tools.Xml
 			/// <returns>Instance of the Xml writer class we're intercepting.</returns>
 			protected override XmlSerializationWriter CreateWriter() 
 			{
-				XmlSerializationWriter writer = (XmlSerializationWriter)System.Activator.CreateInstance(pre.RW.WriterType);
-				return writer;
+				return (XmlSerializationWriter)System.Activator.CreateInstance(pre.RW.WriterType);
 			}
 
 			/// <summary>
@@ -365,9 +361,9 @@ namespace PrireFen.Tools.Xml
 				if (notify != null)
 					notify.PreSerialization();
 
-				object[] o = new object[1];
-				o[0] = objectToSerialize_;
-				pre.RW.WriteMethod.Invoke(writer_, o);
+				object[] args = new object[1];
+				args[0] = objectToSerialize_;
+				pre.RW.WriteMethod.Invoke(writer_, args);
 
 				// Skipped if the write throws, leaving PostSerialization uncalled.
 				if (notify != null)
