@@ -1,5 +1,0 @@
-using System.Net.Sockets;
-
-namespace PrireFen.IxraVo
-{
-}
