@@ -20,12 +20,12 @@ namespace PrireFen.IxraVo
       {
          // Throws rather than returning null when the current thread has no loop, or has a loop
          // that is not a UI loop.
-         IxraVoLoopUIImpl ril = IxraVoLoopWithAffinityBase.GetLoop() as IxraVoLoopUIImpl;
-         if(ril == null)
+         IxraVoLoopUIImpl loop = IxraVoLoopWithAffinityBase.GetLoop() as IxraVoLoopUIImpl;
+         if(loop == null)
          {
             throw new IxraVoLoopNotFoundException("No UI loop is found in this thread");
          }
-         return ril;
+         return loop;
       }
 
       /// <summary>
@@ -36,8 +36,8 @@ namespace PrireFen.IxraVo
       {
          get
          {
-            IxraVoLoopUIImpl ril = IxraVoLoopWithAffinityBase.GetLoop() as IxraVoLoopUIImpl;
-            return ril != null;
+            IxraVoLoopUIImpl loop = IxraVoLoopWithAffinityBase.GetLoop() as IxraVoLoopUIImpl;
+            return loop != null;
          }
       }
 
@@ -243,8 +243,8 @@ namespace PrireFen.IxraVo
 
       public event IxraVoVoidObjectDelegate OnLoopExit
       {
-         add { TheExitHandler += value; }
-         remove { TheExitHandler -= value; }
+         add { m_exitHandler += value; }
+         remove { m_exitHandler -= value; }
       }
 
       public object CallbackAt(DateTime time_, IxraVoTimerDelegate cb_)
@@ -441,7 +441,7 @@ namespace PrireFen.IxraVo
       {
          // Copied to a local so an unsubscribe between the test and the call cannot leave it null.
          // Handlers receive null.
-         IxraVoVoidObjectDelegate cb = TheExitHandler;
+         IxraVoVoidObjectDelegate cb = m_exitHandler;
          if(cb != null)
          {
             cb(null);
@@ -462,14 +462,14 @@ namespace PrireFen.IxraVo
          public TimerEntry(
             ISynchronizeInvoke invoker_,
             long gap_,
-            bool continuus_,
+            bool continuous_,
             IxraVoTimerDelegate cb_,
             string tag_)
          {
             // gap_ must be above zero. Setting SynchronizingObject makes Elapsed run on the form's
             // thread, so callbacks run on the UI thread too.
             m_timer = new System.Timers.Timer(gap_);
-            m_continuing = continuus_;
+            m_continuing = continuous_;
             m_cb = cb_;
             m_tag = new IxraVoTimerEventArgs(new IxraVoID(tag_));
             m_timer . Elapsed += new System.Timers.ElapsedEventHandler(Event);
@@ -550,7 +550,7 @@ namespace PrireFen.IxraVo
       protected bool m_running;
       protected bool m_invisibleWindow = false;
       protected DoInvokeUserCall m_invokeUserCallDelegate = null;
-      private IxraVoVoidObjectDelegate TheExitHandler;
+      private IxraVoVoidObjectDelegate m_exitHandler;
 
    }
 

@@ -208,8 +208,8 @@ namespace PrireFen.IxraVo
 
       public event IxraVoConnectionLayerStateDelegate OnState
       {
-         add { TheStateHandler += value; }
-         remove { TheStateHandler -= value; }
+         add { m_stateHandler += value; }
+         remove { m_stateHandler -= value; }
       }
 
       IxraVoConnectionLayerStateEnum IIxraVoConnectionStatus . State
@@ -227,7 +227,7 @@ namespace PrireFen.IxraVo
       protected int m_count;
       protected IIxraVoIOPipe m_pipe;
       protected IIxraVoPlaybackHandler m_handler;
-      private IxraVoConnectionLayerStateDelegate TheStateHandler;
+      private IxraVoConnectionLayerStateDelegate m_stateHandler;
 
       //
       // Protected helper classes.

@@ -14,7 +14,7 @@ namespace PrireFen.IxraVo {
         protected IIxraVoLoop m_loop;
         protected bool m_started;
         protected AsyncCallback m_cb;
-        protected IxraVoVoidObjectDelegate m_SyncedAcceptNotifyDelegate;
+        protected IxraVoVoidObjectDelegate m_syncedAcceptNotifyDelegate;
         protected IxraVoID m_id;
              
         public event IxraVoAcceptDelegate OnAccept;
@@ -25,7 +25,7 @@ namespace PrireFen.IxraVo {
             m_address = address_;
             m_cb = new AsyncCallback(DoneAccept);
             m_id = id_;
-            m_SyncedAcceptNotifyDelegate = new IxraVoVoidObjectDelegate(SyncedAcceptNotify);
+            m_syncedAcceptNotifyDelegate = new IxraVoVoidObjectDelegate(SyncedAcceptNotify);
         }
 
         /// <summary>
@@ -78,7 +78,7 @@ namespace PrireFen.IxraVo {
 		        // Wrapping of the socket is left to SyncedAcceptNotify so the wrapper is created
 		        // on the loop side.
 		        if(m_loop.InvokeRequired) {
-			        m_loop.DispatchCallbackWithState(m_SyncedAcceptNotifyDelegate, socket_);
+			        m_loop.DispatchCallbackWithState(m_syncedAcceptNotifyDelegate, socket_);
 		        } else {
 			        IxraVoLayerConfig cfg = new IxraVoLayerConfig();
 			        cfg.IOPipe = new IxraVoSocket(socket_);
@@ -106,14 +106,14 @@ namespace PrireFen.IxraVo {
                 if(m_started) {
                     IxraVoSocket socket = (IxraVoSocket)res_.AsyncState;
                     try {
-                        Socket ns = socket.Socket.EndAccept(res_);
-                        AcceptNotify(ns);
+                        Socket acceptedSocket = socket.Socket.EndAccept(res_);
+                        AcceptNotify(acceptedSocket);
                     } finally {
                         socket.Socket.BeginAccept(m_cb, socket);
                     }
                 }
-            } catch(Exception ar) {
-                AcceptErrorNotify(ar);
+            } catch(Exception ex) {
+                AcceptErrorNotify(ex);
             }
         }
 
