@@ -126,9 +126,9 @@ public class IxraVoHttpProxy : IxraVoAbstractProxy
 	/// </summary>
 	protected override IAsyncResult BeginConnect(AsyncCallback cb_, object state_)
 	{
-		ConnectOperation se = new ConnectOperation(cb_, state_);
-		m_nextConnector.BeginConnect(m_doneConnect, se);
-		return se;
+		ConnectOperation op = new ConnectOperation(cb_, state_);
+		m_nextConnector.BeginConnect(m_doneConnect, op);
+		return op;
 	}
 
 	/// <summary>
@@ -151,34 +151,34 @@ public class IxraVoHttpProxy : IxraVoAbstractProxy
 
 	protected void DoneConnect(IAsyncResult res_)
 	{
-		ConnectOperation se = (ConnectOperation) res_.AsyncState;
+		ConnectOperation op = (ConnectOperation) res_.AsyncState;
 		try
 		{
-			se.m_endPoint    = m_nextConnector.EndConnect(res_);
-			m_proxyEndPoint     = se.m_endPoint;
+			op.m_endPoint    = m_nextConnector.EndConnect(res_);
+			m_proxyEndPoint     = op.m_endPoint;
 			string connMsg      = ConstructConnectionMsg();
 			byte[] bufferToSend = Encoding.ASCII.GetBytes(connMsg);
-			m_stream.BeginWrite(bufferToSend, 0, bufferToSend.Length, m_doneWrite, se);
+			m_stream.BeginWrite(bufferToSend, 0, bufferToSend.Length, m_doneWrite, op);
 		}
 		catch (Exception ex)
 		{
 			LastConnectSuccess = false;
-			se.Exception       = ex;
-			se.OperationDoneNotifyUser();
+			op.Exception       = ex;
+			op.OperationDoneNotifyUser();
 		}
 	}
 
 	protected override IIxraVoEndPoint EndConnect(IAsyncResult res_)
 	{
-		ConnectOperation se = (ConnectOperation) res_;
-		se.EndOperation();
+		ConnectOperation op = (ConnectOperation) res_;
+		op.EndOperation();
 		// Returns the target endpoint; the proxy's own endpoint is kept in m_proxyEndPoint.
 		return m_endPoint;
 	}
 
 	protected void DoneWrite(IAsyncResult res_)
 	{
-		ConnectOperation se = (ConnectOperation) res_.AsyncState;
+		ConnectOperation op = (ConnectOperation) res_.AsyncState;
 		try
 		{
 			m_stream.EndWrite(res_);
@@ -190,36 +190,36 @@ public class IxraVoHttpProxy : IxraVoAbstractProxy
 			// _startOffset holds the point from where the message starts on the buffer because we do not
 			// have a way of setting/resetting this attribute. _readOffset cannot be used for this because
 			// it gets changed during reads.
-			m_stream.BeginRead(m_initialReadBuffer.GetBytes(), m_initialReadBuffer.WriteOffset, m_readSize, m_doneRead, se);
+			m_stream.BeginRead(m_initialReadBuffer.GetBytes(), m_initialReadBuffer.WriteOffset, m_readSize, m_doneRead, op);
 		}
 		catch (Exception ex)
 		{
 			LastConnectSuccess = false;
-			se.Exception       = ex;
-			se.OperationDoneNotifyUser();
+			op.Exception       = ex;
+			op.OperationDoneNotifyUser();
 		}
 	}
 
 	protected void DoneRead(IAsyncResult res_)
 	{
-		ConnectOperation se = (ConnectOperation) res_.AsyncState;
+		ConnectOperation op = (ConnectOperation) res_.AsyncState;
 		try
 		{
 			int numBytesRead    = m_stream.EndRead(res_);
 			m_initialReadBuffer.BytesPutInBuffer(numBytesRead);
 			// ProcessResponse returns false after it has posted another read for more header bytes;
 			// the operation completes only on true.
-			if (ProcessResponse(se, numBytesRead))
+			if (ProcessResponse(op, numBytesRead))
 			{
 				m_initialReadBuffer.Clear();
-				se.OperationDoneNotifyUser();
+				op.OperationDoneNotifyUser();
 			}
 		}
 		catch (Exception ex)
 		{
 			LastConnectSuccess = false;
-			se.Exception       = ex;
-			se.OperationDoneNotifyUser();
+			op.Exception       = ex;
+			op.OperationDoneNotifyUser();
 		}
 	}
 

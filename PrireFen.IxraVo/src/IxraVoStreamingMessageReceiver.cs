@@ -75,14 +75,14 @@ public partial class IxraVoStreamingMessageReceiver : IxraVoAbstractLayer, IIxra
 	public IAsyncResult BeginRead(IIxraVoMessage message_,
 		AsyncCallback cb_, Object state_)
 	{
-		IxraVoStreamingMessageReceiverOperation se = new IxraVoStreamingMessageReceiverOperation(message_, cb_, state_);
+		IxraVoStreamingMessageReceiverOperation op = new IxraVoStreamingMessageReceiverOperation(message_, cb_, state_);
 
 		lock (m_readOpQueue)
 		{
-			m_readOpQueue.Enqueue(se);
+			m_readOpQueue.Enqueue(op);
 		}
 		AttemptADequeueRun();
-		return se;
+		return op;
 	}
 
 	/// <summary>
@@ -103,7 +103,7 @@ public partial class IxraVoStreamingMessageReceiver : IxraVoAbstractLayer, IIxra
 
 	protected void DoneRead(IAsyncResult res_)
 	{
-		IxraVoStreamingMessageReceiverOperation se = (IxraVoStreamingMessageReceiverOperation) res_.AsyncState;
+		IxraVoStreamingMessageReceiverOperation op = (IxraVoStreamingMessageReceiverOperation) res_.AsyncState;
 
 		try
 		{
@@ -113,43 +113,43 @@ public partial class IxraVoStreamingMessageReceiver : IxraVoAbstractLayer, IIxra
 			if (numBytesRead == 0)
 			{
 				NotifyDisconnectState();
-				NotifyError(se, new IxraVoBrokenPipeException(m_id, "IxraVoStreamingMessageReceiver read 0 bytes"));
+				NotifyError(op, new IxraVoBrokenPipeException(m_id, "IxraVoStreamingMessageReceiver read 0 bytes"));
 				return;
 			}
 
 			// m_numBytes records only the first chunk read for this operation, and EndRead returns
 			// it; later chunks do not change it.
-			if (se.m_numBytes == -1)
-				se.m_numBytes = numBytesRead;
+			if (op.m_numBytes == -1)
+				op.m_numBytes = numBytesRead;
 
 			m_buffer.BytesPutInBuffer(numBytesRead);
 
 			// DoEndRead returns false while the frame is still incomplete, so another read is
 			// posted into the buffer at its write offset.
-			if (!DoEndRead(se))
-				m_stream.BeginRead(m_buffer.GetBytes(), m_buffer.WriteOffset, IxraVoBoundedBuffer.ReadSize, m_doneRead, se);
+			if (!DoEndRead(op))
+				m_stream.BeginRead(m_buffer.GetBytes(), m_buffer.WriteOffset, IxraVoBoundedBuffer.ReadSize, m_doneRead, op);
 
 		}
 		catch (IxraVoProtocolException e)
 		{
-			NotifyError(se, e);
+			NotifyError(op, e);
 		}
 		catch (IxraVoBrokenPipeException ex)
 		{
 			NotifyDisconnectState();
-			NotifyError(se, ex);
+			NotifyError(op, ex);
 		}
 		catch (Exception ex)
 		{
-			NotifyError(se, ex);
+			NotifyError(op, ex);
 		}
 	}
 
 	public int EndRead(IAsyncResult res_)
 	{
-		IxraVoStreamingMessageReceiverOperation se = (IxraVoStreamingMessageReceiverOperation) res_;
-		se.EndOperation();
-		return se.m_numBytes; // holds IAsync's numBytesRead
+		IxraVoStreamingMessageReceiverOperation op = (IxraVoStreamingMessageReceiverOperation) res_;
+		op.EndOperation();
+		return op.m_numBytes; // holds IAsync's numBytesRead
 	}
 
 	/// <summary>
@@ -178,7 +178,7 @@ public partial class IxraVoStreamingMessageReceiver : IxraVoAbstractLayer, IIxra
 		if (Interlocked.CompareExchange(ref m_readingForMsgDone, 0, 1) != 1)
 			return;
 
-		IxraVoStreamingMessageReceiverOperation se;
+		IxraVoStreamingMessageReceiverOperation op;
 		lock (m_readOpQueue)
 		{
 			// Released under the queue lock, so a read enqueued meanwhile finds the flag free.
@@ -187,22 +187,22 @@ public partial class IxraVoStreamingMessageReceiver : IxraVoAbstractLayer, IIxra
 				Interlocked.Exchange(ref m_readingForMsgDone, 1);
 				return;
 			}
-			se = (IxraVoStreamingMessageReceiverOperation) m_readOpQueue.Dequeue();
+			op = (IxraVoStreamingMessageReceiverOperation) m_readOpQueue.Dequeue();
 		}
 
 		try
 		{
 			if (m_buffer.UnProcessedBytesSize > 0)
 			{
-				se.m_numBytes = m_buffer.UnProcessedBytesSize;
-				if (DoEndRead(se))
+				op.m_numBytes = m_buffer.UnProcessedBytesSize;
+				if (DoEndRead(op))
 					return;
 			}
-			m_stream.BeginRead(m_buffer.GetBytes(), m_buffer.WriteOffset, IxraVoBoundedBuffer.ReadSize, m_doneRead, se);
+			m_stream.BeginRead(m_buffer.GetBytes(), m_buffer.WriteOffset, IxraVoBoundedBuffer.ReadSize, m_doneRead, op);
 		}
 		catch (Exception ex)
 		{
-			NotifyError(se, ex);
+			NotifyError(op, ex);
 		}
 	}
 
