@@ -230,10 +230,9 @@ namespace PrireFen.IxraVo
 
         protected int GetNumWorkerThread()
 		{
-			int numWorkerThread, numIOCPthrea;
-			System.Threading.ThreadPool.GetAvailableThreads(out numWorkerThread, out numIOCPthrea);
-			int _numWorkerThread = numWorkerThread;
-			return _numWorkerThread;
+			int numWorkerThread, numIOCPThreads;
+			System.Threading.ThreadPool.GetAvailableThreads(out numWorkerThread, out numIOCPThreads);
+			return numWorkerThread;
 		}
 		
         public IAsyncResult BeginSendRequest(IIxraVoHttpRequest request_, AsyncCallback cb_, object state_)

@@ -91,18 +91,18 @@ namespace PrireFen.IxraVo
         private int IndexOfPort(string hostport_, out bool isUri_)
         {
             const string startUri = "://";
-            int indexOfURistart = hostport_.IndexOf(startUri);
+            int indexOfUriStart = hostport_.IndexOf(startUri);
             int index = -1;
-            if (indexOfURistart > 0)
+            if (indexOfUriStart > 0)
             {
                 isUri_ = true;
                 // Offset relative to the text after "://"; it is shifted back to a position in the
                 // full string below.
-                int result = hostport_.Substring(indexOfURistart+startUri.Length).LastIndexOf(":");
+                int result = hostport_.Substring(indexOfUriStart+startUri.Length).LastIndexOf(":");
 
                 // A result of 0 (a colon right after "://") is treated as no port.
                 if (result > 0)
-                    index = result + indexOfURistart + startUri.Length;
+                    index = result + indexOfUriStart + startUri.Length;
             }
             else
             {

@@ -27,15 +27,15 @@ namespace PrireFen.IxraVo
 
 		protected override void AssignLayer( IIxraVoLayer src_ )
 		{
-			IxraVoInitialReadStream source_ = (IxraVoInitialReadStream) src_;
-			m_pipe = source_.m_pipe;
+			IxraVoInitialReadStream source = (IxraVoInitialReadStream) src_;
+			m_pipe = source.m_pipe;
 			// The copy shares the pipe but does not own it.
 			m_ownPipe = false;
 			// SetInitialReadBuffer resets the position, so the source's offset and consumed flag
 			// must be copied after it.
-			SetInitialReadBuffer(source_.m_initialReadBuffer, 0, source_.m_initialReadBuffer.Length);
-			m_readOffset = source_.m_readOffset;
-			m_initialReadBufferConsumed = source_.m_initialReadBufferConsumed;
+			SetInitialReadBuffer(source.m_initialReadBuffer, 0, source.m_initialReadBuffer.Length);
+			m_readOffset = source.m_readOffset;
+			m_initialReadBufferConsumed = source.m_initialReadBufferConsumed;
 		}
 		
 		protected void Reset()
@@ -59,12 +59,12 @@ namespace PrireFen.IxraVo
 		{
 			get
 			{
-				bool initialReadBufferConsumed_;
+				bool consumed;
 				lock( this )
 				{
-					initialReadBufferConsumed_ = m_initialReadBufferConsumed;
+					consumed = m_initialReadBufferConsumed;
 				}
-				return initialReadBufferConsumed_;
+				return consumed;
 			}
 		}
 		
@@ -77,10 +77,10 @@ namespace PrireFen.IxraVo
 			{
 				// A read from memory completes at once through a dummy operation, and EndRead
 				// tells the two kinds apart by type.
-				IxraVoDummyIntAsyncOperation op_ = new IxraVoDummyIntAsyncOperation( cb_, state_ );
-				op_.Result = bytesToRead;
-				op_.Execute();
-				ar = op_;
+				IxraVoDummyIntAsyncOperation op = new IxraVoDummyIntAsyncOperation( cb_, state_ );
+				op.Result = bytesToRead;
+				op.Execute();
+				ar = op;
 			}
 			else
 			{
@@ -95,9 +95,9 @@ namespace PrireFen.IxraVo
 		/// pipe. With 10 held bytes, offset 6 and count 8, it copies 4 and marks the buffer
 		/// consumed.
 		/// </summary>
-		protected bool ConsumeInitialReadBufferAndDoRead(byte[] buffer_, int offset_, int count_, ref int bytesToRead)
+		protected bool ConsumeInitialReadBufferAndDoRead(byte[] buffer_, int offset_, int count_, ref int bytesToRead_)
 		{
-			bool readFromBase_ = false;
+			bool readFromBase = false;
 			lock( this )
 			{
 				// An empty held buffer has nothing to serve, so the read goes to the pipe.
@@ -106,15 +106,15 @@ namespace PrireFen.IxraVo
 
 					if (m_initialReadBuffer.Length - m_readOffset > count_)
 					{
-						bytesToRead = count_;
+						bytesToRead_ = count_;
 					}
 					else
 					{
-						bytesToRead = m_initialReadBuffer.Length - m_readOffset;
+						bytesToRead_ = m_initialReadBuffer.Length - m_readOffset;
 					}
 					
-					Array.Copy(m_initialReadBuffer, m_readOffset, buffer_, offset_, bytesToRead);
-					m_readOffset += bytesToRead;
+					Array.Copy(m_initialReadBuffer, m_readOffset, buffer_, offset_, bytesToRead_);
+					m_readOffset += bytesToRead_;
 					
 					if (m_readOffset == m_initialReadBuffer.Length)
 					{
@@ -124,10 +124,10 @@ namespace PrireFen.IxraVo
 				else
 				{
 					
-					readFromBase_ = true;
+					readFromBase = true;
 				}
 			}
-			return readFromBase_;		
+			return readFromBase;		
 		}
 		
 		public override int EndRead( IAsyncResult res_ )
@@ -135,9 +135,9 @@ namespace PrireFen.IxraVo
 			int result;
 			if(res_ is IxraVoDummyIntAsyncOperation)
 			{
-				IxraVoDummyIntAsyncOperation op_ = (IxraVoDummyIntAsyncOperation) res_;
-				op_.EndOperation();
-				result = op_.Result;
+				IxraVoDummyIntAsyncOperation op = (IxraVoDummyIntAsyncOperation) res_;
+				op.EndOperation();
+				result = op.Result;
 			}
 			else
 			{

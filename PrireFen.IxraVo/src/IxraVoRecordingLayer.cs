@@ -145,7 +145,7 @@ namespace PrireFen.IxraVo
         #region functions: specifics for recording layer
         public void SetupFile()
         {
-            string m_fileName;
+            string fileName;
             int i = 0;
 
             // first loop to get a valid file name that doesn't exist
@@ -154,15 +154,15 @@ namespace PrireFen.IxraVo
                 // The directory is prefixed as is, with no separator added, so it needs a trailing
                 // one. Names take the form <directory><id>.<n>.xml, with n counting up from 0 to
                 // the first unused name.
-                m_fileName = m_directory +
+                fileName = m_directory +
                     m_id + "." + i + ".xml";
-                if (!File.Exists(m_fileName))
+                if (!File.Exists(fileName))
                     break;
                 ++i; // If the file exists, we'll try the next one
             }
 
             //setup file
-            m_file = File.Open(m_fileName, System.IO.FileMode.Create);
+            m_file = File.Open(fileName, System.IO.FileMode.Create);
         }
         #endregion
         #region Implementation of IIxraVoConnector

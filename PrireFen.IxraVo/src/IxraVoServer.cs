@@ -67,11 +67,11 @@ namespace PrireFen.IxraVo
 		{
 			// Atomic increment, so accepts racing on several threads still get distinct numbers,
 			// starting at 1.
-			long c = Interlocked.Increment(ref m_counter);
+			long connectionNumber = Interlocked.Increment(ref m_counter);
 
 			// The connection ID is the server ID plus the counter, so each accepted connection
 			// gets a unique key in the table.
-			IxraVoID id = new IxraVoID(String.Format("{0} #{1}", m_id, c));
+			IxraVoID id = new IxraVoID(String.Format("{0} #{1}", m_id, connectionNumber));
 			
 			// A fresh user context is created for every connection, and it is never shared between
 			// connections.

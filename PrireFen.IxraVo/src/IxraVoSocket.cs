@@ -156,13 +156,11 @@ namespace PrireFen.IxraVo {
 		/// header is Description followed by " - System log " and today's date in the "dd MMM yyyy"
 		/// pattern.
 		/// </summary>
-		public static void OpenLogAppend(string FileName,string Description)
+		public static void OpenLogAppend(string fileName_,string description_)
 		{
-		    string nDescription = Description;    
-		    string nFileCreationDescription= String.Format("{0} - System log {1}", nDescription, DateTime.Now.ToString("dd MMM yyyy"));
-		    string nFileName = FileName;
+		    string fileCreationDescription= String.Format("{0} - System log {1}", description_, DateTime.Now.ToString("dd MMM yyyy"));
 		    
-			PrireFen.Tools.Log.LogFileHelper.OpenAppend(PrireFen.Tools.Log.LogFileHelper.LogFileType.PlainTextFile,nFileName,"__SYSTEMLOG__",string.Format("{0} - System log {1}", nDescription, DateTime.Now.ToString("dd MMM yyyy")),System.Text.Encoding.ASCII,false,false);
+			PrireFen.Tools.Log.LogFileHelper.OpenAppend(PrireFen.Tools.Log.LogFileHelper.LogFileType.PlainTextFile,fileName_,"__SYSTEMLOG__",fileCreationDescription,System.Text.Encoding.ASCII,false,false);
 		}	
 
 

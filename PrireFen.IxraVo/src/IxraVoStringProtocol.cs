@@ -51,9 +51,9 @@ namespace PrireFen.IxraVo
 
         public bool ProcessBuffer(IxraVoBuffer buffer_, IIxraVoMessage message_, out int byteCount_) { // throws IxraVoProtocolException {
 
-            int ds = buffer_.Size;
+            int bufferSize = buffer_.Size;
 
-            if (ds < ProtocolHeaderSize) {
+            if (bufferSize < ProtocolHeaderSize) {
                 byteCount_ = 0;
                 return false;
             }
@@ -71,7 +71,7 @@ namespace PrireFen.IxraVo
 
             try {
                 buffer_.EnsureCapacity(dataSize - (buffer_.WriteOffset - buffer_.ReadOffset));
-                if ((ds - ProtocolHeaderSize) >= dataSize) { // we have all we need
+                if ((bufferSize - ProtocolHeaderSize) >= dataSize) { // we have all we need
 
                     buffer_.Processed(ProtocolHeaderSize);
                     if (m_adopt) {
@@ -131,9 +131,9 @@ namespace PrireFen.IxraVo
             ms.GetBytes(out payload, out offset, out count);
             byte[] buffer = new byte[ProtocolHeaderSize + count];
 
-            byte[] h = AsBytes(count);
+            byte[] header = AsBytes(count);
 
-            Array.Copy(h, buffer, ProtocolHeaderSize);
+            Array.Copy(header, buffer, ProtocolHeaderSize);
             Array.Copy(payload, offset, buffer, ProtocolHeaderSize, count);
 
             return new IxraVoBuffer(buffer, buffer.Length);
@@ -147,10 +147,10 @@ namespace PrireFen.IxraVo
         ) {
 
             IxraVoStringMessage ms = (IxraVoStringMessage)message_;
-            byte[] b;
+            byte[] bytes;
             int offset, count;
-            ms.GetBytes(out b, out offset, out count);
-            content_ = new IxraVoBoundedBuffer(b, offset, count);
+            ms.GetBytes(out bytes, out offset, out count);
+            content_ = new IxraVoBoundedBuffer(bytes, offset, count);
 
             m_framer.PrepareForSend(ref content_, out prefix_, out suffix_);
         }

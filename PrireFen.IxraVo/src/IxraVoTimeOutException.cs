@@ -14,11 +14,11 @@ namespace PrireFen.IxraVo {
         /// </summary>
         public static int CalcTimeout(IxraVoID id_, DateTime finishTime_, string expMsg_) {
             // The cast truncates toward zero, so 0.9 ms left becomes 0 and throws.
-            int acutualTimeout = (int)(finishTime_ - DateTime.Now).TotalMilliseconds;
-            if (acutualTimeout <= 0.0) {
+            int actualTimeout = (int)(finishTime_ - DateTime.Now).TotalMilliseconds;
+            if (actualTimeout <= 0.0) {
                 throw new IxraVoTimeOutException(id_, expMsg_);
             }
-            return acutualTimeout;
+            return actualTimeout;
         } // CalcTimeout
     } // class IxraVoTimeOutException
 } // ns
