@@ -444,7 +444,7 @@ public class IxraVoHttpProxy : IxraVoAbstractProxy
 		return m_endPoint;
 	}
 
-	protected int m_readSize = 256;
+	protected int m_readSize = READ_SIZE;
 	protected const int READ_SIZE = 256;
 	/// <summary>
 	/// Microseconds, as Socket.Select expects.

@@ -44,8 +44,7 @@ namespace PrireFen.IxraVo {
     public int UnderlyingByteCount {
       get {
         // Adds 4 for the length prefix on the wire, so "abc" counts 7.
-        int byteCount = m_length + 4;
-        return byteCount;
+        return m_length + IxraVoStringProtocol.ProtocolHeaderSize;
       }
     }
 

@@ -13,7 +13,7 @@ namespace PrireFen.IxraVo {
       
       if ( msgLengthHint_ < 0 ) {
         // With fewer than 4 bytes nothing is updated and the call returns false.
-        if ( length_ >= 4 ) {
+        if ( length_ >= IxraVoStringProtocol.ProtocolHeaderSize ) {
           // Example: bytes 00 00 01 02 give 258.
           msgLength = ( ( buffer_[ start_ + 0 ] << 24 ) & 0xFF000000 ) | 
                       ( ( buffer_[ start_ + 1 ] << 16 ) & 0x00FF0000 ) | 
@@ -26,9 +26,9 @@ namespace PrireFen.IxraVo {
               "Message length prefix out of range: " + msgLength );
           }
 
-          msgStart_ = start_ + 4;
+          msgStart_ = start_ + IxraVoStringProtocol.ProtocolHeaderSize;
           msgLengthHint_ = ( int )msgLength;
-          msgCurrLength_ = length_ - 4;
+          msgCurrLength_ = length_ - IxraVoStringProtocol.ProtocolHeaderSize;
         }
 
       }else {
