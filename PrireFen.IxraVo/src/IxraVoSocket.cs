@@ -108,8 +108,7 @@ namespace PrireFen.IxraVo {
 			} catch (SocketException ex) {
 				throw new IxraVoBrokenPipeException(m_id, ex.Message, ex);
 			}
-			IAsyncResult ar = asyncOperation;
-			return ar;
+			return asyncOperation;
 		}
 
 		/// <summary>
@@ -171,8 +170,7 @@ namespace PrireFen.IxraVo {
 		public int EndRead(IAsyncResult res_) {
 			IxraVoIntAsyncOperation asyncOperation = (IxraVoIntAsyncOperation)res_;
 			asyncOperation.EndOperation();
-			int ret = asyncOperation.Result;
-			return ret;
+			return asyncOperation.Result;
 		}
 
 		/// <summary>
@@ -189,8 +187,7 @@ namespace PrireFen.IxraVo {
 			} catch (SocketException ex) {
 				throw new IxraVoBrokenPipeException(m_id, ex.Message, ex);
 			}
-			IAsyncResult ar = asyncOperation;
-			return ar;
+			return asyncOperation;
 		}
 
 		/// <summary>
@@ -290,8 +287,7 @@ namespace PrireFen.IxraVo {
 			if (IsClosed) {
 				throw new ObjectDisposedException("IxraVoSocket " + m_id);
 			}
-			IAsyncResult ar = m_socket.BeginConnect(remoteEP_.IPEndPoint, callback_, state_);
-			return ar;
+			return m_socket.BeginConnect(remoteEP_.IPEndPoint, callback_, state_);
 		}
 
 		public void EndConnect(IAsyncResult asyncResult_) {
@@ -347,26 +343,22 @@ namespace PrireFen.IxraVo {
 		}
 
 		public int Read(Byte[] buffer_, int offset_, int size_) {
-			int ret = m_socket.Receive(buffer_, offset_, size_, SocketFlags.None);
-			return ret;
+			return m_socket.Receive(buffer_, offset_, size_, SocketFlags.None);
 		}
 
 		/// <summary>
 		/// The accepted connection gets its own wrapper carrying the default ID.
 		/// </summary>
 		public IxraVoSocket Accept() {
-			IxraVoSocket ret = new IxraVoSocket(m_socket.Accept());
-			return ret;
+			return new IxraVoSocket(m_socket.Accept());
 		}
 
 		public IAsyncResult BeginAccept(AsyncCallback callback_, object state_) {
-			IAsyncResult ar = m_socket.BeginAccept(callback_, state_);
-			return ar;
+			return m_socket.BeginAccept(callback_, state_);
 		}
 
 		public IxraVoSocket EndAccept(IAsyncResult asyncResult_) {
-			IxraVoSocket ret = new IxraVoSocket(m_socket.EndAccept(asyncResult_));
-			return ret;
+			return new IxraVoSocket(m_socket.EndAccept(asyncResult_));
 		}
 
 		public void Bind(IxraVoTCPEndPoint localEP_) {
@@ -378,28 +370,24 @@ namespace PrireFen.IxraVo {
 		}
 
 		public Boolean Poll(int microSeconds_, SelectMode mode_) {
-			Boolean ret = m_socket.Poll(microSeconds_, mode_);
-			return ret;
+			return m_socket.Poll(microSeconds_, mode_);
 		}
 
 		public AddressFamily AddressFamily {
 			get {
-				AddressFamily ret = m_socket.AddressFamily;
-				return ret;
+				return m_socket.AddressFamily;
 			}
 		}
 
 		public int Available {
 			get {
-				int ret = m_socket.Available;
-				return ret;
+				return m_socket.Available;
 			}
 		}
 
 		public bool Blocking {
 			get {
-				bool ret = m_socket.Blocking;
-				return ret;
+				return m_socket.Blocking;
 			}
 			set {
 				m_socket.Blocking = value;
@@ -408,69 +396,58 @@ namespace PrireFen.IxraVo {
 
 		public bool Connected {
 			get {
-				bool ret = m_socket.Connected;
-				return ret;
+				return m_socket.Connected;
 			}
 		}
 
 		public IntPtr Handle {
 			get {
-				IntPtr ret = m_socket.Handle;
-				return ret;
+				return m_socket.Handle;
 			}
 		}
 
 		public EndPoint LocalEndPoint {
 			get {
-				EndPoint ret = m_socket.LocalEndPoint;
-				return ret;
+				return m_socket.LocalEndPoint;
 			}
 		}
 
 		public ProtocolType ProtocolType {
 			get {
-				ProtocolType ret = m_socket.ProtocolType;
-				return ret;
+				return m_socket.ProtocolType;
 			}
 		}
 
 		public EndPoint RemoteEndPoint {
 			get {
-				EndPoint ret = m_socket.RemoteEndPoint;
-				return ret;
+				return m_socket.RemoteEndPoint;
 			}
 		}
 
 		public SocketType SocketType {
 			get {
-				SocketType ret = m_socket.SocketType;
-				return ret;
+				return m_socket.SocketType;
 			}
 		}
 
 		public IAsyncResult BeginConnect(EndPoint remoteEP_, AsyncCallback callback_, object state_) {
-			IAsyncResult ar = m_socket.BeginConnect(remoteEP_, callback_, state_);
-			return ar;
+			return m_socket.BeginConnect(remoteEP_, callback_, state_);
 		}
 
 		public IAsyncResult BeginReceive(byte[] buffer_, int offset_, int size_, SocketFlags socketFlags_, AsyncCallback callback_, object state_) {
-			IAsyncResult ar = m_socket.BeginReceive(buffer_, offset_, size_, socketFlags_, callback_, state_);
-			return ar;
+			return m_socket.BeginReceive(buffer_, offset_, size_, socketFlags_, callback_, state_);
 		}
 
 		public IAsyncResult BeginReceiveFrom(byte[] buffer_, int offset_, int size_, SocketFlags socketFlags_, ref EndPoint remoteEP_, AsyncCallback callback_, object state_) {
-			IAsyncResult ar = m_socket.BeginReceiveFrom(buffer_, offset_, size_, socketFlags_, ref remoteEP_, callback_, state_);
-			return ar;
+			return m_socket.BeginReceiveFrom(buffer_, offset_, size_, socketFlags_, ref remoteEP_, callback_, state_);
 		}
 
 		public IAsyncResult BeginSend(byte[] buffer_, int offset_, int size_, SocketFlags socketFlags_, AsyncCallback callback_, object state_) {
-			IAsyncResult ar = m_socket.BeginSend(buffer_, offset_, size_, socketFlags_, callback_, state_);
-			return ar;
+			return m_socket.BeginSend(buffer_, offset_, size_, socketFlags_, callback_, state_);
 		}
 
 		public IAsyncResult BeginSendTo(byte[] buffer_, int offset_, int size_, SocketFlags socketFlags_, EndPoint remoteEP_, AsyncCallback callback_, object state_) {
-			IAsyncResult ar = m_socket.BeginSendTo(buffer_, offset_, size_, socketFlags_, remoteEP_, callback_, state_);
-			return ar;
+			return m_socket.BeginSendTo(buffer_, offset_, size_, socketFlags_, remoteEP_, callback_, state_);
 		}
 
 		public void Bind(EndPoint localEP_) {
@@ -482,33 +459,27 @@ namespace PrireFen.IxraVo {
 		}
 
 		public int EndReceive(IAsyncResult asyncResult_) {
-			int ret = m_socket.EndReceive(asyncResult_);
-			return ret;
+			return m_socket.EndReceive(asyncResult_);
 		}
 
 		public int EndReceiveFrom(IAsyncResult asyncResult_, ref EndPoint endPoint_) {
-			int ret = m_socket.EndReceiveFrom(asyncResult_, ref endPoint_);
-			return ret;
+			return m_socket.EndReceiveFrom(asyncResult_, ref endPoint_);
 		}
 
 		public int EndSend(IAsyncResult asyncResult_) {
-			int ret = m_socket.EndSend(asyncResult_);
-			return ret;
+			return m_socket.EndSend(asyncResult_);
 		}
 
 		public int EndSendTo(IAsyncResult asyncResult_) {
-			int ret = m_socket.EndSendTo(asyncResult_);
-			return ret;
+			return m_socket.EndSendTo(asyncResult_);
 		}
 
 		public object GetSocketOption(SocketOptionLevel optionLevel_, SocketOptionName optionName_) {
-			object ret = m_socket.GetSocketOption(optionLevel_, optionName_);
-			return ret;
+			return m_socket.GetSocketOption(optionLevel_, optionName_);
 		}
 
 		public byte[] GetSocketOption(SocketOptionLevel optionLevel_, SocketOptionName optionName_, int optionLength_) {
-			byte[] ret = m_socket.GetSocketOption(optionLevel_, optionName_, optionLength_);
-			return ret;
+			return m_socket.GetSocketOption(optionLevel_, optionName_, optionLength_);
 		}
 
 		public void GetSocketOption(SocketOptionLevel optionLevel_, SocketOptionName optionName_, byte[] optionValue_) {
@@ -516,88 +487,71 @@ namespace PrireFen.IxraVo {
 		}
 
 		public int IOControl(int ioControlCode_, byte[] optionInValue_, byte[] optionOutValue_) {
-			int ret = m_socket.IOControl(ioControlCode_, optionInValue_, optionOutValue_);
-			return ret;
+			return m_socket.IOControl(ioControlCode_, optionInValue_, optionOutValue_);
 		}
 
 		public int Receive(byte[] buffer_) {
-			int ret = m_socket.Receive(buffer_);
-			return ret;
+			return m_socket.Receive(buffer_);
 		}
 
 		public int Receive(byte[] buffer_, int offset_, int size_, SocketFlags socketFlags_) {
-			int ret = m_socket.Receive(buffer_, offset_, size_, socketFlags_);
-			return ret;
+			return m_socket.Receive(buffer_, offset_, size_, socketFlags_);
 		}
 
 		public int Receive(byte[] buffer_, int size_, SocketFlags socketFlags_) {
-			int ret = m_socket.Receive(buffer_, size_, socketFlags_);
-			return ret;
+			return m_socket.Receive(buffer_, size_, socketFlags_);
 		}
 
 		public int Receive(byte[] buffer_, SocketFlags socketFlags_) {
-			int ret = m_socket.Receive(buffer_, socketFlags_);
-			return ret;
+			return m_socket.Receive(buffer_, socketFlags_);
 		}
 
 		public int ReceiveFrom(byte[] buffer_, int offset_, int size_, SocketFlags socketFlags_, ref EndPoint remoteEP_) {
-			int ret = m_socket.ReceiveFrom(buffer_, offset_, size_, socketFlags_, ref remoteEP_);
-			return ret;
+			return m_socket.ReceiveFrom(buffer_, offset_, size_, socketFlags_, ref remoteEP_);
 		}
 
 		public int ReceiveFrom(byte[] buffer_, ref EndPoint remoteEP_) {
-			int ret = m_socket.ReceiveFrom(buffer_, ref remoteEP_);
-			return ret;
+			return m_socket.ReceiveFrom(buffer_, ref remoteEP_);
 		}
 
 		public int ReceiveFrom(byte[] buffer_, int size_, SocketFlags socketFlags_, ref EndPoint remoteEP_) {
-			int ret = m_socket.ReceiveFrom(buffer_, size_, socketFlags_, ref remoteEP_);
-			return ret;
+			return m_socket.ReceiveFrom(buffer_, size_, socketFlags_, ref remoteEP_);
 		}
 
 		public int ReceiveFrom(byte[] buffer_, SocketFlags socketFlags_, ref EndPoint remoteEP_) {
-			int ret = m_socket.ReceiveFrom(buffer_, socketFlags_, ref remoteEP_);
-			return ret;
+			return m_socket.ReceiveFrom(buffer_, socketFlags_, ref remoteEP_);
 		}
 
 		public int Send(byte[] buffer_) {
-			int ret = m_socket.Send(buffer_);
-			return ret;
+			return m_socket.Send(buffer_);
 		}
 
 		public int Send(byte[] buffer_, int offset_, int size_, SocketFlags socketFlags_) {
-			int ret = m_socket.Send(buffer_, offset_, size_, socketFlags_);
-			return ret;
+			return m_socket.Send(buffer_, offset_, size_, socketFlags_);
 		}
 
 		public int Send(byte[] buffer_, int size_, SocketFlags socketFlags_) {
-			int ret = m_socket.Send(buffer_, size_, socketFlags_);
-			return ret;
+			return m_socket.Send(buffer_, size_, socketFlags_);
 		}
 
 		public int Send(byte[] buffer_, SocketFlags socketFlags_) {
-			int ret = m_socket.Send(buffer_, socketFlags_);
-			return ret;
+			return m_socket.Send(buffer_, socketFlags_);
 		}
 
 		public int SendTo(byte[] buffer_, int offset_, int size_, SocketFlags socketFlags_, EndPoint remoteEP_) {
-			int ret = m_socket.SendTo(buffer_, offset_, size_, socketFlags_, remoteEP_);
-			return ret;
+			return m_socket.SendTo(buffer_, offset_, size_, socketFlags_, remoteEP_);
 		}
 
 		public int SendTo(byte[] buffer_, EndPoint remoteEP_) {
-			int ret = m_socket.SendTo(buffer_, remoteEP_);
-			return ret;
+			return m_socket.SendTo(buffer_, remoteEP_);
 		}
 
 		public int SendTo(byte[] buffer_, int size_, SocketFlags socketFlags_, EndPoint remoteEP_) {
-			int ret = m_socket.SendTo(buffer_, size_, socketFlags_, remoteEP_);
-			return ret;
+			return m_socket.SendTo(buffer_, size_, socketFlags_, remoteEP_);
 		}
 
 		public int SendTo(byte[] buffer_, SocketFlags socketFlags_, EndPoint remoteEP_) {
-			int ret = m_socket.SendTo(buffer_, socketFlags_, remoteEP_);
-			return ret;
+			return m_socket.SendTo(buffer_, socketFlags_, remoteEP_);
 		}
 
 		public void SetSocketOption(SocketOptionLevel optionLevel_, SocketOptionName optionName_, byte[] optionValue_) {
