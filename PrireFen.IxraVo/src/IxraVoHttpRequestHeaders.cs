@@ -53,9 +53,7 @@ namespace PrireFen.IxraVo {
       
         get {
         
-          string accept = m_accept;
-        
-          return accept;
+          return m_accept;
 
         }
         set {
@@ -70,9 +68,7 @@ namespace PrireFen.IxraVo {
       
         get {
         
-          string connection = m_connection;
-        
-          return connection;
+          return m_connection;
 
         }
         set {
@@ -87,9 +83,7 @@ namespace PrireFen.IxraVo {
       
         get {
         
-          long contentLength = m_contentLength;
-        
-          return contentLength;
+          return m_contentLength;
 
         }
         set {
@@ -104,9 +98,7 @@ namespace PrireFen.IxraVo {
       
         get {
         
-          string contentType = m_contentType;
-        
-          return contentType;
+          return m_contentType;
 
         }
         set {
@@ -121,9 +113,7 @@ namespace PrireFen.IxraVo {
       
         get {
         
-          string expect = m_expect;
-        
-          return expect;
+          return m_expect;
 
         }
         set {
@@ -138,9 +128,7 @@ namespace PrireFen.IxraVo {
       
         get {
         
-          DateTime ifModifiedSince = m_ifModifiedSince;
-        
-          return ifModifiedSince;
+          return m_ifModifiedSince;
 
         }
         set {
@@ -155,9 +143,7 @@ namespace PrireFen.IxraVo {
       
         get {
         
-          string referer = m_referer;
-        
-          return referer;
+          return m_referer;
 
         }
         set {
@@ -172,9 +158,7 @@ namespace PrireFen.IxraVo {
       
         get {
         
-          string transferEncoding = m_transferEncoding;
-        
-          return transferEncoding;
+          return m_transferEncoding;
 
         }
         set {
@@ -189,9 +173,7 @@ namespace PrireFen.IxraVo {
       
         get {
         
-          string userAgent = m_userAgent;
-        
-          return userAgent;
+          return m_userAgent;
 
         }
         set {
@@ -210,9 +192,7 @@ namespace PrireFen.IxraVo {
       
         get {
         
-          WebHeaderCollection headers = m_headers;
-        
-          return headers;
+          return m_headers;
 
         }
         set {

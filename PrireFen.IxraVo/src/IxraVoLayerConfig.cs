@@ -37,9 +37,7 @@ namespace PrireFen.IxraVo{
         // shared with the original.
         config.m_configs = (Hashtable)m_configs.Clone();
 
-        object cloneObj = config;
-
-        return cloneObj;
+        return config;
 
       }
       #endregion ICloneable
@@ -55,10 +53,7 @@ namespace PrireFen.IxraVo{
       
         get {
         
-          object config 
-            = m_configs[key_];
-
-          return config;
+          return m_configs[key_];
 
         }
 
@@ -78,9 +73,7 @@ namespace PrireFen.IxraVo{
       
         get {
         
-          object config = m_configs["MSDotNet.IxraVo.CallAs"];
-
-          return config;
+          return m_configs["MSDotNet.IxraVo.CallAs"];
 
         }
 
@@ -97,10 +90,7 @@ namespace PrireFen.IxraVo{
       
         get {
         
-          object config 
-            = m_configs["MSDotNet.IxraVo.UserContext"];
-
-          return config;
+          return m_configs["MSDotNet.IxraVo.UserContext"];
 
         }
 
@@ -150,10 +140,7 @@ namespace PrireFen.IxraVo{
 
         get {
 
-          IIxraVoLayer layer 
-            = (IIxraVoLayer)m_configs["MSDotNet.IxraVo.HeadOfChain"];
-
-          return layer;
+          return (IIxraVoLayer)m_configs["MSDotNet.IxraVo.HeadOfChain"];
 
         }
 
@@ -169,10 +156,7 @@ namespace PrireFen.IxraVo{
 
         get {
 
-          IIxraVoIOPipe pipe 
-            = (IIxraVoIOPipe)m_configs["MSDotNet.IxraVo.IOPipe"];
-
-          return pipe;
+          return (IIxraVoIOPipe)m_configs["MSDotNet.IxraVo.IOPipe"];
 
         }
 
@@ -199,9 +183,7 @@ namespace PrireFen.IxraVo{
           
           }
 
-          IxraVoAddressList addressList2 = addressList;
-
-          return addressList2;
+          return addressList;
 
         }
 
@@ -217,10 +199,7 @@ namespace PrireFen.IxraVo{
       
         get {
         
-          string sourceName 
-            = (string)m_configs["SourceName"];
-
-          return sourceName;
+          return (string)m_configs["SourceName"];
 
         }
 
@@ -240,9 +219,7 @@ namespace PrireFen.IxraVo{
       
         get {
         
-          Hashtable stream = m_configs;
-
-          return stream;
+          return m_configs;
         
         }
       

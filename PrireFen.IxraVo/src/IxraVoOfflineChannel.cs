@@ -19,10 +19,7 @@ namespace PrireFen.IxraVo {
     protected override IxraVoAbstractLayer    CloneAbstractLayer()
     {
 
-      IxraVoAbstractLayer layer
-        = new IxraVoOfflineChannel();
-
-      return layer;
+      return new IxraVoOfflineChannel();
 
     }
 
@@ -32,9 +29,7 @@ namespace PrireFen.IxraVo {
     { 
       get 
       { 
-        IIxraVoEndPoint endPoint 
-          = null;
-        return endPoint;
+        return null;
       } 
       set 
       { 
@@ -56,18 +51,13 @@ namespace PrireFen.IxraVo {
 
       ((IxraVoAsyncOperation) res_).EndOperation();
 
-      IIxraVoEndPoint endPoint_
-        = null;
-			
-      return endPoint_;
+      return null;
 
     }
 
     protected override IIxraVoEndPoint	SyncConnect(int timeOutMilliseconds_)	{
 
-      IIxraVoEndPoint endPoint = null;
-
-      return endPoint;
+      return null;
     }
 
     protected override void Close() { 

@@ -45,9 +45,7 @@ namespace PrireFen.IxraVo{
     /// carried over.
     /// </summary>
     public		override	object Clone() {
-      object layer = new IxraVoTapLayer();
-  		
-      return layer;
+      return new IxraVoTapLayer();
     }
     #endregion
 
@@ -66,10 +64,7 @@ namespace PrireFen.IxraVo{
     
       get {
       
-        IxraVoTapLayerOptionEnum op 
-          = m_tapOption;
-
-        return op;
+        return m_tapOption;
       
       }
       set {
@@ -87,10 +82,7 @@ namespace PrireFen.IxraVo{
       get {
       
         // The layer hands out itself, so all IO through the provider passes the tap.
-        IxraVoAbstractStream stream 
-          = (IxraVoAbstractStream) this;
-
-        return stream;
+        return (IxraVoAbstractStream) this;
 
       }
     }
@@ -111,10 +103,7 @@ namespace PrireFen.IxraVo{
       
       get {
       
-        IIxraVoEndPointSetup endPointSetup 
-          = m_endPointSetup;
-        
-        return endPointSetup;
+        return m_endPointSetup;
 
       }
 
@@ -174,10 +163,7 @@ namespace PrireFen.IxraVo{
         
       }
       
-      IAsyncResult result 
-        = m_stream.BeginWrite(buffer_, offset_, count_, cb_, state_);
-
-      return result;
+      return m_stream.BeginWrite(buffer_, offset_, count_, cb_, state_);
     }
 
     public    override    void     EndWrite(IAsyncResult res_) {
@@ -249,9 +235,7 @@ namespace PrireFen.IxraVo{
       // res_ must be the operation returned by this layer's BeginRead.
       operation.EndOperation();
 
-      int n = operation.m_result;
-
-      return n;
+      return operation.m_result;
     }
 
     public    override    void     Write(byte[] buffer_, int offset_, int count_) {
