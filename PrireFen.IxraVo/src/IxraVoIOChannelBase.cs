@@ -61,8 +61,7 @@ namespace PrireFen.IxraVo
         {
             get
             {
-                var ret = EndPoint;
-                return ret;
+                return EndPoint;
             }
             set { EndPoint = value; }
         }
@@ -75,8 +74,7 @@ namespace PrireFen.IxraVo
         bool IIxraVoEndPointList.MoveToNextEndPoint(IxraVoCyclingStatusEnum status_)
         {
             // Always false, because this channel has no further endpoint to cycle to.
-            var ret = false;
-            return ret;
+            return false;
         }
 
         // ReSharper disable once UnusedParameter.Global
@@ -95,15 +93,12 @@ namespace PrireFen.IxraVo
                 // Cleared so that the next Disconnect actually reaches the concrete layer.
                 m_disconnected = false;
             }
-            var ret = BeginConnect(cb_, state_);
-            return ret;
+            return BeginConnect(cb_, state_);
         }
 
         IIxraVoEndPoint IIxraVoConnector.EndConnect(IAsyncResult res_)
         {
-            var ret = EndConnect(res_);
-
-            return ret;
+            return EndConnect(res_);
         }
 
         IIxraVoEndPoint IIxraVoConnector.SyncConnect(int timeoutMilliseconds_)
@@ -118,8 +113,7 @@ namespace PrireFen.IxraVo
 
                 m_disconnected = false;
             }
-            var ret = SyncConnect(timeoutMilliseconds_);
-            return ret;
+            return SyncConnect(timeoutMilliseconds_);
         }
 
         void IIxraVoConnector.Close()

@@ -34,8 +34,7 @@ namespace PrireFen.IxraVo {
 
         public IIxraVoIOPipe IOPipe {
             get {
-                IIxraVoIOPipe pipe = m_pipe;
-                return pipe;
+                return m_pipe;
             }
             // Setting a new pipe first closes, and when owned disposes, the current one.
             set {
@@ -46,8 +45,7 @@ namespace PrireFen.IxraVo {
 
         public bool OwnPipe {
             get {
-                bool p = m_ownPipe;
-                return p;
+                return m_ownPipe;
             }
             set {
                 m_ownPipe = value;
@@ -63,8 +61,7 @@ namespace PrireFen.IxraVo {
 	        }
         }
         public override Object Clone() {
-            Object stream = new IxraVoIOStream(this);
-            return stream;
+            return new IxraVoIOStream(this);
         }
 
         protected override void ConfigureLayer(IxraVoLayerConfig config_) {
@@ -78,8 +75,7 @@ namespace PrireFen.IxraVo {
             if(null == m_pipe) {
                 throw new IxraVoPipeUninitializedException(m_id, "Cannot write. Pipe is uninitialized.");
             }
-            IAsyncResult res = m_pipe.BeginWrite(buffer_, offset_, count_, cb_, state_);
-            return res;
+            return m_pipe.BeginWrite(buffer_, offset_, count_, cb_, state_);
         }
 
         public override void EndWrite(IAsyncResult res_) {
@@ -90,13 +86,11 @@ namespace PrireFen.IxraVo {
             if(null == m_pipe) {
                 throw new IxraVoPipeUninitializedException(m_id, "Cannot read. Pipe is uninitialized.");
             }
-            IAsyncResult res = m_pipe.BeginRead(buffer_, offset_, count_, cb_, state_);
-            return res;
+            return m_pipe.BeginRead(buffer_, offset_, count_, cb_, state_);
         }
 
         public override int EndRead(IAsyncResult res_) {
-            Int32 a = m_pipe.EndRead(res_);
-            return a;
+            return m_pipe.EndRead(res_);
         }
 
         public override void Write(Byte[] buffer_, Int32 offset_, Int32 size_) {
@@ -112,8 +106,7 @@ namespace PrireFen.IxraVo {
                 throw new IxraVoPipeUninitializedException(m_id, "Cannot read. Pipe is uninitialized.");
             }
 	        // Blocks up to the stream's read timeout.
-	        Int32 rem = m_pipe.SyncRead(buffer_, offset_, size_, m_readTimeout);
-	        return rem;
+	        return m_pipe.SyncRead(buffer_, offset_, size_, m_readTimeout);
         }
     }
 }

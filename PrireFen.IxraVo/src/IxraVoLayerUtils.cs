@@ -25,16 +25,14 @@ namespace PrireFen.IxraVo {
 				layers_[i].NextLayer = layers_[i + 1];
 			}
 			ConfigureChain(config_, layers_);
-			IIxraVoLayer ret = layers_[0];
-			return ret;
+			return layers_[0];
 		}
 
 		public static IIxraVoLayer BuildChain(params IIxraVoLayer[] layers_) {
 			for (int i = 0; i < (layers_.Length - 1); ++i) {
 				layers_[i].NextLayer = layers_[i + 1];
 			}
-			IIxraVoLayer ret = layers_[0];
-			return ret;
+			return layers_[0];
 		}
 
 		/// <summary>
@@ -66,8 +64,7 @@ namespace PrireFen.IxraVo {
 		/// The 10 is only the initial list capacity; chains of any length are cloned.
 		/// </summary>
 		public static IIxraVoLayer CloneChain(IIxraVoLayer headLayer_, IxraVoLayerConfig config_) {
-			IIxraVoLayer ret = CloneChain(headLayer_, config_, 10);
-			return ret;
+			return CloneChain(headLayer_, config_, 10);
 		}
 
 		/// <summary>
@@ -81,8 +78,7 @@ namespace PrireFen.IxraVo {
 			}
 			IIxraVoLayer[] ary = (IIxraVoLayer[])layers.ToArray(typeof(IIxraVoLayer));
 			BuildAndConfigureChain(config_, ary);
-			IIxraVoLayer ret = ary[0];
-			return ret;
+			return ary[0];
 		}
 
 		/// <summary>

@@ -254,8 +254,7 @@ namespace PrireFen.IxraVo{
         /// <returns>A handle that can be used in CancelTimerCb().</returns>
         public object CallbackAt(DateTime time_, IxraVoTimerDelegate cb_)
         {
-            var ret = CallbackAt(time_, cb_, null);
-            return ret;
+            return CallbackAt(time_, cb_, null);
         }
         
         /// <summary>
@@ -270,8 +269,7 @@ namespace PrireFen.IxraVo{
         {
             // A time in the past gives a negative delay, which is already due and runs on the next
             // timer pass. Example: time_ two seconds ago gives a delay of -2000.
-            var ret = CallbackAfterDelay((long)(time_ - DateTime.Now).TotalMilliseconds, cb_, tag_);
-            return ret;
+            return CallbackAfterDelay((long)(time_ - DateTime.Now).TotalMilliseconds, cb_, tag_);
         }
         
         /// <summary>
@@ -283,8 +281,7 @@ namespace PrireFen.IxraVo{
         /// <returns>A handle that can be used in CancelTimerCb().</returns>
         public object CallbackAfterDelay(long delay_, IxraVoTimerDelegate cb_)
         {
-            var ret = CallbackAfterDelay(delay_, cb_, null);
-            return ret;
+            return CallbackAfterDelay(delay_, cb_, null);
         }
         
         /// <summary>
@@ -299,8 +296,7 @@ namespace PrireFen.IxraVo{
         {
             // Milliseconds since the file-time epoch. Period 0 marks a one-shot callback.
             var now = DateTime.Now.ToFileTime() / TICKS_IN_MILLISEC;
-            var ret = AddTimeout(now + delay_, 0, cb_, tag_);
-            return ret;
+            return AddTimeout(now + delay_, 0, cb_, tag_);
         }
 
         /// <summary>
@@ -312,8 +308,7 @@ namespace PrireFen.IxraVo{
         /// <returns>A handle that can be used in CancelTimerCb().</returns>
         public object CallbackRepeatedly(long delay_, IxraVoTimerDelegate cb_)
         {
-            var ret = CallbackRepeatedly(delay_, cb_, null);
-            return ret;
+            return CallbackRepeatedly(delay_, cb_, null);
         }
 
         /// <summary>
@@ -329,8 +324,7 @@ namespace PrireFen.IxraVo{
             // The first call comes one period after registration, then one every delay_ ms.
             // Example: delay_ 500 registered at T runs at T+500, T+1000, and so on.
             var now = DateTime.Now.ToFileTime() / TICKS_IN_MILLISEC;
-            var ret = AddTimeout(now + delay_, delay_, cb_, tag_);
-            return ret;
+            return AddTimeout(now + delay_, delay_, cb_, tag_);
         }
         
         /// <summary>
@@ -447,8 +441,7 @@ namespace PrireFen.IxraVo{
         /// </summary>
         public object Invoke(Delegate method_, params object[] args_)
         {
-            var ret = InvokeAndWait(new IxraVoInvokeAny(method_, args_));
-            return ret;
+            return InvokeAndWait(new IxraVoInvokeAny(method_, args_));
         }
 
         public void Invoke(IxraVoVoidVoidDelegate cb_)
@@ -474,8 +467,7 @@ namespace PrireFen.IxraVo{
                 call.Execute();
             }
 
-            var ret = call.WaitUntilDone();
-            return ret;
+            return call.WaitUntilDone();
         }
         
         /// <summary>
@@ -530,8 +522,7 @@ namespace PrireFen.IxraVo{
         
         protected int NextTimeout()
         {
-            var ret = NextScheduledNotification();
-            return ret;
+            return NextScheduledNotification();
         }
        
         /// <summary>

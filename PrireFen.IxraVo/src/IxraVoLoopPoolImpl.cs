@@ -81,31 +81,25 @@ namespace PrireFen.IxraVo {
 	        return t;
         }
         public object CallbackAt(DateTime time_, IxraVoTimerDelegate cb_) {
-            object o = CallbackAt(time_, cb_, null);
-            return o;
+            return CallbackAt(time_, cb_, null);
         }
         public object CallbackAt(DateTime time_, IxraVoTimerDelegate cb_, String tag_) {
             // A time in the past gives a delay of zero, so the callback runs at once.
-            object o = CallbackAfterDelay(Math.Max(0L, (Int64)(time_ - System.DateTime.Now).TotalMilliseconds), cb_, tag_);
-            return o;
+            return CallbackAfterDelay(Math.Max(0L, (Int64)(time_ - System.DateTime.Now).TotalMilliseconds), cb_, tag_);
         }
         public object CallbackAfterDelay(Int64 delay_, IxraVoTimerDelegate cb_) {
-            object o = CallbackAfterDelay(delay_, cb_, null);
-            return o;
+            return CallbackAfterDelay(delay_, cb_, null);
         }
         public object CallbackAfterDelay(Int64 delay_, IxraVoTimerDelegate cb_, String tag_) {
-            object o = AddTimeout(delay_, 0, cb_, tag_);
-            return o;
+            return AddTimeout(delay_, 0, cb_, tag_);
         }
         public object CallbackRepeatedly(Int64 delay_, IxraVoTimerDelegate cb_) {
-            object o = CallbackRepeatedly(delay_, cb_, null);
-            return o;
+            return CallbackRepeatedly(delay_, cb_, null);
         }
         public object CallbackRepeatedly(Int64 delay_, IxraVoTimerDelegate cb_, String tag_) {
             // The first run comes after one delay and later runs every delay; a zero delay makes
             // it one-shot, as period 0 means a single run.
-            object o = AddTimeout(delay_, delay_, cb_, tag_);
-            return o;
+            return AddTimeout(delay_, delay_, cb_, tag_);
         }
 
         public void SetCallbackTag(object id_, string tag_) {
@@ -118,8 +112,7 @@ namespace PrireFen.IxraVo {
 
         public bool InvokeRequired {
             get {
-                bool ret = false;
-                return ret;
+                return false;
             }
         }
         public void InvokeLater(IxraVoVoidVoidDelegate cb_) {
@@ -197,8 +190,7 @@ namespace PrireFen.IxraVo {
 
         public bool IsRunning {
             get {
-                bool ret = true;
-                return ret;
+                return true;
             }
         }
 

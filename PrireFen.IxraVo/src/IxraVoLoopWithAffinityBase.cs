@@ -23,15 +23,11 @@ public class IxraVoLoopWithAffinityBase : IDisposable {
     }
 	
     public Thread GetThread() {
-        Thread  result  = m_thread;
-
-        return result;
+        return m_thread;
     }
 
     protected static IIxraVoLoop GetLoop() {
-        IIxraVoLoop	result	= Thread.GetData(IxraVo_LOOP_SLOT) as IIxraVoLoop;
-
-        return result;
+        return Thread.GetData(IxraVo_LOOP_SLOT) as IIxraVoLoop;
     }
 
 	public void Dispose() {

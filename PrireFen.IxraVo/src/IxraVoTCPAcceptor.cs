@@ -128,15 +128,13 @@ namespace PrireFen.IxraVo {
 
         public IIxraVoLoop NetLoop {
             get {
-                IIxraVoLoop l = m_loop;
-                return l;
+                return m_loop;
             }
         }
 
         public IxraVoID ID {
             get {
-                IxraVoID l = m_id;
-                return l;
+                return m_id;
             }
         }
     }

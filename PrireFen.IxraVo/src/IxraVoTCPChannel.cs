@@ -21,8 +21,7 @@ namespace PrireFen.IxraVo
 
         protected override IxraVoAbstractLayer CloneAbstractLayer()
         {
-            IxraVoAbstractLayer layer = new IxraVoTCPChannel();
-            return layer;
+            return new IxraVoTCPChannel();
         }
 
         /// <summary>
@@ -72,8 +71,7 @@ namespace PrireFen.IxraVo
                     NewSocket();
                 }
                 m_socketUsed = true;
-                IxraVoSocket socket = m_socket;
-                return socket;
+                return m_socket;
             }
         }
 
@@ -83,8 +81,7 @@ namespace PrireFen.IxraVo
         {
             get
             {
-                IIxraVoEndPoint endPoint = m_endPoint;
-                return endPoint;
+                return m_endPoint;
             }
             set
             {
@@ -121,8 +118,7 @@ namespace PrireFen.IxraVo
         {
             PipeAsyncOperation op = (PipeAsyncOperation) res_;
             op.EndOperation();
-            IIxraVoEndPoint endPoint = m_endPoint;
-            return endPoint;
+            return m_endPoint;
         }
 
         protected override IIxraVoEndPoint SyncConnect(int timeOutMilliseconds_)
@@ -137,8 +133,7 @@ namespace PrireFen.IxraVo
                 socket.Close();
                 throw;
             }
-            IIxraVoEndPoint endPoint = m_endPoint;
-            return endPoint;
+            return m_endPoint;
         }
 
         protected override void Disconnect()
