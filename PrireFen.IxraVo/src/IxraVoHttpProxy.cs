@@ -108,8 +108,7 @@ public class IxraVoHttpProxy : IxraVoAbstractProxy
 	/// </summary>
 	protected override IxraVoAbstractLayer CloneAbstractLayer()
 	{
-		IxraVoAbstractLayer layer = new IxraVoHttpProxy(this);
-		return layer;
+		return new IxraVoHttpProxy(this);
 	}
 
 	public int ReadSize
@@ -145,8 +144,7 @@ public class IxraVoHttpProxy : IxraVoAbstractProxy
 		sb.Append("\r\n");
 		sb.Append("User-Agent: MSDotNet.IxraVo.IxraVoHttpProxy");
 		sb.Append("\r\n\r\n");
-		string connMsg = sb.ToString();
-		return connMsg;
+		return sb.ToString();
 	}
 
 	protected void DoneConnect(IAsyncResult res_)

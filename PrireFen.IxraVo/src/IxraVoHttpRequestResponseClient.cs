@@ -53,8 +53,7 @@ namespace PrireFen.IxraVo
 
         bool IIxraVoEndPointList.MoveToNextEndPoint(IxraVoCyclingStatusEnum status_)
         {
-            bool res = false;
-            return res;
+            return false;
         }
 
         void IIxraVoEndPointList.ResetEndPointList()
@@ -224,8 +223,7 @@ namespace PrireFen.IxraVo
 			res.AsyncWaitHandle.WaitOne(timeout_, false);
 			if (!res.IsCompleted)
 				throw new IxraVoTimeOutException(this.m_id, "IxraVoHttpRequestResponseClient SyncSendRequest timeout");
-			IIxraVoHttpResponse response = EndSendRequest(res);
-			return response;
+			return EndSendRequest(res);
         }
 
         protected int GetNumWorkerThread()
@@ -240,9 +238,7 @@ namespace PrireFen.IxraVo
             HttpRequestResponseOperation op = new HttpRequestResponseOperation(request_, cb_, state_);
 
             StartGetRequestStream(op);
-            IAsyncResult res = op;
-
-            return res;
+            return op;
         }
 
         private void StartGetRequestStream(object state_)

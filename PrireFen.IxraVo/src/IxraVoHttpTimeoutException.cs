@@ -21,8 +21,7 @@ namespace PrireFen.IxraVo
         /// </summary>
         public override string ToString()
         {
-            string msg = "[IxraVoHttpTimeoutException: msg = " + Message + "]";
-            return msg;
+            return "[IxraVoHttpTimeoutException: msg = " + Message + "]";
         }
     }
 }

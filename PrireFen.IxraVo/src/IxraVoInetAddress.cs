@@ -157,8 +157,7 @@ namespace PrireFen.IxraVo
         /// <returns>A copy of the IxraVoInetAddress object.</returns>
         public object Clone()
         {
-            object clone = new IxraVoInetAddress(this);
-            return clone;
+            return new IxraVoInetAddress(this);
         }
 
         #region Implementation of IIxraVoAddress
@@ -244,8 +243,7 @@ namespace PrireFen.IxraVo
         public IPEndPoint EndPoint(int index_)
         {
             // No bounds check here, unlike GetEndPoint; an out-of-range index throws.
-            IPEndPoint ep = new IPEndPoint(m_IPHostEntry.AddressList[index_],m_port);
-            return ep;
+            return new IPEndPoint(m_IPHostEntry.AddressList[index_],m_port);
         }
 
         #endregion

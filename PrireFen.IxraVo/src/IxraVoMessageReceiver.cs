@@ -54,8 +54,7 @@ namespace PrireFen.IxraVo
 		protected override IxraVoAbstractLayer CloneAbstractLayer()
 		{
 			// The clone shares the protocol, as the transmitter's clone does.
-			IxraVoAbstractLayer cloned = new IxraVoMessageReceiver(m_protocol);
-			return cloned;
+			return new IxraVoMessageReceiver(m_protocol);
 		}
 
 		protected override void ConfigureLayer(IxraVoLayerConfig config_)
@@ -67,8 +66,7 @@ namespace PrireFen.IxraVo
 		{
 			get
 			{
-				IIxraVoInboundProtocol protocol = m_protocol;
-				return protocol;
+				return m_protocol;
 			}
 			set
 			{
@@ -87,8 +85,7 @@ namespace PrireFen.IxraVo
 
 		public IIxraVoMessage CreateEmptyMessage()
 		{
-			IIxraVoMessage msg = m_protocol.GetNewMessage();
-			return msg;
+			return m_protocol.GetNewMessage();
 		}
 
 		/// <summary>
@@ -252,16 +249,14 @@ namespace PrireFen.IxraVo
 		{
 			ReadOperation op = (ReadOperation) ar_;
 			op.EndOperation();
-			int result = op.Result;
-			return result;
+			return op.Result;
 		}
 
 		public int SyncRead(IIxraVoMessage message_, int timeoutMilliSeconds_)
 		{
 			ReadOperation op = (ReadOperation) BeginRead(message_, null, null);
 			op.TryToEndOperation(timeoutMilliSeconds_);
-			int result = op.Result;
-			return result;
+			return op.Result;
 		}
 
 		protected void NotifyDisconnectState()

@@ -122,8 +122,7 @@ namespace PrireFen.IxraVo
 		{
 			// The clone shares the same protocol instance; queue, callbacks and send flag are
 			// fresh because the constructor calls Init again.
-			IxraVoAbstractLayer cloned = new IxraVoMessageTransmitter(m_protocol);
-			return cloned;
+			return new IxraVoMessageTransmitter(m_protocol);
         }
 
         #region Configured_LifeTime_Mehtods
@@ -149,8 +148,7 @@ namespace PrireFen.IxraVo
 		{
 			get
 			{
-                IIxraVoOutboundProtocol work = m_protocol;
-                return work;
+                return m_protocol;
             }
 			set 
 			{
@@ -525,8 +523,7 @@ namespace PrireFen.IxraVo
 			SendAsyncOperation sendOp = (SendAsyncOperation)ar_;
 			sendOp.EndOperation();
 			// Returns the size computed at BeginSend, not the number of bytes confirmed written.
-			int size = sendOp.m_totalSize;
-			return size;
+			return sendOp.m_totalSize;
 		}
 
 		/// <summary>
@@ -540,8 +537,7 @@ namespace PrireFen.IxraVo
 			SendAsyncOperation sendOp = (SendAsyncOperation)BeginSend( message_, null, null );
 			// The total size is returned even if the wait times out before the send completes.
 			sendOp.TryToEndOperation(timeoutMilliSeconds_);
-			int size = sendOp.m_totalSize;
-			return size;
+			return sendOp.m_totalSize;
         }
         #endregion
 

@@ -148,8 +148,7 @@ namespace PrireFen.IxraVo {
         /// event handlers.
         /// </summary>
         protected override IxraVoAbstractLayer CloneAbstractLayer() {
-            IxraVoAbstractLayer newDepLayer = new IxraVoMessageTransport();
-            return newDepLayer;
+            return new IxraVoMessageTransport();
         }
 
 
@@ -222,18 +221,15 @@ namespace PrireFen.IxraVo {
         //sending functions
 
         public IAsyncResult BeginSend(IIxraVoMessage message_, AsyncCallback cb_, object state_) {
-            IAsyncResult newAsyncResult = m_transmitter.BeginSend(message_, cb_, state_);
-            return newAsyncResult;
+            return m_transmitter.BeginSend(message_, cb_, state_);
         }
 
 
         public int EndSend(IAsyncResult res_) {
-            int returnSize = m_transmitter.EndSend(res_);
-            return returnSize;
+            return m_transmitter.EndSend(res_);
         }
         public int SyncSend(IIxraVoMessage message_, int timeoutMilliSeconds_) {
-            int returnSize = m_transmitter.SyncSend(message_, timeoutMilliSeconds_);
-            return returnSize;
+            return m_transmitter.SyncSend(message_, timeoutMilliSeconds_);
         }
 
         public void AsyncSend(IIxraVoMessage message_, object state_) {
@@ -277,8 +273,7 @@ namespace PrireFen.IxraVo {
                 throw new IxraVoTimeOutException(m_id, "SyncRead did not complete in the specified time");
             }
             EndRead(newOp);
-            int result = newOp.m_result;
-            return result;
+            return newOp.m_result;
         }
 
         public IAsyncResult BeginRead(IIxraVoMessage message_, AsyncCallback cb_, object state_) {
@@ -293,8 +288,7 @@ namespace PrireFen.IxraVo {
             ReadOperation op = (ReadOperation)res_;
             op.EndOperation();
 
-            int result = op.m_result;
-            return result;
+            return op.m_result;
         }
 
         protected void DoneRead(IAsyncResult res_) {
@@ -547,8 +541,7 @@ namespace PrireFen.IxraVo {
 
             public bool Cancelled {
                 get {
-                    bool returnValue = m_cancelled;
-                    return returnValue;
+                    return m_cancelled;
                 }
             }
             public void SignalDone() {
@@ -604,8 +597,7 @@ namespace PrireFen.IxraVo {
 
             public ReadOperation AcquireLock() {
                 Monitor.Enter(this);
-                ReadOperation returnValue = this;
-                return returnValue;
+                return this;
             }
             public void ReleaseLock() {
                 Monitor.Exit(this);

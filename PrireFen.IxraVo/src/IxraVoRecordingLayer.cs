@@ -105,8 +105,7 @@ namespace PrireFen.IxraVo
         protected override IxraVoAbstractLayer CloneAbstractLayer()
         {
             // The clone gets the same directory but no file, stream or queued data.
-            IxraVoAbstractLayer clone = new IxraVoRecordingLayer(m_directory);
-            return clone;
+            return new IxraVoRecordingLayer(m_directory);
         }
         #endregion
 
@@ -287,8 +286,7 @@ namespace PrireFen.IxraVo
             #region Implementation of ICloneable
             public override object Clone()
             {
-                object clone = new RecordingStream(m_parent);
-                return clone;
+                return new RecordingStream(m_parent);
             }
             #endregion
 
@@ -340,8 +338,7 @@ namespace PrireFen.IxraVo
             {
                 ReadAsyncResult res = (ReadAsyncResult)res_;
                 res.EndOperation();
-                int result = res.Result;
-                return result;
+                return res.Result;
             }
 
             public override void Write(byte[] buffer_, int offset_, int size_)

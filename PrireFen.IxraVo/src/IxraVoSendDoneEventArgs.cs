@@ -12,8 +12,7 @@ namespace PrireFen.IxraVo {
         }
         public Int32 Sent {
             get {
-                Int32 s = m_bytesSent;
-                return s;
+                return m_bytesSent;
             }
         }
     }

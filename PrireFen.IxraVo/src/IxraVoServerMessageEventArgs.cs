@@ -17,15 +17,13 @@ namespace PrireFen.IxraVo {
 
         public Object Source {
             get {
-                Object source = m_source;
-                return source;
+                return m_source;
             }
         }
 
         public IxraVoReadEventArgs ReadArgs {
             get {
-                IxraVoReadEventArgs readArgs = m_readArgs;
-                return readArgs;
+                return m_readArgs;
             }
         }
     }

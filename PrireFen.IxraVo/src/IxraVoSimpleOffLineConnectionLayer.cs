@@ -41,8 +41,7 @@ namespace PrireFen.IxraVo {
         /// </summary>
         IxraVoConnectionLayerStateEnum IIxraVoConnectionStatus.State {
             get {
-                IxraVoConnectionLayerStateEnum state = IxraVoConnectionLayerStateEnum.ESTABLISHED;
-                return state;
+                return IxraVoConnectionLayerStateEnum.ESTABLISHED;
             }
         }
 

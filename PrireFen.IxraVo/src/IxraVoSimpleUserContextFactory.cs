@@ -7,10 +7,7 @@ namespace PrireFen.IxraVo {
     /// </summary>
     public object Create() {
 
-      object context
-        = new object();
-
-      return context;
+      return new object();
 
     }
 

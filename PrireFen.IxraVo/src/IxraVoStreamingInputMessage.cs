@@ -93,8 +93,7 @@ namespace PrireFen.IxraVo {
     /// </returns>
     public IIxraVoTransportMessageContext MessageContext {
       get {
-        IIxraVoTransportMessageContext context = m_context;
-        return context;
+        return m_context;
       }
       set {
         m_context = value;

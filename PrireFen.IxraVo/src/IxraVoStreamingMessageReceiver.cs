@@ -26,8 +26,7 @@ public partial class IxraVoStreamingMessageReceiver : IxraVoAbstractLayer, IIxra
 
 	protected override IxraVoAbstractLayer CloneAbstractLayer()
 	{
-		IxraVoAbstractLayer layer = new IxraVoStreamingMessageReceiver(m_inspector);
-		return layer;
+		return new IxraVoStreamingMessageReceiver(m_inspector);
 	}
 
 	protected override void ConfigureLayer(IxraVoLayerConfig config_)
@@ -40,8 +39,7 @@ public partial class IxraVoStreamingMessageReceiver : IxraVoAbstractLayer, IIxra
 
 	public IIxraVoMessage CreateEmptyMessage()
 	{
-		IIxraVoMessage msg = new IxraVoStreamingInputMessage();
-		return msg;
+		return new IxraVoStreamingInputMessage();
 	}
 
 	[IxraVoLayerDependency]

@@ -79,21 +79,18 @@ namespace PrireFen.IxraVo {
     }
 
     public override string  ToString () {
-      string str = this.String;
-      return str;
+      return this.String;
     }
     
     public string String {
       get {
         // Always decodes as UTF-8, whatever encoding was used to build the message.
-        string str = Encoding.UTF8.GetString ( m_bytes, m_offset, m_length );
-        return str;
+        return Encoding.UTF8.GetString ( m_bytes, m_offset, m_length );
       }
     }
 
     public string GetString ( Encoding encoding_ ) {
-      string str = encoding_.GetString ( m_bytes, m_offset, m_length );
-      return str;
+      return encoding_.GetString ( m_bytes, m_offset, m_length );
     }
 
     /// <summary>
@@ -110,8 +107,7 @@ namespace PrireFen.IxraVo {
 
     public IIxraVoTransportMessageContext MessageContext {
       get {
-        IIxraVoTransportMessageContext context = m_context;
-        return context;
+        return m_context;
       }
       set {
         m_context = value;

@@ -106,8 +106,7 @@ namespace PrireFen.IxraVo
         }
 
         public IIxraVoMessage GetNewMessage() {
-            IIxraVoMessage nm = new IxraVoStringMessage();
-            return nm; 
+            return new IxraVoStringMessage();
         }
 
         public IIxraVoMessage ProcessBuffer(IxraVoBuffer buffer_, out int byteCount_) { // throws IxraVoProtocolException {

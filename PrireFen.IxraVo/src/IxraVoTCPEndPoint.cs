@@ -121,8 +121,7 @@ namespace PrireFen.IxraVo
         #region Operators and methods
         public object Clone()
         {
-            object clone = new IxraVoTCPEndPoint(this);
-            return clone;
+            return new IxraVoTCPEndPoint(this);
         }
         #endregion
     }
