@@ -12,7 +12,7 @@ namespace PrireFen.IxraVo {
 		/// exception.
 		/// </summary>
 		public IxraVoInvocationException(Exception inner_)
-			: base((IxraVoID)null, null, inner_) {
+			: base(null, null, inner_) {
 		}
 
 	}

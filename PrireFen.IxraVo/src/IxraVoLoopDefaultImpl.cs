@@ -660,7 +660,7 @@ namespace PrireFen.IxraVo{
 
             AddTimeout(cb);
 
-            return (object)cb;
+            return cb;
         }
         
         protected void AddTimeout(TimedCallback cb_)

@@ -260,7 +260,7 @@ namespace PrireFen.IxraVo
          // or less.
          return new TimerEntry(
             m_mainForm,
-            Math.Max(1L, (long) ((TimeSpan) (time_ - DateTime.Now)).TotalMilliseconds),
+            Math.Max(1L, (long) (time_ - DateTime.Now).TotalMilliseconds),
             false,
             cb_,
             tag_);

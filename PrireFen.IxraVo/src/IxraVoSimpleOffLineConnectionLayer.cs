@@ -17,8 +17,7 @@ namespace PrireFen.IxraVo {
 
         protected override IxraVoAbstractLayer CloneAbstractLayer() {
             // A clone gets a new connection from CreateNew rather than sharing this one.
-            IIxraVoLayer l = new IxraVoSimpleOffLineConnectionLayer(m_connection.CreateNew());
-            return (IxraVoAbstractLayer)l;
+            return new IxraVoSimpleOffLineConnectionLayer(m_connection.CreateNew());
         }
 
         protected override void ConfigureLayer(IxraVoLayerConfig config_) {

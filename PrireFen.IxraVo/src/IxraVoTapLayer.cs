@@ -82,7 +82,7 @@ namespace PrireFen.IxraVo{
       get {
       
         // The layer hands out itself, so all IO through the provider passes the tap.
-        return (IxraVoAbstractStream) this;
+        return this;
 
       }
     }
@@ -110,7 +110,7 @@ namespace PrireFen.IxraVo{
       set 
       {
       
-        m_endPointSetup = (IIxraVoEndPointSetup) value;
+        m_endPointSetup = value;
       
       }
 
@@ -184,7 +184,7 @@ namespace PrireFen.IxraVo{
       // The inner read completes into DoneRead with this layer's operation as state. Callers get
       // that operation, which is what EndRead expects. The inner IAsyncResult is not returned.
       m_stream.BeginRead(buffer_, offset_, count_,
-                        m_doneRead, (object) operation);
+                        m_doneRead, operation);
       
       return operation;
     
