@@ -115,11 +115,8 @@ namespace PrireFen.IxraVo{
           // The (object) cast compares by reference and bypasses any == overload on IxraVoID.
           // While unset, every read builds a new default ID that is not stored back, so two reads
           // give different instances.
-          IxraVoID idToUse 
-            = ((object)id == null) 
+          return ((object)id == null) 
             ? new IxraVoID("IxraVo_conn_id") : id;
-
-          return idToUse;
 
         }
 

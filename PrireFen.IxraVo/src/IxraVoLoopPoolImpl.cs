@@ -26,7 +26,6 @@ namespace PrireFen.IxraVo {
         /// publishes it fully.
         /// </summary>
         public static IxraVoLoopPoolImpl Instance() {
-	        IxraVoLoopPoolImpl ret;
 	        if(!m_created) {
                 lock (m_creationLock) {
                     if (!m_created) {
@@ -35,8 +34,7 @@ namespace PrireFen.IxraVo {
                     }
                 }
 	        }
-	        ret = IxraVoLoopPoolImpl.m_instance;
-	        return ret;
+	        return IxraVoLoopPoolImpl.m_instance;
         }
 
         #region IIxraVoLoop Members

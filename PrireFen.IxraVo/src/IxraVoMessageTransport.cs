@@ -570,24 +570,24 @@ namespace PrireFen.IxraVo {
             /// without a limit. Otherwise it is marked cancelled, and the read loop later skips it.
             /// </summary>
             public bool TryToComplete(int timeoutMilliSeconds_) {
-                bool actualOut;
+                bool completed;
                 if (AsyncWaitHandle.WaitOne(timeoutMilliSeconds_, true)) {
                     return true;
                 }
                 lock (this) {
                     if (m_isDone) {
                         //done is done, can't cancel
-                        actualOut = true;
+                        completed = true;
                     } else {
                         m_cancelled = true;
-                        actualOut = false;
+                        completed = false;
                     }
 
                 }
-                if (actualOut) {
+                if (completed) {
                     AsyncWaitHandle.WaitOne();
                 }
-                return actualOut;
+                return completed;
             }
 
             public void InvokeCallbacks() {

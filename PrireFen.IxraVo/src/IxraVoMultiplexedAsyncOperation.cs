@@ -37,10 +37,7 @@ namespace PrireFen.IxraVo
             if (Interlocked.Increment(ref m_addedOperations) > m_totalOperations)
                 throw new InvalidOperationException(
                     "Exceeded total number of operations");
-            ChildOperation result =
-                new ChildOperation(this, targetInstance_);
-
-            return result;
+            return new ChildOperation(this, targetInstance_);
         }
 
         internal void DoneOperation(Exception e_)
