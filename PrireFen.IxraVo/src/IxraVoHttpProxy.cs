@@ -185,8 +185,8 @@ public class IxraVoHttpProxy : IxraVoAbstractProxy
 			// that offset.
 			StartOffset = m_initialReadBuffer.ReadOffset;
 			// Nota Bene:
-			// _startOffset holds the point from where the message starts on the buffer because we do not
-			// have a way of setting/resetting this attribute. _readOffset cannot be used for this because
+			// m_startOffset holds the point from where the message starts on the buffer because we do not
+			// have a way of setting/resetting this attribute. ReadOffset cannot be used for this because
 			// it gets changed during reads.
 			m_stream.BeginRead(m_initialReadBuffer.GetBytes(), m_initialReadBuffer.WriteOffset, m_readSize, m_doneRead, op);
 		}

@@ -32,8 +32,6 @@ namespace PrireFen.IxraVo
 
         #region IIxraVoHttpRequest Members
 
-        #region IIxraVoHttpRequest Members
-
         public string Method
         {
             get
@@ -93,8 +91,6 @@ namespace PrireFen.IxraVo
                 CheckRelativePath(ref m_relativePath);
             }
         }
-        #endregion
-
         #endregion
     }
 }

@@ -125,7 +125,7 @@ namespace PrireFen.IxraVo
 			return new IxraVoMessageTransmitter(m_protocol);
         }
 
-        #region Configured_LifeTime_Mehtods
+        #region Configured_LifeTime_Methods
         /// <summary>
         /// Resets the send state and keeps the head of the layer chain
         /// </summary>
