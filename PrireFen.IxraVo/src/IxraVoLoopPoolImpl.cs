@@ -124,8 +124,8 @@ namespace PrireFen.IxraVo {
             ThreadPool.QueueUserWorkItem(m_wakeup, new IxraVoInvokeObject(cb_, state_));
         }
         protected void WakeupExecuteResponse(Object o_) {
-	        IIxraVoExecute e = (IIxraVoExecute)o_;
-	        e.Execute();
+	        IIxraVoExecute execute = (IIxraVoExecute)o_;
+	        execute.Execute();
         }
         /// <summary>
         /// These dispatchers run the delegate on the calling thread, and any exception is passed to

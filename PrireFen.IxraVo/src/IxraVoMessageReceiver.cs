@@ -261,10 +261,10 @@ namespace PrireFen.IxraVo
 
 		protected void NotifyDisconnectState()
 		{
-			IxraVoConnectionLayerStateDelegate e = m_onPipeBroken;
-			if (e != null)
+			IxraVoConnectionLayerStateDelegate handler = m_onPipeBroken;
+			if (handler != null)
 			{
-				e(m_callAs, new IxraVoConnectionLayerEventArgs(IxraVoConnectionLayerStateEnum.DISCONNECTED, m_id, m_headOfChain));
+				handler(m_callAs, new IxraVoConnectionLayerEventArgs(IxraVoConnectionLayerStateEnum.DISCONNECTED, m_id, m_headOfChain));
 			}
 		}
 

@@ -549,9 +549,9 @@ namespace PrireFen.IxraVo
 		{
 			// The delegate is copied first so a concurrent remove cannot null it between the check
 			// and the call.
-			IxraVoConnectionLayerStateDelegate e = m_onPipeBroken;
-			if (e!=null) 
-				e(m_callAs,new IxraVoConnectionLayerEventArgs(IxraVoConnectionLayerStateEnum.DISCONNECTED, m_id, m_headOfChain ));
+			IxraVoConnectionLayerStateDelegate handler = m_onPipeBroken;
+			if (handler!=null) 
+				handler(m_callAs,new IxraVoConnectionLayerEventArgs(IxraVoConnectionLayerStateEnum.DISCONNECTED, m_id, m_headOfChain ));
         }
         #endregion
     }
