@@ -53,8 +53,7 @@ namespace PrireFen.IxraVo
 
         bool IIxraVoEndPointList.MoveToNextEndPoint(IxraVoCyclingStatusEnum status_)
         {
-            bool res = false;
-            return res;
+            return false;
         }
 
         void IIxraVoEndPointList.ResetEndPointList()
@@ -224,16 +223,14 @@ namespace PrireFen.IxraVo
 			res.AsyncWaitHandle.WaitOne(timeout_, false);
 			if (!res.IsCompleted)
 				throw new IxraVoTimeOutException(this.m_id, "IxraVoHttpRequestResponseClient SyncSendRequest timeout");
-			IIxraVoHttpResponse response = EndSendRequest(res);
-			return response;
+			return EndSendRequest(res);
         }
 
         protected int GetNumWorkerThread()
 		{
-			int numWorkerThread, numIOCPthrea;
-			System.Threading.ThreadPool.GetAvailableThreads(out numWorkerThread, out numIOCPthrea);
-			int _numWorkerThread = numWorkerThread;
-			return _numWorkerThread;
+			int numWorkerThread, numIOCPThreads;
+			System.Threading.ThreadPool.GetAvailableThreads(out numWorkerThread, out numIOCPThreads);
+			return numWorkerThread;
 		}
 		
         public IAsyncResult BeginSendRequest(IIxraVoHttpRequest request_, AsyncCallback cb_, object state_)
@@ -241,9 +238,7 @@ namespace PrireFen.IxraVo
             HttpRequestResponseOperation op = new HttpRequestResponseOperation(request_, cb_, state_);
 
             StartGetRequestStream(op);
-            IAsyncResult res = op;
-
-            return res;
+            return op;
         }
 
         private void StartGetRequestStream(object state_)

@@ -122,11 +122,10 @@ namespace PrireFen.IxraVo
 		{
 			// The clone shares the same protocol instance; queue, callbacks and send flag are
 			// fresh because the constructor calls Init again.
-			IxraVoAbstractLayer cloned = new IxraVoMessageTransmitter(m_protocol);
-			return cloned;
+			return new IxraVoMessageTransmitter(m_protocol);
         }
 
-        #region Configured_LifeTime_Mehtods
+        #region Configured_LifeTime_Methods
         /// <summary>
         /// Resets the send state and keeps the head of the layer chain
         /// </summary>
@@ -149,8 +148,7 @@ namespace PrireFen.IxraVo
 		{
 			get
 			{
-                IIxraVoOutboundProtocol work = m_protocol;
-                return work;
+                return m_protocol;
             }
 			set 
 			{
@@ -525,8 +523,7 @@ namespace PrireFen.IxraVo
 			SendAsyncOperation sendOp = (SendAsyncOperation)ar_;
 			sendOp.EndOperation();
 			// Returns the size computed at BeginSend, not the number of bytes confirmed written.
-			int size = sendOp.m_totalSize;
-			return size;
+			return sendOp.m_totalSize;
 		}
 
 		/// <summary>
@@ -540,8 +537,7 @@ namespace PrireFen.IxraVo
 			SendAsyncOperation sendOp = (SendAsyncOperation)BeginSend( message_, null, null );
 			// The total size is returned even if the wait times out before the send completes.
 			sendOp.TryToEndOperation(timeoutMilliSeconds_);
-			int size = sendOp.m_totalSize;
-			return size;
+			return sendOp.m_totalSize;
         }
         #endregion
 
@@ -553,9 +549,9 @@ namespace PrireFen.IxraVo
 		{
 			// The delegate is copied first so a concurrent remove cannot null it between the check
 			// and the call.
-			IxraVoConnectionLayerStateDelegate e = m_onPipeBroken;
-			if (e!=null) 
-				e(m_callAs,new IxraVoConnectionLayerEventArgs(IxraVoConnectionLayerStateEnum.DISCONNECTED, m_id, m_headOfChain ));
+			IxraVoConnectionLayerStateDelegate handler = m_onPipeBroken;
+			if (handler!=null) 
+				handler(m_callAs,new IxraVoConnectionLayerEventArgs(IxraVoConnectionLayerStateEnum.DISCONNECTED, m_id, m_headOfChain ));
         }
         #endregion
     }

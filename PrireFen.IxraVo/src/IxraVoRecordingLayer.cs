@@ -105,8 +105,7 @@ namespace PrireFen.IxraVo
         protected override IxraVoAbstractLayer CloneAbstractLayer()
         {
             // The clone gets the same directory but no file, stream or queued data.
-            IxraVoAbstractLayer clone = new IxraVoRecordingLayer(m_directory);
-            return clone;
+            return new IxraVoRecordingLayer(m_directory);
         }
         #endregion
 
@@ -145,7 +144,7 @@ namespace PrireFen.IxraVo
         #region functions: specifics for recording layer
         public void SetupFile()
         {
-            string m_fileName;
+            string fileName;
             int i = 0;
 
             // first loop to get a valid file name that doesn't exist
@@ -154,15 +153,15 @@ namespace PrireFen.IxraVo
                 // The directory is prefixed as is, with no separator added, so it needs a trailing
                 // one. Names take the form <directory><id>.<n>.xml, with n counting up from 0 to
                 // the first unused name.
-                m_fileName = m_directory +
+                fileName = m_directory +
                     m_id + "." + i + ".xml";
-                if (!File.Exists(m_fileName))
+                if (!File.Exists(fileName))
                     break;
                 ++i; // If the file exists, we'll try the next one
             }
 
             //setup file
-            m_file = File.Open(m_fileName, System.IO.FileMode.Create);
+            m_file = File.Open(fileName, System.IO.FileMode.Create);
         }
         #endregion
         #region Implementation of IIxraVoConnector
@@ -287,8 +286,7 @@ namespace PrireFen.IxraVo
             #region Implementation of ICloneable
             public override object Clone()
             {
-                object clone = new RecordingStream(m_parent);
-                return clone;
+                return new RecordingStream(m_parent);
             }
             #endregion
 
@@ -340,8 +338,7 @@ namespace PrireFen.IxraVo
             {
                 ReadAsyncResult res = (ReadAsyncResult)res_;
                 res.EndOperation();
-                int result = res.Result;
-                return result;
+                return res.Result;
             }
 
             public override void Write(byte[] buffer_, int offset_, int size_)
