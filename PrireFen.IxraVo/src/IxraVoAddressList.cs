@@ -230,7 +230,7 @@ namespace PrireFen.IxraVo {
 		public class EndPointEntryIterator {
 			protected IxraVoAddressList m_addrList;
 			protected int m_currentIndex;
-			private Hashtable _AddrList_Entry_Iterator_ = new Hashtable();//address list entry iterator dictionary
+			private Hashtable m_entryIterators = new Hashtable();//address list entry iterator dictionary
 
 			/// <summary>
 			/// Construction
@@ -257,7 +257,7 @@ namespace PrireFen.IxraVo {
 			/// </summary>
 			public void Reset() {
 				m_currentIndex = 0;
-				foreach (EntryIterator host_entry in this._AddrList_Entry_Iterator_.Values)
+				foreach (EntryIterator host_entry in this.m_entryIterators.Values)
 					host_entry.ResetHostEntryIndex();
 			}
 
@@ -276,10 +276,10 @@ namespace PrireFen.IxraVo {
 						// Iterators are cached per Entry object, so each address resumes from its
 						// last endpoint on later calls, and Reset rewinds these cached iterators
 						// instead of dropping them.
-						host_entry_iterator = this._AddrList_Entry_Iterator_[entry] as EntryIterator;
+						host_entry_iterator = this.m_entryIterators[entry] as EntryIterator;
 						if (host_entry_iterator == null) {
 							host_entry_iterator = entry.GetAddressListEntryIterator();
-							this._AddrList_Entry_Iterator_[entry] = host_entry_iterator;
+							this.m_entryIterators[entry] = host_entry_iterator;
 						}
 						return host_entry_iterator;
 					}

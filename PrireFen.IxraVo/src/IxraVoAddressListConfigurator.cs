@@ -72,12 +72,12 @@ namespace PrireFen.IxraVo
                 }
             }
 			
-			int x=0;
+			int index=0;
 			foreach (IxraVoInetAddress inetAddr in addrs)
 			{
 				// Addresses are set from index 0 in document order; existing list entries beyond
 				// that count are left as they are.
-				addrList_.SetAddress(x++, inetAddr);
+				addrList_.SetAddress(index++, inetAddr);
 			}
         }
 	}

@@ -20,27 +20,27 @@ namespace PrireFen.IxraVo
             m_disconnected = false;
 
 
-            IxraVoLayerConfig clc = new IxraVoLayerConfig();
-            clc.ID = new IxraVoID(connName_);
+            IxraVoLayerConfig config = new IxraVoLayerConfig();
+            config.ID = new IxraVoID(connName_);
 
-            IIxraVoLayer hl = headLayer_;
+            IIxraVoLayer layer = headLayer_;
             ArrayList layers = new ArrayList();
 
-            while (hl != null) {
+            while (layer != null) {
 
-                IIxraVoLayer l = (IIxraVoLayer)((ICloneable)hl).Clone();
-                IIxraVoAddressList nw = l as IIxraVoAddressList;
-                if (nw != null) {
+                IIxraVoLayer clone = (IIxraVoLayer)layer.Clone();
+                IIxraVoAddressList addressList = clone as IIxraVoAddressList;
+                if (addressList != null) {
 
-                    IIxraVoAddress a = nw.Primary;
-                    nw.Clear();
-                    nw.Primary = a;
+                    IIxraVoAddress primary = addressList.Primary;
+                    addressList.Clear();
+                    addressList.Primary = primary;
                 }
-                layers.Add(l);
-                hl = hl.NextLayer;
+                layers.Add(clone);
+                layer = layer.NextLayer;
             }
 
-            m_headLayer = IxraVoLayerUtils.BuildAndConfigureChain(clc, (IIxraVoLayer[])layers.ToArray(typeof(IIxraVoLayer)));
+            m_headLayer = IxraVoLayerUtils.BuildAndConfigureChain(config, (IIxraVoLayer[])layers.ToArray(typeof(IIxraVoLayer)));
             m_connector = (IIxraVoConnector)m_headLayer.FindFirstImplementation(typeof(IIxraVoConnector));
             m_connStatus = (IIxraVoConnectionStatus)m_headLayer.FindFirstImplementation(typeof(IIxraVoConnectionStatus));
 
