@@ -89,7 +89,7 @@ namespace PrireFen.IxraVo
 			Dispose ( false );
 		}
 
-		protected void m_initAbstractConnection ( )
+		protected void InitAbstractConnection ( )
 		{
 			lock ( m_stateLock )
 			{
@@ -99,11 +99,11 @@ namespace PrireFen.IxraVo
 			}
 			// Listeners are notified after the lock is released, so OnState handlers never run
 			// while m_stateLock is held.
-			m_notifyState();
+			NotifyState();
 		}
 		
 		// Virtual method
-		protected virtual void m_notifyState () {
+		protected virtual void NotifyState () {
 			if ( OnState != null )
 			{
 				// The sender is CallAs, not this connection. It is null unless CallAs has been
