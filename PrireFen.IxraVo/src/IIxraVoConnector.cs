@@ -3,7 +3,7 @@ namespace PrireFen.IxraVo
 {
 	public interface IIxraVoConnector
 	{
-		IAsyncResult BeginConnect (AsyncCallback cb_, object o_);
+		IAsyncResult BeginConnect (AsyncCallback cb_, object state_);
 		/// <summary>
 		/// Returns the end point that was actually connected, which matters when there are several
 		/// candidates.

@@ -1424,15 +1424,15 @@ namespace PrireFen.IxraVo
 		/// <summary>
 		/// Synchronized tap notification to client
 		/// </summary>
-		/// <param name="o_"></param>
-		protected void SyncedTapNotify( object o_ )
+		/// <param name="state_"></param>
+		protected void SyncedTapNotify( object state_ )
 		{
 			// The delegate is copied to a local so that a subscriber removed between the null
 			// check and the call cannot cause a NullReferenceException.
 			IxraVoTapDelegate tapDel = m_onTap;
 			if( null != tapDel )
 			{
-				tapDel( m_callAs, (IxraVoTapEventArgs) o_ );
+				tapDel( m_callAs, (IxraVoTapEventArgs) state_ );
 			}
 		}
 
@@ -1479,13 +1479,13 @@ namespace PrireFen.IxraVo
 		/// <summary>
 		/// Synchronized function for client notification of an error.
 		/// </summary>
-		/// <param name="o_"></param>
-		protected void SyncedErrorNotify( object o_ )
+		/// <param name="state_"></param>
+		protected void SyncedErrorNotify( object state_ )
 		{
 			IxraVoErrorDelegate errDel = m_onError;
 			if( null != errDel )
 			{
-				errDel( m_callAs, (IxraVoErrorEventArgs)o_ );
+				errDel( m_callAs, (IxraVoErrorEventArgs)state_ );
 			}
 		}
 
@@ -1514,13 +1514,13 @@ namespace PrireFen.IxraVo
 		/// Synchronized read done event for application performance
 		/// monitoring.
 		/// </summary>
-		/// <param name="o_"></param>
-		protected void SyncedReadNotify( object o_ )
+		/// <param name="state_"></param>
+		protected void SyncedReadNotify( object state_ )
 		{
 			IxraVoReadDelegate readDel = m_onRead;
 			if( null != readDel )
 			{
-				readDel( m_callAs, (IxraVoReadEventArgs) o_ );
+				readDel( m_callAs, (IxraVoReadEventArgs) state_ );
 			}
 		}
 
@@ -1561,13 +1561,13 @@ namespace PrireFen.IxraVo
 		/// <summary>
 		/// Synchronized connect function to call client.
 		/// </summary>
-		/// <param name="o_"></param>
-		protected void SyncedConnectNotify( object o_ )
+		/// <param name="state_"></param>
+		protected void SyncedConnectNotify( object state_ )
 		{
 			IxraVoConnectDelegate connDel = m_onConnect;
 			if( null != connDel )
 			{
-				connDel( m_callAs, new IxraVoConnectEventArgs( m_id, o_ ) );
+				connDel( m_callAs, new IxraVoConnectEventArgs( m_id, state_ ) );
 			}
 		}
 
@@ -1670,12 +1670,12 @@ namespace PrireFen.IxraVo
 			}
 		}
 
-		protected void SyncedRetryNotify( object o_ )
+		protected void SyncedRetryNotify( object state_ )
 		{
 			IxraVoRetryDelegate retryDel = m_onRetry;
 			if( null != retryDel )
 			{
-				retryDel( m_callAs, (IxraVoRetryEventArgs)o_ );
+				retryDel( m_callAs, (IxraVoRetryEventArgs)state_ );
 			}
 		}
 
@@ -1684,17 +1684,17 @@ namespace PrireFen.IxraVo
 			m_loop.DispatchCallbackWithState( m_syncedRetryNotify, new IxraVoRetryEventArgs( m_id ) );
 		}
 
-		protected void DisconnectNotify( object o_ )
+		protected void DisconnectNotify( object state_ )
 		{
-				m_loop.DispatchCallbackWithState( m_syncedDisconnectNotify, o_ );
+				m_loop.DispatchCallbackWithState( m_syncedDisconnectNotify, state_ );
 		}
 
-		protected void SyncedDisconnectNotify( object o_ )
+		protected void SyncedDisconnectNotify( object state_ )
 		{
 			IxraVoDisconnectDelegate disDel = m_onDisconnect;
 			if( null != disDel )
 			{
-				disDel( m_callAs, new IxraVoDisconnectEventArgs( m_id, o_ ) );
+				disDel( m_callAs, new IxraVoDisconnectEventArgs( m_id, state_ ) );
 			}
 		}
 

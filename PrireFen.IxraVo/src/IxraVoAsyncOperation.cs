@@ -5,7 +5,7 @@ namespace PrireFen.IxraVo
 {
     public class IxraVoAsyncOperation : IAsyncResult
     {
-        protected object m_o;
+        protected object m_asyncState;
         protected AsyncCallback m_userCallback;
         protected EState m_state;
         protected ManualResetEvent m_waitHandle;
@@ -21,16 +21,16 @@ namespace PrireFen.IxraVo
         }
         #endregion
 
-        public IxraVoAsyncOperation(IIxraVoLoop invoker_, AsyncCallback userCallback_, object o_)
+        public IxraVoAsyncOperation(IIxraVoLoop invoker_, AsyncCallback userCallback_, object state_)
         {
             m_invoker = invoker_;
             m_userCallback = userCallback_;
-            m_o = o_;
+            m_asyncState = state_;
             m_state = EState.START;
             Reset();
         }
 
-        public IxraVoAsyncOperation(AsyncCallback userCallback_, object o_) : this(IxraVoLoopPoolImpl.Instance(), userCallback_, o_)
+        public IxraVoAsyncOperation(AsyncCallback userCallback_, object state_) : this(IxraVoLoopPoolImpl.Instance(), userCallback_, state_)
         {
         }
 
@@ -155,7 +155,7 @@ namespace PrireFen.IxraVo
         {
             get
             {
-                return m_o;
+                return m_asyncState;
             }
         }
 

@@ -19,9 +19,9 @@ namespace PrireFen.IxraVo{
         /// <summary>
         /// All state and completion handling are delegated to the wrapped IxraVoAsyncOperation.
         /// </summary>
-        public IxraVoCompositeAsyncOperation(IIxraVoLoop invoker_, AsyncCallback userCallback_, Object o_) 
+        public IxraVoCompositeAsyncOperation(IIxraVoLoop invoker_, AsyncCallback userCallback_, Object state_) 
         {
-            m_impl = new IxraVoAsyncOperation(invoker_, userCallback_, o_);
+            m_impl = new IxraVoAsyncOperation(invoker_, userCallback_, state_);
         }
 
         public void EndOperation()
