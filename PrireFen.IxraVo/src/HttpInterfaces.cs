@@ -43,8 +43,8 @@ namespace PrireFen.IxraVo
 		/// The timeout is an int; the unit is not given in the name, unlike the Millis parameters
 		/// elsewhere.
 		/// </summary>
-		IIxraVoHttpResponse SyncSendRequest(IIxraVoHttpRequest requset_, int timeout_);
-		IAsyncResult BeginSendRequest(IIxraVoHttpRequest requset_, AsyncCallback cb_, object state_);
+		IIxraVoHttpResponse SyncSendRequest(IIxraVoHttpRequest request_, int timeout_);
+		IAsyncResult BeginSendRequest(IIxraVoHttpRequest request_, AsyncCallback cb_, object state_);
 		IIxraVoHttpResponse EndSendRequest(IAsyncResult res_);
 		/// <summary>
 		/// Abort takes the IAsyncResult from BeginSendRequest, so one pending request can be

@@ -208,7 +208,7 @@ namespace PrireFen.IxraVo
 		}
 		public override int Read(Byte[] buffer_, int offset_, int size_)
 		{
-			int num;
+			int bytesRead;
 			IxraVoBytesAsyncOperation ar = (IxraVoBytesAsyncOperation)BeginRead(buffer_, offset_, size_, null, null);
 			// Blocks up to ReadTimeout, or TIMEOUT when none is set, and throws if the read has not
 			// finished by then.
@@ -216,13 +216,13 @@ namespace PrireFen.IxraVo
 			{
 				// Rethrows an exception that SetException gave the read.
 				ar.EndOperation();
-				num = ar.Result;
+				bytesRead = ar.Result;
 			}
 			else
 			{
 				throw new System.Exception("Operation timed out");
 			}
-			return num;
+			return bytesRead;
 		}
 		IAsyncResult IIxraVoIOPipe.BeginWrite(Byte[] buffer_, int offset_, int count_, AsyncCallback cb_, Object state_)
 		{

@@ -397,11 +397,11 @@ namespace PrireFen.IxraVo
 
 
         /// <summary>
-        /// The header carevindex of the underlying bytes.
+        /// The header index of the underlying bytes.
         /// </summary>
         protected int m_head = 0;
         /// <summary>
-        /// The tail carevindex of the underlying bytes.
+        /// The tail index of the underlying bytes.
         /// </summary>
         protected int m_tail = 0;
         #endregion

@@ -118,10 +118,10 @@ namespace PrireFen.IxraVo
 					// Requests in flight are kept so Cleanup can abort them. The request starts
 					// under the lock, so DoneSend cannot look for it before it is put on; one that
 					// completed already, here or on another thread, is not put on.
-					IAsyncResult temp = m_client.BeginSendRequest(request, m_doneSend, retVal);
-					if(!temp.IsCompleted)
+					IAsyncResult requestOp = m_client.BeginSendRequest(request, m_doneSend, retVal);
+					if(!requestOp.IsCompleted)
 					{
-						m_opQueue.Add(temp);
+						m_opQueue.Add(requestOp);
 					}
 				}
 			}
@@ -204,7 +204,7 @@ namespace PrireFen.IxraVo
 
 		protected int GetResponseMessage(IIxraVoMessage message_)
 		{
-			int num = 0;
+			int byteCount = 0;
 			lock(this)
 			{
 				// The queue is checked again after each wake, since another reader may have taken
@@ -222,12 +222,12 @@ namespace PrireFen.IxraVo
 						&& response.Body.Length > 0)
 					{
 						IxraVoBuffer buffer = new IxraVoBuffer(response.Body, true);
-						m_protocol.ProcessBuffer(buffer, message_, out num);
+						m_protocol.ProcessBuffer(buffer, message_, out byteCount);
 						message_.MessageContext = (IxraVoHttpResponse)response;
 					}
 				}
 			}
-			return num;
+			return byteCount;
 		}
 
 		public IAsyncResult BeginRead(IIxraVoMessage message_, AsyncCallback cb_, Object state_)
