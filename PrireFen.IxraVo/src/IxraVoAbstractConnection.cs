@@ -49,7 +49,7 @@ namespace PrireFen.IxraVo
 		protected IxraVoFailBackEnum m_failBack = IxraVoFailBackEnum.MAINTAIN_CONNECTION;
 		protected int m_maxRetries = 15;
 		protected int m_numRetries = 0;
-		protected int m_maxDisconnects = -1;
+		protected int m_maxDisconnects = IxraVoConnectionConstants.INFINITE_DISCONNECTS;
 		protected int m_numDisconnects = 0;
 		protected long m_retryTime = 5000;
 		protected long m_failbackTime = 0;

@@ -63,12 +63,12 @@ namespace PrireFen.IxraVo
         ///    Default constructor
         /// </summary>
         public IxraVoAbstractProxy() :
-               this((IIxraVoAddress) null, (IIxraVoAddress) null)
+               this(null, null)
         {
         }
 
         public IxraVoAbstractProxy(IIxraVoAddress primary_) :
-               this(primary_, (IIxraVoAddress) null)
+               this(primary_, null)
         {
         }
 
@@ -229,14 +229,14 @@ namespace PrireFen.IxraVo
                 IIxraVoAddress ret_;
 
                 // Index 0 holds the primary address and index 1 the secondary.
-                ret_ = m_addrList.GetAddress(0);
+                ret_ = m_addrList.GetAddress(IxraVoAddressList.PrimaryAddressIndex);
 
                 return ret_;
             }
 
             set
             {
-                m_addrList.SetAddress(0, value);
+                m_addrList.SetAddress(IxraVoAddressList.PrimaryAddressIndex, value);
             }
         }
 
@@ -246,14 +246,14 @@ namespace PrireFen.IxraVo
             {
                 IIxraVoAddress ret_;
 
-                ret_ = m_addrList.GetAddress(1);
+                ret_ = m_addrList.GetAddress(IxraVoAddressList.SecondaryAddressIndex);
 
                 return ret_;
             }
 
             set
             {
-                m_addrList.SetAddress(1, value);
+                m_addrList.SetAddress(IxraVoAddressList.SecondaryAddressIndex, value);
             }
         }
 

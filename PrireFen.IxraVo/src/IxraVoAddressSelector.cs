@@ -24,12 +24,12 @@ namespace PrireFen.IxraVo
         /// Default constructor
         /// </summary>
         public IxraVoAddressSelector() :
-               this((IIxraVoAddress) null, (IIxraVoAddress) null)
+               this(null, null)
         {
         }
 
         public IxraVoAddressSelector(IIxraVoAddress primary_):
-               this(primary_, (IIxraVoAddress) null)
+               this(primary_, null)
         {
         }
 
@@ -128,14 +128,14 @@ namespace PrireFen.IxraVo
             {
                 IIxraVoAddress ret_;
 
-                ret_ = m_addrList.GetAddress(0);
+                ret_ = m_addrList.GetAddress(IxraVoAddressList.PrimaryAddressIndex);
 
                 return ret_;
             }
 
             set
             {
-                m_addrList.SetAddress(0, value);
+                m_addrList.SetAddress(IxraVoAddressList.PrimaryAddressIndex, value);
             }
         }
 
@@ -145,14 +145,14 @@ namespace PrireFen.IxraVo
             {
                 IIxraVoAddress ret_;
 
-                ret_ = m_addrList.GetAddress(1);
+                ret_ = m_addrList.GetAddress(IxraVoAddressList.SecondaryAddressIndex);
 
                 return ret_;
             }
 
             set
             {
-                m_addrList.SetAddress(1, value);
+                m_addrList.SetAddress(IxraVoAddressList.SecondaryAddressIndex, value);
             }
         }
 
