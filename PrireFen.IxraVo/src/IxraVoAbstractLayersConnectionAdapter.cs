@@ -322,7 +322,7 @@ namespace PrireFen.IxraVo
 				if( null != m_retry )
 				{
 					m_retry.MaxRetries = m_maxRetries;
-					m_retry.MaximumTimeOut = TimeSpan.FromMilliseconds( (double)m_maxRetryTime );
+					m_retry.MaximumTimeOut = TimeSpan.FromMilliseconds( m_maxRetryTime );
 					m_retry.Retrying = m_doRetry ? IxraVoRetryEnum.ENABLED : IxraVoRetryEnum.DISABLED;
 					m_retry.OnRetryState += new IxraVoRetryControllerDelegate( OnRetryStateChanged );
 				}
@@ -1182,7 +1182,7 @@ namespace PrireFen.IxraVo
 				{
 					// Milliseconds are converted to a TimeSpan; for example, 30000 becomes 30
 					// seconds.
-					m_retry.MaximumTimeOut = TimeSpan.FromMilliseconds( (double)m_maxRetryTime );
+					m_retry.MaximumTimeOut = TimeSpan.FromMilliseconds( m_maxRetryTime );
 				}
 			}
 		}

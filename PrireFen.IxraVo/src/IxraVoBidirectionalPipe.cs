@@ -65,7 +65,7 @@ namespace PrireFen.IxraVo
 				while(m_readOperations.Count > 0)
 				{
 					IxraVoBytesAsyncOperation readOp = (IxraVoBytesAsyncOperation)m_readOperations.Dequeue();
-					((IxraVoDummyAsyncOperation)readOp).Exception = e_;
+					readOp.Exception = e_;
 					readOp.InvokeCallbacks();
 				}
 			}

@@ -9,7 +9,7 @@ namespace PrireFen.IxraVo
         public static readonly int DEFAULT_MAX_DISCONNECTS = 100;
 
         // 30 seconds by default
-        public static readonly long DEFAULT_MAX_RETRY_TIME = (long)30 * 1000;
+        public static readonly long DEFAULT_MAX_RETRY_TIME = 30 * 1000;
 
         public static readonly int INFINITE_DISCONNECTS = -1;
         

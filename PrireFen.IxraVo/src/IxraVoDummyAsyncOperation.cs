@@ -12,7 +12,7 @@ namespace PrireFen.IxraVo
         protected static DummyDelegate m_dummyDelegate = new DummyDelegate(DummyCallback);
         protected static AsyncCallback m_doneDummyCallback = new AsyncCallback(DoneDummyCallback);
 
-        public IxraVoDummyAsyncOperation(AsyncCallback cb_, object state_) : this((IIxraVoLoop)IxraVoLoopPoolImpl.Instance(), cb_, state_) { }
+        public IxraVoDummyAsyncOperation(AsyncCallback cb_, object state_) : this(IxraVoLoopPoolImpl.Instance(), cb_, state_) { }
 
         public IxraVoDummyAsyncOperation(IIxraVoLoop loop_, AsyncCallback cb_, object state_) {
 

@@ -6,7 +6,7 @@ namespace PrireFen.IxraVo
 	public class IxraVoEstablishException : IxraVoException
 	{
 		public IxraVoEstablishException(string message_)
-			: base((IxraVoID) null, message_)
+			: base(null, message_)
 		{
 		}
 	}
