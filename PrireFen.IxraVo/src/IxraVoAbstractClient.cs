@@ -108,38 +108,32 @@ namespace PrireFen.IxraVo
         /// </summary>
         public IAsyncResult BeginConnect(AsyncCallback cb_, object state_)
         {
-            var ret = Connection.BeginConnect(cb_, state_);
-            return ret;
+            return Connection.BeginConnect(cb_, state_);
         }
         
         public IAsyncResult BeginConnect(IIxraVoAuthenticationContext security_, AsyncCallback cb_, object state_)
         {
-            var ret = Connection.BeginConnect(security_, cb_, state_);
-            return ret;
+            return Connection.BeginConnect(security_, cb_, state_);
         }
         
         public IAsyncResult BeginConnect(bool doRetry_, AsyncCallback cb_, object state_)
         {
-            var ret = Connection.BeginConnect(doRetry_, cb_, state_);
-            return ret;
+            return Connection.BeginConnect(doRetry_, cb_, state_);
         }
 
         public IAsyncResult BeginConnect(IIxraVoAddress address_, AsyncCallback cb_, object state_)
         {
-            var ret = Connection.BeginConnect(address_, cb_, state_);
-            return ret;
+            return Connection.BeginConnect(address_, cb_, state_);
         }
 
         public IAsyncResult BeginConnect(IIxraVoAddress address_, IIxraVoAuthenticationContext security_, AsyncCallback cb_, object state_)
         {
-            var ret = Connection.BeginConnect(address_, security_, cb_, state_);
-            return ret;
+            return Connection.BeginConnect(address_, security_, cb_, state_);
         }
 
         public IAsyncResult BeginConnect(IIxraVoAddress address_, bool doRetry_, AsyncCallback cb_, object state_)
         {
-            var ret = Connection.BeginConnect(address_, doRetry_, cb_, state_);
-            return ret;
+            return Connection.BeginConnect(address_, doRetry_, cb_, state_);
         }
 
         public void EndConnect(IAsyncResult res_)
@@ -166,8 +160,7 @@ namespace PrireFen.IxraVo
         /// </summary>
         public IIxraVoAddress GetAddress(int index_)
         {
-            var ret = Connection.GetAddress(index_);
-            return ret;
+            return Connection.GetAddress(index_);
         }
 
         public void SetAddress(int index_, IIxraVoAddress address_)
@@ -181,8 +174,7 @@ namespace PrireFen.IxraVo
         {
             get
             {
-                var ret = Connection.PrimaryAddress;
-                return ret;
+                return Connection.PrimaryAddress;
             }
             
             set { Connection.PrimaryAddress = value; }
@@ -192,8 +184,7 @@ namespace PrireFen.IxraVo
         {
             get
             {
-                var ret = Connection.BackupAddress;
-                return ret;
+                return Connection.BackupAddress;
             }
             
             set { Connection.BackupAddress = value; }
@@ -213,8 +204,7 @@ namespace PrireFen.IxraVo
         {
             get
             {
-                var ret = Connection.RetryFlag;
-                return ret;
+                return Connection.RetryFlag;
             }
             
             set { Connection.RetryFlag = value; }
@@ -224,8 +214,7 @@ namespace PrireFen.IxraVo
         {
             get
             {
-                var ret = Connection.RetryTime;
-                return ret;
+                return Connection.RetryTime;
             }
             
             set { Connection.RetryTime = value; }
@@ -235,8 +224,7 @@ namespace PrireFen.IxraVo
         {
             get
             {
-                var ret = Connection.MaxRetryTime;
-                return ret;
+                return Connection.MaxRetryTime;
             }
             
             set { Connection.MaxRetryTime = value; }
@@ -246,8 +234,7 @@ namespace PrireFen.IxraVo
         {
             get
             {
-                var ret = Connection.MaxRetries;
-                return ret;
+                return Connection.MaxRetries;
             }
             
             set { Connection.MaxRetries = value; }
@@ -257,8 +244,7 @@ namespace PrireFen.IxraVo
         {
             get
             {
-                var ret = Connection.MaxDisconnects;
-                return ret;
+                return Connection.MaxDisconnects;
             }
             
             set { Connection.MaxDisconnects = value; }
@@ -275,8 +261,7 @@ namespace PrireFen.IxraVo
         {
             get
             {
-                var ret = Connection.FailBack;
-                return ret;
+                return Connection.FailBack;
             }
             
             set { Connection.FailBack = value; }
@@ -286,8 +271,7 @@ namespace PrireFen.IxraVo
         {
             get
             {
-                var ret = Connection.AuthenticationContext;
-                return ret;
+                return Connection.AuthenticationContext;
             }
             
             set { Connection.AuthenticationContext = value; }
@@ -302,8 +286,7 @@ namespace PrireFen.IxraVo
         {
             get
             {
-                var ret = Connection.Proxy;
-                return ret;
+                return Connection.Proxy;
             }
             
             set { Connection.Proxy = value; }
@@ -313,8 +296,7 @@ namespace PrireFen.IxraVo
         {
             get
             {
-                var ret = Connection.TransientReconnect;
-                return ret;
+                return Connection.TransientReconnect;
             }
             
             set { Connection.TransientReconnect = value; }
@@ -324,8 +306,7 @@ namespace PrireFen.IxraVo
         {
             get
             {
-                var ret = Connection.TransientReconnectSpan;
-                return ret;
+                return Connection.TransientReconnectSpan;
             }
             
             set { Connection.TransientReconnectSpan = value; }
@@ -335,8 +316,7 @@ namespace PrireFen.IxraVo
         {
             get
             {
-                var ret = Connection.KeepAlive;
-                return ret;
+                return Connection.KeepAlive;
             }
             
             set { Connection.KeepAlive = value; }

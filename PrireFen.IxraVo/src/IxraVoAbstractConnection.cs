@@ -114,8 +114,7 @@ namespace PrireFen.IxraVo
 		
 		public object CallAs {
 			get {
-				object tmp = m_callAs;
-				return tmp;
+				return m_callAs;
 			}
 			set {
 				// Whatever is set here becomes the sender of later OnState notifications.
@@ -126,8 +125,7 @@ namespace PrireFen.IxraVo
 		// Proxy
 		public IIxraVoProxy Proxy {
 			get {
-				IIxraVoProxy tmp = m_proxy;
-				return tmp;
+				return m_proxy;
 			}
 			set {
 				m_proxy = value;
@@ -137,8 +135,7 @@ namespace PrireFen.IxraVo
 		// Encryption
 		public IIxraVoEncryptionEstablisher Encryption {
 			get {
-				IIxraVoEncryptionEstablisher tmp = m_encryption;
-				return tmp;
+				return m_encryption;
 			}
 			set {
 				m_encryption = value;
@@ -147,8 +144,7 @@ namespace PrireFen.IxraVo
 
 		public IIxraVoAuthenticationContext AuthenticationContext {
 			get {
-				IIxraVoAuthenticationContext tmp = m_authenticationContext;
-				return tmp;
+				return m_authenticationContext;
 			}
 			set {
 				m_authenticationContext = value;
@@ -157,8 +153,7 @@ namespace PrireFen.IxraVo
 
 		public virtual IIxraVoSessionEstablisher SessionEstablisher {
 			get {
-				IIxraVoSessionEstablisher tmp = m_sessionEstablisher;
-				return tmp;
+				return m_sessionEstablisher;
 			}
 			set {
 				m_sessionEstablisher = value;
@@ -208,8 +203,7 @@ namespace PrireFen.IxraVo
 		// Connect Time
 		public DateTime ConnectTime {
 			get {
-				DateTime tmp = m_connectTime;
-				return tmp;
+				return m_connectTime;
 			}
 		}
 
@@ -226,8 +220,7 @@ namespace PrireFen.IxraVo
 		// Retry Flag
 		public bool RetryFlag {
 			get {
-				bool tmp = m_doRetry;
-				return tmp;;
+				return m_doRetry;
 			}
 			set {
 				m_doRetry = value;
@@ -237,8 +230,7 @@ namespace PrireFen.IxraVo
 		// Retry Time
 		public long RetryTime {
 			get {
-				long tmp = m_retryTime;
-				return tmp;
+				return m_retryTime;
 			}
 			set {
 				m_retryTime = value;
@@ -248,8 +240,7 @@ namespace PrireFen.IxraVo
 		// Max Retry Time
 		public long MaxRetryTime {
 			get {
-				long tmp = m_maxRetryTime;
-				return tmp;
+				return m_maxRetryTime;
 			}
 			set {
 				m_maxRetryTime = value;
@@ -259,8 +250,7 @@ namespace PrireFen.IxraVo
 		// Max Retries
 		public int MaxRetries {
 			get {
-				int tmp = m_maxRetries;
-				return tmp;
+				return m_maxRetries;
 			}
 			set {
 				m_maxRetries = value;
@@ -270,8 +260,7 @@ namespace PrireFen.IxraVo
 		// Max Disconnects
 		public int MaxDisconnects {
 			get {
-				int tmp = m_maxDisconnects;
-				return tmp;
+				return m_maxDisconnects;
 			}
 			set {
 				m_maxDisconnects = value;
@@ -281,8 +270,7 @@ namespace PrireFen.IxraVo
 		// Name
 		public IxraVoID Name {
 			get {
-				IxraVoID tmp = m_id;
-				return tmp;
+				return m_id;
 			}
 			set {
 				m_id = value;
@@ -292,8 +280,7 @@ namespace PrireFen.IxraVo
 		// Net Loop
 		public IIxraVoLoop NetLoop {
 			get {
-				IIxraVoLoop tmp = m_loop;
-				return tmp;
+				return m_loop;
 			}
 		}
 
@@ -324,8 +311,7 @@ namespace PrireFen.IxraVo
 		// Fail back
 		public IxraVoFailBackEnum FailBack {
 			get {
-				IxraVoFailBackEnum tmp = m_failBack;
-				return tmp;
+				return m_failBack;
 			}
 			set
 			{
@@ -402,8 +388,7 @@ namespace PrireFen.IxraVo
 		// Transient fail reconnect
 		public bool TransientReconnect {
 			get {
-				bool tmp = m_transientReconnect;
-				return tmp;
+				return m_transientReconnect;
 			}
 			set {
 				m_transientReconnect = value;
@@ -413,8 +398,7 @@ namespace PrireFen.IxraVo
 		// Transient fail reconnect time span
 		public TimeSpan TransientReconnectSpan {
 			get {
-				TimeSpan tmp = m_transientReconnectSpan;
-				return tmp;
+				return m_transientReconnectSpan;
 			}
 			set {
 				m_transientReconnectSpan = value;

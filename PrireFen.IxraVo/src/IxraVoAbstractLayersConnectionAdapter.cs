@@ -461,8 +461,7 @@ namespace PrireFen.IxraVo
 			SetupLayers();
 
 			// Asynchronous connect, get the connection layer to do the legwork of connecting
-			IAsyncResult asyncResult = m_connector.BeginConnect( cb_, state_ );
-			return asyncResult;
+			return m_connector.BeginConnect( cb_, state_ );
 		}
 
 		/// <summary>
@@ -489,8 +488,7 @@ namespace PrireFen.IxraVo
 			// Asynchronous connect, get the connection layer to do the legwork of connecting
 			m_connector.BeginConnect( m_doneConnect, asyncOp );
 
-			IAsyncResult asyncResult = asyncOp;
-			return asyncResult;
+			return asyncOp;
 		}
 
 		/// <summary>
@@ -520,8 +518,7 @@ namespace PrireFen.IxraVo
 		/// <returns></returns>
 		public IAsyncResult BeginConnect( IIxraVoAddress address_, bool doRetry_, AsyncCallback cb_, object state_ )
 		{
-			IAsyncResult ar = DoBeginConnect( address_, doRetry_, cb_, state_ );
-			return ar;
+			return DoBeginConnect( address_, doRetry_, cb_, state_ );
 		}
 
 		protected virtual IAsyncResult DoBeginConnect( IIxraVoAddress address_, bool doRetry_, AsyncCallback cb_, object state_ )
@@ -547,8 +544,7 @@ namespace PrireFen.IxraVo
 			// Asynchronous connect, get the connection layer to do the legwork of connecting
 			m_connector.BeginConnect( m_doneConnect, asyncOp );
 
-			IAsyncResult asyncResult = asyncOp;
-			return asyncResult;
+			return asyncOp;
 		}
 
 		/// <summary>
@@ -560,8 +556,7 @@ namespace PrireFen.IxraVo
 		/// <returns></returns>
 		public IAsyncResult BeginConnect( bool doRetry_, AsyncCallback cb_, object state_ )
 		{
-			IAsyncResult ar = DoBeginConnect( null, doRetry_, cb_, state_ );
-			return ar;
+			return DoBeginConnect( null, doRetry_, cb_, state_ );
 		}
 
 		protected void DoneConnect( IAsyncResult res_ )
@@ -647,8 +642,7 @@ namespace PrireFen.IxraVo
 		public int SyncSend( IIxraVoMessage msg_, int timeout_ )
 		{
 			CheckConnected();
-			int count = m_transport.SyncSend( msg_, timeout_ );
-			return count;
+			return m_transport.SyncSend( msg_, timeout_ );
 		}
 
 		/// <summary>
@@ -663,8 +657,7 @@ namespace PrireFen.IxraVo
 		{
 			CheckConnected();
 			// Only the first len_ bytes of buffer_, starting at offset 0, are wrapped and sent.
-			int count = m_transport.SyncSend( new IxraVoByteMessage( buffer_, 0, len_ ), timeout_ );
-			return count;
+			return m_transport.SyncSend( new IxraVoByteMessage( buffer_, 0, len_ ), timeout_ );
 		}
 
 		/// <summary>
@@ -719,8 +712,7 @@ namespace PrireFen.IxraVo
 		/// </summary>
 		public IAsyncResult BeginSend( byte[] buffer_, int len_, AsyncCallback cb_, object state_ )
 		{
-			IAsyncResult ar = BeginSend( new IxraVoByteMessage( buffer_, 0, len_ ), cb_, state_ );
-			return ar;
+			return BeginSend( new IxraVoByteMessage( buffer_, 0, len_ ), cb_, state_ );
 		}
 
 		/// <summary>
@@ -775,9 +767,8 @@ namespace PrireFen.IxraVo
 			// operation has completed.
 			asyncOp.EndOperation();
 
-			int count = asyncOp.Result;
+			return asyncOp.Result;
 
-			return count;
 		}
 
 		// ***** Recv/Receive *****
@@ -791,8 +782,7 @@ namespace PrireFen.IxraVo
 		public int SyncRead( IIxraVoMessage msg_, int timeout_ )
 		{
 			CheckConnected();
-			int result = m_transport.SyncRead( msg_, timeout_ );
-			return result;
+			return m_transport.SyncRead( msg_, timeout_ );
 		}
 
 		/// <summary>
@@ -843,9 +833,8 @@ namespace PrireFen.IxraVo
 			IxraVoIntAsyncOperation asyncOp = (IxraVoIntAsyncOperation)res_;
 			asyncOp.EndOperation();
 
-			int result = asyncOp.Result;
+			return asyncOp.Result;
 
-			return result;
 		}
 
 		/// <summary>
@@ -1011,8 +1000,7 @@ namespace PrireFen.IxraVo
 		{
 			get
 			{
-				string info = InstanceType + " " + m_id + ": " + State;
-				return info;
+				return InstanceType + " " + m_id + ": " + State;
 			}
 		}
 
@@ -1023,8 +1011,7 @@ namespace PrireFen.IxraVo
 		{
 			get
 			{
-				DateTime ret = m_connectTime;
-				return ret;
+				return m_connectTime;
 			}
 		}
 
@@ -1046,8 +1033,7 @@ namespace PrireFen.IxraVo
 		/// <returns></returns>
 		public IIxraVoAddress GetAddress( int index_ )
 		{
-			IIxraVoAddress ret = m_endPointList.GetAddress( index_ );
-			return ret;
+			return m_endPointList.GetAddress( index_ );
 		}
 
 		/// <summary>
@@ -1057,8 +1043,7 @@ namespace PrireFen.IxraVo
 		{
 			get
 			{
-				IIxraVoAddress ret = m_endPointList.Primary;
-				return ret;
+				return m_endPointList.Primary;
 			}
 			set
 			{
@@ -1073,8 +1058,7 @@ namespace PrireFen.IxraVo
 		{
 			get
 			{
-				IIxraVoAddress ret = m_endPointList.Secondary;
-				return ret;
+				return m_endPointList.Secondary;
 			}
 			set
 			{
@@ -1120,8 +1104,7 @@ namespace PrireFen.IxraVo
 		{
 			get
 			{
-				int ret = m_maxRetries;
-				return ret;
+				return m_maxRetries;
 			}
 			set
 			{
@@ -1143,8 +1126,7 @@ namespace PrireFen.IxraVo
 		{
 			get
 			{
-				bool ret = m_doRetry;
-				return ret;
+				return m_doRetry;
 			}
 			set
 			{
@@ -1172,8 +1154,7 @@ namespace PrireFen.IxraVo
 		{
 			get
 			{
-				long ret = m_maxRetryTime;
-				return ret;
+				return m_maxRetryTime;
 			}
 			set
 			{
@@ -1196,8 +1177,7 @@ namespace PrireFen.IxraVo
 			{
 				// The cast truncates the fractional milliseconds: a timeout of 1500.7 ms reads as
 				// 1500. Without a controller the value is 0.
-				long ret = ( null == m_retry ) ? 0 : (long)m_retry.CurrentTimeOut.TotalMilliseconds;
-				return ret;
+				return ( null == m_retry ) ? 0 : (long)m_retry.CurrentTimeOut.TotalMilliseconds;
 			}
 
 			set
@@ -1216,8 +1196,7 @@ namespace PrireFen.IxraVo
 		{
 			get
 			{
-				bool ret = m_keepAlive;
-				return ret;
+				return m_keepAlive;
 			}
 			set
 			{
@@ -1278,8 +1257,7 @@ namespace PrireFen.IxraVo
 		{
 			get
 			{
-				bool ret = m_tapping;
-				return ret;
+				return m_tapping;
 			}
 			set
 			{
@@ -1307,8 +1285,7 @@ namespace PrireFen.IxraVo
 		{
 			get
 			{
-				Socket ret = m_socket.Socket;
-				return ret;
+				return m_socket.Socket;
 			}
 		}
 
@@ -1319,8 +1296,7 @@ namespace PrireFen.IxraVo
 		{
 			get
 			{
-				IIxraVoLoop ret = m_loop;
-				return ret;
+				return m_loop;
 			}
 		}
 
@@ -1333,8 +1309,7 @@ namespace PrireFen.IxraVo
 		{
 			get
 			{
-				IxraVoID ret = m_id;
-				return ret;
+				return m_id;
 			}
 			set
 			{

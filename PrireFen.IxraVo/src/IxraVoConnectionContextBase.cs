@@ -21,8 +21,7 @@ namespace PrireFen.IxraVo
 		{
 			get
 			{
-				IxraVoTCPConnection res = m_connection;
-				return res;
+				return m_connection;
 			}
 		}	
 		
@@ -30,8 +29,7 @@ namespace PrireFen.IxraVo
 		{
 			get
 			{
-				IIxraVoConnectable2 res = m_connection;
-				return res;
+				return m_connection;
 			}
 		}
 		
@@ -40,8 +38,7 @@ namespace PrireFen.IxraVo
 			get
 			{
 				// The identity is the connection's Name.
-				IxraVoID res = m_connection.Name;
-				return res;
+				return m_connection.Name;
 			}
 		}
 		

@@ -99,8 +99,7 @@ namespace PrireFen.IxraVo
 
         protected override IxraVoAbstractLayer CloneAbstractLayer()
         {
-            IxraVoAbstractLayer retVal = new IxraVoConnectionController(this);
-            return retVal;
+            return new IxraVoConnectionController(this);
         }
 
 
@@ -497,8 +496,7 @@ namespace PrireFen.IxraVo
         {
             get
             {
-                TimeSpan retVal = m_maxTimeout;
-                return retVal;
+                return m_maxTimeout;
             }
             set
             {
@@ -545,8 +543,7 @@ namespace PrireFen.IxraVo
         {
             get
             {
-                int retVal = m_maxRetries;
-                return retVal;
+                return m_maxRetries;
             }
             set
             {
@@ -777,8 +774,7 @@ namespace PrireFen.IxraVo
         {
             ConnectOperation opParams = (ConnectOperation)res_;
             opParams.EndOperation();
-            IIxraVoEndPoint retVal = opParams.m_endPoint;
-            return retVal;
+            return opParams.m_endPoint;
         }
 
         /// <summary>
