@@ -55,8 +55,7 @@ namespace PrireFen.IxraVo
         {
             // Built from Message alone, so this exception's own stack trace is not included,
             // unlike the base ToString.
-            string strRes = "[IxraVoHttpExcpetion : msg = " + this.Message + "]";
-            return strRes;
+            return "[IxraVoHttpExcpetion : msg = " + this.Message + "]";
         }
         #endregion
         #region Public Properties

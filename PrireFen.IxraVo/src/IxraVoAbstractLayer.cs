@@ -22,8 +22,7 @@ namespace PrireFen.IxraVo
         
         public object Clone()
         {
-            var ret = CloneAbstractLayer();
-            return ret;
+            return CloneAbstractLayer();
         }
 
         /// <summary>
@@ -71,8 +70,7 @@ namespace PrireFen.IxraVo
 
         public virtual IIxraVoLayer FindFirstImplementation(Type type_)
         {
-            var found = IxraVoLayerUtils.FindFirstImplementationInChain(this, type_);
-            return found;
+            return IxraVoLayerUtils.FindFirstImplementationInChain(this, type_);
         }
 
         protected void LogError(string type_, string method_, params string[] messages_)
@@ -118,8 +116,7 @@ namespace PrireFen.IxraVo
                 sb.Append(messages_[i]);
             }
 
-            var s = sb.ToString();
-            return s;
+            return sb.ToString();
         }
     }
 }

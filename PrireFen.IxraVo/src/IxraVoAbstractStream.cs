@@ -126,8 +126,7 @@ namespace PrireFen.IxraVo
 		/// <returns></returns>
 		public IIxraVoLayer FindFirstImplementation(System.Type type_)
 		{
-			IIxraVoLayer result = IxraVoLayerUtils.FindFirstImplementationInChain(this, type_);
-			return result;
+			return IxraVoLayerUtils.FindFirstImplementationInChain(this, type_);
 		}
 
 		/// <summary>
@@ -137,8 +136,7 @@ namespace PrireFen.IxraVo
 		{
 			get
 			{
-				IIxraVoLayer work = m_next;
-				return work;
+				return m_next;
 			}
 			set 
 			{
@@ -288,8 +286,7 @@ namespace PrireFen.IxraVo
             builder.Append("(" + m_id + ") ");
             for (int i = 0; i < messages_.Length; i++)
                 builder.Append(messages_[i]);
-            string message = builder.ToString();
-            return message;
+            return builder.ToString();
         }
         #endregion
      }

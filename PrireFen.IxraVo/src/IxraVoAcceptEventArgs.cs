@@ -15,8 +15,7 @@ namespace PrireFen.IxraVo
 		{
 			get
 			{
-				IxraVoLayerConfig res = m_config;
-				return res;
+				return m_config;
 			}
 		}
 		

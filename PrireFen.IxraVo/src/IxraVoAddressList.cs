@@ -38,8 +38,7 @@ namespace PrireFen.IxraVo {
 		/// </summary>
 		/// <returns>Cloned object</returns>
 		public object Clone() {
-			object clone = new IxraVoAddressList(this);
-			return clone;
+			return new IxraVoAddressList(this);
 		}
 
 		/// <summary>
@@ -83,8 +82,7 @@ namespace PrireFen.IxraVo {
 		/// </summary>
 		/// <returns>IIxraVoEndPoint entry iterator</returns>
 		public EndPointEntryIterator GetEndPointEntryIterator() {
-			EndPointEntryIterator host_entry_iterator = new EndPointEntryIterator(this);
-			return host_entry_iterator;
+			return new EndPointEntryIterator(this);
 		}
 		#endregion
 
@@ -130,8 +128,7 @@ namespace PrireFen.IxraVo {
 		/// <returns>IIxraVoAddress</returns>
 		public IIxraVoAddress GetAddress(int index_) {
 			// An index at or beyond Count gives null instead of throwing.
-			IIxraVoAddress result = m_addresses.Count > index_ && m_addresses[index_] != null ?  ((PrireFen.IxraVo.IxraVoAddressList.Entry)m_addresses[index_]).Address: null;
-			return result;
+			return m_addresses.Count > index_ && m_addresses[index_] != null ?  ((PrireFen.IxraVo.IxraVoAddressList.Entry)m_addresses[index_]).Address: null;
 		}
 
 		#endregion
@@ -170,8 +167,7 @@ namespace PrireFen.IxraVo {
 			/// </summary>
 			/// <returns>Cloned object</returns>
 			public object Clone() {
-				object clone = new IxraVoAddressList.Entry(this);
-				return clone;
+				return new IxraVoAddressList.Entry(this);
 			}
 
 			/// <summary>

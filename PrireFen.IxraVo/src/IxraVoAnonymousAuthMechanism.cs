@@ -33,21 +33,18 @@ namespace PrireFen.IxraVo
 		{
 			// The anonymous mechanism applies no encoding; the token's string passes through
 			// unchanged.
-			string s = token_.String;
-			return s;
+			return token_.String;
 		}
 
 		public IxraVoAuthToken DecodeToken(string token_)
 		{
-			IxraVoAuthToken au = new IxraVoAuthToken(token_);
-			return au;
+			return new IxraVoAuthToken(token_);
 		}
 
 		public IxraVoAbstractAuthSession CreateAuthSession()
 		{
 			// Each handshake gets its own session.
-			IxraVoAbstractAuthSession session = new IxraVoAnonymousAuthSession();
-			return session;
+			return new IxraVoAnonymousAuthSession();
 		}
 
 		public IIxraVoAuthProperties AuthProperties

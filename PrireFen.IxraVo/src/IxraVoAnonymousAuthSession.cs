@@ -28,9 +28,8 @@ namespace PrireFen.IxraVo {
                                     System.IntPtr.Zero);
         errorMsg_ = null;
 
-        bool result = true;
+        return true;
 
-        return result;
       }
       #endregion Methods
 	}

@@ -25,29 +25,25 @@ namespace PrireFen.IxraVo {
 
     public string AuthenticationID {
       get {
-        string authenticationID = m_authID;
-        return authenticationID;
+        return m_authID;
       }
     }
 
     public string AuthorizationID {
       get {
-        string authorizationID = m_authzID;
-        return authorizationID;
+        return m_authzID;
       }
     }
 
     public string AuthMechanism {
       get {
-        string authMechanism = m_authMech;
-        return authMechanism;
+        return m_authMech;
       }
     }
 
     public IntPtr CredentialHandle {
       get {
-        IntPtr credentialHandle = m_credHandle;
-        return credentialHandle;
+        return m_credHandle;
       }
     }
   }

@@ -92,9 +92,8 @@ namespace PrireFen.IxraVo
 
 		protected override IxraVoAbstractLayer CloneAbstractLayer()
 		{
-			IxraVoAbstractLayer authLayer = new IxraVoAuthLayer();
+			return new IxraVoAuthLayer();
 			
-			return authLayer;
 		}
 		
 		#region IIxraVoConnector Implementation
@@ -449,9 +448,8 @@ namespace PrireFen.IxraVo
 			builder.Append(IxraVoAuthConstants.VERSION); 
 			builder.Append(IxraVoAuthConstants.TERMINATOR);
 			
-			String msg = builder.ToString();
+			return builder.ToString();
 			
-			return msg;
 		}
 		
 		protected virtual String CreateAuthMessage(IxraVoAuthToken authToken_, bool isContinueMsg_)
@@ -477,9 +475,8 @@ namespace PrireFen.IxraVo
 			builder.Append(encodedToken); 
 			builder.Append(IxraVoAuthConstants.TERMINATOR);
 			
-			String msg = builder.ToString();
+			return builder.ToString();
 			
-			return msg;
 		}
 
 		protected virtual String CreateSuccessMsg()
@@ -491,9 +488,8 @@ namespace PrireFen.IxraVo
 			builder.Append(IxraVoAuthConstants.SUCCESS_TAG);
 			builder.Append(IxraVoAuthConstants.TERMINATOR);
 			
-			String msg = builder.ToString();
+			return builder.ToString();
 			
-			return msg;
 		}
 		
 		protected virtual byte[]  ProcessExchangeMessage(String msg_, ref String errorMsg_, ref IxraVoAuthStatusEnum status_)

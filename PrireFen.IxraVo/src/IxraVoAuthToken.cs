@@ -16,8 +16,7 @@ namespace PrireFen.IxraVo
 		{
 			get
 			{
-				string s = m_string;
-				return s;
+				return m_string;
 			}
 		}
 	}

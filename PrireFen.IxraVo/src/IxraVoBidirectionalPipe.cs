@@ -226,8 +226,7 @@ namespace PrireFen.IxraVo
 		}
 		IAsyncResult IIxraVoIOPipe.BeginWrite(Byte[] buffer_, int offset_, int count_, AsyncCallback cb_, Object state_)
 		{
-			IAsyncResult retVal = BeginWrite(buffer_, offset_, count_, cb_, state_);
-			return retVal;
+			return BeginWrite(buffer_, offset_, count_, cb_, state_);
 		}
 		void IIxraVoIOPipe.EndWrite(IAsyncResult res_)
 		{
@@ -240,19 +239,16 @@ namespace PrireFen.IxraVo
 		}
 		IAsyncResult IIxraVoIOPipe.BeginRead(Byte[] buffer_, int offset_, int count_, AsyncCallback cb_, Object state_)
 		{
-			IAsyncResult retVal = BeginRead(buffer_, offset_, count_, cb_, state_);
-			return retVal;
+			return BeginRead(buffer_, offset_, count_, cb_, state_);
 		}
 		int IIxraVoIOPipe.EndRead(IAsyncResult res_)
 		{
-			int retVal = EndRead(res_);
-			return retVal;
+			return EndRead(res_);
 		}
 		int IIxraVoIOPipe.SyncRead(Byte[] buffer_, int offset_, int count_, int timeoutMilliseconds_)
 		{
 			ReadTimeout = timeoutMilliseconds_;
-			int retVal = Read(buffer_, offset_, count_);
-			return retVal;
+			return Read(buffer_, offset_, count_);
 		}
 		void IIxraVoIOPipe.Close()
 		{

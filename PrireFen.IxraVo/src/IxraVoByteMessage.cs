@@ -27,8 +27,7 @@ public class IxraVoByteMessage : IIxraVoMessage, IIxraVoByteStore {
 
     public int UnderlyingByteCount {
         get {
-            int result  = m_bytes.Length;
-            return result;
+            return m_bytes.Length;
         }
     }
 
@@ -77,8 +76,7 @@ public class IxraVoByteMessage : IIxraVoMessage, IIxraVoByteStore {
 
     public IIxraVoTransportMessageContext MessageContext {
         get {
-            IIxraVoTransportMessageContext result  = m_context;
-            return result;
+            return m_context;
         }
 
         set {

@@ -29,10 +29,8 @@ namespace PrireFen.IxraVo {
       //--IIxraVoOutboundProtcol Methods
       public IIxraVoMessage GetNewMessage() {
         
-        IIxraVoMessage newMsg
-          = new IxraVoByteMessage();
+        return new IxraVoByteMessage();
 
-        return newMsg;
 
       }
 
@@ -102,10 +100,8 @@ namespace PrireFen.IxraVo {
                                                   out readOffset,
                                                   out size);
         
-        IxraVoBuffer buffer2 
-          = new IxraVoBuffer(buffer, readOffset, size);
+        return new IxraVoBuffer(buffer, readOffset, size);
 
-        return buffer2;
 
       }
 
@@ -151,9 +147,8 @@ namespace PrireFen.IxraVo {
       /// </summary>
       public bool       ContainsMultipleBuffers(IIxraVoMessage message_) {
       
-        bool result = false;
+        return false;
 
-        return result;
       
       }
 

@@ -24,8 +24,7 @@ namespace PrireFen.IxraVo{
         {
             get
             {
-                var ret = m_result;
-                return ret;
+                return m_result;
             }
 
             set { m_result = value; }

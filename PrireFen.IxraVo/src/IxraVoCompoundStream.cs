@@ -53,10 +53,8 @@ namespace PrireFen.IxraVo {
       
       get {
       
-        IxraVoBoundedBuffer[] bufferArr
-          = m_buffers;
+        return m_buffers;
 
-        return bufferArr;
       }
     }
 
@@ -64,10 +62,8 @@ namespace PrireFen.IxraVo {
 
       get {
       
-        int numBuffers 
-          = m_numBuffers;
+        return m_numBuffers;
 
-        return numBuffers;
       
       }
 
@@ -294,9 +290,8 @@ namespace PrireFen.IxraVo {
 
       get {
       
-        bool result = true;
+        return true;
 
-        return result;
       }
     }
 
@@ -304,9 +299,8 @@ namespace PrireFen.IxraVo {
 
       get {
       
-        bool result = true;
+        return true;
 
-        return result;
       }
     }
 
@@ -314,9 +308,8 @@ namespace PrireFen.IxraVo {
       
       get {
       
-        bool result = false;
+        return false;
 
-        return result;
 
       }
     }
@@ -332,9 +325,8 @@ namespace PrireFen.IxraVo {
       
       get {
       
-        long length = m_length;
+        return m_length;
         
-        return length;
 
       }
     }

@@ -11,8 +11,7 @@ namespace PrireFen.IxraVo
 		/// </summary>
 		public static string GetLocalNameXPath(string localName_)
 		{
-			string xpath = "*[local-name()='" + localName_ + "']";
-			return xpath;
+			return "*[local-name()='" + localName_ + "']";
 		}
 	}
 }

@@ -36,10 +36,8 @@ namespace PrireFen.IxraVo{
 
         get {
 
-          IxraVoConnectionLayerStateEnum state
-            = m_state;
+          return m_state;
 
-          return state;
 
         }
 
@@ -49,10 +47,8 @@ namespace PrireFen.IxraVo{
       
         get {
 
-          IIxraVoLayer head
-            = m_headOfChain;
+          return m_headOfChain;
 
-          return head;
 
         }
 

@@ -14,8 +14,7 @@ namespace PrireFen.IxraVo {
         }
         public IxraVoConnectionErrorEnum Error {
             get {
-                IxraVoConnectionErrorEnum e = m_error;
-                return e;
+                return m_error;
             }
             set {
                 m_error = value;
@@ -23,8 +22,7 @@ namespace PrireFen.IxraVo {
         }
         public Exception Exception {
             get {
-                Exception e = m_exception;
-                return e;
+                return m_exception;
             }
             set {
                 m_exception = value;

@@ -13,9 +13,8 @@ public class IxraVoHttpAbortedException : IxraVoHttpException {
     /// Only the message text is shown; the inner exception and stack trace are left out.
     /// </summary>
     public override string ToString() {
-        string  result  = "[IxraVoHttpAbortedException: msg = " + base.Message + "]";
+        return "[IxraVoHttpAbortedException: msg = " + base.Message + "]";
 
-        return result;
     }
 }
 }

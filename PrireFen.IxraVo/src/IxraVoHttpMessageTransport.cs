@@ -197,8 +197,7 @@ namespace PrireFen.IxraVo
 					if(!Monitor.Wait(this, timeOutMilliseconds_))
 						throw new IxraVoTimeOutException(m_id, "IxraVoHttpMessageTransport SyncRead timeout");
 				}
-				int retVal = GetResponseMessage(message_);
-				return retVal;
+				return GetResponseMessage(message_);
 			}
 		}
 
@@ -234,19 +233,16 @@ namespace PrireFen.IxraVo
 		{
 			// Runs GetResponseMessage on a pool thread. EndRead must pass the same result to
 			// EndInvoke.
-			IAsyncResult ar = m_getResponse.BeginInvoke(message_, cb_, state_);
-			return ar;
+			return m_getResponse.BeginInvoke(message_, cb_, state_);
 		}
 
 		public int EndRead(IAsyncResult res_)
 		{
-			int retVal = m_getResponse.EndInvoke(res_);
-			return retVal;
+			return m_getResponse.EndInvoke(res_);
 		}
 		public IIxraVoMessage CreateEmptyMessage()
 		{
-			IIxraVoMessage retVal = m_protocol.GetNewMessage();
-			return retVal;
+			return m_protocol.GetNewMessage();
 		}
 		protected void NotifyDisconnect()
 		{
