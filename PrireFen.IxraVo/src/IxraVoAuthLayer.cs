@@ -510,20 +510,20 @@ namespace PrireFen.IxraVo
 				{
 					IxraVoAuthToken authToken = m_selectedAuthMech.DecodeToken(tokens[2]);
 					
-					IxraVoAuthToken ret;
-					if(m_authSession.InitiateSession(authToken, out ret, out errorMsg_))
+					IxraVoAuthToken outputToken;
+					if(m_authSession.InitiateSession(authToken, out outputToken, out errorMsg_))
 					{
 						String encodedString;
 
 						// succeeded
-						if(ret == null)
+						if(outputToken == null)
 						{
 							encodedString = CreateSuccessMsg();
 							status_ = IxraVoAuthStatusEnum.SUCCESS;
 						}
 						else // continuing with challenge or response
 						{
-							encodedString = CreateAuthMessage(ret, true);
+							encodedString = CreateAuthMessage(outputToken, true);
 						}
 						
 						msgOut 
@@ -625,10 +625,10 @@ namespace PrireFen.IxraVo
 							m_authSession.PeerUserID = idTokens[0];
 							m_authSession.PeerHost = idTokens[1];
 							
-							IxraVoAuthToken ret = null;
-							if(m_authSession.InitiateSession(null, out ret, out errorMsg_))
+							IxraVoAuthToken outputToken = null;
+							if(m_authSession.InitiateSession(null, out outputToken, out errorMsg_))
 							{
-								String encodedMsg = CreateAuthMessage(ret, false);
+								String encodedMsg = CreateAuthMessage(outputToken, false);
 								msgOut = Encoding.ASCII.GetBytes(encodedMsg);
 							}
 						}

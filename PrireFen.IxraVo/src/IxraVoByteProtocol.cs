@@ -76,16 +76,16 @@ namespace PrireFen.IxraVo {
         IxraVoByteMessage byteMessage 
           = new IxraVoByteMessage();
 
-        IIxraVoMessage byteMessage2;
+        IIxraVoMessage result;
 
         // With an empty buffer the result is null rather than an empty message.
         if(ProcessBuffer(buffer_, byteMessage, out byteCount_)) {
-          byteMessage2 = byteMessage;
+          result = byteMessage;
         }
         else
-          byteMessage2 = null;
+          result = null;
         
-        return byteMessage2;
+        return result;
 
       }
 
