@@ -38,16 +38,13 @@ namespace PrireFen.IxraVo
         {
             get
             {
-                string strRes;
                 // Built on every read, so a status set later through StatusCode shows up. Zero
                 // means no status, because the constructors without one leave the field at its
                 // default. For example, "fetch failed" with 404 reads "fetch failed; HTTP status:
                 // NotFound". The inner exception is appended in full through its ToString.
-                strRes = base.Message
+                return base.Message
                     + (m_statusCode != 0 ? "; HTTP status: " + m_statusCode : "")
                     + (base.InnerException != null ? "; InnerException = " + base.InnerException.ToString() : "");
-
-                return strRes;
             }
         }
 
@@ -64,9 +61,7 @@ namespace PrireFen.IxraVo
         {
             get
             {
-                HttpStatusCode statusCode;
-                statusCode = this.m_statusCode;
-                return statusCode;
+                return this.m_statusCode;
             }
             set
             {

@@ -211,11 +211,7 @@ namespace PrireFen.IxraVo
         {
             get
             {
-                IxraVoAbstractStream ret_;
-
-                ret_ = Stream;
-
-                return ret_;
+                return Stream;
             }
         }
 
@@ -226,12 +222,8 @@ namespace PrireFen.IxraVo
         {
             get
             {
-                IIxraVoAddress ret_;
-
                 // Index 0 holds the primary address and index 1 the secondary.
-                ret_ = m_addrList.GetAddress(IxraVoAddressList.PrimaryAddressIndex);
-
-                return ret_;
+                return m_addrList.GetAddress(IxraVoAddressList.PrimaryAddressIndex);
             }
 
             set
@@ -244,11 +236,7 @@ namespace PrireFen.IxraVo
         {
             get
             {
-                IIxraVoAddress ret_;
-
-                ret_ = m_addrList.GetAddress(IxraVoAddressList.SecondaryAddressIndex);
-
-                return ret_;
+                return m_addrList.GetAddress(IxraVoAddressList.SecondaryAddressIndex);
             }
 
             set
@@ -264,11 +252,7 @@ namespace PrireFen.IxraVo
 
         public IIxraVoAddress GetAddress(int index_)
         {
-            IIxraVoAddress ret_;
-
-            ret_ = m_addrList.GetAddress(index_);
-
-            return ret_;
+            return m_addrList.GetAddress(index_);
         }
 
         public void Clear()
@@ -313,7 +297,6 @@ namespace PrireFen.IxraVo
             {
                 // This layer moves its own iterator only when the next list reports it has no more
                 // end points. The new end point goes to the setup layer and true is returned.
-                ep_ = null;
 
                 // NULL is returned once the last EndPoint of every entry has been passed
                 if ((ep_ = m_endPointItr.GetNextEndPoint()) != null)
@@ -419,11 +402,7 @@ namespace PrireFen.IxraVo
 
         IIxraVoEndPoint IIxraVoConnector.EndConnect(IAsyncResult res_)
         {
-            IIxraVoEndPoint ret_;
-
-            ret_ = EndConnect(res_);
-
-            return ret_;
+            return EndConnect(res_);
         }
 
         IIxraVoEndPoint IIxraVoConnector.SyncConnect(int timeoutMilliseconds_)
@@ -465,11 +444,7 @@ namespace PrireFen.IxraVo
 
             get
             {
-                IIxraVoEndPoint ret_;
-
-                ret_ = m_endPoint;
-
-                return ret_;
+                return m_endPoint;
             }
         }
 
@@ -477,11 +452,7 @@ namespace PrireFen.IxraVo
         {
             get
             {
-                IIxraVoEndPoint ret_;
-
-                ret_ = m_proxyEndPoint;
-
-                return ret_;
+                return m_proxyEndPoint;
             }
         }
 

@@ -70,11 +70,7 @@ namespace PrireFen.IxraVo
 
         protected override IxraVoAbstractLayer CloneAbstractLayer()
         {
-            IxraVoAbstractLayer ret_;
-
-            ret_ = new IxraVoAddressSelector(this);
-
-            return ret_;
+            return new IxraVoAddressSelector(this);
         }
 
         protected override void AssignLayer(IIxraVoLayer src_)
@@ -126,11 +122,7 @@ namespace PrireFen.IxraVo
         {
             get
             {
-                IIxraVoAddress ret_;
-
-                ret_ = m_addrList.GetAddress(IxraVoAddressList.PrimaryAddressIndex);
-
-                return ret_;
+                return m_addrList.GetAddress(IxraVoAddressList.PrimaryAddressIndex);
             }
 
             set
@@ -143,11 +135,7 @@ namespace PrireFen.IxraVo
         {
             get
             {
-                IIxraVoAddress ret_;
-
-                ret_ = m_addrList.GetAddress(IxraVoAddressList.SecondaryAddressIndex);
-
-                return ret_;
+                return m_addrList.GetAddress(IxraVoAddressList.SecondaryAddressIndex);
             }
 
             set
@@ -163,11 +151,7 @@ namespace PrireFen.IxraVo
 
         public IIxraVoAddress GetAddress(int index_)
         {
-            IIxraVoAddress ret_;
-
-            ret_ = m_addrList.GetAddress(index_);
-
-            return ret_;
+            return m_addrList.GetAddress(index_);
         }
 
         public void Clear()
@@ -192,10 +176,7 @@ namespace PrireFen.IxraVo
             // status_ is never read here. While the next list still advances, this selector steps
             // its own end point too, wrapping from the last back to the first. In that case it
             // always returns true, so only the next list decides when round-robin cycling ends.
-            IIxraVoEndPoint   ep_;
             bool               ret_;
-
-            ep_ = null;
 
             //Existing endPointList has EndPoint
             if (m_nextEndPointList.MoveToNextEndPoint(IxraVoCyclingStatusEnum.CALLER_CAN_CYCLE))
@@ -215,7 +196,6 @@ namespace PrireFen.IxraVo
                     m_endPoint = m_endPointItr.GetNextEndPoint();
                 }
 
-                ep_ = m_endPoint;
                 m_endPointSetup.EndPoint = m_endPoint;
 
                 ret_ = true;
