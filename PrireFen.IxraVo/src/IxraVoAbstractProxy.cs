@@ -378,16 +378,12 @@ namespace PrireFen.IxraVo
         IAsyncResult IIxraVoConnector.BeginConnect(
             AsyncCallback cb_, Object state_)
         {
-            string             msg_;
-            IAsyncResult res_;
-
             lock(this)
             {
                 // Once closed, every connect throws until ConfigureLayer reopens the layer.
                 if (m_closed)
                 {
-                    msg_ = "Cannot connect. " + m_type + " is closed.";
-                    throw new IxraVoInvalidOperationException(m_id, msg_);
+                    throw new IxraVoInvalidOperationException(m_id, "Cannot connect. " + m_type + " is closed.");
                 }
 
                 // This is cleared so that the next Disconnect does its work again. The derived
@@ -395,9 +391,7 @@ namespace PrireFen.IxraVo
                 m_disconnected = false;
             }
 
-            res_ = BeginConnect(cb_, state_);
-
-            return res_;
+            return BeginConnect(cb_, state_);
         }
 
         IIxraVoEndPoint IIxraVoConnector.EndConnect(IAsyncResult res_)
@@ -407,24 +401,18 @@ namespace PrireFen.IxraVo
 
         IIxraVoEndPoint IIxraVoConnector.SyncConnect(int timeoutMilliseconds_)
         {
-            string           msg_;
-            IIxraVoEndPoint ret_;
-
             lock(this)
             {
                 if (m_closed)
                 {
-                    msg_ = "Cannot connect. " + m_type + " is closed.";
-                    throw new IxraVoInvalidOperationException(m_id, msg_);
+                    throw new IxraVoInvalidOperationException(m_id, "Cannot connect. " + m_type + " is closed.");
                 }
 
                 // Same rule as BeginConnect. The timed connect also runs outside the lock.
                 m_disconnected = false;
             }
 
-            ret_ = SyncConnect(timeoutMilliseconds_);
-
-            return ret_;
+            return SyncConnect(timeoutMilliseconds_);
         }
 
         protected abstract IAsyncResult BeginConnect(

@@ -100,14 +100,11 @@ namespace PrireFen.IxraVo
 		
 		public IIxraVoEndPoint SyncConnect(Int32 timeout_)
 		{
-			String errMsg;
-			
 			lock(this)
 			{
 				if(m_disposed)
 				{
-					errMsg = "Cannot connect. IxraVoAuthLayer is closed.";
-					throw new IxraVoInvalidOperationException(m_id, errMsg);
+					throw new IxraVoInvalidOperationException(m_id, "Cannot connect. IxraVoAuthLayer is closed.");
 				}
 				else
 				{
@@ -236,14 +233,11 @@ namespace PrireFen.IxraVo
 		
 		public IAsyncResult BeginConnect(AsyncCallback cb_, Object state_)
 		{
-			String errMsg;
-			
 			lock(this)
 			{
 				if(m_disposed)
 				{
-					errMsg = "Cannot connect. IxraVoAuthLayer is closed.";
-					throw new IxraVoInvalidOperationException(m_id, errMsg);
+					throw new IxraVoInvalidOperationException(m_id, "Cannot connect. IxraVoAuthLayer is closed.");
 				}
 				else
 				{
@@ -651,14 +645,11 @@ namespace PrireFen.IxraVo
 		
 		public IIxraVoEndPoint EndConnect(IAsyncResult ar)
 		{	
-			String errMsg;
-						
 			lock(this)
 			{
 				if(m_disposed)
 				{
-					errMsg = "Cannot do EndConnect. IxraVoAuthLayer is closed.";
-					throw new IxraVoInvalidOperationException(m_id, errMsg);
+					throw new IxraVoInvalidOperationException(m_id, "Cannot do EndConnect. IxraVoAuthLayer is closed.");
 				}
 			}
 
