@@ -63,12 +63,12 @@ namespace PrireFen.IxraVo
         ///    Default constructor
         /// </summary>
         public IxraVoAbstractProxy() :
-               this((IIxraVoAddress) null, (IIxraVoAddress) null)
+               this(null, null)
         {
         }
 
         public IxraVoAbstractProxy(IIxraVoAddress primary_) :
-               this(primary_, (IIxraVoAddress) null)
+               this(primary_, null)
         {
         }
 
@@ -211,11 +211,7 @@ namespace PrireFen.IxraVo
         {
             get
             {
-                IxraVoAbstractStream ret_;
-
-                ret_ = Stream;
-
-                return ret_;
+                return Stream;
             }
         }
 
@@ -226,17 +222,13 @@ namespace PrireFen.IxraVo
         {
             get
             {
-                IIxraVoAddress ret_;
-
                 // Index 0 holds the primary address and index 1 the secondary.
-                ret_ = m_addrList.GetAddress(0);
-
-                return ret_;
+                return m_addrList.GetAddress(IxraVoAddressList.PrimaryAddressIndex);
             }
 
             set
             {
-                m_addrList.SetAddress(0, value);
+                m_addrList.SetAddress(IxraVoAddressList.PrimaryAddressIndex, value);
             }
         }
 
@@ -244,16 +236,12 @@ namespace PrireFen.IxraVo
         {
             get
             {
-                IIxraVoAddress ret_;
-
-                ret_ = m_addrList.GetAddress(1);
-
-                return ret_;
+                return m_addrList.GetAddress(IxraVoAddressList.SecondaryAddressIndex);
             }
 
             set
             {
-                m_addrList.SetAddress(1, value);
+                m_addrList.SetAddress(IxraVoAddressList.SecondaryAddressIndex, value);
             }
         }
 
@@ -264,11 +252,7 @@ namespace PrireFen.IxraVo
 
         public IIxraVoAddress GetAddress(int index_)
         {
-            IIxraVoAddress ret_;
-
-            ret_ = m_addrList.GetAddress(index_);
-
-            return ret_;
+            return m_addrList.GetAddress(index_);
         }
 
         public void Clear()
@@ -313,7 +297,6 @@ namespace PrireFen.IxraVo
             {
                 // This layer moves its own iterator only when the next list reports it has no more
                 // end points. The new end point goes to the setup layer and true is returned.
-                ep_ = null;
 
                 // NULL is returned once the last EndPoint of every entry has been passed
                 if ((ep_ = m_endPointItr.GetNextEndPoint()) != null)
@@ -395,16 +378,12 @@ namespace PrireFen.IxraVo
         IAsyncResult IIxraVoConnector.BeginConnect(
             AsyncCallback cb_, Object state_)
         {
-            string             msg_;
-            IAsyncResult res_;
-
             lock(this)
             {
                 // Once closed, every connect throws until ConfigureLayer reopens the layer.
                 if (m_closed)
                 {
-                    msg_ = "Cannot connect. " + m_type + " is closed.";
-                    throw new IxraVoInvalidOperationException(m_id, msg_);
+                    throw new IxraVoInvalidOperationException(m_id, "Cannot connect. " + m_type + " is closed.");
                 }
 
                 // This is cleared so that the next Disconnect does its work again. The derived
@@ -412,40 +391,28 @@ namespace PrireFen.IxraVo
                 m_disconnected = false;
             }
 
-            res_ = BeginConnect(cb_, state_);
-
-            return res_;
+            return BeginConnect(cb_, state_);
         }
 
         IIxraVoEndPoint IIxraVoConnector.EndConnect(IAsyncResult res_)
         {
-            IIxraVoEndPoint ret_;
-
-            ret_ = EndConnect(res_);
-
-            return ret_;
+            return EndConnect(res_);
         }
 
         IIxraVoEndPoint IIxraVoConnector.SyncConnect(int timeoutMilliseconds_)
         {
-            string           msg_;
-            IIxraVoEndPoint ret_;
-
             lock(this)
             {
                 if (m_closed)
                 {
-                    msg_ = "Cannot connect. " + m_type + " is closed.";
-                    throw new IxraVoInvalidOperationException(m_id, msg_);
+                    throw new IxraVoInvalidOperationException(m_id, "Cannot connect. " + m_type + " is closed.");
                 }
 
                 // Same rule as BeginConnect. The timed connect also runs outside the lock.
                 m_disconnected = false;
             }
 
-            ret_ = SyncConnect(timeoutMilliseconds_);
-
-            return ret_;
+            return SyncConnect(timeoutMilliseconds_);
         }
 
         protected abstract IAsyncResult BeginConnect(
@@ -465,11 +432,7 @@ namespace PrireFen.IxraVo
 
             get
             {
-                IIxraVoEndPoint ret_;
-
-                ret_ = m_endPoint;
-
-                return ret_;
+                return m_endPoint;
             }
         }
 
@@ -477,11 +440,7 @@ namespace PrireFen.IxraVo
         {
             get
             {
-                IIxraVoEndPoint ret_;
-
-                ret_ = m_proxyEndPoint;
-
-                return ret_;
+                return m_proxyEndPoint;
             }
         }
 

@@ -38,8 +38,7 @@ namespace PrireFen.IxraVo {
 		/// </summary>
 		/// <returns>Cloned object</returns>
 		public object Clone() {
-			object clone = new IxraVoAddressList(this);
-			return clone;
+			return new IxraVoAddressList(this);
 		}
 
 		/// <summary>
@@ -83,8 +82,7 @@ namespace PrireFen.IxraVo {
 		/// </summary>
 		/// <returns>IIxraVoEndPoint entry iterator</returns>
 		public EndPointEntryIterator GetEndPointEntryIterator() {
-			EndPointEntryIterator host_entry_iterator = new EndPointEntryIterator(this);
-			return host_entry_iterator;
+			return new EndPointEntryIterator(this);
 		}
 		#endregion
 
@@ -130,8 +128,7 @@ namespace PrireFen.IxraVo {
 		/// <returns>IIxraVoAddress</returns>
 		public IIxraVoAddress GetAddress(int index_) {
 			// An index at or beyond Count gives null instead of throwing.
-			IIxraVoAddress result = m_addresses.Count > index_ && m_addresses[index_] != null ?  ((PrireFen.IxraVo.IxraVoAddressList.Entry)m_addresses[index_]).Address: null;
-			return result;
+			return m_addresses.Count > index_ && m_addresses[index_] != null ?  ((PrireFen.IxraVo.IxraVoAddressList.Entry)m_addresses[index_]).Address: null;
 		}
 
 		#endregion
@@ -170,8 +167,7 @@ namespace PrireFen.IxraVo {
 			/// </summary>
 			/// <returns>Cloned object</returns>
 			public object Clone() {
-				object clone = new IxraVoAddressList.Entry(this);
-				return clone;
+				return new IxraVoAddressList.Entry(this);
 			}
 
 			/// <summary>
@@ -230,7 +226,7 @@ namespace PrireFen.IxraVo {
 		public class EndPointEntryIterator {
 			protected IxraVoAddressList m_addrList;
 			protected int m_currentIndex;
-			private Hashtable _AddrList_Entry_Iterator_ = new Hashtable();//address list entry iterator dictionary
+			private Hashtable m_entryIterators = new Hashtable();//address list entry iterator dictionary
 
 			/// <summary>
 			/// Construction
@@ -257,7 +253,7 @@ namespace PrireFen.IxraVo {
 			/// </summary>
 			public void Reset() {
 				m_currentIndex = 0;
-				foreach (EntryIterator host_entry in this._AddrList_Entry_Iterator_.Values)
+				foreach (EntryIterator host_entry in this.m_entryIterators.Values)
 					host_entry.ResetHostEntryIndex();
 			}
 
@@ -276,10 +272,10 @@ namespace PrireFen.IxraVo {
 						// Iterators are cached per Entry object, so each address resumes from its
 						// last endpoint on later calls, and Reset rewinds these cached iterators
 						// instead of dropping them.
-						host_entry_iterator = this._AddrList_Entry_Iterator_[entry] as EntryIterator;
+						host_entry_iterator = this.m_entryIterators[entry] as EntryIterator;
 						if (host_entry_iterator == null) {
 							host_entry_iterator = entry.GetAddressListEntryIterator();
-							this._AddrList_Entry_Iterator_[entry] = host_entry_iterator;
+							this.m_entryIterators[entry] = host_entry_iterator;
 						}
 						return host_entry_iterator;
 					}

@@ -92,23 +92,19 @@ namespace PrireFen.IxraVo
 
 		protected override IxraVoAbstractLayer CloneAbstractLayer()
 		{
-			IxraVoAbstractLayer authLayer = new IxraVoAuthLayer();
+			return new IxraVoAuthLayer();
 			
-			return authLayer;
 		}
 		
 		#region IIxraVoConnector Implementation
 		
 		public IIxraVoEndPoint SyncConnect(Int32 timeout_)
 		{
-			String errMsg;
-			
 			lock(this)
 			{
 				if(m_disposed)
 				{
-					errMsg = "Cannot connect. IxraVoAuthLayer is closed.";
-					throw new IxraVoInvalidOperationException(m_id, errMsg);
+					throw new IxraVoInvalidOperationException(m_id, "Cannot connect. IxraVoAuthLayer is closed.");
 				}
 				else
 				{
@@ -237,14 +233,11 @@ namespace PrireFen.IxraVo
 		
 		public IAsyncResult BeginConnect(AsyncCallback cb_, Object state_)
 		{
-			String errMsg;
-			
 			lock(this)
 			{
 				if(m_disposed)
 				{
-					errMsg = "Cannot connect. IxraVoAuthLayer is closed.";
-					throw new IxraVoInvalidOperationException(m_id, errMsg);
+					throw new IxraVoInvalidOperationException(m_id, "Cannot connect. IxraVoAuthLayer is closed.");
 				}
 				else
 				{
@@ -449,9 +442,8 @@ namespace PrireFen.IxraVo
 			builder.Append(IxraVoAuthConstants.VERSION); 
 			builder.Append(IxraVoAuthConstants.TERMINATOR);
 			
-			String msg = builder.ToString();
+			return builder.ToString();
 			
-			return msg;
 		}
 		
 		protected virtual String CreateAuthMessage(IxraVoAuthToken authToken_, bool isContinueMsg_)
@@ -477,9 +469,8 @@ namespace PrireFen.IxraVo
 			builder.Append(encodedToken); 
 			builder.Append(IxraVoAuthConstants.TERMINATOR);
 			
-			String msg = builder.ToString();
+			return builder.ToString();
 			
-			return msg;
 		}
 
 		protected virtual String CreateSuccessMsg()
@@ -491,9 +482,8 @@ namespace PrireFen.IxraVo
 			builder.Append(IxraVoAuthConstants.SUCCESS_TAG);
 			builder.Append(IxraVoAuthConstants.TERMINATOR);
 			
-			String msg = builder.ToString();
+			return builder.ToString();
 			
-			return msg;
 		}
 		
 		protected virtual byte[]  ProcessExchangeMessage(String msg_, ref String errorMsg_, ref IxraVoAuthStatusEnum status_)
@@ -514,20 +504,20 @@ namespace PrireFen.IxraVo
 				{
 					IxraVoAuthToken authToken = m_selectedAuthMech.DecodeToken(tokens[2]);
 					
-					IxraVoAuthToken ret;
-					if(m_authSession.InitiateSession(authToken, out ret, out errorMsg_))
+					IxraVoAuthToken outputToken;
+					if(m_authSession.InitiateSession(authToken, out outputToken, out errorMsg_))
 					{
 						String encodedString;
 
 						// succeeded
-						if(ret == null)
+						if(outputToken == null)
 						{
 							encodedString = CreateSuccessMsg();
 							status_ = IxraVoAuthStatusEnum.SUCCESS;
 						}
 						else // continuing with challenge or response
 						{
-							encodedString = CreateAuthMessage(ret, true);
+							encodedString = CreateAuthMessage(outputToken, true);
 						}
 						
 						msgOut 
@@ -629,10 +619,10 @@ namespace PrireFen.IxraVo
 							m_authSession.PeerUserID = idTokens[0];
 							m_authSession.PeerHost = idTokens[1];
 							
-							IxraVoAuthToken ret = null;
-							if(m_authSession.InitiateSession(null, out ret, out errorMsg_))
+							IxraVoAuthToken outputToken = null;
+							if(m_authSession.InitiateSession(null, out outputToken, out errorMsg_))
 							{
-								String encodedMsg = CreateAuthMessage(ret, false);
+								String encodedMsg = CreateAuthMessage(outputToken, false);
 								msgOut = Encoding.ASCII.GetBytes(encodedMsg);
 							}
 						}
@@ -655,14 +645,11 @@ namespace PrireFen.IxraVo
 		
 		public IIxraVoEndPoint EndConnect(IAsyncResult ar)
 		{	
-			String errMsg;
-						
 			lock(this)
 			{
 				if(m_disposed)
 				{
-					errMsg = "Cannot do EndConnect. IxraVoAuthLayer is closed.";
-					throw new IxraVoInvalidOperationException(m_id, errMsg);
+					throw new IxraVoInvalidOperationException(m_id, "Cannot do EndConnect. IxraVoAuthLayer is closed.");
 				}
 			}
 

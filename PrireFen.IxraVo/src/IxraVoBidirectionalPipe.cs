@@ -65,7 +65,7 @@ namespace PrireFen.IxraVo
 				while(m_readOperations.Count > 0)
 				{
 					IxraVoBytesAsyncOperation readOp = (IxraVoBytesAsyncOperation)m_readOperations.Dequeue();
-					((IxraVoDummyAsyncOperation)readOp).Exception = e_;
+					readOp.Exception = e_;
 					readOp.InvokeCallbacks();
 				}
 			}
@@ -208,7 +208,7 @@ namespace PrireFen.IxraVo
 		}
 		public override int Read(Byte[] buffer_, int offset_, int size_)
 		{
-			int num;
+			int bytesRead;
 			IxraVoBytesAsyncOperation ar = (IxraVoBytesAsyncOperation)BeginRead(buffer_, offset_, size_, null, null);
 			// Blocks up to ReadTimeout, or TIMEOUT when none is set, and throws if the read has not
 			// finished by then.
@@ -216,18 +216,17 @@ namespace PrireFen.IxraVo
 			{
 				// Rethrows an exception that SetException gave the read.
 				ar.EndOperation();
-				num = ar.Result;
+				bytesRead = ar.Result;
 			}
 			else
 			{
 				throw new System.Exception("Operation timed out");
 			}
-			return num;
+			return bytesRead;
 		}
 		IAsyncResult IIxraVoIOPipe.BeginWrite(Byte[] buffer_, int offset_, int count_, AsyncCallback cb_, Object state_)
 		{
-			IAsyncResult retVal = BeginWrite(buffer_, offset_, count_, cb_, state_);
-			return retVal;
+			return BeginWrite(buffer_, offset_, count_, cb_, state_);
 		}
 		void IIxraVoIOPipe.EndWrite(IAsyncResult res_)
 		{
@@ -240,19 +239,16 @@ namespace PrireFen.IxraVo
 		}
 		IAsyncResult IIxraVoIOPipe.BeginRead(Byte[] buffer_, int offset_, int count_, AsyncCallback cb_, Object state_)
 		{
-			IAsyncResult retVal = BeginRead(buffer_, offset_, count_, cb_, state_);
-			return retVal;
+			return BeginRead(buffer_, offset_, count_, cb_, state_);
 		}
 		int IIxraVoIOPipe.EndRead(IAsyncResult res_)
 		{
-			int retVal = EndRead(res_);
-			return retVal;
+			return EndRead(res_);
 		}
 		int IIxraVoIOPipe.SyncRead(Byte[] buffer_, int offset_, int count_, int timeoutMilliseconds_)
 		{
 			ReadTimeout = timeoutMilliseconds_;
-			int retVal = Read(buffer_, offset_, count_);
-			return retVal;
+			return Read(buffer_, offset_, count_);
 		}
 		void IIxraVoIOPipe.Close()
 		{

@@ -29,10 +29,8 @@ namespace PrireFen.IxraVo {
       //--IIxraVoOutboundProtcol Methods
       public IIxraVoMessage GetNewMessage() {
         
-        IIxraVoMessage newMsg
-          = new IxraVoByteMessage();
+        return new IxraVoByteMessage();
 
-        return newMsg;
 
       }
 
@@ -78,16 +76,16 @@ namespace PrireFen.IxraVo {
         IxraVoByteMessage byteMessage 
           = new IxraVoByteMessage();
 
-        IIxraVoMessage byteMessage2;
+        IIxraVoMessage result;
 
         // With an empty buffer the result is null rather than an empty message.
         if(ProcessBuffer(buffer_, byteMessage, out byteCount_)) {
-          byteMessage2 = byteMessage;
+          result = byteMessage;
         }
         else
-          byteMessage2 = null;
+          result = null;
         
-        return byteMessage2;
+        return result;
 
       }
 
@@ -102,10 +100,8 @@ namespace PrireFen.IxraVo {
                                                   out readOffset,
                                                   out size);
         
-        IxraVoBuffer buffer2 
-          = new IxraVoBuffer(buffer, readOffset, size);
+        return new IxraVoBuffer(buffer, readOffset, size);
 
-        return buffer2;
 
       }
 
@@ -151,9 +147,8 @@ namespace PrireFen.IxraVo {
       /// </summary>
       public bool       ContainsMultipleBuffers(IIxraVoMessage message_) {
       
-        bool result = false;
+        return false;
 
-        return result;
       
       }
 

@@ -118,10 +118,10 @@ namespace PrireFen.IxraVo
 					// Requests in flight are kept so Cleanup can abort them. The request starts
 					// under the lock, so DoneSend cannot look for it before it is put on; one that
 					// completed already, here or on another thread, is not put on.
-					IAsyncResult temp = m_client.BeginSendRequest(request, m_doneSend, retVal);
-					if(!temp.IsCompleted)
+					IAsyncResult requestOp = m_client.BeginSendRequest(request, m_doneSend, retVal);
+					if(!requestOp.IsCompleted)
 					{
-						m_opQueue.Add(temp);
+						m_opQueue.Add(requestOp);
 					}
 				}
 			}
@@ -197,14 +197,13 @@ namespace PrireFen.IxraVo
 					if(!Monitor.Wait(this, timeOutMilliseconds_))
 						throw new IxraVoTimeOutException(m_id, "IxraVoHttpMessageTransport SyncRead timeout");
 				}
-				int retVal = GetResponseMessage(message_);
-				return retVal;
+				return GetResponseMessage(message_);
 			}
 		}
 
 		protected int GetResponseMessage(IIxraVoMessage message_)
 		{
-			int num = 0;
+			int byteCount = 0;
 			lock(this)
 			{
 				// The queue is checked again after each wake, since another reader may have taken
@@ -222,31 +221,28 @@ namespace PrireFen.IxraVo
 						&& response.Body.Length > 0)
 					{
 						IxraVoBuffer buffer = new IxraVoBuffer(response.Body, true);
-						m_protocol.ProcessBuffer(buffer, message_, out num);
+						m_protocol.ProcessBuffer(buffer, message_, out byteCount);
 						message_.MessageContext = (IxraVoHttpResponse)response;
 					}
 				}
 			}
-			return num;
+			return byteCount;
 		}
 
 		public IAsyncResult BeginRead(IIxraVoMessage message_, AsyncCallback cb_, Object state_)
 		{
 			// Runs GetResponseMessage on a pool thread. EndRead must pass the same result to
 			// EndInvoke.
-			IAsyncResult ar = m_getResponse.BeginInvoke(message_, cb_, state_);
-			return ar;
+			return m_getResponse.BeginInvoke(message_, cb_, state_);
 		}
 
 		public int EndRead(IAsyncResult res_)
 		{
-			int retVal = m_getResponse.EndInvoke(res_);
-			return retVal;
+			return m_getResponse.EndInvoke(res_);
 		}
 		public IIxraVoMessage CreateEmptyMessage()
 		{
-			IIxraVoMessage retVal = m_protocol.GetNewMessage();
-			return retVal;
+			return m_protocol.GetNewMessage();
 		}
 		protected void NotifyDisconnect()
 		{
